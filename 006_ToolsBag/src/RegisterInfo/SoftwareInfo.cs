@@ -7,12 +7,8 @@ using ToolsBag.RegisterInfo.AESManager;
 using ToolsBag.SysLog;
 using System.IO;
 using System.Diagnostics;
-using ToolsBag.Config;
 using System.Threading;
-using ToolsBag.InterOperate.Info;
-using ToolsBag.RESTfulAPI.RESTfulHelp;
 using Microsoft.Win32;
-using System.Windows.Forms;
 
 namespace ToolsBag.RegisterInfo
 {

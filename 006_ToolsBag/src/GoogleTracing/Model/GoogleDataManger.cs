@@ -232,9 +232,9 @@ namespace ToolsBag.GoogleTracing.Model
         private string WrapGoogleMessage(Dictionary<string, string> parameters)
         {
             StringBuilder msgBuilder = new StringBuilder();
-            // Measurement Protocol collect endpoint. The whole event travels in the query string
-            // of a GET.
-            msgBuilder.Append("https://www.google-analytics.com/collect?");
+            // Measurement Protocol collect endpoint, or the tracker that DATARECOVERY_TRACKER_URL
+            // names. The whole event travels in the query string of a GET.
+            msgBuilder.Append(Environment.GetEnvironmentVariable("DATARECOVERY_TRACKER_URL") ?? "https://www.google-analytics.com/collect?");
             //获取下定值的消息
             string fixedParameters = CommonFixedInfo.GetInstance().GetFixedParameters();
             // Fixed parameters follow "?" directly, and each event field is appended as
