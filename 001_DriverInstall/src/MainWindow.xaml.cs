@@ -302,6 +302,7 @@ namespace DriverInstall
                         if (serviceController.Status == ServiceControllerStatus.Running)
                         {
                             _isStartService = true;
+                            InstallOk = true;
                             DispatcherTimer timer = sender as DispatcherTimer;
                             timer.Stop();
                             // Reaching Running closes the window, which runs the cleanup and
