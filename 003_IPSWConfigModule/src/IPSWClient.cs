@@ -10,7 +10,14 @@ namespace IPSWConfigModule
 {
     public class IPSWClient
     {
-        private const string host = "https://firmware.example/api/";
+        /// <summary>
+        /// The firmware server, or the one that DATARECOVERY_IPSW_URL names (up to and including
+        /// "api/").
+        /// </summary>
+        private static string host
+        {
+            get { return Environment.GetEnvironmentVariable("DATARECOVERY_IPSW_URL") ?? "https://firmware.example/api/"; }
+        }
 
         /// <summary>
         /// Returns an empty list, never null, when productType is null or empty; otherwise at most

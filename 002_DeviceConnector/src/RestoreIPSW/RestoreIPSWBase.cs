@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Security;
+using ToolsBag.Plist;
 using ToolsBag.Tool;
 
 namespace DeviceConnector.RestoreIPSW
