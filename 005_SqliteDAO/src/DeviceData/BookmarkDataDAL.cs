@@ -181,6 +181,11 @@ namespace SqliteDAO.DeviceData
             return true;
         }
 
+        public override T QueryCompareSimplifyData<T>()
+        {
+            return default(T);
+        }
+
         public override bool QueryCareTableModel()
         {
             var isok = true;

@@ -365,7 +365,7 @@ namespace SqliteDAO.DeviceData
             {
                 // chatid is formatted directly into the SQL text. It is an int, so it can only add
                 // digits.
-                sqlText = string.Format("select * from \u00A0ZUSER where Z_PK in (select Z_12MEMBERS1 from Z_4MEMBERS where Z_4GROUPS = {0})", chatid);
+                sqlText = string.Format("select * from ZUSER where Z_PK in (select Z_12MEMBERS1 from Z_4MEMBERS where Z_4GROUPS = {0})", chatid);
                 using (SQLiteCommand cmdUser = new SQLiteCommand(sqlText, this.dbConnection))
                 {
                     using (SQLiteDataReader dr = cmdUser.ExecuteReader())
@@ -775,7 +775,7 @@ namespace SqliteDAO.DeviceData
                                             {
                                                 // Recovered text can hold raw bytes, so string
                                                 // values are filtered before they are assigned.
-                                                propValue = propValue.ToString().FilterTextContent();
+                                                propValue = CommonTool.FilterTextContent(propValue.ToString());
                                             }
                                             property.SetValue(model, propValue, null);
                                         }
@@ -844,7 +844,7 @@ namespace SqliteDAO.DeviceData
         private void CreateNewDelChatModel(LineMessageModel model, int chatsess)
         {
             LineChatModel itemDelChat = new LineChatModel();
-            DateTime dt = this.deleChatTimeSpan.ConvertHightToTime();
+            DateTime dt = Tools.ConvertHightToTime(this.deleChatTimeSpan);
 
             string chatDate = dt.ToString("yyyy-MM-ddHH:mm:ss").Trim().Replace("-", "").Replace(":", "");
             var findDelChat = LineChatItemList.Find(c=>c.A_ZPK == chatsess);
@@ -867,6 +867,11 @@ namespace SqliteDAO.DeviceData
         #endregion
 
         #region 复原相关
+
+        public override T QueryCompareSimplifyData<T>()
+        {
+            return default(T);
+        }
 
         /// <summary>
         /// 查询开始表对应已删除相关列对应值

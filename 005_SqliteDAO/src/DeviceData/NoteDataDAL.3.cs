@@ -7,14 +7,11 @@ using SqliteDAO.Model;
 using System.Data;
 using SqliteDAO.Interface;
 using ToolsBag.SysLog;
-using ToolsBag.PlistTools;
 using SqliteDAO.Utility;
 using System.Data.SQLite;
 using ToolsBag.Tool;
-using SqliteDAO.ModelEnum;
 using Microsoft.Win32;
 using ToolsBag;
-using AbsData;
 
 namespace SqliteDAO.DeviceData
 {

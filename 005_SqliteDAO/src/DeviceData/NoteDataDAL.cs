@@ -5,15 +5,11 @@ using System.Reflection;
 using System.IO;
 using System.Data.SQLite;
 using ToolsBag.SysLog;
-using ToolsBag.DataModel.NoteModels;
 using ToolsBag.BackupTools;
 using ToolsBag.Tool;
-using ToolsBag.Exceptions;
-using ToolsBag.DataModel;
 using SqliteDAO.Model;
 using SqliteDAO.Utility;
 using SqliteDAO.Interface;
-using ToolsBag.From_lanlazo;
 
 namespace SqliteDAO.DeviceData
 {
@@ -55,6 +51,7 @@ namespace SqliteDAO.DeviceData
         private Dictionary<int, int> mediaLists = new Dictionary<int, int>();
         private Dictionary<int, int> sourceAttachNoteIDList = new Dictionary<int, int>();
 
+        public delegate void AnalysisProgressHanlder(NoteModel noteItem);
         /// <summary>
         /// Data analysis progress event
         /// </summary>

@@ -516,6 +516,11 @@ namespace SqliteDAO.DeviceData
             SysLog.LogMessager.WriteInfo("Get deleted reminder data count:" + this.ReminderDelItemList.Count.ToString());
         }
 
+        public override T QueryCompareSimplifyData<T>()
+        {
+            return default(T);
+        }
+
         /// <summary>
         /// 初始化结果集需要查找需要的表名或字段名
         /// </summary>

@@ -1,11 +1,9 @@
-using SqliteDAO.DbInterface;
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
 using System.Linq;
 using System.Text;
 using ToolsBag.Tool;
-using SqliteDAO.ConstTable;
 using SqliteDAO.Model;
 using ToolsBag.SysLog;
 
@@ -917,6 +915,11 @@ namespace SqliteDAO.DeviceData
             messageItem.MsgDateText = base.FormatDate(messageItem.MsgDate);
             messageItem.MsgReadDateText = base.FormatDate(messageItem.MsgReadDate);
             item.MsgModelList.Add(messageItem);
+        }
+
+        public override T QueryCompareSimplifyData<T>()
+        {
+            return default(T);
         }
 
         /// <summary>

@@ -7,16 +7,14 @@ using System.IO;
 using System.Data.SQLite;
 using SqliteDAO.Interface;
 using SqliteDAO.Model;
-using ToolsBag.Result;
 using System.Runtime.Serialization.Json;
-using ToolsBag.Serialization;
 using ToolsBag.SysLog;
 using System.Reflection;
 using ToolsBag.Tool;
 
 namespace SqliteDAO.DeviceData
 {
-    public class SMSDataDAL : AbstractData, IDataBase
+    public partial class SMSDataDAL : AbstractData, IDataBase
     {
         private Version version; //当前备份的版本
         public Version _sourceVersion;//源备份的版本

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
 using System.Text;
-using SqliteDAO.Common;
 using SqliteDAO.Model;
 using SqliteDAO.Interface;
 using ToolsBag.SysLog;

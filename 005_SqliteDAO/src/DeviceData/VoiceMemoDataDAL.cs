@@ -136,6 +136,21 @@ namespace SqliteDAO.DeviceData
             
         }
 
+        public bool QueryDataBaseDelData()
+        {
+            return false;
+        }
+
+        public override T QueryCompareSimplifyData<T>()
+        {
+            return default(T);
+        }
+
+        public override bool QueryCareTableModel()
+        {
+            return false;
+        }
+
         private bool QueryVoiceMemoData()
         {
             bool isQuerySuccess = true;

@@ -9,6 +9,7 @@ using System.Data;
 using SqliteDAO.Model;
 using SqliteDAO.Utility;
 using SqliteDAO.Model.AppDataModel;
+using DataRecovery.DataCenter.DataBaseParse;
 using ToolsBag.BackupTools;
 using ToolsBag.Tool;
 using ToolsBag.SysLog;
@@ -934,6 +935,11 @@ namespace SqliteDAO.DeviceData
                     WAChatItemList.Add(newCModel);
                 }
             }
+        }
+
+        public override T QueryCompareSimplifyData<T>()
+        {
+            return default(T);
         }
 
         /// <summary>

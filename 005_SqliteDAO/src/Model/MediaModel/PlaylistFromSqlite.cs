@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using DataRecovery.DataCenter.MediaSqliteParses;
 
 namespace SqliteDAO.Model.MediaModel {
     /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using DataRecovery.DataCenter.MediaSqliteParses.DataTypes;
-using DataRecovery.Util;
-using DataRecovery.ViewModel;
+using SqliteDAO.Utility;
 
 namespace DataRecovery.DataCenter.MediaSqliteParses
 {

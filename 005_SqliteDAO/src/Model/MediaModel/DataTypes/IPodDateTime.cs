@@ -3,6 +3,7 @@ namespace DataRecovery.DataCenter.MediaSqliteParses.DataTypes
     #region Using Directives
 
     using System;
+    using SqliteDAO.Utility;
 
     #endregion
 
@@ -33,7 +34,7 @@ namespace DataRecovery.DataCenter.MediaSqliteParses.DataTypes
         {
             // Only the constructors assign the fields, so an instance never changes after it is
             // built.
-            this._dateTime = Helpers.GetDateTimeFromTimeStamp(timestamp);
+            this._dateTime = CommonTool.GetDateTimeFromTimeStamp(timestamp);
             this._timeStamp = timestamp;
         }
 
@@ -44,7 +45,7 @@ namespace DataRecovery.DataCenter.MediaSqliteParses.DataTypes
         {
             this._dateTime = date;
             // The date is stored first because the timestamp is computed from it.
-            this._timeStamp = Helpers.GetTimeStampFromDate(this._dateTime);
+            this._timeStamp = CommonTool.GetTimeStampFromDate(this._dateTime);
         }
 
         #endregion Constructors

@@ -1,4 +1,5 @@
 using System;
+using SqliteDAO.Utility;
 
 namespace DataRecovery.DataCenter.MediaSqliteParses.DataTypes
 {
@@ -22,7 +23,7 @@ namespace DataRecovery.DataCenter.MediaSqliteParses.DataTypes
         public IPodTrackLength(uint trackLengthInMSecs)
         {
             _trackLengthMSecs = trackLengthInMSecs;
-            _trackLengthMinsSecs = Helpers.GetTimeString((long)Seconds); 
+            _trackLengthMinsSecs = CommonTool.GetTimeString((long)Seconds); 
         }
 
         /// <summary>

@@ -1,9 +1,9 @@
 using System.Runtime.InteropServices;
-using DataRecovery.DataCenter;
 using System.IO;
-using DataRecovery.Utilities;
+using System.Reflection;
+using SqliteDAO.Utility;
 
-namespace DataRecovery.DataCenter.SqliteRecovery
+namespace SqliteDAO.DeviceData
 {
     /// <summary>
     /// Wrapper over the native recovery library. Prepare must succeed before GetResult runs, and
@@ -133,6 +133,16 @@ namespace DataRecovery.DataCenter.SqliteRecovery
             return CommonConvertHexTextMethod(columnType, isHexToByte);
         }
         /// <summary>
+        /// 转出的值的类型与属性的类型相同时才可赋值
+        /// </summary>
+        /// <param name="property"></param>
+        /// <param name="value"></param>
+        /// <returns></returns>
+        public bool CheckPropertyTypeIsEqual(PropertyInfo property, object value)
+        {
+            return property != null && value != null && property.PropertyType == value.GetType();
+        }
+        /// <summary>
         /// 公共转换的方式
         /// </summary>
         /// <param name="columnType"></param>
@@ -162,7 +172,7 @@ namespace DataRecovery.DataCenter.SqliteRecovery
             {
                 result = CommonTool.ConvertHexToDouble(columnType.data);
             }
-            else if (columnType.vKind == VKIND.RESERVED || columnType.vKind == VKIND.NULL)
+            else if (columnType.vKind == VKIND.RESERVED || columnType.vKind == VKIND.VNULL)
             {
                 result = null;
             }

@@ -1,6 +1,6 @@
 using System.Runtime.Serialization;
 
-namespace DataRecovery.DataCenter.SqliteRecovery
+namespace SqliteDAO.DeviceData
 {
     /// <summary>
     /// Serialized contract for one recovered column; member names must match the JSON keys produced
