@@ -7,7 +7,7 @@ using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using ToolsBag;
+using SysLog = ToolsBag.SysLog;
 using ToolsBag.Tool;
 namespace SqliteDAO.DeviceData
 {

@@ -553,6 +553,30 @@ namespace SqliteDAO.DeviceData
             return false;
         }
 
+        /// <summary>
+        /// 创建关心的字段：tableName中这些列的索引
+        /// </summary>
+        private bool CreateCareColumn(List<string> careColumn)
+        {
+            if (careColumn == null || careColumn.Count == 0)
+            {
+                return false;
+            }
+            List<TableModel> tableModel = QueryTableColumnIndex(careColumn, this.tableName);
+            if (tableModel == null || tableModel.Count == 0)
+            {
+                return false;
+            }
+            List<int> supportColumnList = new List<int>();
+            foreach (TableModel thisColumn in tableModel)
+            {
+                supportColumnList.Add(thisColumn.Cid);
+            }
+            this.careColumnArray = supportColumnList.ToArray();
+            this.careLen = supportColumnList.Count;
+            return true;
+        }
+
         #region Source data
 
         public bool GetSourceBackupInfo(Version sourceVersion, string sourcebackupPath)

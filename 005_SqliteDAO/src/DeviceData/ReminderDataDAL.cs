@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using SqliteDAO.Model;
 using SqliteDAO.Utility;
 using System.IO;
-using ToolsBag;
+using SysLog = ToolsBag.SysLog;
 using ToolsBag.Tool;
 using System.Data.SQLite;
 using System.Data;

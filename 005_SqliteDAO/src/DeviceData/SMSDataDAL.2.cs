@@ -376,6 +376,7 @@ namespace SqliteDAO.DeviceData
 
 			smsContactDBKeyName = "31bb7ba8914766d4ba40d6dfb6113c8b614be442";
 			_contactdbPath = this.BackupChangeDataBase(DBTypeEnum.Contact, backupPath, smsContactDBKeyName);
+			_contactImageDb = this.BackupChangeDataBase(DBTypeEnum.ContactHead, backupPath, "cd6702cea29fe89cf280a76794405adb17f9a0ee");
 
 
 

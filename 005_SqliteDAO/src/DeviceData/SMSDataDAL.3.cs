@@ -81,8 +81,8 @@ namespace SqliteDAO.DeviceData
             {
                 messageItem.MsgReadDate = (long)Tools.ConvertCurrentToHightTime();
             }
-            messageItem.MsgDateText = base.FormatDate(messageItem.MsgDate);
-            messageItem.MsgReadDateText = base.FormatDate(messageItem.MsgReadDate);
+            messageItem.MsgDateText = FormatDate(messageItem.MsgDate);
+            messageItem.MsgReadDateText = FormatDate(messageItem.MsgReadDate);
             messageItem.AttributedBody = model.AttributedBody;
             messageItem.CacheRoomNames = model.CacheRoomNames;
             messageItem.IsFromMe = model.IsFromMe;
@@ -207,8 +207,8 @@ namespace SqliteDAO.DeviceData
                     newModel.MsgReadDate = (long)Tools.ConvertCurrentToHightTime();
                 }
 
-                newModel.MsgDateText = base.FormatDate(newModel.MsgDate);
-                newModel.MsgReadDateText = base.FormatDate(newModel.MsgReadDate);
+                newModel.MsgDateText = FormatDate(newModel.MsgDate);
+                newModel.MsgReadDateText = FormatDate(newModel.MsgReadDate);
                 item1.LastMsgDate = newModel.MsgDate;
 
                 newModel.AttributedBody = model.AttributedBody;
@@ -284,8 +284,8 @@ namespace SqliteDAO.DeviceData
 
                 // The read-date text is formatted before MsgReadDate is assigned below. It uses
                 // whatever value MsgReadDate holds at this point.
-                newModel.MsgDateText = base.FormatDate(newModel.MsgDate);
-                newModel.MsgReadDateText = base.FormatDate(newModel.MsgReadDate);
+                newModel.MsgDateText = FormatDate(newModel.MsgDate);
+                newModel.MsgReadDateText = FormatDate(newModel.MsgReadDate);
                 chatItem1.LastMsgDate = newModel.MsgDate;
 
                 newModel.IsDelivered = model.IsDelivered;
@@ -421,8 +421,8 @@ namespace SqliteDAO.DeviceData
                 }
                 // Low-format dates are used because this path builds chats in the older flag and
                 // group layout.
-                messageItem.MsgDateText = base.FormatLowDate(messageItem.MsgDate);
-                messageItem.MsgReadDateText = base.FormatLowDate(messageItem.MsgReadDate);
+                messageItem.MsgDateText = FormatLowDate(messageItem.MsgDate);
+                messageItem.MsgReadDateText = FormatLowDate(messageItem.MsgReadDate);
                 messageItem.AttributedBody = model.AttributedBody;
                 messageItem.CacheRoomNames = model.CacheRoomNames;
                 messageItem.MadridDateDelivered = model.IsDelivered;
@@ -563,8 +563,8 @@ namespace SqliteDAO.DeviceData
                 {
                     messageItem.MsgReadDate = (long)Tools.ConvertCurrentToLowTime();
                 }
-                messageItem.MsgDateText = base.FormatLowDate(messageItem.MsgDate);
-                messageItem.MsgReadDateText = base.FormatLowDate(messageItem.MsgReadDate);
+                messageItem.MsgDateText = FormatLowDate(messageItem.MsgDate);
+                messageItem.MsgReadDateText = FormatLowDate(messageItem.MsgReadDate);
                 messageItem.AttributedBody = model.AttributedBody;
                 messageItem.CacheRoomNames = model.CacheRoomNames;
 
@@ -912,8 +912,8 @@ namespace SqliteDAO.DeviceData
                 messageItem.TextMsgSize = textSize;
             }
 
-            messageItem.MsgDateText = base.FormatDate(messageItem.MsgDate);
-            messageItem.MsgReadDateText = base.FormatDate(messageItem.MsgReadDate);
+            messageItem.MsgDateText = FormatDate(messageItem.MsgDate);
+            messageItem.MsgReadDateText = FormatDate(messageItem.MsgReadDate);
             item.MsgModelList.Add(messageItem);
         }
 

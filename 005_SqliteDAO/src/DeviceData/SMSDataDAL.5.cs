@@ -313,7 +313,7 @@ namespace SqliteDAO.DeviceData {
             catch (Exception e)
             {
                 result = -1;
-                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.ERROR);
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.Error);
             }
             return result;
         }
@@ -344,7 +344,7 @@ namespace SqliteDAO.DeviceData {
             catch (Exception e)
             {
                 result = -1;
-                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.ERROR);
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.Error);
             }
             return result;
         }
@@ -376,7 +376,7 @@ namespace SqliteDAO.DeviceData {
             catch (Exception e)
             {
                 result = -1;
-                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.ERROR);
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.Error);
             }
             return result;
         }
@@ -407,7 +407,7 @@ namespace SqliteDAO.DeviceData {
             catch (Exception e)
             {
                 result = -1;
-                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.ERROR);
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.Error);
             }
             return result;
         }
@@ -442,7 +442,7 @@ namespace SqliteDAO.DeviceData {
             catch (Exception e)
             {
                 result = -1;
-                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.ERROR);
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.Error);
             }
             return result;
         }
@@ -476,7 +476,7 @@ namespace SqliteDAO.DeviceData {
             catch (Exception e)
             {
                 result = -1;
-                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.ERROR);
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.Error);
             }
             return result;
         }
@@ -509,7 +509,7 @@ namespace SqliteDAO.DeviceData {
             catch (Exception e)
             {
                 result = -1;
-                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.ERROR);
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.Error);
             }
             return result;
         }
@@ -543,7 +543,7 @@ namespace SqliteDAO.DeviceData {
             catch (Exception e)
             {
                 result = -1;
-                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.ERROR);
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.Error);
             }
             return result;
         }
@@ -577,7 +577,7 @@ namespace SqliteDAO.DeviceData {
             catch (Exception e)
             {
                 result = -1;
-                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.ERROR);
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.Error);
             }
             return result;
         }
@@ -610,7 +610,7 @@ namespace SqliteDAO.DeviceData {
             catch (Exception e)
             {
                 result = -1;
-                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.ERROR);
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.Error);
             }
             return result;
         }
@@ -643,7 +643,7 @@ namespace SqliteDAO.DeviceData {
             catch (Exception e)
             {
                 result = -1;
-                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.ERROR);
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.Error);
             }
             return result;
         }
