@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.SQLite;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
@@ -46,6 +47,18 @@ namespace DataRecovery.Tests
             WriteNumber(0, 1);
             File.WriteAllBytes(System.IO.Path.Combine(Path, "Manifest.mbdb"), mbdb.ToArray());
             return file;
+        }
+
+        /// <summary>Adds a SQLite database made by the given statements; returns its path in the folder.</summary>
+        public string AddDatabase(string domain, string relativePath, string sql)
+        {
+            string file = System.IO.Path.Combine(TestEnvironment.NewFolder(), "db.sqlite");
+            using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + file + ";Pooling=False"))
+            {
+                connection.Open();
+                new SQLiteCommand(sql, connection).ExecuteNonQuery();
+            }
+            return AddFile(domain, relativePath, File.ReadAllBytes(file));
         }
 
         private void WriteString(string value)
