@@ -37,7 +37,7 @@ namespace DataRecovery.Utilities.Generate
                 LogMessager.WriteInfo("view model object is null.");
                 return false;
             }
-            if (GenerateType != GenerateEnum.txt)
+            if (GenerateType != GenerateEnum.Txt)
             {
                 LogMessager.WriteInfo("generate type is not txt.");
                 return false;

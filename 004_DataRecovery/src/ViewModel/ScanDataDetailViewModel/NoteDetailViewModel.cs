@@ -203,7 +203,7 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
             // Only the Text and Csv settings copy anything. Any other GenerateEnum value leaves
             // the clipboard untouched.
             GenerateEnum gen = CommonTool.GetExportSetting(ScanDataType.Note, ref empytStr);
-            if (gen == GenerateEnum.Text)
+            if (gen == GenerateEnum.Txt)
             {
 
                 folderPath += "\\phoneRescue_ContactItem.txt";
