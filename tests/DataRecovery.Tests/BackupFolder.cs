@@ -4,19 +4,23 @@ using System.Data.SQLite;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
+using ToolsBag.Plist;
 
 namespace DataRecovery.Tests
 {
     /// <summary>
-    /// Makes an iTunes backup folder: each file under its hashed name, indexed by Manifest.mbdb.
+    /// Makes an iTunes backup folder: each file under its hashed name, indexed by Manifest.mbdb; or,
+    /// as from iOS 10, under a folder named after the hash's first two letters, indexed by Manifest.db.
     /// </summary>
     class BackupFolder
     {
         public readonly string Path = TestEnvironment.NewFolder();
         private readonly MemoryStream mbdb = new MemoryStream();
+        private readonly bool manifestDb;
 
-        public BackupFolder()
+        public BackupFolder(bool manifestDb = false)
         {
+            this.manifestDb = manifestDb;
             mbdb.Write(Encoding.ASCII.GetBytes("mbdb\x05\x00"));
         }
 
@@ -28,6 +32,10 @@ namespace DataRecovery.Tests
         /// <summary>Adds a regular file (mode 0100644); returns its path in the folder.</summary>
         public string AddFile(string domain, string relativePath, byte[] content)
         {
+            if (manifestDb)
+            {
+                return AddManifestDbFile(domain, relativePath, content);
+            }
             string file = System.IO.Path.Combine(Path, Key(domain, relativePath));
             File.WriteAllBytes(file, content);
             WriteString(domain);
@@ -59,6 +67,33 @@ namespace DataRecovery.Tests
                 new SQLiteCommand(sql, connection).ExecuteNonQuery();
             }
             return AddFile(domain, relativePath, File.ReadAllBytes(file));
+        }
+
+        private string AddManifestDbFile(string domain, string relativePath, byte[] content)
+        {
+            string key = Key(domain, relativePath);
+            string file = System.IO.Path.Combine(Path, key.Substring(0, 2), key);
+            Directory.CreateDirectory(System.IO.Path.GetDirectoryName(file));
+            File.WriteAllBytes(file, content);
+            // the file's properties, as the keyed archive of an MBFile
+            string properties = System.IO.Path.Combine(TestEnvironment.NewFolder(), "file.plist");
+            PListReadWrite.writeBinary(new Dictionary<string, object>
+            {
+                { "$archiver", "NSKeyedArchiver" },
+                { "$objects", new List<object> { "$null", new Dictionary<string, object> { { "Size", (long)content.Length }, { "Mode", 0x81A4L } } } }
+            }, properties);
+            using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + System.IO.Path.Combine(Path, "Manifest.db") + ";Pooling=False"))
+            {
+                connection.Open();
+                SQLiteCommand command = new SQLiteCommand("create table if not exists Files(fileID text, domain text, relativePath text, flags integer, file blob);"
+                    + "insert into Files values(@key, @domain, @path, 1, @file)", connection);
+                command.Parameters.AddWithValue("@key", key);
+                command.Parameters.AddWithValue("@domain", domain);
+                command.Parameters.AddWithValue("@path", relativePath);
+                command.Parameters.AddWithValue("@file", File.ReadAllBytes(properties));
+                command.ExecuteNonQuery();
+            }
+            return file;
         }
 
         private void WriteString(string value)

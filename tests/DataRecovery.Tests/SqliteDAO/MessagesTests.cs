@@ -74,5 +74,25 @@ insert into ABPersonFullTextSearch_content values(7, 'Ann', 'Lee', '', '+1555000
             Assert.Equal("BobRay", hi.PhoneNumber);
             Assert.Equal(Tools.ConvertHightToTime(610000000).ToString("yyyy-MM-dd HH:mm:ss"), hi.MsgDateText);
         }
+
+        [Fact]
+        public void AnIos10BackupIsFoundThroughManifestDb()
+        {
+            var backup = new BackupFolder(manifestDb: true);
+            backup.AddDatabase("HomeDomain", "Library/SMS/sms.db", SmsDb);
+            string picture = backup.AddFile("MediaDomain", "Library/SMS/Attachments/ab/12/AT-1/IMG_0001.JPG", new byte[] { 1, 2, 3 });
+            ManifestManager.CreateInstence().CleanData();
+
+            var sms = new SMSDataDAL(new Version(10, 3), backup.Path);
+            Assert.True(sms.InitNormalDataBase(backup.Path));
+            Assert.True(sms.QueryDataBaseData());
+
+            MessageModel sent = sms.SMSItemList.Single(c => c.ChatIdentifier == "+15550001").MsgModelList[1];
+            AttachDetailModel file = sent.AttachmentList.Single().AttachDetailList.Single();
+            Assert.Equal(picture, file.AttachFilePath);
+            // the file's properties come from its archive in Manifest.db
+            ManifestDataModel entry = ManifestManager.CreateInstence().MbFileModelList.Single(m => m.FileBackUpPath == picture);
+            Assert.Equal((3L, 0x81A4), (entry.MbFileRecord.FileLength, (int)entry.MbFileRecord.Mode));
+        }
     }
 }
