@@ -7,14 +7,11 @@ using SqliteDAO.Model;
 using System.Data;
 using SqliteDAO.Interface;
 using ToolsBag.SysLog;
-using ToolsBag.PlistTools;
 using SqliteDAO.Utility;
 using System.Data.SQLite;
 using ToolsBag.Tool;
-using SqliteDAO.ModelEnum;
 using Microsoft.Win32;
 using ToolsBag;
-using AbsData;
 
 namespace SqliteDAO.DeviceData
 {
@@ -554,6 +551,30 @@ namespace SqliteDAO.DeviceData
                 return isSuccess;
             }
             return false;
+        }
+
+        /// <summary>
+        /// 创建关心的字段：tableName中这些列的索引
+        /// </summary>
+        private bool CreateCareColumn(List<string> careColumn)
+        {
+            if (careColumn == null || careColumn.Count == 0)
+            {
+                return false;
+            }
+            List<TableModel> tableModel = QueryTableColumnIndex(careColumn, this.tableName);
+            if (tableModel == null || tableModel.Count == 0)
+            {
+                return false;
+            }
+            List<int> supportColumnList = new List<int>();
+            foreach (TableModel thisColumn in tableModel)
+            {
+                supportColumnList.Add(thisColumn.Cid);
+            }
+            this.careColumnArray = supportColumnList.ToArray();
+            this.careLen = supportColumnList.Count;
+            return true;
         }
 
         #region Source data

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using SqliteDAO.Model;
 using SqliteDAO.Utility;
 using System.IO;
-using ToolsBag;
+using SysLog = ToolsBag.SysLog;
 using ToolsBag.Tool;
 using System.Data.SQLite;
 using System.Data;
@@ -514,6 +514,11 @@ namespace SqliteDAO.DeviceData
                 }
             }
             SysLog.LogMessager.WriteInfo("Get deleted reminder data count:" + this.ReminderDelItemList.Count.ToString());
+        }
+
+        public override T QueryCompareSimplifyData<T>()
+        {
+            return default(T);
         }
 
         /// <summary>

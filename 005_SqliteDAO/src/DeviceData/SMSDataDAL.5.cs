@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
 using System.Text;
-using SqliteDAO.Common;
 using SqliteDAO.Model;
 using SqliteDAO.Interface;
 using ToolsBag.SysLog;
@@ -314,7 +313,7 @@ namespace SqliteDAO.DeviceData {
             catch (Exception e)
             {
                 result = -1;
-                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.ERROR);
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.Error);
             }
             return result;
         }
@@ -345,7 +344,7 @@ namespace SqliteDAO.DeviceData {
             catch (Exception e)
             {
                 result = -1;
-                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.ERROR);
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.Error);
             }
             return result;
         }
@@ -377,7 +376,7 @@ namespace SqliteDAO.DeviceData {
             catch (Exception e)
             {
                 result = -1;
-                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.ERROR);
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.Error);
             }
             return result;
         }
@@ -408,7 +407,7 @@ namespace SqliteDAO.DeviceData {
             catch (Exception e)
             {
                 result = -1;
-                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.ERROR);
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.Error);
             }
             return result;
         }
@@ -443,7 +442,7 @@ namespace SqliteDAO.DeviceData {
             catch (Exception e)
             {
                 result = -1;
-                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.ERROR);
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.Error);
             }
             return result;
         }
@@ -477,7 +476,7 @@ namespace SqliteDAO.DeviceData {
             catch (Exception e)
             {
                 result = -1;
-                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.ERROR);
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.Error);
             }
             return result;
         }
@@ -510,7 +509,7 @@ namespace SqliteDAO.DeviceData {
             catch (Exception e)
             {
                 result = -1;
-                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.ERROR);
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.Error);
             }
             return result;
         }
@@ -544,7 +543,7 @@ namespace SqliteDAO.DeviceData {
             catch (Exception e)
             {
                 result = -1;
-                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.ERROR);
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.Error);
             }
             return result;
         }
@@ -578,7 +577,7 @@ namespace SqliteDAO.DeviceData {
             catch (Exception e)
             {
                 result = -1;
-                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.ERROR);
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.Error);
             }
             return result;
         }
@@ -611,7 +610,7 @@ namespace SqliteDAO.DeviceData {
             catch (Exception e)
             {
                 result = -1;
-                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.ERROR);
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.Error);
             }
             return result;
         }
@@ -644,7 +643,7 @@ namespace SqliteDAO.DeviceData {
             catch (Exception e)
             {
                 result = -1;
-                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.ERROR);
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.Error);
             }
             return result;
         }
