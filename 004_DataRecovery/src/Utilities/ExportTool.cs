@@ -5,10 +5,8 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using DataRecovery.Utilities.Generate;
-using DataRecovery.Model.DataCenter;
 using DataRecovery.ViewModel.Windows;
 using DataRecovery.View.Windows;
-using DataRecovery.Util;
 using DataRecovery.ViewModel;
 using ToolsBag.SysLog;
 

@@ -1,4 +1,3 @@
-using DataRecovery.Common;
 using System;
 using System.Linq;
 using System.Windows;

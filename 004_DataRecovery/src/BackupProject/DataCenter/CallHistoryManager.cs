@@ -1,4 +1,3 @@
-using DataRecovery.DataCenter.SqliteRecovery.DllInvoke;
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;

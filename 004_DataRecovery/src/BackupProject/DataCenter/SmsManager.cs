@@ -5,24 +5,10 @@ using System.Linq;
 using System.Text;
 using System.IO;
 using ToolsBag.SysLog;
-using ToolsBag.Security;
-using ToolsBag.Process;
-using Google.ProtocolBuffers;
 using DeviceConnector;
 using DataRecovery.Utilities;
-using PhoneRescue.Enums;
-using PhoneRescue.DataCenter;
-using PhoneRescue.Data.MessagePackt;
-using PhoneRescue.Data.RawData;
-using DataRecovery.Data.BackupPackt;
-using DataRecovery.Data.Constant;
-using DataRecovery.Utilities.file;
 using DataRecovery.DataCenter;
 using DataRecovery.DataCenter.SqliteRecovery;
-using DataRecovery.Data.PhoneBackupPackt.Message;
-using DataRecovery.Data.PhoneBackupPackt.MmsAttachment;
-using DataRecovery.Data.PhoneBackupPackt.SmsAttachment;
-using DataRecovery.Data.PhoneBackupPackt.MessageAttachment;
 
 namespace BackupProject.DataCenter
 {

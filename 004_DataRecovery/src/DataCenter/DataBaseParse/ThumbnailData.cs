@@ -2,8 +2,6 @@ using System;
 using System.Windows.Media.Imaging;
 using System.Windows;
 using System.Windows.Media;
-using DataRecovery.DataCenter.ImgHandle;
-using DataRecovery.DataCenter.ImgHandle.PListParser;
 using System.IO;
 
 namespace DataRecovery.DataCenter.DataBaseParse

@@ -2,14 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
 using DataRecovery.DataCenter.MediaSqliteParses.DataTypes;
-using DataRecovery.DataCenter.MediaSqliteParses.Columns;
 using ToolsBag.SysLog;
-using DataRecovery.Base;
-using DataRecovery.NamedPipeCore.Model;
-using DataRecovery.DataCenter.Album;
 using System.IO;
 using DeviceConnector;
-using iFone.Backup;
 
 namespace DataRecovery.DataCenter.MediaSqliteParses
 {

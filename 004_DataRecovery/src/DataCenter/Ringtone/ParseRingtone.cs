@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ToolsBag.SysLog;
-using DataRecovery.DataCenter.Album;
 using DataRecovery.DataCenter.MediaSqliteParses;
 using System.Data.SQLite;
 using System.Data;

@@ -3,7 +3,6 @@ using System.Windows;
 using System.IO;
 using DataRecovery.ViewModel;
 using ToolsBag.SysLog;
-using DataRecovery.Common.Enum;
 
 namespace DataRecovery.Utilities.Generate
 {

@@ -1,4 +1,3 @@
-using DataRecovery.Model;
 using DataRecovery.ViewModel;
 using DataRecovery.ViewModel.ContentViewModel;
 using DataRecovery.ViewModel.ScanDataDetailViewModel;

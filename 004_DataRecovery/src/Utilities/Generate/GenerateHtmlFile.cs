@@ -10,8 +10,6 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using DataRecovery.Utilities;
 using DataRecovery.DataCenter.DataBaseParse;
-using DataRecovery.Tool;
-using DataRecovery.Model;
 using ToolsBag.SysLog;
 using DataRecovery.ViewModel.ScanDataDetailViewModel;
 using DataRecovery.ViewModel;

@@ -9,22 +9,13 @@ using System.Security.AccessControl;
 using System.Security.Principal;
 using System.Net.Mail;
 using DataRecovery.ViewModel;
-using DataRecovery.Common;
 
 using BackupProject;
 using BackupProject.DataCenter;
-using Backup.Data;
 using DataRecovery.Utilities;
 using DataRecovery.ViewModel.ContentViewModel;
-using DataRecovery.ViewModel.ContentViewBase;
-using DataRecovery.View.Content;
 using DataRecovery.ViewModel.ScanDataDetailViewModel;
-using DataRecovery.View.Prompt;
-using DataRecovery.Utilities.Centre;
 using Microsoft.Win32;
-using ToolsBag.TransferProcess;
-using ToolsBag.TransferProcess.Container;
-using LibiMobileDevice.TransferProcess.Container;
 
 namespace DataRecovery.Utilities.Generate
 {

@@ -9,7 +9,6 @@ using DataRecovery.ViewModel.ContentViewModel;
 using DataRecovery.ViewModel.Windows;
 using DataRecovery.View.Windows;
 using System.Windows.Controls.Primitives;
-using ICSharpCode.SharpZipLib.Zip;
 using System.Windows.Threading;
 using DeviceConnector;
 

@@ -1,15 +1,11 @@
 using System.Windows;
 using System.Windows.Controls;
-using DataRecovery.ViewModel.ScanPrepareViewModel;
 using DataRecovery.DataCenter.DataBaseParse;
-using DataRecovery.DataCenter.ImgHandle;
-using DataRecovery.DataCenter.ImgHandle.PListParser;
 using ToolsBag.SysLog;
 using DataRecovery.Utilities;
 using DataRecovery.ViewModel;
 using DataRecovery.ViewModel.Windows;
 using System.Windows.Threading;
-using DataRecovery.DataCenter.RecoverData;
 
 namespace DataRecovery.View.ContentViews
 {

@@ -7,13 +7,11 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using DataRecovery.Model;
 using DataRecovery.Utilities;
 using DataRecovery.View.Windows;
 using DataRecovery.ViewModel;
 using DataRecovery.ViewModel.ScanDataDetailViewModel;
 using DataRecovery.ViewModel.Windows;
-using DeviceConnector.Model;
 using DataRecovery.Utilities.keyManagement;
 
 namespace DataRecovery.View.DataDetailViews

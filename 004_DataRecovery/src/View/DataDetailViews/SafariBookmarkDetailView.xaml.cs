@@ -12,7 +12,6 @@ using DataRecovery.View.Windows;
 using DataRecovery.Utilities.keyManagement;
 using System.Windows.Media.Effects;
 using System.Windows.Input;
-using DataRecovery.ViewModel.TabItemViewModel;
 using System.Windows.Threading;
 
 namespace DataRecovery.View.DataDetailViews

@@ -1,6 +1,4 @@
-using DataRecovery.Model;
 using DataRecovery.Utilities;
-using DataRecovery.Utilities.Log;
 using DataRecovery.View.Windows;
 using DataRecovery.ViewModel.ScanDataDetailViewModel;
 using DataRecovery.ViewModel.Windows;

@@ -1,6 +1,5 @@
 using System;
 using DataRecovery.Utilities;
-using DllRegSvrLibrary.Register;
 using ToolsBag.GoogleTracing;
 
 namespace DataRecovery.View.Windows

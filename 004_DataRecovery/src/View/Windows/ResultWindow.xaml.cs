@@ -3,15 +3,11 @@ using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using DataRecovery.Services;
-using DataRecovery.Controls.WebControl;
 using DataRecovery.ViewModel.Windows;
-using DataRecovery.ViewModel.TabItemViewModel;
 using DataRecovery.Utilities;
 using System.Windows.Input;
 using ToolsBag.SysLog;
 using System.Windows.Media.Effects;
-using DataRecovery.RecoveryView;
 
 namespace DataRecovery.View.Windows
 {

@@ -15,7 +15,6 @@ using System.Collections.ObjectModel;
 using System.Windows.Threading;
 using DataRecovery.iCloud;
 using BackupProject.Backup.BackupDecription.Decriptions;
-using Sqlite;
 using ToolsBag.SysLog;
 using DataRecovery.Ipsw;
 

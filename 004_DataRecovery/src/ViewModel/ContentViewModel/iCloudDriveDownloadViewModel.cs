@@ -18,7 +18,6 @@ using System.Threading;
 using System.Runtime.InteropServices;
 using DataRecovery.iCloud;
 using DataRecovery.iCloud.Tools;
-using DataRecovery.Model;
 
 namespace DataRecovery.ViewModel.ContentViewModel
 {

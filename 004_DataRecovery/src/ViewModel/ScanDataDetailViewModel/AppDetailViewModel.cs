@@ -12,7 +12,6 @@ using DataRecovery.Utilities;
 using DataRecovery.ViewModel.ContentViewModel;
 using System.Linq;
 using System.Windows.Threading;
-using DataRecovery.ViewModel.StatusViewModel;
 using DeviceConnector;
 using DataRecovery.Utilities.Generate;
 using DataRecovery.View.Windows;

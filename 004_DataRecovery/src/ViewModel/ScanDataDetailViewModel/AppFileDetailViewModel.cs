@@ -5,7 +5,6 @@ using System.Security.Cryptography;
 using System.Windows.Media.Imaging;
 using System.Threading;
 using System.Windows;
-using DataRecovery.Database;
 using DataRecovery.Utilities;
 using DataRecovery.Utilities.Generate;
 using DataRecovery.ViewModel.Windows;
@@ -14,7 +13,6 @@ using DeviceConnector;
 using System.Data.SQLite;
 using System.Collections.ObjectModel;
 using System.Windows.Controls;
-using DataRecovery.Resources;
 using System.Windows.Input;
 
 namespace DataRecovery.ViewModel.ScanDataDetailViewModel

@@ -8,8 +8,6 @@ using System.Windows.Input;
 using DeviceConnector;
 using System.Windows.Media.Imaging;
 using System.Threading;
-using DataRecovery.View.UserControls.PackageControls.AppPackageControls;
-using DataRecovery.View.UserControls.PackageControls;
 using System.Windows;
 using DataRecovery.Utilities.Generate;
 using DataRecovery.View.Windows;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using DataRecovery.Utilities;
 using DataRecovery.View;
-using DataRecoveryLibrary.Data;
 using System.Windows.Threading;
 using System.Windows;
 using System.Windows.Input;

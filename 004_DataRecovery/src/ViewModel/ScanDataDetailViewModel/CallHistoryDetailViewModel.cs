@@ -1,6 +1,5 @@
 #region using
 
-using DataRecovery.Module.ScanBasic;
 using DataRecovery.Utilities;
 using DataRecovery.View.Windows;
 using DataRecovery.ViewModel.ContentViewModel;

@@ -1,4 +1,3 @@
-using DataRecovery.Base;
 using DataRecovery.Utilities;
 using DataRecovery.ViewModel.ContentViewModel;
 using System;
@@ -7,7 +6,6 @@ using System.Collections.Generic;
 using System.Windows.Input;
 using System.Linq;
 using System.Text;
-using DataRecovery.Controller;
 using System.Windows;
 using DataRecovery.ViewModel.ScanDataDetailViewModel;
 

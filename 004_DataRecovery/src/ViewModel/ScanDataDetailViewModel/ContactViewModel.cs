@@ -1,5 +1,4 @@
 using BackupProject.DataCenter;
-using DataRecovery.Base;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;

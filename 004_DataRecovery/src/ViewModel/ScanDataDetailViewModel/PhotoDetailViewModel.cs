@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;
 using DataRecovery.ViewModel.ContentViewModel;
-using PhoneDataDetector.Model.UICommon;
 using DataRecovery.Utilities;
 using BackupProject.DataCenter;
 using ToolsBag.SysLog;

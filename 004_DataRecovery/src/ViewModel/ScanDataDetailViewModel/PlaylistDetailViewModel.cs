@@ -12,7 +12,6 @@ using DataRecovery.Utilities.Generate;
 using DataRecovery.View.Windows;
 using DataRecovery.ViewModel.Windows;
 using DataRecovery.DataCenter.DataBaseParse;
-using DataRecovery.Entity;
 using DeviceConnector;
 using System.Linq;
 

@@ -1,6 +1,5 @@
 using DataRecovery.Utilities;
 using DataRecovery.ViewModel.ContentViewModel;
-using DataRecovery.ViewModel.DataScanViewModel;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -13,7 +12,6 @@ using System.Windows;
 using System;
 using System.IO;
 using System.Text;
-using DataRecovery.Utilities.Control;
 using System.Windows.Media;
 using System.Windows.Threading;
 using ToolsBag;

@@ -4,8 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using DataRecovery.ViewModel.ContentViewModel;
 using System.Windows;
-using DataRecovery.ViewModel.FindFilesViewModel;
-using DataRecovery.ViewModel.Recover;
 using DataRecovery.Utilities;
 
 #endregion

@@ -11,7 +11,6 @@ using System.Windows.Media.Imaging;
 using DataRecovery.DataCenter.DataBaseParse;
 using DataRecovery.ViewModel.ContentViewModel;
 using System.Windows.Threading;
-using DataRecovery.DataCenter.MsgParse.DataParseEntity;
 namespace DataRecovery.ViewModel.ScanDataDetailViewModel
 {
     /// <summary>

@@ -1,17 +1,10 @@
 using DataRecovery.Utilities;
 using System;
-using Google.ProtocolBuffers;
 using System.Windows.Controls;
-using ToolsBag.Mac;
-using ToolsBag.Abstraction;
-using ToolsBag.Android;
 using System.Windows;
-using DataRecovery.Model;
 using DataRecovery.Utilities.Generate;
-using DataRecovery.ViewModel.Child;
 using DataRecovery.ViewModel.Windows;
 using DataRecovery.View.Windows;
-using DataRecovery.View.Child;
 
 namespace DataRecovery.ViewModel.ScanDataDetailViewModel
 {

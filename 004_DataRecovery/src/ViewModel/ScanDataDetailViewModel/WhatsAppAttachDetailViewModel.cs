@@ -12,7 +12,6 @@ using ToolsBag.SysLog;
 using DeviceConnector;
 using System.Threading;
 using System.Windows;
-using DataRecovery.ViewModel.Service;
 using System.Linq;
 using System.IO;
 using System.Windows.Threading;

@@ -1,15 +1,11 @@
 #region using
 
-using DataRecovery.Module.DataExport;
-using DataRecovery.Module.DataScan.ScanMethod;
 using DataRecovery.Utilities;
 using DataRecovery.Utilities.Generate;
-using DataRecovery.View.Converters;
 using DataRecovery.View.Windows;
 using DataRecovery.ViewModel.ContentViewModel;
 using DataRecovery.ViewModel.Windows;
 using DeviceConnector;
-using PhoneRescue;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -2,7 +2,6 @@
 
 using DataRecovery.Utilities;
 using DataRecovery.View;
-using DataRecovery.View.MainWindows;
 using DataRecovery.ViewModel.ContentViewModel;
 using System.IO;
 

@@ -10,12 +10,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Threading;
 using System.Diagnostics;
-using ICSharpCode.SharpZipLib.Zip;
 using DataRecovery.View.ContentViews;
 using System.Windows.Threading;
-using NamePipe;
 using System.Timers;
-using System.Management;
 namespace DataRecovery.ViewModel.Windows
 {
     /// <summary>

@@ -1,5 +1,4 @@
 using DataRecovery.iCloud;
-using DataRecovery.Services;
 using DataRecovery.Utilities;
 using DataRecovery.Utilities.Generate;
 using DataRecovery.View.Windows;

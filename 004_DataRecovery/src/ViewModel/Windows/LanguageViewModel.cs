@@ -1,4 +1,3 @@
-using DataRecovery.Popup;
 using DataRecovery.Properties;
 using DataRecovery.Utilities;
 using System;

@@ -1,7 +1,6 @@
 using DataRecovery.Controls;
 using DataRecovery.Utilities;
 using DataRecovery.ViewModel;
-using mshtml;
 using System;
 using System.Collections.Generic;
 using System.Linq;

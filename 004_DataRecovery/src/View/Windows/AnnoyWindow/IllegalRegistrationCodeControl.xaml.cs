@@ -1,10 +1,8 @@
-using DataRecovery.Privacy;
 using DataRecovery.Utilities;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using ToolsBag.GoogleTracing;
-using DataRecovery.Utilities.URLManager;
 
 namespace DataRecovery.View.Windows.AnnoyWindow
 {

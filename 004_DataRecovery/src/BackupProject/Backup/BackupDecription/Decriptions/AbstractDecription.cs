@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
-using BackupProject.Backup.Unit;
 using ToolsBag;
 
 namespace BackupProject.Backup.BackupDecription.Decriptions
