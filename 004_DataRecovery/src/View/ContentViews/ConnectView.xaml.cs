@@ -75,7 +75,7 @@ namespace DataRecovery.View.ContentViews
                         }
                         catch (Exception ex)
                         {
-                            LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.ERROR);
+                            LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
                         }
                     }
 
@@ -109,7 +109,7 @@ namespace DataRecovery.View.ContentViews
             }
             catch (Exception ex) 
             {
-                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.ERROR);
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
             }
         }
 
