@@ -118,7 +118,8 @@ namespace DataRecovery.ViewModel.ContentViewModel
         {
             _deviceName = device.DeviceInfo.DeviceName;
             SetConnectDeviceState(state);
-            IpswInfo ipswInfo = new IpswInfo();
+            // the firmware for the phone's model, asked of the firmware server before the view opens
+            IpswInfo ipswInfo = IpswInfoHelper.GetIpswInfo(device.DeviceInfo.ProductType);
             Application.Current.Dispatcher.Invoke(new Action(() =>
             {
                 MainWindowViewModel mainViewModel = MainWindowManager.getInstence().MainWindowViewModelObj;
