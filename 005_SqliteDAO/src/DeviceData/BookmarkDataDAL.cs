@@ -149,11 +149,7 @@ namespace SqliteDAO.DeviceData
                                             if (reader["parent"] != DBNull.Value)
                                             {
                                                 var v = reader["parent"];
-                                                // Parent is set only when the provider hands back a
-                                                // boxed Int32. A value boxed as any other numeric
-                                                // type is not converted, and Parent keeps its
-                                                // default.
-                                                if (v is int)
+                                                if (v is int || v is long)
                                                 {
                                                     data.Parent = Convert.ToInt32(v);
                                                 }
