@@ -114,7 +114,7 @@ int GetResult(GetJson getJson, const char *logPath, const char *path, const char
     }
 
     Buffer json = { 0 };
-    char number[64];
+    char number[128];
     int records = 0;
     append(&json, "[", 1);
     while (sqlite3_step(statement) == SQLITE_ROW) {

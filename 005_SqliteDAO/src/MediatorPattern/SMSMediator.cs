@@ -155,17 +155,17 @@ namespace SqliteDAO.MediatorPattern
             if (_deviceSMSDal.AddSMSItemList == null)
                 _deviceSMSDal.AddSMSItemList = new List<SMSChatModel>();
 
+            // counted before BackupAnalysisAdd trims the shared models to the messages the device lacks
+            int backupCount = GetSelectCount(backupSMSList);
             BackupAnalysisAdd();
             // Counts conversations, not messages.
             CompareDataCount = _deviceSMSDal.AddSMSItemList != null ? _deviceSMSDal.AddSMSItemList.Count : 0;
             
             //计算查重前后数据差异
-            int backupCount = GetSelectCount(backupSMSList);
             int compareCount = GetSelectCount(_deviceSMSDal.AddSMSItemList);
 
             // RepeatCount grows by the selected messages removed as duplicates, e.g. 10 selected
-            // before and 7 after adds 3. Because line 122 trims the shared models first,
-            // backupCount is taken after trimming too.
+            // before and 7 after adds 3.
             _deviceSMSDal.RepeatCount = _deviceSMSDal.RepeatCount + (backupCount - compareCount);
 
             return true;

@@ -31,7 +31,7 @@ namespace SqliteDAO.MediatorPattern
                 _deviceVoiceMailDal.AddVoiceMailItems = new List<VoiceMailModel>();
 
             // Every backup voicemail reported while querying is queued without comparing against
-            // the device, so progress fires once here and again for each item afterwards.
+            // the device.
             _backupVoiceMailDal.AnalysisProgressEvent += new VoiceMailDataDAL.AnalysisProgressHanlder(backupVoiceMailDal_AnalysisProgressEvent);
             if (!_backupVoiceMailDal.QueryDataBaseData())
                 LogMessager.WriteInfo("Compare voiceMail data, query backup data error.");
@@ -52,13 +52,10 @@ namespace SqliteDAO.MediatorPattern
         }
 
         /// <summary>
-        /// Raises progress before queuing; AddVoiceMailItems must already be non-null.
+        /// AddVoiceMailItems must already be non-null.
         /// </summary>
         private void backupVoiceMailDal_AnalysisProgressEvent(VoiceMailModel model)
         {
-            if (this.CompareProgressEvent != null)
-                this.CompareProgressEvent(model);
-
             this._deviceVoiceMailDal.AddVoiceMailItems.Add(model);
         }
 

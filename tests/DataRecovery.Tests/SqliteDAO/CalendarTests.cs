@@ -8,11 +8,7 @@ namespace DataRecovery.Tests.SqliteDAO
     [Collection(BackupReaders.Name)]
     public class CalendarTests
     {
-        [Fact]
-        public void EventsAndRemindersAreReadWithTheirLocations()
-        {
-            var backup = new BackupFolder();
-            backup.AddDatabase("HomeDomain", "Library/Calendar/Calendar.sqlitedb", @"
+        internal const string CalendarDb = @"
 create table Store(ROWID integer primary key, name text);
 create table Calendar(ROWID integer primary key, title text, flags integer, store_id integer);
 create table CalendarItem(ROWID integer primary key, summary text, description text, creation_date real, start_date real, end_date real,
@@ -26,7 +22,13 @@ insert into CalendarItem values(1, 'Dentist', 'check-up', 500000000, 600000000, 
   (3, 'Buy milk', null, 590000000, 600100000, null, null, 0, null, 3, null, 2),
   (4, 'Call Ann', null, 590000100, null, null, 600200000, 0, null, 3, null, 2);
 insert into Alarm values(1, 3), (2, 4);
-insert into Location values(1, 'Main St clinic', null), (2, 'Grocer', 1), (3, 'Office', 2);");
+insert into Location values(1, 'Main St clinic', null), (2, 'Grocer', 1), (3, 'Office', 2);";
+
+        [Fact]
+        public void EventsAndRemindersAreReadWithTheirLocations()
+        {
+            var backup = new BackupFolder();
+            backup.AddDatabase("HomeDomain", "Library/Calendar/Calendar.sqlitedb", CalendarDb);
 
             var calendar = new CalendarDataDAL(new Version(9, 0));
             Assert.True(calendar.InitNormalDataBase(backup.Path));

@@ -9,16 +9,18 @@ namespace DataRecovery.Tests.SqliteDAO
     [Collection(BackupReaders.Name)]
     public class CallHistoryTests
     {
-        [Fact]
-        public void CallsAreReadFromCallHistoryStoredataAndFromCallHistoryDb()
-        {
-            var backup = new BackupFolder();
-            backup.AddDatabase("HomeDomain", "Library/CallHistoryDB/CallHistory.storedata", @"
+        internal const string CallHistoryStoredata = @"
 create table ZCALLRECORD(Z_PK integer primary key, Z_ENT integer, Z_OPT integer, ZANSWERED integer, ZCALLTYPE integer, ZFACE_TIME_DATA integer,
   ZNUMBER_AVAILABILITY integer, ZORIGINATED integer, ZREAD integer, ZDATE real, ZDURATION real, ZADDRESS blob, ZISO_COUNTRY_CODE text, ZUNIQUE_ID text);
 insert into ZCALLRECORD values(1, 2, 1, 1, 1, null, 0, 0, 1, 600000000, 65, cast('+15550001' as blob), 'us', 'U-1'),
   (2, 2, 1, 0, 8, null, 0, 1, 1, 600000100, 0, cast('ann@example.org' as blob), 'us', 'U-2'),
-  (3, 2, 1, 0, 1, null, 0, 0, 1, 600000200, 0, null, 'us', 'U-3');");
+  (3, 2, 1, 0, 1, null, 0, 0, 1, 600000200, 0, null, 'us', 'U-3');";
+
+        [Fact]
+        public void CallsAreReadFromCallHistoryStoredataAndFromCallHistoryDb()
+        {
+            var backup = new BackupFolder();
+            backup.AddDatabase("HomeDomain", "Library/CallHistoryDB/CallHistory.storedata", CallHistoryStoredata);
             var calls = new CallHistoryDataDAL(new Version(9, 0));
             Assert.True(calls.InitNormalDataBase(backup.Path));
             Assert.True(calls.QueryDataBaseData());

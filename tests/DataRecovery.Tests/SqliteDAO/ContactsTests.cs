@@ -9,11 +9,7 @@ namespace DataRecovery.Tests.SqliteDAO
     [Collection(BackupReaders.Name)]
     public class ContactsTests
     {
-        [Fact]
-        public void ContactsAreReadWithTheirPhoneEmailAddressAndImage()
-        {
-            var backup = new BackupFolder();
-            backup.AddDatabase("HomeDomain", "Library/AddressBook/AddressBook.sqlitedb", @"
+        internal const string AddressBookDb = @"
 create table ABPerson(ROWID integer primary key, First text, Middle text, Last text, DisplayName text, Nickname text, Organization text,
   Department text, JobTitle text, Note text, Birthday text);
 create table ABMultiValue(UID integer primary key, record_id integer, property integer, identifier integer, label integer, value text);
@@ -24,7 +20,13 @@ insert into ABPerson values(1, 'Ann', null, 'Lee', null, null, 'Acme', null, nul
 insert into ABMultiValue values(10, 1, 3, 0, 1, '+15550001'), (11, 1, 4, 0, 2, 'ann@example.org'), (12, 1, 5, 0, 2, '');
 insert into ABMultiValueLabel values('_$!<Mobile>!$_'), ('_$!<Home>!$_');
 insert into ABMultiValueEntryKey values('Street'), ('City'), ('ZIP');
-insert into ABMultiValueEntry values(12, 1, '1 Main St'), (12, 2, 'Springfield'), (12, 3, '12345');");
+insert into ABMultiValueEntry values(12, 1, '1 Main St'), (12, 2, 'Springfield'), (12, 3, '12345');";
+
+        [Fact]
+        public void ContactsAreReadWithTheirPhoneEmailAddressAndImage()
+        {
+            var backup = new BackupFolder();
+            backup.AddDatabase("HomeDomain", "Library/AddressBook/AddressBook.sqlitedb", AddressBookDb);
             backup.AddDatabase("HomeDomain", "Library/AddressBook/AddressBookImages.sqlitedb", @"
 create table ABFullSizeImage(record_id integer, data blob);
 create table ABThumbnailImage(record_id integer, format integer, data blob);

@@ -12,7 +12,7 @@ namespace DataRecovery.Tests.SqliteDAO
     [Collection(BackupReaders.Name)]
     public class MessagesTests
     {
-        private const string SmsDb = @"
+        internal const string SmsDb = @"
 create table chat(ROWID integer primary key, guid text, style integer, chat_identifier text, service_name text, room_name text, account_login text);
 create table handle(ROWID integer primary key, id text);
 create table chat_handle_join(chat_id integer, handle_id integer);

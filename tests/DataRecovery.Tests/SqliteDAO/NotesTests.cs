@@ -11,7 +11,7 @@ namespace DataRecovery.Tests.SqliteDAO
     [Collection(BackupReaders.Name)]
     public class NotesTests
     {
-        private const string NotesSqlite = @"
+        internal const string NotesSqlite = @"
 create table ZNOTE(Z_PK integer primary key, ZDELETEDFLAG integer, ZTITLE text, ZCREATIONDATE real, ZMODIFICATIONDATE real, ZBODY integer);
 create table ZNOTEBODY(Z_PK integer primary key, ZCONTENT text);
 insert into ZNOTE values(1, 0, 'Old list', 400000000, 400000100, 1), (2, 1, 'Gone', 400000200, 400000300, 2);

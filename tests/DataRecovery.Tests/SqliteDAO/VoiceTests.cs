@@ -9,15 +9,17 @@ namespace DataRecovery.Tests.SqliteDAO
     [Collection(BackupReaders.Name)]
     public class VoiceTests
     {
+        internal const string VoicemailDb = @"
+create table voicemail(ROWID integer primary key, remote_uid integer, date integer, token text, sender text, callback_num text,
+  duration integer, expiration integer, trashed_date integer, flags integer);
+insert into voicemail values(1, 100, 1400000000, 'Complete', '+15550001', null, 12, 1402592000, 0, 11),
+  (2, 101, 1400000100, 'Complete', '+15550002', '+15550009', 30, 1402592100, 0, 11), (3, 102, 1400000200, 'Complete', '+15550003', null, 5, 0, 0, 11);";
+
         [Fact]
         public void VoicemailIsReadWithTheAudioFileItsManifestNames()
         {
             var backup = new BackupFolder(manifestDb: true);
-            backup.AddDatabase("HomeDomain", "Library/Voicemail/voicemail.db", @"
-create table voicemail(ROWID integer primary key, remote_uid integer, date integer, token text, sender text, callback_num text,
-  duration integer, expiration integer, trashed_date integer, flags integer);
-insert into voicemail values(1, 100, 1400000000, 'Complete', '+15550001', null, 12, 1402592000, 0, 11),
-  (2, 101, 1400000100, 'Complete', '+15550002', '+15550009', 30, 1402592100, 0, 11), (3, 102, 1400000200, 'Complete', '+15550003', null, 5, 0, 0, 11);");
+            backup.AddDatabase("HomeDomain", "Library/Voicemail/voicemail.db", VoicemailDb);
             string byUid = backup.AddFile("HomeDomain", "Library/Voicemail/100.amr", new byte[] { 1, 2 });
             string byRow = backup.AddFile("HomeDomain", "Library/Voicemail/2.amr", new byte[] { 3 });
 
