@@ -725,8 +725,7 @@ namespace SqliteDAO.DeviceData
                         {
                             PhotoModel item = new PhotoModel();
                             item.BackupPath = relativePath;
-                            // The property calls take no file argument, so which file's metadata
-                            // they return depends on state held by the media tool.
+                            medaiDll.OpenMediaFile(relativePath);
                             string title = medaiDll.GetImageProperty(StreamKind.General, "Title");
                             if (string.IsNullOrEmpty(title))
                             {
