@@ -792,42 +792,38 @@ namespace SqliteDAO.DeviceData
                         this.index++;
                         //时间戳自增
                         deleChatTimeSpan++;
-                        var chatsess = model.ZChat;
-                        // This step runs inside the column loop, so a record is handled again
-                        // after every matched column once its text is set. MsgText must not be
-                        // null here, or Trim throws.
-                        if (!string.IsNullOrEmpty(model.MsgText.Trim()))
+                    }
+                }
+                var chatsess = model.ZChat;
+                if (!string.IsNullOrEmpty(model.MsgText.Trim()))
+                {
+                    if (this.handleIdList != null && this.handleIdList.Count > 0)
+                    {
+                        if (this.handleIdList.Contains(chatsess))
                         {
-                            if (this.handleIdList != null && this.handleIdList.Count > 0)
+                            // When the recovered message belongs to a group chat that is
+                            // already listed, it is appended there and the chat is flagged
+                            // as holding deleted data.
+                            var dbChatModel = LineChatItemList.Find(w => w.A_ZPK == chatsess);
+                            if (dbChatModel != null)
                             {
-                                if (this.handleIdList.Contains(chatsess))
-                                {
-                                    // When the recovered message belongs to a group chat that is
-                                    // already listed, it is appended there and the chat is flagged
-                                    // as holding deleted data.
-                                    var dbChatModel = LineChatItemList.Find(w => w.A_ZPK == chatsess);
-                                    if (dbChatModel != null)
-                                    {
-                                        //如果存在,则不用处理,只认文件头为删除
-                                        dbChatModel.IsDeleted = true;
-                                        dbChatModel.MsgModelList.Add(model);
-                                    }
-                                    else
-                                    {
-                                        this.CreateNewDelChatModel(model, chatsess);
-                                    }
-                                }
-                                else
-                                {
-                                    this.CreateNewDelChatModel(model, chatsess);
-                                }
+                                //如果存在,则不用处理,只认文件头为删除
+                                dbChatModel.IsDeleted = true;
+                                dbChatModel.MsgModelList.Add(model);
                             }
                             else
                             {
                                 this.CreateNewDelChatModel(model, chatsess);
                             }
                         }
-
+                        else
+                        {
+                            this.CreateNewDelChatModel(model, chatsess);
+                        }
+                    }
+                    else
+                    {
+                        this.CreateNewDelChatModel(model, chatsess);
                     }
                 }
 

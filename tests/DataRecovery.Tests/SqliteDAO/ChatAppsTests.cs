@@ -11,8 +11,22 @@ namespace DataRecovery.Tests.SqliteDAO
     public class ChatAppsTests
     {
         private const string WhatsApp = "AppDomainGroup-group.net.whatsapp.WhatsApp.shared";
-        private const string Line = "AppDomainGroup-group.com.linecorp.line";
-        private const string LineStore = "Library/Application Support/PrivateStore/P_u1/";
+        internal const string Line = "AppDomainGroup-group.com.linecorp.line";
+        internal const string LineStore = "Library/Application Support/PrivateStore/P_u1/";
+
+        internal const string LineDb = @"
+create table ZCHAT(Z_PK integer primary key, ZTYPE integer, ZUNREAD integer, ZLASTUPDATED timestamp, ZLASTMESSAGE varchar, ZMID varchar);
+create table ZGROUP(Z_PK integer primary key, ZID varchar, ZNAME varchar, ZPICTURESTATUS varchar);
+create table Z_1MEMBERS(Z_1CHATS integer, Z_12MEMBERS integer);
+create table ZUSER(Z_PK integer primary key, ZUSERTYPE integer, ZNAME varchar, ZPICTUREURL varchar);
+create table ZMESSAGE(Z_PK integer primary key, ZCONTENTTYPE integer, ZREADCOUNT integer, ZSENDSTATUS integer, ZCHAT integer, ZSENDER integer,
+  ZTIMESTAMP timestamp, ZID varchar, ZMESSAGETYPE varchar, ZTEXT varchar, ZCONTENTMETADATA blob);
+insert into ZCHAT values(1, 2, 0, 1500000200000, 'Hi all', 'g1'), (2, 0, 1, 1500000100000, 'Photo', 'u2');
+insert into ZGROUP values(1, 'g1', 'Family', '0');
+insert into Z_1MEMBERS values(2, 1);
+insert into ZUSER values(1, 0, 'Ann', '/ann.jpg');
+insert into ZMESSAGE values(1, 0, 1, 1, 1, null, 1500000200000, '101', null, 'Hi all', null),
+  (3, 1, 0, 1, 2, 1, 1500000100000, '103', null, null, null), (2, 0, 0, 1, 2, 1, 1500000000000, '102', null, 'Look', null);";
 
         [Fact]
         public void WhatsAppChatsAreReadWithTheirMembersAttachmentsAndPictures()
@@ -65,19 +79,7 @@ insert into ZWAMEDIAITEM values(1, 2, 2, 'Media/15550001@s.whatsapp.net/a/b/IMG-
         public void LineChatsAreReadWithTheirMembersAndAttachments()
         {
             var backup = new BackupFolder(manifestDb: true);
-            backup.AddDatabase(Line, LineStore + "Messages/Line.sqlite", @"
-create table ZCHAT(Z_PK integer primary key, ZTYPE integer, ZUNREAD integer, ZLASTUPDATED timestamp, ZLASTMESSAGE varchar, ZMID varchar);
-create table ZGROUP(Z_PK integer primary key, ZID varchar, ZNAME varchar, ZPICTURESTATUS varchar);
-create table Z_1MEMBERS(Z_1CHATS integer, Z_12MEMBERS integer);
-create table ZUSER(Z_PK integer primary key, ZUSERTYPE integer, ZNAME varchar, ZPICTUREURL varchar);
-create table ZMESSAGE(Z_PK integer primary key, ZCONTENTTYPE integer, ZREADCOUNT integer, ZSENDSTATUS integer, ZCHAT integer, ZSENDER integer,
-  ZTIMESTAMP timestamp, ZID varchar, ZMESSAGETYPE varchar, ZTEXT varchar, ZCONTENTMETADATA blob);
-insert into ZCHAT values(1, 2, 0, 1500000200000, 'Hi all', 'g1'), (2, 0, 1, 1500000100000, 'Photo', 'u2');
-insert into ZGROUP values(1, 'g1', 'Family', '0');
-insert into Z_1MEMBERS values(2, 1);
-insert into ZUSER values(1, 0, 'Ann', '/ann.jpg');
-insert into ZMESSAGE values(1, 0, 1, 1, 1, null, 1500000200000, '101', null, 'Hi all', null),
-  (3, 1, 0, 1, 2, 1, 1500000100000, '103', null, null, null), (2, 0, 0, 1, 2, 1, 1500000000000, '102', null, 'Look', null);");
+            backup.AddDatabase(Line, LineStore + "Messages/Line.sqlite", LineDb);
             string photo = backup.AddFile(Line, LineStore + "Message Attachments/u2/103", new byte[] { 1, 2, 3 });
             string thumbnail = backup.AddFile(Line, LineStore + "Message Attachments/u2/103.thumb", new byte[] { 4 });
             ManifestManager.CreateInstence().CleanData();

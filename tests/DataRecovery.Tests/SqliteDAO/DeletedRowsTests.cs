@@ -1,6 +1,8 @@
 using System;
+using System.Linq;
 using SqliteDAO.DeviceData;
 using SqliteDAO.Model;
+using ToolsBag.BackupTools;
 using Xunit;
 
 namespace DataRecovery.Tests.SqliteDAO
@@ -30,6 +32,17 @@ namespace DataRecovery.Tests.SqliteDAO
             Assert.True(notes.QueryDataBaseDelData());
             NoteModel draft = Assert.Single(notes.NoteDelItemList);
             Assert.Equal(("Draftplan", true), (draft.Title, draft.IsDeleteData));
+
+            // asked for the live rows of Line's messages too, it hands back each of them: each with text joins its chat once more, as deleted
+            var lineBackup = new BackupFolder(manifestDb: true);
+            lineBackup.AddDatabase(ChatAppsTests.Line, ChatAppsTests.LineStore + "Messages/Line.sqlite", ChatAppsTests.LineDb);
+            ManifestManager.CreateInstence().CleanData();
+            var line = new LineDataDAL(new Version(12, 0), lineBackup.Path);
+            Assert.True(line.InitNormalDataBase(lineBackup.Path));
+            Assert.True(line.QueryDataBaseData());
+            Assert.True(line.QueryDataBaseDelData());
+            Assert.Equal(new[] { "Family:Hi all|Hi all*", "Ann:Look||Look*" },
+                line.LineChatItemList.Select(c => c.ZNAME + ":" + string.Join("|", c.MsgModelList.Select(m => m.MsgText + (m.IsDeleteData ? "*" : "")))));
         }
     }
 }
