@@ -1,0 +1,48 @@
+using System;
+using System.Linq;
+using SqliteDAO.DeviceData;
+using SqliteDAO.Model;
+using ToolsBag.BackupTools;
+using Xunit;
+
+namespace DataRecovery.Tests.SqliteDAO
+{
+    [Collection(BackupReaders.Name)]
+    public class DeletedRowsTests
+    {
+        [Fact]
+        public void DeletedRowsAreWhatTheNativeReaderFinds()
+        {
+            var backup = new BackupFolder();
+            backup.AddDatabase("HomeDomain", "Library/Safari/Bookmarks.db", SafariTests.BookmarksDb);
+            backup.AddDatabase("HomeDomain", "Library/Notes/notes.sqlite", NotesTests.NotesSqlite
+                + "update ZNOTEBODY set ZCONTENT = 'Old list' where Z_PK = 1; insert into ZNOTEBODY values(3, 'Draft<div>plan</div>');");
+
+            // no deleted bookmark is found
+            var bookmarks = new BookmarkDataDAL(new Version(9, 0));
+            Assert.True(bookmarks.InitNormalDataBase(backup.Path));
+            Assert.True(bookmarks.QueryDataBaseData());
+            Assert.True(bookmarks.QueryDataBaseDelData());
+            Assert.Empty(bookmarks.BookmarkDelItemList);
+
+            // asked for the live rows of notes.sqlite too, it hands back the body whose note is gone; the others are listed already
+            var notes = new NoteDataDAL(new Version(8, 4));
+            Assert.True(notes.InitNormalDataBase(backup.Path));
+            Assert.True(notes.QueryDataBaseData());
+            Assert.True(notes.QueryDataBaseDelData());
+            NoteModel draft = Assert.Single(notes.NoteDelItemList);
+            Assert.Equal(("Draftplan", true), (draft.Title, draft.IsDeleteData));
+
+            // asked for the live rows of Line's messages too, it hands back each of them: each with text joins its chat once more, as deleted
+            var lineBackup = new BackupFolder(manifestDb: true);
+            lineBackup.AddDatabase(ChatAppsTests.Line, ChatAppsTests.LineStore + "Messages/Line.sqlite", ChatAppsTests.LineDb);
+            ManifestManager.CreateInstence().CleanData();
+            var line = new LineDataDAL(new Version(12, 0), lineBackup.Path);
+            Assert.True(line.InitNormalDataBase(lineBackup.Path));
+            Assert.True(line.QueryDataBaseData());
+            Assert.True(line.QueryDataBaseDelData());
+            Assert.Equal(new[] { "Family:Hi all|Hi all*", "Ann:Look||Look*" },
+                line.LineChatItemList.Select(c => c.ZNAME + ":" + string.Join("|", c.MsgModelList.Select(m => m.MsgText + (m.IsDeleteData ? "*" : "")))));
+        }
+    }
+}
