@@ -1,4 +1,5 @@
 using BackupProject.Backup.BackupDecription;
+using ToolsBag.BackupTools;
 
 namespace DataRecovery.DataCenter
 {

@@ -3,6 +3,7 @@ using DataRecovery.iCloud;
 using DataRecovery.Utilities;
 using DataRecovery.ViewModel.ContentViewModel;
 using System;
+using ToolsBag.BackupTools;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

@@ -50,6 +50,45 @@ namespace ToolsBag.BackupTools
         public byte[] fileByte;
 
         /// <summary>
+        /// The record's wrapped file key (the fifth string, read as alwaysNull); null when it has none.
+        /// </summary>
+        public byte[] Encryption_Key
+        {
+            get { return AlwaysBytes != null && AlwaysBytes.Length > 0 ? AlwaysBytes : null; }
+        }
+
+        /// <summary>
+        /// The file's data protection class (the byte read as flag).
+        /// </summary>
+        public byte ProtectionClass
+        {
+            get { return flag; }
+        }
+
+        /// <summary>
+        /// Mode keeps the file type in its top four bits.
+        /// </summary>
+        public int type()
+        {
+            return Mode & 0xF000;
+        }
+
+        public bool is_symbolic_link()
+        {
+            return type() == 0xA000;
+        }
+
+        public bool is_regular_file()
+        {
+            return type() == 0x8000;
+        }
+
+        public bool is_directory()
+        {
+            return type() == 0x4000;
+        }
+
+        /// <summary>
         /// Value type, so copying one copies its fields. The byte arrays are still shared between
         /// copies.
         /// </summary>

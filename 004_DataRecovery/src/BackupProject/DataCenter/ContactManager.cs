@@ -1,4 +1,5 @@
 using System;
+using SqliteDAO.Model;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -144,13 +145,13 @@ namespace BackupProject.DataCenter
                                 // ValueList is created only when the contact has at least one
                                 // multi-value row. Contacts without rows keep whatever ValueList
                                 // they had, possibly null.
-                                if (m.ValueList == null)
+                                if (m.ContactDetailList == null)
                                 {
-                                    m.ValueList = new List<ValueModel>();
+                                    m.ContactDetailList = new List<ContactDetailModel>();
                                 }
                                 while (reader.Read())
                                 {
-                                    ValueModel valueModel = new ValueModel();
+                                    ContactDetailModel valueModel = new ContactDetailModel();
 
                                     valueModel.UID = reader["uid"] != null ? reader["uid"].ToString() : "";
                                     valueModel.Value = reader["value"] != null ? reader["value"].ToString() : "";
@@ -217,7 +218,7 @@ namespace BackupProject.DataCenter
                                             break;
                                     }
 
-                                    m.ValueList.Add(valueModel);
+                                    m.ContactDetailList.Add(valueModel);
                                 }
                             }
                         }
@@ -265,7 +266,7 @@ namespace BackupProject.DataCenter
         /// 查询IM服务
         /// </summary>
         /// <param name="model"></param>
-        private void QueryIMService(ValueModel model)
+        private void QueryIMService(ContactDetailModel model)
         {
             // The entry table is checked on every call because this runs once per IM value.
             if (model != null && CheckTableExist("abmultivalueentry"))
@@ -307,7 +308,7 @@ namespace BackupProject.DataCenter
         /// 查询地址详情
         /// </summary>
         /// <param name="model"></param>
-        private void QueryAddressDetail(ValueModel model)
+        private void QueryAddressDetail(ContactDetailModel model)
         {
             if (model != null && CheckTableExist("abmultivalueentry"))
             {
@@ -690,7 +691,7 @@ namespace BackupProject.DataCenter
                                 continue;
                             }
 
-                            ValueModel model = new ValueModel();
+                            ContactDetailModel model = new ContactDetailModel();
                             model.RecordId = recordId;
                             model.Identifier = GetInt32ColumnData(tableName, "identifier", i);
                             model.Label = "Other";
@@ -753,13 +754,13 @@ namespace BackupProject.DataCenter
                                 // record itself is not recovered here.
                                 contactModel.FirstName = DataRecovery.Utilities.LanguageResManager.GetResourceValue("text_Common_id_12");
                                 contactModel.IsDeleteData = true;
-                                contactModel.ValueList = new List<ValueModel>();
-                                contactModel.ValueList.Add(model);
+                                contactModel.ContactDetailList = new List<ContactDetailModel>();
+                                contactModel.ContactDetailList.Add(model);
                                 dic.Add(recordId, contactModel);
                             }
                             else
                             {
-                                dic[recordId].ValueList.Add(model);
+                                dic[recordId].ContactDetailList.Add(model);
                             }
                         }
                         catch (Exception ex)
@@ -853,7 +854,7 @@ namespace BackupProject.DataCenter
 
                 if (count > 0)
                 {
-                    Dictionary<int, ValueModel> dic = new Dictionary<int, ValueModel>();
+                    Dictionary<int, ContactDetailModel> dic = new Dictionary<int, ContactDetailModel>();
                     for (int i = 1; i <= count; i++)
                     {
                         try
@@ -870,11 +871,11 @@ namespace BackupProject.DataCenter
 
 
                             // Entries are grouped by parent_id so that the country, street, city
-                            // and similar parts of one address land on one ValueModel. A later row
+                            // and similar parts of one address land on one ContactDetailModel. A later row
                             // with the same key overwrites the earlier part.
                             if (!dic.ContainsKey(parentId))
                             {
-                                ValueModel model = new ValueModel();
+                                ContactDetailModel model = new ContactDetailModel();
                                 dic.Add(parentId, model);
                             }
                             switch (key)
@@ -909,7 +910,7 @@ namespace BackupProject.DataCenter
                     }
                     if (dic != null && dic.Count > 0)
                     {
-                        foreach (KeyValuePair<int, ValueModel> item in dic)
+                        foreach (KeyValuePair<int, ContactDetailModel> item in dic)
                         {
                             if (item.Value != null)
                             {
@@ -925,8 +926,8 @@ namespace BackupProject.DataCenter
                                     ContactModel model = new ContactModel();
                                     model.FirstName = DataRecovery.Utilities.LanguageResManager.GetResourceValue("text_Common_id_12");
                                     model.IsDeleteData = true;
-                                    model.ValueList = new List<ValueModel>();
-                                    model.ValueList.Add(item.Value);
+                                    model.ContactDetailList = new List<ContactDetailModel>();
+                                    model.ContactDetailList.Add(item.Value);
                                     modelList.Add(model);
                                 }
                             }

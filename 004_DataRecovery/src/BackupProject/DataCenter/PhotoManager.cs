@@ -1,4 +1,5 @@
 using System;
+using SqliteDAO.Model;
 using System.Collections.Generic;
 using System.Data.SQLite;
 using System.Text;

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using BackupProject.DataCenter;
+using ContactContentType = SqliteDAO.Model.ContactContentType;
 using DataRecovery.ViewModel;
 using DataRecovery.ViewModel.ContentViewModel;
 using DataRecovery.ViewModel.ScanDataDetailViewModel;

@@ -15,6 +15,7 @@ using DataRecovery.ViewModel.ScanDataDetailViewModel;
 using DataRecovery.ViewModel;
 using DataRecovery.ViewModel.ContentViewModel;
 using BackupProject.DataCenter;
+using SqliteDAO.Model.AppDataModel;
 
 #endregion
 

@@ -245,25 +245,25 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
                 if (info.Birthdate != null) { strBd.Append(ExportTool.CovertSpecialChar(info.Birthdate.Value.ToString("MM-dd-yyyy"))); }
                 strBd.Append(",");
                 //get phone/url/email/IM/Anniversary/Relation/Address 
-                string valueStr = GetContactValueStr(info.ValueList, BackupProject.DataCenter.ContactContentType.Phone);
+                string valueStr = GetContactValueStr(info.ValueList, SqliteDAO.Model.ContactContentType.Phone);
                 if (!string.IsNullOrEmpty(valueStr)) { strBd.Append(ExportTool.CovertSpecialChar(valueStr)); }
                 strBd.Append(",");
-                valueStr = GetContactValueStr(info.ValueList, BackupProject.DataCenter.ContactContentType.Url);
+                valueStr = GetContactValueStr(info.ValueList, SqliteDAO.Model.ContactContentType.Url);
                 if (!string.IsNullOrEmpty(valueStr)) { strBd.Append(ExportTool.CovertSpecialChar(valueStr)); }
                 strBd.Append(",");
-                valueStr = GetContactValueStr(info.ValueList, BackupProject.DataCenter.ContactContentType.Email);
+                valueStr = GetContactValueStr(info.ValueList, SqliteDAO.Model.ContactContentType.Email);
                 if (!string.IsNullOrEmpty(valueStr)) { strBd.Append(ExportTool.CovertSpecialChar(valueStr)); }
                 strBd.Append(",");
-                valueStr = GetContactValueStr(info.ValueList, BackupProject.DataCenter.ContactContentType.IM);
+                valueStr = GetContactValueStr(info.ValueList, SqliteDAO.Model.ContactContentType.IM);
                 if (!string.IsNullOrEmpty(valueStr)) { strBd.Append(ExportTool.CovertSpecialChar(valueStr)); }
                 strBd.Append(",");
-                valueStr = GetContactValueStr(info.ValueList, BackupProject.DataCenter.ContactContentType.Anniversary);
+                valueStr = GetContactValueStr(info.ValueList, SqliteDAO.Model.ContactContentType.Anniversary);
                 if (!string.IsNullOrEmpty(valueStr)) { strBd.Append(ExportTool.CovertSpecialChar(valueStr)); }
                 strBd.Append(",");
-                valueStr = GetContactValueStr(info.ValueList, BackupProject.DataCenter.ContactContentType.Relation);
+                valueStr = GetContactValueStr(info.ValueList, SqliteDAO.Model.ContactContentType.Relation);
                 if (!string.IsNullOrEmpty(valueStr)) { strBd.Append(ExportTool.CovertSpecialChar(valueStr)); }
                 strBd.Append(",");
-                valueStr = GetContactValueStr(info.ValueList, BackupProject.DataCenter.ContactContentType.Address);
+                valueStr = GetContactValueStr(info.ValueList, SqliteDAO.Model.ContactContentType.Address);
                 if (!string.IsNullOrEmpty(valueStr)) { strBd.Append(ExportTool.CovertSpecialChar(valueStr)); }
             }
             return strBd.ToString();
@@ -274,7 +274,7 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
         /// "mobile&amp;iap;555-1234&amp;iad;home&amp;iap;555-9876". A null or empty list, or an
         /// unhandled type, gives "".
         /// </summary>
-        string GetContactValueStr(List<ContactValueViewModel> ValueList, BackupProject.DataCenter.ContactContentType type)
+        string GetContactValueStr(List<ContactValueViewModel> ValueList, SqliteDAO.Model.ContactContentType type)
         {
             string retVal = "";
             if (ValueList != null && ValueList.Count > 0)
@@ -282,10 +282,10 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
                 IEnumerable<ContactValueViewModel> items;
                 switch (type)
                 {
-                    case BackupProject.DataCenter.ContactContentType.Phone:
-                    case BackupProject.DataCenter.ContactContentType.Url:
-                    case BackupProject.DataCenter.ContactContentType.Email:
-                    case BackupProject.DataCenter.ContactContentType.Relation:
+                    case SqliteDAO.Model.ContactContentType.Phone:
+                    case SqliteDAO.Model.ContactContentType.Url:
+                    case SqliteDAO.Model.ContactContentType.Email:
+                    case SqliteDAO.Model.ContactContentType.Relation:
                         items = ValueList.Where(a => a.ContentType == type);
                         if (items != null && items.Count() > 0)
                         {
@@ -305,7 +305,7 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
                             }
                         }
                         break;
-                    case BackupProject.DataCenter.ContactContentType.Address:
+                    case SqliteDAO.Model.ContactContentType.Address:
                         //get address
                         items = ValueList.Where(a => a.ContentType == type);
                         if (items != null && items.Count() > 0)
@@ -334,7 +334,7 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
                             }
                         }
                         break;
-                    case BackupProject.DataCenter.ContactContentType.IM:
+                    case SqliteDAO.Model.ContactContentType.IM:
                         //get IM
                         items = ValueList.Where(a => a.ContentType == type);
                         if (items != null && items.Count() > 0)
@@ -354,7 +354,7 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
                             }
                         }
                         break;
-                    case BackupProject.DataCenter.ContactContentType.Anniversary:
+                    case SqliteDAO.Model.ContactContentType.Anniversary:
                         items = ValueList.Where(a => a.ContentType == type);
                         if (items != null && items.Count() > 0)
                         {
@@ -402,7 +402,7 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
                                                         item.JobTitle); }
                 //putput phone
                 IEnumerable<ContactValueViewModel> items = item.ValueList.Where(a => a.ContentType
-                                                            == BackupProject.DataCenter.ContactContentType.Phone);
+                                                            == SqliteDAO.Model.ContactContentType.Phone);
                 // ValueList must not be null here; only GetContactValueStr checks it.
                 if (items != null && items.Count() > 0)
                 {
@@ -442,7 +442,7 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
                 }
                 //output email
                 items = item.ValueList.Where(a => a.ContentType
-                                                            == BackupProject.DataCenter.ContactContentType.Email);
+                                                            == SqliteDAO.Model.ContactContentType.Email);
                 if (items != null && items.Count() > 0)
                 {
                     foreach (ContactValueViewModel info in items)
@@ -452,7 +452,7 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
                 }
                 //output url
                 items = item.ValueList.Where(a => a.ContentType
-                                                            == BackupProject.DataCenter.ContactContentType.Url);
+                                                            == SqliteDAO.Model.ContactContentType.Url);
                 if (items != null && items.Count() > 0)
                 {
                     foreach (ContactValueViewModel info in items)
@@ -462,7 +462,7 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
                 }
                 //output address
                 items = item.ValueList.Where(a => a.ContentType
-                                                            == BackupProject.DataCenter.ContactContentType.Address);
+                                                            == SqliteDAO.Model.ContactContentType.Address);
                 if (items != null && items.Count() > 0)
                 {
                     foreach (ContactValueViewModel info in items)
@@ -476,7 +476,7 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
                 }
                 //output IM
                 items = item.ValueList.Where(a => a.ContentType
-                                                            == BackupProject.DataCenter.ContactContentType.IM);
+                                                            == SqliteDAO.Model.ContactContentType.IM);
                 if (items != null && items.Count() > 0)
                 {
                     foreach (ContactValueViewModel info in items)
@@ -486,7 +486,7 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
                 }
                 //output relation
                 items = item.ValueList.Where(a => a.ContentType
-                                                            == BackupProject.DataCenter.ContactContentType.Relation);
+                                                            == SqliteDAO.Model.ContactContentType.Relation);
                 if (items != null && items.Count() > 0)
                 {
                     foreach (ContactValueViewModel info in items)
@@ -496,7 +496,7 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
                 }
                 //output anniversary
                 items = item.ValueList.Where(a => a.ContentType
-                                                            == BackupProject.DataCenter.ContactContentType.Anniversary);
+                                                            == SqliteDAO.Model.ContactContentType.Anniversary);
                 if (items != null && items.Count() > 0)
                 {
                     foreach (ContactValueViewModel info in items)

@@ -1,4 +1,5 @@
 using BackupProject.DataCenter;
+using ContactContentType = SqliteDAO.Model.ContactContentType;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;

@@ -5,6 +5,7 @@ using System.Windows.Media.Imaging;
 using DataRecovery.DataCenter.DataBaseParse;
 using DataRecovery.Utilities;
 using BackupProject.DataCenter;
+using PhotoType = SqliteDAO.Model.PhotoType;
 
 namespace DataRecovery.ViewModel.ScanDataDetailViewModel {
     /// <summary>

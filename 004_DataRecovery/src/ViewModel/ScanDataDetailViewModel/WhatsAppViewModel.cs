@@ -1,4 +1,5 @@
 using System;
+using SqliteDAO.Model.AppDataModel;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Media.Imaging;

@@ -6,6 +6,7 @@ using System.Text;
 using System.Security.Cryptography;
 using System.IO;
 using DataRecovery.iCloud.Decryption;
+using DataRecovery.iCloud.Tools;
 
 namespace BackupProject.Backup.BackupDecription
 {

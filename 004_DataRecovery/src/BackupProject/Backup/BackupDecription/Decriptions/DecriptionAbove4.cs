@@ -1,4 +1,5 @@
 using System;
+using ToolsBag.BackupTools;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;

@@ -1,0 +1,9 @@
+namespace DataRecovery.DataCenter.DataBaseParse
+{
+    /// <summary>
+    /// One Skype message.
+    /// </summary>
+    public class SMessageModel
+    {
+    }
+}

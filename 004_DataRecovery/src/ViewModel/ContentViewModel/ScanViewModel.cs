@@ -1,0 +1,433 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using BackupProject.Backup.BackupDecription.Decriptions;
+using BackupProject.DataCenter;
+using DataRecovery.DataCenter;
+using DataRecovery.DataCenter.DataBaseParse;
+using DataRecovery.Utilities;
+using DataRecovery.View.ContentViews;
+using DataRecovery.View.DataDetailViews;
+using DataRecovery.ViewModel.ScanDataDetailViewModel;
+using DeviceConnector;
+using ToolsBag.SysLog;
+
+namespace DataRecovery.ViewModel.ContentViewModel
+{
+    /// <summary>
+    /// The scan of one source (an iTunes or iCloud backup folder, the phone, or the ramdisk in
+    /// advanced mode): ScanCommand runs, for each chosen DataTypeModel, the manager that reads its
+    /// database or files and fills the model's DataDetailList; OpenDetailView opens the
+    /// category's detail view on it.
+    /// </summary>
+    public class ScanViewModel : ViewModelBase
+    {
+        public RecoverType recoverType;
+
+        private List<DataTypeModel> _buttonModelList;
+        private BackUpFolderModel _backupModel;
+        private AbstractDecription _decription;
+        private SFTPClient _sftpClient;
+        private ScanView _scanView;
+        private ManifestManager _manifestManager;
+        private Dictionary<string, List<ManifestDataModel>> _manifestData;
+        private string _decryptFolder;
+        private bool _isAnalysising = false;
+
+        /// <summary>
+        /// Set to stop a running scan; each category checks it before it starts.
+        /// </summary>
+        public bool Isbreak = false;
+
+        /// <summary>
+        /// An unencrypted backup folder (iTunes, or an iCloud backup once downloaded).
+        /// </summary>
+        public ScanViewModel(List<DataTypeModel> buttonModelList, RecoverType type, BackUpFolderModel backupModel, ScanView scanView)
+            : this(buttonModelList, type, scanView)
+        {
+            _backupModel = backupModel;
+        }
+
+        /// <summary>
+        /// An encrypted backup folder, with the decryption whose password was accepted.
+        /// </summary>
+        public ScanViewModel(List<DataTypeModel> buttonModelList, RecoverType type, BackUpFolderModel backupModel, AbstractDecription decription, ScanView scanView)
+            : this(buttonModelList, type, backupModel, scanView)
+        {
+            _decription = decription;
+        }
+
+        /// <summary>
+        /// The ramdisk in advanced mode.
+        /// </summary>
+        public ScanViewModel(List<DataTypeModel> buttonModelList, RecoverType type, SFTPClient sftpClient, ScanView scanView)
+            : this(buttonModelList, type, scanView)
+        {
+            _sftpClient = sftpClient;
+        }
+
+        /// <summary>
+        /// The connected phone (MainWindowViewModel's idevice).
+        /// </summary>
+        public ScanViewModel(List<DataTypeModel> buttonModelList, RecoverType type, ScanView scanView)
+        {
+            _buttonModelList = buttonModelList ?? new List<DataTypeModel>();
+            recoverType = type;
+            _scanView = scanView;
+        }
+
+        public bool IsAnalysising
+        {
+            get { return _isAnalysising; }
+            set
+            {
+                _isAnalysising = value;
+                OnPropertyChanged("IsAnalysising");
+            }
+        }
+
+        public List<DataTypeModel> ButtonModelList
+        {
+            get { return _buttonModelList; }
+        }
+
+        public ICommand ScanCommand
+        {
+            get
+            {
+                return new RelayCommand(o =>
+                {
+                    if (!IsAnalysising)
+                    {
+                        Thread thread = new Thread(Scan);
+                        thread.IsBackground = true;
+                        thread.Start();
+                    }
+                });
+            }
+        }
+
+        /// <summary>
+        /// Scans every selected category in turn, marking each model scanned (or failed) as it
+        /// ends.
+        /// </summary>
+        public void Scan()
+        {
+            IsAnalysising = true;
+            Isbreak = false;
+            try
+            {
+                if (_backupModel != null)
+                {
+                    _manifestManager = new ManifestManager(_backupModel.FolderPath);
+                    _manifestData = _manifestManager.ReadManifestDataBase();
+                    _decryptFolder = Path.Combine(CommonTool.GetTempFolderPath(), "Backup", Path.GetFileName(_backupModel.FolderPath.TrimEnd('\\', '/')));
+                }
+                foreach (DataTypeModel model in _buttonModelList.Where(m => m.IsSelected).ToList())
+                {
+                    if (Isbreak)
+                    {
+                        break;
+                    }
+                    bool success = false;
+                    try
+                    {
+                        success = ScanDataType(model);
+                    }
+                    catch (Exception ex)
+                    {
+                        LogMessager.WriteInfo(string.Format("Scan {0} error:{1}", model.DataType, ex.Message));
+                    }
+                    model.ScanningText = model.DataDetailList.Count.ToString();
+                    model.ScanningStateVisibility = success ? Visibility.Visible : Visibility.Hidden;
+                }
+            }
+            finally
+            {
+                IsAnalysising = false;
+            }
+        }
+
+        /// <summary>
+        /// Reads one category of a backup into the model. False when the backup has nothing for it
+        /// or the category isn't read from this source.
+        /// </summary>
+        public bool ScanDataType(DataTypeModel model)
+        {
+            if (_backupModel == null)
+            {
+                return false;
+            }
+            switch (model.DataType)
+            {
+                case ScanDataType.Contact:
+                    {
+                        string db = GetBackupFile("HomeDomain", "Library/AddressBook/AddressBook.sqlitedb");
+                        if (db == null)
+                        {
+                            return false;
+                        }
+                        ContactManager manager = new ContactManager(db, GetBackupFile("HomeDomain", "Library/AddressBook/AddressBookImages.sqlitedb"));
+                        List<SqliteDAO.Model.ContactModel> contacts = manager.QueryData() ?? new List<SqliteDAO.Model.ContactModel>();
+                        manager.QueryDeletedContact(contacts);
+                        foreach (SqliteDAO.Model.ContactModel contact in contacts)
+                        {
+                            model.DataDetailList.Add(ToContactViewModel(contact));
+                        }
+                        return true;
+                    }
+                case ScanDataType.CallHistory:
+                    {
+                        string db = GetBackupFile("HomeDomain", "Library/CallHistoryDB/CallHistory.storedata");
+                        bool isHigh = db != null;
+                        if (db == null)
+                        {
+                            db = GetBackupFile("WirelessDomain", "Library/CallHistory/call_history.db");
+                        }
+                        if (db == null)
+                        {
+                            return false;
+                        }
+                        CallHistoryManager manager = new CallHistoryManager(db, GetBackupFile("HomeDomain", "Library/AddressBook/AddressBook.sqlitedb"), isHigh);
+                        foreach (CallHistoryModel call in manager.QueryData() ?? new List<CallHistoryModel>())
+                        {
+                            model.DataDetailList.Add(new CallHistoryViewModel(call));
+                        }
+                        return true;
+                    }
+                case ScanDataType.Message:
+                    {
+                        string db = GetBackupFile("HomeDomain", "Library/SMS/sms.db");
+                        if (db == null)
+                        {
+                            return false;
+                        }
+                        SmsManager manager = new SmsManager(db, true, GetBackupFile("HomeDomain", "Library/AddressBook/AddressBook.sqlitedb"), GetDomainFiles("MediaDomain"), null);
+                        foreach (SMSChatModel chat in manager.QueryData() ?? new List<SMSChatModel>())
+                        {
+                            model.DataDetailList.Add(new SMSContactViewModel(chat));
+                        }
+                        return true;
+                    }
+                case ScanDataType.Calendar:
+                    {
+                        string db = GetBackupFile("HomeDomain", "Library/Calendar/Calendar.sqlitedb");
+                        if (db == null)
+                        {
+                            return false;
+                        }
+                        CalendarManager manager = new CalendarManager(db, true);
+                        foreach (CalendarModel calendar in manager.QueryData() ?? new List<CalendarModel>())
+                        {
+                            model.DataDetailList.Add(new CalendarViewModel(calendar));
+                        }
+                        return true;
+                    }
+                case ScanDataType.SafariBookmark:
+                    {
+                        string db = GetBackupFile("HomeDomain", "Library/Safari/Bookmarks.db");
+                        if (db == null)
+                        {
+                            return false;
+                        }
+                        BookmarkManager manager = new BookmarkManager(db);
+                        List<BookmarkModel> bookmarks = manager.QueryData() ?? new List<BookmarkModel>();
+                        manager.QureyDeleteData(bookmarks);
+                        foreach (BookmarkModel bookmark in bookmarks)
+                        {
+                            model.DataDetailList.Add(new SafariBookmarkViewModel(bookmark));
+                        }
+                        return true;
+                    }
+                case ScanDataType.VoiceMome:
+                    {
+                        string db = GetBackupFile("MediaDomain", "Media/Recordings/Recordings.db");
+                        if (db == null)
+                        {
+                            return false;
+                        }
+                        VoiceMemosManager manager = new VoiceMemosManager(db, GetDomainFiles("MediaDomain"), null);
+                        foreach (VoiceMemosModel memo in manager.QueryData() ?? new List<VoiceMemosModel>())
+                        {
+                            model.DataDetailList.Add(new VoiceMomeViewModel(memo));
+                        }
+                        return true;
+                    }
+                case ScanDataType.WhatsApp:
+                    {
+                        string db = GetBackupFile("AppDomainGroup-group.net.whatsapp.WhatsApp.shared", "ChatStorage.sqlite");
+                        if (db == null)
+                        {
+                            return false;
+                        }
+                        WhatsAppManager manager = new WhatsAppManager(db, _manifestManager.MbFileModelList, null);
+                        foreach (ChatSessionModel chat in manager.GetChatSession() ?? new List<ChatSessionModel>())
+                        {
+                            model.DataDetailList.Add(new WhatsAppViewModel(chat));
+                        }
+                        return true;
+                    }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// The local path of a backup file (decrypted first into the temp folder when the backup
+        /// is encrypted); null when the backup doesn't hold it.
+        /// </summary>
+        public string GetBackupFile(string domain, string relativePath)
+        {
+            ManifestDataModel item = GetDomainFiles(domain).FirstOrDefault(m => m.FilePath == relativePath);
+            if (item == null || string.IsNullOrEmpty(item.FileBackUpPath) || !File.Exists(item.FileBackUpPath))
+            {
+                return null;
+            }
+            if (_decription == null)
+            {
+                return item.FileBackUpPath;
+            }
+            string target = Path.Combine(_decryptFolder, domain, relativePath.Replace('/', Path.DirectorySeparatorChar));
+            if (!File.Exists(target))
+            {
+                CommonTool.BuildDir(Path.GetDirectoryName(target));
+                if (_decription is DecriptionAbove4)
+                {
+                    ((DecriptionAbove4)_decription).DecryptSingleFile(item.MbFileRecord, target);
+                }
+                else if (_decription is DecriptionBelow4)
+                {
+                    ((DecriptionBelow4)_decription).DecryptSingleFile(item.FileBackUpPath, target);
+                }
+            }
+            return File.Exists(target) ? target : null;
+        }
+
+        private List<ManifestDataModel> GetDomainFiles(string domain)
+        {
+            List<ManifestDataModel> list;
+            if (_manifestData != null && _manifestData.TryGetValue(domain, out list))
+            {
+                return list;
+            }
+            return new List<ManifestDataModel>();
+        }
+
+        private static ContactViewModel ToContactViewModel(SqliteDAO.Model.ContactModel contact)
+        {
+            ContactViewModel vm = new ContactViewModel();
+            vm.FirstName = contact.FirstName;
+            vm.LastName = contact.LastName;
+            vm.MiddleName = contact.MiddleName;
+            vm.NickName = contact.NickName;
+            vm.Notes = contact.Note;
+            vm.Company = contact.Organization;
+            vm.Department = contact.Department;
+            vm.JobTitle = contact.JobTitle;
+            vm.Image = contact.Image;
+            vm.IsDeleteData = contact.IsDeleteData;
+            vm.ValueList = new List<ContactValueViewModel>();
+            foreach (SqliteDAO.Model.ContactDetailModel value in contact.ContactDetailList ?? new List<SqliteDAO.Model.ContactDetailModel>())
+            {
+                ContactValueViewModel valueVM = new ContactValueViewModel();
+                valueVM.ContentType = value.ContentType;
+                valueVM.Label = value.Label;
+                valueVM.Value = value.Value;
+                valueVM.Service = value.Service;
+                valueVM.City = value.City;
+                valueVM.Street = value.Street;
+                valueVM.State = value.State;
+                valueVM.Country = value.Country;
+                valueVM.PostalCode = value.PotalCode;
+                valueVM.CountryCode = value.CountryCode;
+                vm.ValueList.Add(valueVM);
+            }
+            return vm;
+        }
+
+        /// <summary>
+        /// Opens the category's detail view on its scanned model, coming back to this scan view.
+        /// </summary>
+        public void OpenDetailView(DataTypeModel model)
+        {
+            UserControl view = null;
+            object viewModel = null;
+            switch (model.DataType)
+            {
+                case ScanDataType.Contact:
+                    view = new ContactDetailView(_scanView);
+                    viewModel = new ContactDetailViewModel(model);
+                    break;
+                case ScanDataType.CallHistory:
+                    view = new CallDetailView(_scanView);
+                    viewModel = new CallHistoryDetailViewModel(model);
+                    break;
+                case ScanDataType.Message:
+                    view = new SMSDetailView(_scanView);
+                    viewModel = new SMSDetailViewModel(model);
+                    break;
+                case ScanDataType.Calendar:
+                case ScanDataType.Reminder:
+                    view = new CalendarDetailView(_scanView);
+                    viewModel = new CalendarDetailViewModel(model);
+                    break;
+                case ScanDataType.Note:
+                    view = new NoteDetailView(_scanView);
+                    viewModel = new NoteDetailViewModel(model);
+                    break;
+                case ScanDataType.SafariBookmark:
+                    view = new SafariBookmarkDetailView(_scanView);
+                    viewModel = new SafariBookmarkDetailViewModel(model);
+                    break;
+                case ScanDataType.VoiceMome:
+                    view = new VoiceMomeDetailView(_scanView);
+                    viewModel = new VoiceMomeDetailViewModel(model, _sftpClient);
+                    break;
+                case ScanDataType.VoiceMail:
+                    view = new VoiceMailDetailView(_scanView);
+                    viewModel = new VoiceMailDetailViewModel(model, _sftpClient);
+                    break;
+                case ScanDataType.WhatsApp:
+                    view = new WhatsAppDetailView(_scanView);
+                    viewModel = new WhatsAppDetailViewModel(model, _sftpClient);
+                    break;
+                case ScanDataType.WhatsAppAttachment:
+                    view = new WhatsAppAttachDetailView(_scanView);
+                    viewModel = new WhatsAppAttachDetailViewModel(model, _sftpClient);
+                    break;
+                case ScanDataType.iBook:
+                case ScanDataType.AudioBook:
+                    view = new iBookDetailView(_scanView);
+                    viewModel = new iBookDetailViewModel(model, _sftpClient);
+                    break;
+            }
+            if (view != null)
+            {
+                view.DataContext = viewModel;
+                MainWindowManager.getInstence().MainWindowViewModelObj.ContentView = view;
+            }
+        }
+
+        /// <summary>
+        /// Removes the files this scan decrypted or copied into the temp folder.
+        /// </summary>
+        public void DeleteDeviceBackup()
+        {
+            try
+            {
+                if (!string.IsNullOrEmpty(_decryptFolder) && Directory.Exists(_decryptFolder))
+                {
+                    Directory.Delete(_decryptFolder, true);
+                }
+            }
+            catch (Exception ex)
+            {
+                LogMessager.WriteInfo("Delete scan temp folder error:" + ex.Message);
+            }
+        }
+    }
+}
