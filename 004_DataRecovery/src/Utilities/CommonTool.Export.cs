@@ -180,10 +180,14 @@ namespace DataRecovery.Utilities
 
         /// <summary>
         /// The size in B, KB, MB, GB or TB with the given number of decimals, e.g. 3500 with 1 gives
-        /// "3.4 KB".
+        /// "3.4 KB"; "" for 0 when emptyIfZero.
         /// </summary>
-        public static string GetFileSizeString(long size, int decimals = 2)
+        public static string GetFileSizeString(long size, int decimals = 2, bool emptyIfZero = false)
         {
+            if (size <= 0 && emptyIfZero)
+            {
+                return "";
+            }
             string[] units = { "B", "KB", "MB", "GB", "TB" };
             double value = size;
             int unit = 0;
@@ -192,7 +196,7 @@ namespace DataRecovery.Utilities
                 value /= 1024;
                 unit++;
             }
-            return Math.Round(value, decimals).ToString("0." + new string('#', Math.Max(decimals, 1))) + " " + units[unit];
+            return value.ToString("F" + decimals) + " " + units[unit];
         }
 
         /// <summary>

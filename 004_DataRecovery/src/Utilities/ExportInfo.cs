@@ -10,5 +10,10 @@ namespace DataRecovery.Utilities
         public string FileName { get; set; }
         public string FileExtension { get; set; }
         public long FileSize { get; set; }
+        /// <summary>
+        /// Set for an app's file, with the app it belongs to: those are exported grouped by app.
+        /// </summary>
+        public bool IsApp { get; set; }
+        public string AppKey { get; set; }
     }
 }

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text;
 using ToolsBag;
 using ToolsBag.SysLog;
+using SetValidRule = DataRecovery.DataCenter.SqliteRecovery.DllInvoke.SetValidRule;
 
 namespace BackupProject.DataCenter
 {

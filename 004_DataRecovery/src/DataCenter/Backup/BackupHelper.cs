@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using ToolsBag.SysLog;
+using ToolsBag.Plist;
 
 namespace DataRecovery.DataCenter.Backup
 {

@@ -9,6 +9,7 @@ using System.Linq;
 using System.Text;
 using ToolsBag;
 using ToolsBag.SysLog;
+using SysLog = ToolsBag.SysLog;
 namespace DataRecovery.Utilities.Generate
 {
     /// <summary>
@@ -29,6 +30,11 @@ namespace DataRecovery.Utilities.Generate
         /// window view model. In that case _device stays null and recoverType stays Other, which
         /// makes PrepareData return false.
         /// </summary>
+        public FileExpoter(ScanDataType generate, GenerateEnum generateType, ViewModelBase viewmodel, string dir)
+            : this(generate, generateType, viewmodel, dir, null)
+        {
+        }
+
         public FileExpoter(ScanDataType generate, GenerateEnum generateType, ViewModelBase viewmodel, string dir,SFTPClient sftpClient)
             : base(generate, generateType, viewmodel, dir)
         {

@@ -1826,7 +1826,7 @@ namespace DataRecovery.Utilities.Generate
                 {
                     timevalue = str1;
                 }
-                if (msgitem.MessageType == DataRecovery.DataCenter.DataBaseParse.MessageTypeEnum.Text)
+                if (msgitem.MessageType == SqliteDAO.Model.AppDataModel.MessageTypeEnum.Text)
                 {
                     string msgText = WebUtility.HtmlEncode(msgitem.MsgText);
                     CreateMsgTextHtml(msgText, false, isRead);
@@ -1838,23 +1838,23 @@ namespace DataRecovery.Utilities.Generate
                     {
                         switch (msgitem.MessageType)
                         {
-                            case DataRecovery.DataCenter.DataBaseParse.MessageTypeEnum.Image:
+                            case SqliteDAO.Model.AppDataModel.MessageTypeEnum.Image:
                                 CreateWhatAppsAttHtml(attaModel.RealPath, attaModel.RealAttachLocalPath, isRead, timevalue);
                                 break;
-                            case DataRecovery.DataCenter.DataBaseParse.MessageTypeEnum.Video:
+                            case SqliteDAO.Model.AppDataModel.MessageTypeEnum.Video:
                                 CreateWhatAppsAttHtml(attaModel.RealPath, attaModel.RealAttachLocalPath, isRead, timevalue);
                                 break;
-                            case DataRecovery.DataCenter.DataBaseParse.MessageTypeEnum.Contact:
+                            case SqliteDAO.Model.AppDataModel.MessageTypeEnum.Contact:
                                 CreateWhatAppsContactHtml(isRead, attaModel, timevalue);
                                 break;
-                            case DataRecovery.DataCenter.DataBaseParse.MessageTypeEnum.Recording:
+                            case SqliteDAO.Model.AppDataModel.MessageTypeEnum.Recording:
                                 string fileName = currTime.ToString("HH:mm:ss")+".acc";
                                 CreateWhatAppsRecordingHtml(isRead, fileName, attaModel, timevalue);
                                 break;
-                            case DataRecovery.DataCenter.DataBaseParse.MessageTypeEnum.ShareLocation:
+                            case SqliteDAO.Model.AppDataModel.MessageTypeEnum.ShareLocation:
                                 CreateWhatAppsAttHtml(attaModel.RealPath, attaModel.RealAttachLocalPath, isRead, timevalue);
                                 break;
-                            case DataRecovery.DataCenter.DataBaseParse.MessageTypeEnum.File:
+                            case SqliteDAO.Model.AppDataModel.MessageTypeEnum.File:
                                 CreateWhatAppsAttHtml(attaModel.RealPath, attaModel.RealAttachLocalPath, isRead, timevalue);
                                 break;
                         }

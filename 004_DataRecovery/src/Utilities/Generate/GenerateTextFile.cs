@@ -5,6 +5,8 @@ using System.Linq;
 using System.Text;
 using DataRecovery.DataCenter.DataBaseParse;
 using DataRecovery.ViewModel;
+using ContentViewModel = DataRecovery.ViewModel.ContentViewModel;
+using SqliteDAO.Model.AppDataModel;
 using DataRecovery.ViewModel.ScanDataDetailViewModel;
 using ToolsBag.SysLog;
 

@@ -12,6 +12,7 @@ using DataRecovery.ViewModel;
 
 using BackupProject;
 using BackupProject.DataCenter;
+using ContactContentType = SqliteDAO.Model.ContactContentType;
 using DataRecovery.Utilities;
 using DataRecovery.ViewModel.ContentViewModel;
 using DataRecovery.ViewModel.ScanDataDetailViewModel;

@@ -1,4 +1,5 @@
 using BackupProject.DataCenter;
+using ContactContentType = SqliteDAO.Model.ContactContentType;
 using DataRecovery.Utilities;
 using DataRecovery.Utilities.keyManagement;
 using DataRecovery.View.Windows;

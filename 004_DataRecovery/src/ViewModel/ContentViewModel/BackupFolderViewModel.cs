@@ -16,6 +16,7 @@ using System.Windows.Threading;
 using DataRecovery.iCloud;
 using BackupProject.Backup.BackupDecription.Decriptions;
 using ToolsBag.SysLog;
+using ToolsBag.Plist;
 using DataRecovery.Ipsw;
 
 namespace DataRecovery.ViewModel.ContentViewModel

@@ -137,7 +137,7 @@ namespace DataRecovery.ViewModel.ContentViewModel
                     bool success = false;
                     try
                     {
-                        success = ScanDataType(model);
+                        success = ScanCategory(model);
                     }
                     catch (Exception ex)
                     {
@@ -157,7 +157,7 @@ namespace DataRecovery.ViewModel.ContentViewModel
         /// Reads one category of a backup into the model. False when the backup has nothing for it
         /// or the category isn't read from this source.
         /// </summary>
-        public bool ScanDataType(DataTypeModel model)
+        public bool ScanCategory(DataTypeModel model)
         {
             if (_backupModel == null)
             {
@@ -196,7 +196,7 @@ namespace DataRecovery.ViewModel.ContentViewModel
                         CallHistoryManager manager = new CallHistoryManager(db, GetBackupFile("HomeDomain", "Library/AddressBook/AddressBook.sqlitedb"), isHigh);
                         foreach (CallHistoryModel call in manager.QueryData() ?? new List<CallHistoryModel>())
                         {
-                            model.DataDetailList.Add(new CallHistoryViewModel(call));
+                            model.DataDetailList.Add(new CallHistoryViewModel(call, isHigh));
                         }
                         return true;
                     }
@@ -224,7 +224,18 @@ namespace DataRecovery.ViewModel.ContentViewModel
                         CalendarManager manager = new CalendarManager(db, true);
                         foreach (CalendarModel calendar in manager.QueryData() ?? new List<CalendarModel>())
                         {
-                            model.DataDetailList.Add(new CalendarViewModel(calendar));
+                            CalendarViewModel vm = new CalendarViewModel();
+                            vm.RowID = calendar.RowID;
+                            vm.Summary = calendar.Summary;
+                            vm.Description = calendar.Description;
+                            vm.Location = calendar.Location;
+                            vm.IsAllDay = calendar.AllDay;
+                            vm.StartTime = CommonTool.GetDateTimeFromTimeStamp2001(calendar.StartTime);
+                            vm.EndTime = CommonTool.GetDateTimeFromTimeStamp2001(calendar.EndTime);
+                            vm.StartTimeString = vm.StartTime.Value.ToString("yyyy-MM-dd HH:mm");
+                            vm.EndTimeString = vm.EndTime.Value.ToString("yyyy-MM-dd HH:mm");
+                            vm.IsDeleteData = calendar.IsDeleteData;
+                            model.DataDetailList.Add(vm);
                         }
                         return true;
                     }
@@ -240,7 +251,14 @@ namespace DataRecovery.ViewModel.ContentViewModel
                         manager.QureyDeleteData(bookmarks);
                         foreach (BookmarkModel bookmark in bookmarks)
                         {
-                            model.DataDetailList.Add(new SafariBookmarkViewModel(bookmark));
+                            SafariBookmarkViewModel vm = new SafariBookmarkViewModel();
+                            vm.Key = bookmark.Id;
+                            vm.ParentId = bookmark.Parent;
+                            vm.Title = bookmark.Title;
+                            vm.Url = bookmark.Url;
+                            vm.IsFolder = bookmark.IsFolder;
+                            vm.IsDeleteData = bookmark.IsDeleteData;
+                            model.DataDetailList.Add(vm);
                         }
                         return true;
                     }
@@ -254,7 +272,14 @@ namespace DataRecovery.ViewModel.ContentViewModel
                         VoiceMemosManager manager = new VoiceMemosManager(db, GetDomainFiles("MediaDomain"), null);
                         foreach (VoiceMemosModel memo in manager.QueryData() ?? new List<VoiceMemosModel>())
                         {
-                            model.DataDetailList.Add(new VoiceMomeViewModel(memo));
+                            VoiceMomeViewModel vm = new VoiceMomeViewModel();
+                            vm.Name = memo.Name;
+                            vm.Date = CommonTool.GetDateTimeFromTimeStamp2001(memo.Date).ToString("yyyy-MM-dd HH:mm:ss");
+                            vm.Duration = TimeSpan.FromSeconds(memo.Duration).ToString(@"hh\:mm\:ss");
+                            vm.FilePath = memo.Path;
+                            vm.RealPath = memo.RealPath;
+                            vm.FileSize = File.Exists(memo.RealPath) ? new FileInfo(memo.RealPath).Length : 0;
+                            model.DataDetailList.Add(vm);
                         }
                         return true;
                     }

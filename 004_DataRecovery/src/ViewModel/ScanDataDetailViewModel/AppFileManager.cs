@@ -16,6 +16,7 @@ using DeviceConnector.Applications;
 using LibSSH2.Sftp;
 using ToolsBag;
 using ToolsBag.SysLog;
+using ToolsBag.Plist;
 using ToolsBag.Tool;
 
 #endregion

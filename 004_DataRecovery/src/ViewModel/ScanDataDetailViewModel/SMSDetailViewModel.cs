@@ -5,6 +5,8 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading;
 using BackupProject.DataCenter;
+using AttachmentType = SqliteDAO.Model.AttachmentType;
+using SysLog = ToolsBag.SysLog;
 using System.Windows.Input;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;

@@ -15,6 +15,7 @@ using System.Threading;
 using System.Windows.Input;
 using System.Windows.Threading;
 using ToolsBag.SysLog;
+using SqliteDAO.Model.AppDataModel;
 using System.IO;
 
 namespace DataRecovery.ViewModel.ScanDataDetailViewModel

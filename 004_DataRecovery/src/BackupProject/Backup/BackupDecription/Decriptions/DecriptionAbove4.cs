@@ -5,6 +5,7 @@ using System.Linq;
 using System.IO;
 using DeviceConnector;
 using ToolsBag.Tool;
+using ToolsBag.Plist;
 
 namespace BackupProject.Backup.BackupDecription.Decriptions
 {

@@ -6,6 +6,8 @@ using DeviceConnector;
 using System.Collections.Generic;
 using System.Linq;
 using ToolsBag.Tool;
+using ToolsBag.Plist;
+using DataRecovery.iCloud.Tools;
 using System.Data.SQLite;
 
 namespace BackupProject.Backup.BackupDecription.Decriptions
