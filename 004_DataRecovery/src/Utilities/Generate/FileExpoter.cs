@@ -133,7 +133,7 @@ namespace DataRecovery.Utilities.Generate
                                 // iPhone and iCloud photos are read from a local extracted copy
                                 // (LocalPath), while FilePath keeps the name. Device and Advance
                                 // photos are read directly from FilePath on the phone or server.
-                                if (recoverType == RecoverType.iPhone || recoverType == RecoverType.iCloud)
+                                if (recoverType == RecoverType.Backup || recoverType == RecoverType.iCloud)
                                 {
                                     photoExportInfo.SourcePath = item.LocalPath;
                                 }
@@ -154,7 +154,7 @@ namespace DataRecovery.Utilities.Generate
                                 // For backup sources the extension comes from the device-side
                                 // FilePath, because the local copy's path may not carry it. For
                                 // other sources it comes from SourcePath.
-                                if (recoverType == RecoverType.iPhone || recoverType == RecoverType.iCloud)
+                                if (recoverType == RecoverType.Backup || recoverType == RecoverType.iCloud)
                                 {
                                     photoExportInfo.FileName = !String.IsNullOrEmpty(item.FilePath) ? Path.GetFileNameWithoutExtension(CommonTool.CorrectFilePath(item.FilePath)) : "";
                                     fileExtension = !String.IsNullOrEmpty(item.FilePath) ? Path.GetExtension(item.FilePath) : "";
@@ -492,7 +492,7 @@ namespace DataRecovery.Utilities.Generate
                                 {
                                     exportInfo.SourcePath = appphoto.FilePath;
                                 }
-                                else if (recoverType == RecoverType.iPhone || recoverType == RecoverType.iCloud)
+                                else if (recoverType == RecoverType.Backup || recoverType == RecoverType.iCloud)
                                 {
                                     exportInfo.SourcePath = appphoto.FilePath;
                                 }
@@ -511,7 +511,7 @@ namespace DataRecovery.Utilities.Generate
                                 // For backup sources, the name comes from the app file's own
                                 // FileName. For other sources, it comes from the corrected
                                 // SourcePath.
-                                if (recoverType == RecoverType.iPhone || recoverType == RecoverType.iCloud)
+                                if (recoverType == RecoverType.Backup || recoverType == RecoverType.iCloud)
                                 {
                                     exportInfo.FileName = Path.GetFileNameWithoutExtension(appphoto.FileName);
                                     fileExtension = Path.GetExtension(appphoto.FileName);
@@ -603,7 +603,7 @@ namespace DataRecovery.Utilities.Generate
                                 {
                                     exportInfo.SourcePath = appfileveiwmodel.FilePath;
                                 }
-                                else if (recoverType == RecoverType.iPhone || recoverType == RecoverType.iCloud)
+                                else if (recoverType == RecoverType.Backup || recoverType == RecoverType.iCloud)
                                 {
                                     exportInfo.SourcePath = appfileveiwmodel.FilePath;
                                 }
@@ -620,7 +620,7 @@ namespace DataRecovery.Utilities.Generate
                                 }
                                 string fileExtension = "";
 
-                                if (recoverType == RecoverType.iPhone || recoverType == RecoverType.iCloud)
+                                if (recoverType == RecoverType.Backup || recoverType == RecoverType.iCloud)
                                 {
                                     // Same naming rule as for app photos: backup sources use the
                                     // recorded FileName, and other sources derive the name from
@@ -821,7 +821,7 @@ namespace DataRecovery.Utilities.Generate
                                 // counted.
                                 attachExportInfo.SourcePath = item.AttachFilePath;
                                 string fileExtension = "";
-                                if (recoverType == RecoverType.iPhone || recoverType == RecoverType.iCloud)
+                                if (recoverType == RecoverType.Backup || recoverType == RecoverType.iCloud)
                                 {
                                     attachExportInfo.FileName = !String.IsNullOrEmpty(item.AttachFilePath) ? Path.GetFileNameWithoutExtension(CommonTool.CorrectFilePath(item.AttachFilePath)) : "";
                                     fileExtension = !String.IsNullOrEmpty(item.AttachFilePath) ? Path.GetExtension(item.AttachFilePath) : "";
@@ -905,7 +905,7 @@ namespace DataRecovery.Utilities.Generate
                                 // from the same path.
                                 whatsappAttachExportInfo.SourcePath = item.AttachRealPath;
                                 string fileExtension = "";
-                                if (recoverType == RecoverType.iPhone)
+                                if (recoverType == RecoverType.Backup)
                                 {
                                     whatsappAttachExportInfo.FileName = !String.IsNullOrEmpty(item.AttachRealPath) ? Path.GetFileNameWithoutExtension(CommonTool.CorrectFilePath(item.AttachRealPath)) : "";
                                     fileExtension = !String.IsNullOrEmpty(item.AttachRealPath) ? Path.GetExtension(item.AttachRealPath) : "";
@@ -1002,7 +1002,7 @@ namespace DataRecovery.Utilities.Generate
                                 ExportInfo skypeAttachExportInfo = new ExportInfo();
                                 skypeAttachExportInfo.SourcePath = item.AttachLocalPath;
                                 string fileExtension = "";
-                                if (recoverType == RecoverType.iPhone)
+                                if (recoverType == RecoverType.Backup)
                                 {
                                     skypeAttachExportInfo.FileName = !String.IsNullOrEmpty(item.AttachLocalPath) ? Path.GetFileNameWithoutExtension(CommonTool.CorrectFilePath(item.AttachLocalPath)) : "";
                                     fileExtension = !String.IsNullOrEmpty(item.AttachLocalPath) ? Path.GetExtension(item.AttachLocalPath) : "";
@@ -1239,7 +1239,7 @@ namespace DataRecovery.Utilities.Generate
                         CopyFileFromDevice(item);
                     }
                 }
-                else if (recoverType == RecoverType.iPhone || recoverType == RecoverType.iCloud)
+                else if (recoverType == RecoverType.Backup || recoverType == RecoverType.iCloud)
                 {
                     // Backup sources are plain files on the PC. A missing local copy is counted as
                     // failed without attempting the copy.

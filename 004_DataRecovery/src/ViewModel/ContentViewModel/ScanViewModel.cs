@@ -9,6 +9,7 @@ using System.Windows.Input;
 using BackupProject.Backup.BackupDecription.Decriptions;
 using BackupProject.DataCenter;
 using DataRecovery.DataCenter;
+using DataRecovery.DataCenter.Books;
 using DataRecovery.DataCenter.DataBaseParse;
 using DataRecovery.Utilities;
 using DataRecovery.View.ContentViews;
@@ -38,6 +39,9 @@ namespace DataRecovery.ViewModel.ContentViewModel
         private Dictionary<string, List<ManifestDataModel>> _manifestData;
         private string _decryptFolder;
         private bool _isAnalysising = false;
+        private PhotoManager _photoManager;
+        private List<SqliteDAO.Model.PhotoModel> _photos;
+        private AppFileManager _appFileManager;
 
         /// <summary>
         /// Set to stop a running scan; each category checks it before it starts.
@@ -128,6 +132,10 @@ namespace DataRecovery.ViewModel.ContentViewModel
                     _manifestData = _manifestManager.ReadManifestDataBase();
                     _decryptFolder = Path.Combine(CommonTool.GetTempFolderPath(), "Backup", Path.GetFileName(_backupModel.FolderPath.TrimEnd('\\', '/')));
                 }
+                else
+                {
+                    _decryptFolder = Path.Combine(CommonTool.GetTempFolderPath(), recoverType.ToString());
+                }
                 foreach (DataTypeModel model in _buttonModelList.Where(m => m.IsSelected).ToList())
                 {
                     if (Isbreak)
@@ -154,15 +162,11 @@ namespace DataRecovery.ViewModel.ContentViewModel
         }
 
         /// <summary>
-        /// Reads one category of a backup into the model. False when the backup has nothing for it
-        /// or the category isn't read from this source.
+        /// Reads one category of the source into the model. False when the source has nothing for
+        /// it or the category isn't read from this source.
         /// </summary>
         public bool ScanCategory(DataTypeModel model)
         {
-            if (_backupModel == null)
-            {
-                return false;
-            }
             switch (model.DataType)
             {
                 case ScanDataType.Contact:
@@ -207,7 +211,7 @@ namespace DataRecovery.ViewModel.ContentViewModel
                         {
                             return false;
                         }
-                        SmsManager manager = new SmsManager(db, true, GetBackupFile("HomeDomain", "Library/AddressBook/AddressBook.sqlitedb"), GetDomainFiles("MediaDomain"), null);
+                        SmsManager manager = new SmsManager(db, true, GetBackupFile("HomeDomain", "Library/AddressBook/AddressBook.sqlitedb"), _backupModel != null ? GetDomainFiles("MediaDomain") : null, _sftpClient);
                         foreach (SMSChatModel chat in manager.QueryData() ?? new List<SMSChatModel>())
                         {
                             model.DataDetailList.Add(new SMSContactViewModel(chat));
@@ -269,7 +273,7 @@ namespace DataRecovery.ViewModel.ContentViewModel
                         {
                             return false;
                         }
-                        VoiceMemosManager manager = new VoiceMemosManager(db, GetDomainFiles("MediaDomain"), null);
+                        VoiceMemosManager manager = new VoiceMemosManager(db, _backupModel != null ? GetDomainFiles("MediaDomain") : null, _sftpClient);
                         foreach (VoiceMemosModel memo in manager.QueryData() ?? new List<VoiceMemosModel>())
                         {
                             VoiceMomeViewModel vm = new VoiceMomeViewModel();
@@ -290,12 +294,110 @@ namespace DataRecovery.ViewModel.ContentViewModel
                         {
                             return false;
                         }
-                        WhatsAppManager manager = new WhatsAppManager(db, _manifestManager.MbFileModelList, null);
+                        WhatsAppManager manager = new WhatsAppManager(db, _manifestManager != null ? _manifestManager.MbFileModelList : null, _sftpClient);
                         foreach (ChatSessionModel chat in manager.GetChatSession() ?? new List<ChatSessionModel>())
                         {
                             model.DataDetailList.Add(new WhatsAppViewModel(chat));
                         }
                         return true;
+                    }
+                case ScanDataType.iBook:
+                    {
+                        // the books are read off the phone or the ramdisk; a backup holds none
+                        if (_backupModel != null || (_sftpClient == null && Device == null))
+                        {
+                            return false;
+                        }
+                        string folder = Path.Combine(_decryptFolder, "Books");
+                        CommonTool.BuildDir(folder);
+                        BooksManager manager = _sftpClient != null ? new BooksManager(_sftpClient, true, folder) : new BooksManager(Device, false, folder);
+                        manager.ReadPlistData();
+                        foreach (BookDataModal book in manager.BooksDataList)
+                        {
+                            iBookViewModel vm = new iBookViewModel();
+                            vm.BookName = book.BooksName;
+                            vm.Author = book.BooksArtist;
+                            vm.Path = book.BooksPath;
+                            vm.IBooksize = book.BooksSize;
+                            vm.Size = book.BooksSizeString;
+                            vm.Format = Path.GetExtension(book.BooksPath ?? "").TrimStart('.');
+                            model.DataDetailList.Add(vm);
+                        }
+                        return true;
+                    }
+                case ScanDataType.CameraRoll:
+                case ScanDataType.PhotoStream:
+                case ScanDataType.PhotoLibrary:
+                    {
+                        if (_photos == null)
+                        {
+                            string db = GetBackupFile("CameraRollDomain", "Media/PhotoData/Photos.sqlite");
+                            if (db == null)
+                            {
+                                return false;
+                            }
+                            _photoManager = _sftpClient != null ? new PhotoManager(db, _sftpClient) : _backupModel == null ? new PhotoManager(db, Device) : new PhotoManager(db);
+                            _photos = _photoManager.QueryData() ?? new List<SqliteDAO.Model.PhotoModel>();
+                        }
+                        SqliteDAO.Model.PhotoType type = model.DataType == ScanDataType.CameraRoll ? SqliteDAO.Model.PhotoType.CameroRoll
+                            : model.DataType == ScanDataType.PhotoStream ? SqliteDAO.Model.PhotoType.PhotoStream : SqliteDAO.Model.PhotoType.PhotoLibrary;
+                        foreach (SqliteDAO.Model.PhotoModel photo in _photos.Where(p => p.Type == type))
+                        {
+                            string local = null;
+                            if (_backupModel != null)
+                            {
+                                local = GetBackupFile("CameraRollDomain", "Media/" + photo.Path.Replace('\\', '/').TrimStart('/'));
+                                if (local == null)
+                                {
+                                    continue;
+                                }
+                            }
+                            PhotoViewModel vm = new PhotoViewModel();
+                            vm.Zpk = photo.Zpk;
+                            vm.Name = photo.Name;
+                            vm.FilePath = photo.Path;
+                            vm.LocalPath = local;
+                            vm.BackupFilePath = local;
+                            vm.FileSize = photo.FileSize > 0 || local == null ? photo.FileSize : new FileInfo(local).Length;
+                            vm.Width = photo.Width;
+                            vm.Height = photo.Height;
+                            vm.IsVideo = photo.IsVideo;
+                            vm.CreateTime = CommonTool.GetDateTimeFromTimeStamp2001(photo.CreatTime);
+                            vm.ModifyTime = CommonTool.GetDateTimeFromTimeStamp2001(photo.ModifyTime);
+                            vm.PhotoType = photo.Type;
+                            vm.PhotoThumbnailDirectory = photo.ThumbnailImageDirectory;
+                            vm.PhotoSource = recoverType;
+                            model.DataDetailList.Add(vm);
+                        }
+                        return true;
+                    }
+                case ScanDataType.AppDocument:
+                case ScanDataType.AppPhoto:
+                case ScanDataType.AppAudio:
+                case ScanDataType.AppVideo:
+                    {
+                        // one pass over the apps' files fills the four app categories
+                        if (_appFileManager == null)
+                        {
+                            Func<ScanDataType, DataTypeModel> find = t => _buttonModelList.FirstOrDefault(m => m.DataType == t) ?? new DataTypeModel(t);
+                            if (_sftpClient != null)
+                            {
+                                _appFileManager = new AppFileManager(_sftpClient, find(ScanDataType.AppDocument), find(ScanDataType.AppPhoto), find(ScanDataType.AppAudio), find(ScanDataType.AppVideo), this);
+                                _appFileManager.GetDataBySftp();
+                            }
+                            else if (_backupModel == null)
+                            {
+                                _appFileManager = new AppFileManager(Device, find(ScanDataType.AppDocument), find(ScanDataType.AppPhoto), find(ScanDataType.AppAudio), find(ScanDataType.AppVideo), this);
+                                _appFileManager.GetData();
+                            }
+                            else
+                            {
+                                _appFileManager = new AppFileManager(_decription, _manifestManager.MbFileModelList, _decription != null,
+                                    find(ScanDataType.AppDocument), find(ScanDataType.AppPhoto), find(ScanDataType.AppAudio), find(ScanDataType.AppVideo), this);
+                                _appFileManager.GetDataByBackup();
+                            }
+                        }
+                        return model.DataDetailList.Count > 0 || model.AppList.Count > 0;
                     }
             }
             return false;
@@ -307,6 +409,10 @@ namespace DataRecovery.ViewModel.ContentViewModel
         /// </summary>
         public string GetBackupFile(string domain, string relativePath)
         {
+            if (_backupModel == null)
+            {
+                return GetDeviceFile(domain, relativePath);
+            }
             ManifestDataModel item = GetDomainFiles(domain).FirstOrDefault(m => m.FilePath == relativePath);
             if (item == null || string.IsNullOrEmpty(item.FileBackUpPath) || !File.Exists(item.FileBackUpPath))
             {
@@ -330,6 +436,70 @@ namespace DataRecovery.ViewModel.ContentViewModel
                 }
             }
             return File.Exists(target) ? target : null;
+        }
+
+        /// <summary>
+        /// A copy in the temp folder of the file the backup would hold under domain and path: from
+        /// the ramdisk (under /mnt2/mobile/) in advanced mode, else from the phone's media
+        /// partition (the "Media/" files). Apps' files aren't found this way.
+        /// </summary>
+        private string GetDeviceFile(string domain, string relativePath)
+        {
+            if (domain.StartsWith("AppDomain"))
+            {
+                return null;
+            }
+            string target = Path.Combine(_decryptFolder, domain, relativePath.Replace('/', Path.DirectorySeparatorChar));
+            if (File.Exists(target))
+            {
+                return target;
+            }
+            try
+            {
+                if (_sftpClient != null)
+                {
+                    string remote = "/mnt2/mobile/" + relativePath;
+                    if (!_sftpClient.Exsit(remote))
+                    {
+                        return null;
+                    }
+                    CommonTool.BuildDir(Path.GetDirectoryName(target));
+                    _sftpClient.DownloadFile(remote, target);
+                }
+                else
+                {
+                    iDevice device = Device;
+                    if (device == null || !relativePath.StartsWith("Media/"))
+                    {
+                        return null;
+                    }
+                    string path = relativePath.Substring("Media".Length);
+                    if (!device.ItemExists(path))
+                    {
+                        return null;
+                    }
+                    CommonTool.BuildDir(Path.GetDirectoryName(target));
+                    device.CopyFileFromDevice(path, target);
+                }
+            }
+            catch (Exception ex)
+            {
+                LogMessager.WriteInfo("Copy device file error:" + ex.Message);
+                return null;
+            }
+            return File.Exists(target) ? target : null;
+        }
+
+        /// <summary>
+        /// The connected phone; null when there's none.
+        /// </summary>
+        private iDevice Device
+        {
+            get
+            {
+                MainWindowViewModel main = MainWindowManager.getInstence().MainWindowViewModelObj;
+                return main != null ? main.idevice : null;
+            }
         }
 
         private List<ManifestDataModel> GetDomainFiles(string domain)
@@ -423,6 +593,23 @@ namespace DataRecovery.ViewModel.ContentViewModel
                 case ScanDataType.WhatsAppAttachment:
                     view = new WhatsAppAttachDetailView(_scanView);
                     viewModel = new WhatsAppAttachDetailViewModel(model, _sftpClient);
+                    break;
+                case ScanDataType.CameraRoll:
+                case ScanDataType.PhotoStream:
+                case ScanDataType.PhotoLibrary:
+                    view = new PhotoDetaiView(_scanView);
+                    viewModel = new PhotoDetailViewModel(model, _photoManager, _sftpClient);
+                    break;
+                case ScanDataType.AppDocument:
+                case ScanDataType.AppAudio:
+                case ScanDataType.AppVideo:
+                case ScanDataType.AppPhoto:
+                    view = new AppDetailView(_scanView);
+                    viewModel = new AppDetailViewModel(model, _appFileManager, _sftpClient);
+                    break;
+                case ScanDataType.MessageAttachment:
+                    view = new MessageAttachDetailView(_scanView);
+                    viewModel = new MessageAttachDetailViewModel(model);
                     break;
                 case ScanDataType.iBook:
                 case ScanDataType.AudioBook:
