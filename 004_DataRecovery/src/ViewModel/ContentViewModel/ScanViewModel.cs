@@ -171,7 +171,7 @@ namespace DataRecovery.ViewModel.ContentViewModel
             {
                 case ScanDataType.Contact:
                     {
-                        string db = GetBackupFile("HomeDomain", "Library/AddressBook/AddressBook.sqlitedb");
+                        string db = GetBackupFile("HomeDomain", DataTypeHelper.GetDataBasePath(DataType.Contact));
                         if (db == null)
                         {
                             return false;
@@ -191,13 +191,13 @@ namespace DataRecovery.ViewModel.ContentViewModel
                         bool isHigh = db != null;
                         if (db == null)
                         {
-                            db = GetBackupFile("WirelessDomain", "Library/CallHistory/call_history.db");
+                            db = GetBackupFile("WirelessDomain", DataTypeHelper.GetDataBasePath(DataType.CallHistory));
                         }
                         if (db == null)
                         {
                             return false;
                         }
-                        CallHistoryManager manager = new CallHistoryManager(db, GetBackupFile("HomeDomain", "Library/AddressBook/AddressBook.sqlitedb"), isHigh);
+                        CallHistoryManager manager = new CallHistoryManager(db, GetBackupFile("HomeDomain", DataTypeHelper.GetDataBasePath(DataType.Contact)), isHigh);
                         foreach (CallHistoryModel call in manager.QueryData() ?? new List<CallHistoryModel>())
                         {
                             model.DataDetailList.Add(new CallHistoryViewModel(call, isHigh));
@@ -206,12 +206,12 @@ namespace DataRecovery.ViewModel.ContentViewModel
                     }
                 case ScanDataType.Message:
                     {
-                        string db = GetBackupFile("HomeDomain", "Library/SMS/sms.db");
+                        string db = GetBackupFile("HomeDomain", DataTypeHelper.GetDataBasePath(DataType.SMS));
                         if (db == null)
                         {
                             return false;
                         }
-                        SmsManager manager = new SmsManager(db, true, GetBackupFile("HomeDomain", "Library/AddressBook/AddressBook.sqlitedb"), _backupModel != null ? GetDomainFiles("MediaDomain") : null, _sftpClient);
+                        SmsManager manager = new SmsManager(db, true, GetBackupFile("HomeDomain", DataTypeHelper.GetDataBasePath(DataType.Contact)), _backupModel != null ? GetDomainFiles("MediaDomain") : null, _sftpClient);
                         foreach (SMSChatModel chat in manager.QueryData() ?? new List<SMSChatModel>())
                         {
                             model.DataDetailList.Add(new SMSContactViewModel(chat));
@@ -220,7 +220,7 @@ namespace DataRecovery.ViewModel.ContentViewModel
                     }
                 case ScanDataType.Calendar:
                     {
-                        string db = GetBackupFile("HomeDomain", "Library/Calendar/Calendar.sqlitedb");
+                        string db = GetBackupFile("HomeDomain", DataTypeHelper.GetDataBasePath(DataType.Calendar));
                         if (db == null)
                         {
                             return false;
@@ -245,7 +245,7 @@ namespace DataRecovery.ViewModel.ContentViewModel
                     }
                 case ScanDataType.SafariBookmark:
                     {
-                        string db = GetBackupFile("HomeDomain", "Library/Safari/Bookmarks.db");
+                        string db = GetBackupFile("HomeDomain", DataTypeHelper.GetDataBasePath(DataType.Bookmark));
                         if (db == null)
                         {
                             return false;
@@ -268,7 +268,7 @@ namespace DataRecovery.ViewModel.ContentViewModel
                     }
                 case ScanDataType.VoiceMome:
                     {
-                        string db = GetBackupFile("MediaDomain", "Media/Recordings/Recordings.db");
+                        string db = GetBackupFile("MediaDomain", DataTypeHelper.GetDataBasePath(DataType.VoiceMemos));
                         if (db == null)
                         {
                             return false;
@@ -331,7 +331,7 @@ namespace DataRecovery.ViewModel.ContentViewModel
                     {
                         if (_photos == null)
                         {
-                            string db = GetBackupFile("CameraRollDomain", "Media/PhotoData/Photos.sqlite");
+                            string db = GetBackupFile("CameraRollDomain", DataTypeHelper.GetDataBasePath(DataType.Photo));
                             if (db == null)
                             {
                                 return false;
