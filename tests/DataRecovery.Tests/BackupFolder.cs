@@ -29,8 +29,8 @@ namespace DataRecovery.Tests
             return Convert.ToHexString(SHA1.HashData(Encoding.UTF8.GetBytes(domain + "-" + path))).ToLower();
         }
 
-        /// <summary>Adds a regular file (mode 0100644); returns its path in the folder.</summary>
-        public string AddFile(string domain, string relativePath, byte[] content)
+        /// <summary>Adds a regular file (mode 0100644), with its wrapped key in an encrypted backup; returns its path in the folder.</summary>
+        public string AddFile(string domain, string relativePath, byte[] content, byte[] encryptionKey = null)
         {
             if (manifestDb)
             {
@@ -42,7 +42,15 @@ namespace DataRecovery.Tests
             WriteString(relativePath);
             WriteString(null);
             WriteString(null);
-            WriteString(null);
+            if (encryptionKey == null)
+            {
+                WriteString(null);
+            }
+            else
+            {
+                WriteNumber(encryptionKey.Length, 2);
+                mbdb.Write(encryptionKey);
+            }
             WriteNumber(0x81A4, 2);
             WriteNumber(7, 8);
             WriteNumber(501, 4);

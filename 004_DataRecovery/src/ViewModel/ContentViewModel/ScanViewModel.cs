@@ -211,7 +211,7 @@ namespace DataRecovery.ViewModel.ContentViewModel
                         {
                             return false;
                         }
-                        SmsManager manager = new SmsManager(db, true, GetBackupFile("HomeDomain", DataTypeHelper.GetDataBasePath(DataType.Contact)), _backupModel != null ? GetDomainFiles("MediaDomain") : null, _sftpClient);
+                        SmsManager manager = new SmsManager(db, IosMajorVersion <= 5, GetBackupFile("HomeDomain", DataTypeHelper.GetDataBasePath(DataType.Contact)), _backupModel != null ? GetDomainFiles("MediaDomain") : null, _sftpClient);
                         foreach (SMSChatModel chat in manager.QueryData() ?? new List<SMSChatModel>())
                         {
                             model.DataDetailList.Add(new SMSContactViewModel(chat));
@@ -225,7 +225,7 @@ namespace DataRecovery.ViewModel.ContentViewModel
                         {
                             return false;
                         }
-                        CalendarManager manager = new CalendarManager(db, true);
+                        CalendarManager manager = new CalendarManager(db, IosMajorVersion > 4);
                         foreach (CalendarModel calendar in manager.QueryData() ?? new List<CalendarModel>())
                         {
                             CalendarViewModel vm = new CalendarViewModel();
@@ -488,6 +488,20 @@ namespace DataRecovery.ViewModel.ContentViewModel
                 return null;
             }
             return File.Exists(target) ? target : null;
+        }
+
+        /// <summary>
+        /// The backup's iOS major version (the readers of iOS 4 and 5 databases are chosen by it);
+        /// a phone or the ramdisk counts as a recent one.
+        /// </summary>
+        private int IosMajorVersion
+        {
+            get
+            {
+                int major;
+                string version = _backupModel != null ? _backupModel.IosVersion : null;
+                return !string.IsNullOrEmpty(version) && int.TryParse(version.Split('.')[0], out major) ? major : int.MaxValue;
+            }
         }
 
         /// <summary>

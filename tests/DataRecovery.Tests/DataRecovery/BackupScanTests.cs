@@ -1,0 +1,203 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using BackupProject.Backup.BackupDecription.Decriptions;
+using BackupProject.DataCenter;
+using DataRecovery.DataCenter;
+using DataRecovery.DataCenter.DataBaseParse;
+using Org.BouncyCastle.Crypto.Engines;
+using Org.BouncyCastle.Crypto.Parameters;
+using ToolsBag.Plist;
+using Xunit;
+
+namespace DataRecovery.Tests.Backup
+{
+    /// <summary>
+    /// Recovering from an iTunes backup (issue 7): the backup's index is read by ManifestManager and
+    /// each category by its manager, the way ScanViewModel joins them (its DataTypeModels hold WPF
+    /// values, so the tests call the managers themselves).
+    /// </summary>
+    public class BackupScanTests
+    {
+        private const string AddressBook = "Library/AddressBook/AddressBook.sqlitedb";
+
+        private static string FileOf(Dictionary<string, List<ManifestDataModel>> manifest, string domain, string path)
+        {
+            return manifest[domain].Single(m => m.FilePath == path).FileBackUpPath;
+        }
+
+        [Fact]
+        public void ContactsMessagesCallsCalendarAndBookmarksAreReadFromABackup()
+        {
+            var backup = new BackupFolder();
+            backup.AddDatabase("HomeDomain", AddressBook, @"
+create table ABPerson(ROWID integer primary key, First text, Middle text, Last text, DisplayName text, Nickname text, Organization text,
+  Department text, JobTitle text, Note text, Birthday text);
+create table ABMultiValue(UID integer primary key, record_id integer, property integer, identifier integer, label integer, value text);
+create table ABMultiValueLabel(value text);
+create table ABMultiValueEntry(parent_id integer, key integer, value text);
+insert into ABPerson values(1, 'Ann', null, 'Lee', null, null, 'Acme', null, null, null, null);
+insert into ABMultiValue values(10, 1, 3, 0, 1, '+15550001'), (11, 1, 4, 0, 1, 'ann@example.org');
+insert into ABMultiValueLabel values('_$!<Mobile>!$_');
+create table ABPersonFullTextSearch_content(docid integer, c0First text, c1Last text, c2Middle text, c15Phone text);
+insert into ABPersonFullTextSearch_content values(1, 'Ann', 'Lee', null, '+15550001 15550001');");
+            backup.AddDatabase("HomeDomain", "Library/AddressBook/AddressBookImages.sqlitedb", @"
+create table ABFullSizeImage(record_id integer, data blob);
+insert into ABFullSizeImage values(1, x'FFD8FF');");
+            backup.AddDatabase("HomeDomain", "Library/SMS/sms.db", @"
+create table chat(ROWID integer primary key, guid text, chat_identifier text, service_name text);
+create table handle(ROWID integer primary key, id text);
+create table message(ROWID integer primary key, text text, handle_id integer, subject text, date integer, date_read integer,
+  is_delivered integer, is_finished integer, cache_has_attachments integer, is_read integer, is_sent integer);
+create table chat_message_join(chat_id integer, message_id integer);
+create table attachment(ROWID integer primary key, guid text, created_date integer, start_date integer, filename text, uti text,
+  mime_type text, transfer_state integer, is_outgoing integer);
+create table message_attachment_join(message_id integer, attachment_id integer);
+insert into chat values(1, 'SMS;-;+15550001', '+15550001', 'SMS');
+insert into handle values(1, '+15550001');
+insert into message values(1, 'Hello', 1, null, 400000000, 0, 1, 1, 0, 1, 0), (2, '￼', 1, null, 400000100, 0, 1, 1, 1, 0, 1);
+insert into chat_message_join values(1, 1), (1, 2);
+insert into attachment values(5, 'AT-1', 400000100, 400000100, '~/Library/SMS/Attachments/ab/12/AT-1/IMG_1.jpg', 'public.jpeg', 'image/jpeg', 5, 1);
+insert into message_attachment_join values(2, 5);");
+            backup.AddFile("MediaDomain", "Library/SMS/Attachments/ab/12/AT-1/IMG_1.jpg", new byte[] { 0xFF, 0xD8, 0xFF, 0xE0 });
+            backup.AddDatabase("HomeDomain", "Library/CallHistoryDB/CallHistory.storedata", @"
+create table ZCALLRECORD(Z_PK integer primary key, ZADDRESS text, ZDATE real, ZDURATION real, ZANSWERED integer, ZORIGINATED integer, ZCALLTYPE integer);
+insert into ZCALLRECORD values(1, '+15550001', 400000000.5, 65, 1, 1, 1);");
+            backup.AddDatabase("HomeDomain", "Library/Calendar/Calendar.sqlitedb", @"
+create table CalendarItem(ROWID integer primary key, summary text, description text, start_date real, end_date real, completion_date real,
+  all_day integer, url text, entity_type integer, location_id integer);
+create table Location(ROWID integer primary key, title text);
+insert into Location values(1, 'Office');
+insert into CalendarItem values(1, 'Review', 'Quarterly', 400000000, 400003600, null, 0, null, 2, 1);");
+            backup.AddDatabase("HomeDomain", "Library/Safari/Bookmarks.db", @"
+create table bookmarks(id integer primary key, parent integer, type integer, title text, url text, order_index integer);
+insert into bookmarks values(0, null, 1, '', null, 0), (1, 0, 0, 'Example', 'http://example.org/', 0);");
+
+            var manifest = new ManifestManager(backup.Path).ReadManifestDataBase();
+
+            var contacts = new ContactManager(FileOf(manifest, "HomeDomain", AddressBook),
+                FileOf(manifest, "HomeDomain", "Library/AddressBook/AddressBookImages.sqlitedb"));
+            var contactList = contacts.QueryData();
+            // the deleted-record reader (the SQLiteLibrary stand-in) finds none
+            contacts.QueryDeletedContact(contactList);
+            var ann = contactList.Single();
+            Assert.Equal(("Ann", "Lee", "Acme"), (ann.FirstName, ann.LastName, ann.Company));
+            Assert.Equal(new byte[] { 0xFF, 0xD8, 0xFF }, ann.Image);
+            Assert.Equal("+15550001", ann.ContactDetailList.Single(v => v.ContentType == SqliteDAO.Model.ContactContentType.Phone).Value);
+            Assert.Equal("ann@example.org", ann.ContactDetailList.Single(v => v.ContentType == SqliteDAO.Model.ContactContentType.Email).Value);
+
+            var chats = new SmsManager(FileOf(manifest, "HomeDomain", "Library/SMS/sms.db"), false, FileOf(manifest, "HomeDomain", AddressBook),
+                manifest["MediaDomain"], null).QueryData();
+            var chat = chats.Single();
+            Assert.Equal("+15550001", chat.ChatIdentifier);
+            Assert.Equal(new[] { "￼", "Hello" }, chat.MsgModelList.Select(m => m.MsgText));
+            var attachment = chat.MsgModelList[0].AttachmentList.Single().AttachDetailList.Single();
+            Assert.Equal("IMG_1.jpg", attachment.FileName);
+            Assert.Equal(new byte[] { 0xFF, 0xD8, 0xFF, 0xE0 }, File.ReadAllBytes(attachment.AttCachePath));
+
+            var call = new CallHistoryManager(FileOf(manifest, "HomeDomain", "Library/CallHistoryDB/CallHistory.storedata"),
+                FileOf(manifest, "HomeDomain", AddressBook), true).QueryData().Single();
+            Assert.Equal(("+15550001", 65, 1), (call.Address, call.Duration, call.Originated));
+            Assert.Equal(400000000.5, call.Date);
+
+            var calendar = new CalendarManager(FileOf(manifest, "HomeDomain", "Library/Calendar/Calendar.sqlitedb"), true).QueryData().Single();
+            Assert.Equal(("Review", "Quarterly", "Office", 400000000.0), (calendar.Summary, calendar.Description, calendar.Location, calendar.StartTime));
+
+            var bookmark = new BookmarkManager(FileOf(manifest, "HomeDomain", "Library/Safari/Bookmarks.db")).QueryData().Single(b => !b.IsFolder);
+            Assert.Equal(("Example", "http://example.org/"), (bookmark.Title, bookmark.Url));
+        }
+
+        [Fact]
+        public void AnEncryptedBackupOpensWithItsPasswordOnly()
+        {
+            // the keybag: the class key wrapped by the key of the password, the file's key by the class key
+            byte[] salt = RandomNumberGenerator.GetBytes(20), classKey = RandomNumberGenerator.GetBytes(32), fileKey = RandomNumberGenerator.GetBytes(32);
+            byte[] passwordKey = Rfc2898DeriveBytes.Pbkdf2("secret", salt, 10, HashAlgorithmName.SHA1, 32);
+            var keybag = new MemoryStream();
+            void Tag(string tag, byte[] value)
+            {
+                keybag.Write(Encoding.ASCII.GetBytes(tag));
+                keybag.Write(BitConverter.GetBytes(value.Length).Reverse().ToArray());
+                keybag.Write(value);
+            }
+            byte[] Int(int value) => BitConverter.GetBytes(value).Reverse().ToArray();
+            Tag("VERS", Int(3));
+            Tag("TYPE", Int(1));
+            Tag("UUID", new byte[16]);
+            Tag("WRAP", Int(0));
+            Tag("SALT", salt);
+            Tag("ITER", Int(10));
+            Tag("UUID", new byte[16]);
+            Tag("CLAS", Int(3));
+            Tag("WRAP", Int(2));
+            Tag("KTYP", Int(0));
+            Tag("WPKY", Wrap(passwordKey, classKey));
+
+            byte[] content = Encoding.UTF8.GetBytes("the address book");
+            byte[] encrypted;
+            using (Aes aes = Aes.Create())
+            {
+                aes.Key = fileKey;
+                encrypted = aes.EncryptCbc(content, new byte[16]);
+            }
+            var backup = new BackupFolder();
+            backup.AddFile("HomeDomain", AddressBook, encrypted, new byte[] { 3, 0, 0, 0 }.Concat(Wrap(classKey, fileKey)).ToArray());
+            PListReadWrite.writeBinary(new Dictionary<string, object> { { "BackupKeyBag", keybag.ToArray() }, { "IsEncrypted", true } },
+                Path.Combine(backup.Path, "Manifest.plist"));
+
+            Assert.False(new DecriptionAbove4(backup.Path).VerifyPassword("wrong"));
+            var decription = new DecriptionAbove4(backup.Path);
+            Assert.True(decription.VerifyPassword("secret"));
+            var record = new ManifestManager(backup.Path).ReadManifestDataBase()["HomeDomain"].Single().MbFileRecord;
+            string target = Path.Combine(TestEnvironment.NewFolder(), "AddressBook.sqlitedb");
+            decription.DecryptSingleFile(record, target);
+            Assert.Equal(content, File.ReadAllBytes(target));
+        }
+
+        private static byte[] Wrap(byte[] kek, byte[] key)
+        {
+            var engine = new AesWrapEngine();
+            engine.Init(true, new KeyParameter(kek));
+            return engine.Wrap(key, 0, key.Length);
+        }
+
+        [Fact]
+        public void PhotosAndWhatsAppChatsAreReadFromABackup()
+        {
+            var backup = new BackupFolder();
+            backup.AddDatabase("CameraRollDomain", "Media/PhotoData/Photos.sqlite", @"
+create table ZGENERICASSET(Z_PK integer primary key, ZHEIGHT integer, ZWIDTH integer, ZKIND integer, ZSAVEDASSETTYPE integer,
+  ZDATECREATED real, ZMODIFICATIONDATE real, ZDIRECTORY text, ZFILENAME text);
+create table ZADDITIONALASSETATTRIBUTES(ZASSET integer, ZORIGINALFILESIZE integer);
+insert into ZGENERICASSET values(1, 480, 640, 0, 3, 400000000, 400000000, 'DCIM/100APPLE', 'IMG_0001.JPG'),
+  (2, 480, 640, 1, 2, 400000000, 400000000, 'DCIM/100Cloud', 'IMG_0002.MOV');
+insert into ZADDITIONALASSETATTRIBUTES values(1, 4), (2, 8);");
+            backup.AddFile("CameraRollDomain", "Media/DCIM/100APPLE/IMG_0001.JPG", new byte[] { 0xFF, 0xD8, 0xFF, 0xE0 });
+            backup.AddDatabase("AppDomainGroup-group.net.whatsapp.WhatsApp.shared", "ChatStorage.sqlite", @"
+create table ZWACHATSESSION(Z_PK integer primary key, ZSESSIONTYPE integer, ZUNREADCOUNT integer, ZLASTMESSAGE integer, ZGROUPINFO integer,
+  ZLASTMESSAGEDATE real, ZCONTACTJID text, ZPARTNERNAME text);
+create table ZWAMESSAGE(Z_PK integer primary key, ZMESSAGESTATUS integer, ZMESSAGETYPE integer, ZCHATSESSION integer, ZISFROMME integer,
+  ZMEDIAITEM integer, ZMESSAGEDATE real, ZFROMJID text, ZTOJID text, ZPUSHNAME text, ZSTANZAID text, ZTEXT text);
+insert into ZWACHATSESSION values(1, 0, 0, 1, null, 400000000, '15550001@s.whatsapp.net', 'Ann');
+insert into ZWAMESSAGE values(1, 8, 0, 1, 0, null, 400000000, '15550001@s.whatsapp.net', null, 'Ann', 'S1', 'Hi there');");
+
+            var manifest = new ManifestManager(backup.Path);
+            var domains = manifest.ReadManifestDataBase();
+
+            var photos = new PhotoManager(FileOf(domains, "CameraRollDomain", "Media/PhotoData/Photos.sqlite")).QueryData();
+            Assert.Equal(new[] { "DCIM/100APPLE/IMG_0001.JPG", "DCIM/100Cloud/IMG_0002.MOV" }, photos.Select(p => p.Path));
+            Assert.Equal(new[] { SqliteDAO.Model.PhotoType.CameroRoll, SqliteDAO.Model.PhotoType.PhotoStream }, photos.Select(p => p.Type));
+            Assert.Equal(new[] { false, true }, photos.Select(p => p.IsVideo));
+            // the camera roll photo's file in the backup, as the scan finds it
+            Assert.Equal(new byte[] { 0xFF, 0xD8, 0xFF, 0xE0 }, File.ReadAllBytes(FileOf(domains, "CameraRollDomain", "Media/" + photos[0].Path)));
+
+            var chat = new WhatsAppManager(FileOf(domains, "AppDomainGroup-group.net.whatsapp.WhatsApp.shared", "ChatStorage.sqlite"),
+                manifest.MbFileModelList, null).GetChatSession().Single();
+            Assert.Equal("Ann", chat.ChatName);
+            Assert.Equal("Hi there", chat.MsgModelList.Single().MsgText);
+        }
+    }
+}
