@@ -12,6 +12,9 @@ using DataRecovery.DataCenter;
 using DataRecovery.DataCenter.Books;
 using DataRecovery.DataCenter.DataBaseParse;
 using DataRecovery.Utilities;
+using DataRecovery.Utilities.Generate;
+using DataRecovery.View.Windows;
+using DataRecovery.ViewModel.Windows;
 using DataRecovery.View.ContentViews;
 using DataRecovery.View.DataDetailViews;
 using DataRecovery.ViewModel.ScanDataDetailViewModel;
@@ -112,6 +115,34 @@ namespace DataRecovery.ViewModel.ContentViewModel
                         thread.IsBackground = true;
                         thread.Start();
                     }
+                });
+            }
+        }
+
+        /// <summary>
+        /// Exports every selected category that was scanned, behind the licence check, with the
+        /// progress window.
+        /// </summary>
+        public ICommand RecoverCommand
+        {
+            get
+            {
+                return new RelayCommand(o =>
+                {
+                    List<DataTypeModel> selected = _buttonModelList.Where(m => m.IsSelected && m.ScanningStateVisibility == Visibility.Visible).ToList();
+                    if (selected.Count == 0)
+                    {
+                        CommonTool.PopNoticeWindow(LanguageResManager.GetResourceValue("text_Common_id_20"));
+                        return;
+                    }
+                    if (IsAnalysising || !CommonTool.CheckProgramIsRegister())
+                    {
+                        return;
+                    }
+                    ProgressWindow progress = new ProgressWindow();
+                    progress.Owner = MainWindowManager.getInstence().MainWindowObject;
+                    progress.DataContext = new ExportProgressViewModel(new GenerateMultiple(selected, _sftpClient), progress, true);
+                    progress.ShowDialog();
                 });
             }
         }
