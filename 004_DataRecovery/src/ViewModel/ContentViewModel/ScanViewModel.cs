@@ -155,6 +155,13 @@ namespace DataRecovery.ViewModel.ContentViewModel
         {
             IsAnalysising = true;
             Isbreak = false;
+            _photos = null;
+            _appFileManager = null;
+            foreach (DataTypeModel model in _buttonModelList)
+            {
+                model.DataDetailList.Clear();
+                model.AppList.Clear();
+            }
             try
             {
                 if (_backupModel != null)
@@ -182,7 +189,7 @@ namespace DataRecovery.ViewModel.ContentViewModel
                     {
                         LogMessager.WriteInfo(string.Format("Scan {0} error:{1}", model.DataType, ex.Message));
                     }
-                    model.ScanningText = model.DataDetailList.Count.ToString();
+                    model.ScanningText = (model.DataDetailList.Count + model.AppList.Count) + " " + LanguageResManager.GetResourceValue("item_id");
                     model.ScanningStateVisibility = success ? Visibility.Visible : Visibility.Hidden;
                 }
             }
