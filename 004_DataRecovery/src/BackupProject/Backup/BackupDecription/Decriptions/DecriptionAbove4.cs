@@ -1,9 +1,11 @@
 using System;
+using ToolsBag.BackupTools;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using DeviceConnector;
 using ToolsBag.Tool;
+using ToolsBag.Plist;
 
 namespace BackupProject.Backup.BackupDecription.Decriptions
 {

@@ -1,0 +1,697 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using BackupProject.Backup.BackupDecription.Decriptions;
+using BackupProject.DataCenter;
+using DataRecovery.DataCenter;
+using DataRecovery.DataCenter.Books;
+using DataRecovery.DataCenter.DataBaseParse;
+using DataRecovery.Utilities;
+using DataRecovery.Utilities.Generate;
+using DataRecovery.View.Windows;
+using DataRecovery.ViewModel.Windows;
+using DataRecovery.View.ContentViews;
+using DataRecovery.View.DataDetailViews;
+using DataRecovery.ViewModel.ScanDataDetailViewModel;
+using DeviceConnector;
+using ToolsBag.SysLog;
+
+namespace DataRecovery.ViewModel.ContentViewModel
+{
+    /// <summary>
+    /// The scan of one source (an iTunes or iCloud backup folder, the phone, or the ramdisk in
+    /// advanced mode): ScanCommand runs, for each chosen DataTypeModel, the manager that reads its
+    /// database or files and fills the model's DataDetailList; OpenDetailView opens the
+    /// category's detail view on it.
+    /// </summary>
+    public class ScanViewModel : ViewModelBase
+    {
+        public RecoverType recoverType;
+
+        private List<DataTypeModel> _buttonModelList;
+        private BackUpFolderModel _backupModel;
+        private AbstractDecription _decription;
+        private SFTPClient _sftpClient;
+        private ScanView _scanView;
+        private ManifestManager _manifestManager;
+        private Dictionary<string, List<ManifestDataModel>> _manifestData;
+        private string _decryptFolder;
+        private bool _isAnalysising = false;
+        private PhotoManager _photoManager;
+        private List<SqliteDAO.Model.PhotoModel> _photos;
+        private AppFileManager _appFileManager;
+
+        /// <summary>
+        /// Set to stop a running scan; each category checks it before it starts.
+        /// </summary>
+        public bool Isbreak = false;
+
+        /// <summary>
+        /// An unencrypted backup folder (iTunes, or an iCloud backup once downloaded).
+        /// </summary>
+        public ScanViewModel(List<DataTypeModel> buttonModelList, RecoverType type, BackUpFolderModel backupModel, ScanView scanView)
+            : this(buttonModelList, type, scanView)
+        {
+            _backupModel = backupModel;
+        }
+
+        /// <summary>
+        /// An encrypted backup folder, with the decryption whose password was accepted.
+        /// </summary>
+        public ScanViewModel(List<DataTypeModel> buttonModelList, RecoverType type, BackUpFolderModel backupModel, AbstractDecription decription, ScanView scanView)
+            : this(buttonModelList, type, backupModel, scanView)
+        {
+            _decription = decription;
+        }
+
+        /// <summary>
+        /// The ramdisk in advanced mode.
+        /// </summary>
+        public ScanViewModel(List<DataTypeModel> buttonModelList, RecoverType type, SFTPClient sftpClient, ScanView scanView)
+            : this(buttonModelList, type, scanView)
+        {
+            _sftpClient = sftpClient;
+        }
+
+        /// <summary>
+        /// The connected phone (MainWindowViewModel's idevice).
+        /// </summary>
+        public ScanViewModel(List<DataTypeModel> buttonModelList, RecoverType type, ScanView scanView)
+        {
+            _buttonModelList = buttonModelList ?? new List<DataTypeModel>();
+            recoverType = type;
+            _scanView = scanView;
+        }
+
+        public bool IsAnalysising
+        {
+            get { return _isAnalysising; }
+            set
+            {
+                _isAnalysising = value;
+                OnPropertyChanged("IsAnalysising");
+            }
+        }
+
+        public List<DataTypeModel> ButtonModelList
+        {
+            get { return _buttonModelList; }
+        }
+
+        public ICommand ScanCommand
+        {
+            get
+            {
+                return new RelayCommand(o =>
+                {
+                    if (!IsAnalysising)
+                    {
+                        Thread thread = new Thread(Scan);
+                        thread.IsBackground = true;
+                        thread.Start();
+                    }
+                });
+            }
+        }
+
+        /// <summary>
+        /// Exports every selected category that was scanned, behind the licence check, with the
+        /// progress window.
+        /// </summary>
+        public ICommand RecoverCommand
+        {
+            get
+            {
+                return new RelayCommand(o =>
+                {
+                    List<DataTypeModel> selected = _buttonModelList.Where(m => m.IsSelected && m.ScanningStateVisibility == Visibility.Visible).ToList();
+                    if (selected.Count == 0)
+                    {
+                        CommonTool.PopNoticeWindow(LanguageResManager.GetResourceValue("text_Common_id_20"));
+                        return;
+                    }
+                    if (IsAnalysising || !CommonTool.CheckProgramIsRegister())
+                    {
+                        return;
+                    }
+                    ProgressWindow progress = new ProgressWindow();
+                    progress.Owner = MainWindowManager.getInstence().MainWindowObject;
+                    progress.DataContext = new ExportProgressViewModel(new GenerateMultiple(selected, _sftpClient), progress, true);
+                    progress.ShowDialog();
+                });
+            }
+        }
+
+        /// <summary>
+        /// Scans every selected category in turn, marking each model scanned (or failed) as it
+        /// ends.
+        /// </summary>
+        public void Scan()
+        {
+            IsAnalysising = true;
+            Isbreak = false;
+            _photos = null;
+            _appFileManager = null;
+            foreach (DataTypeModel model in _buttonModelList)
+            {
+                model.DataDetailList.Clear();
+                model.AppList.Clear();
+            }
+            try
+            {
+                if (_backupModel != null)
+                {
+                    _manifestManager = new ManifestManager(_backupModel.FolderPath);
+                    _manifestData = _manifestManager.ReadManifestDataBase();
+                    _decryptFolder = Path.Combine(CommonTool.GetTempFolderPath(), "Backup", Path.GetFileName(_backupModel.FolderPath.TrimEnd('\\', '/')));
+                }
+                else
+                {
+                    _decryptFolder = Path.Combine(CommonTool.GetTempFolderPath(), recoverType.ToString());
+                }
+                foreach (DataTypeModel model in _buttonModelList.Where(m => m.IsSelected).ToList())
+                {
+                    if (Isbreak)
+                    {
+                        break;
+                    }
+                    bool success = false;
+                    try
+                    {
+                        success = ScanCategory(model);
+                    }
+                    catch (Exception ex)
+                    {
+                        LogMessager.WriteInfo(string.Format("Scan {0} error:{1}", model.DataType, ex.Message));
+                    }
+                    model.ScanningText = (model.DataDetailList.Count + model.AppList.Count) + " " + LanguageResManager.GetResourceValue("item_id");
+                    model.ScanningStateVisibility = success ? Visibility.Visible : Visibility.Hidden;
+                }
+            }
+            finally
+            {
+                IsAnalysising = false;
+            }
+        }
+
+        /// <summary>
+        /// Reads one category of the source into the model. False when the source has nothing for
+        /// it or the category isn't read from this source.
+        /// </summary>
+        public bool ScanCategory(DataTypeModel model)
+        {
+            switch (model.DataType)
+            {
+                case ScanDataType.Contact:
+                    {
+                        string db = GetBackupFile("HomeDomain", DataTypeHelper.GetDataBasePath(DataType.Contact));
+                        if (db == null)
+                        {
+                            return false;
+                        }
+                        ContactManager manager = new ContactManager(db, GetBackupFile("HomeDomain", "Library/AddressBook/AddressBookImages.sqlitedb"));
+                        List<SqliteDAO.Model.ContactModel> contacts = manager.QueryData() ?? new List<SqliteDAO.Model.ContactModel>();
+                        manager.QueryDeletedContact(contacts);
+                        foreach (SqliteDAO.Model.ContactModel contact in contacts)
+                        {
+                            model.DataDetailList.Add(ToContactViewModel(contact));
+                        }
+                        return true;
+                    }
+                case ScanDataType.CallHistory:
+                    {
+                        string db = GetBackupFile("HomeDomain", "Library/CallHistoryDB/CallHistory.storedata");
+                        bool isHigh = db != null;
+                        if (db == null)
+                        {
+                            db = GetBackupFile("WirelessDomain", DataTypeHelper.GetDataBasePath(DataType.CallHistory));
+                        }
+                        if (db == null)
+                        {
+                            return false;
+                        }
+                        CallHistoryManager manager = new CallHistoryManager(db, GetBackupFile("HomeDomain", DataTypeHelper.GetDataBasePath(DataType.Contact)), isHigh);
+                        foreach (CallHistoryModel call in manager.QueryData() ?? new List<CallHistoryModel>())
+                        {
+                            model.DataDetailList.Add(new CallHistoryViewModel(call, isHigh));
+                        }
+                        return true;
+                    }
+                case ScanDataType.Message:
+                    {
+                        string db = GetBackupFile("HomeDomain", DataTypeHelper.GetDataBasePath(DataType.SMS));
+                        if (db == null)
+                        {
+                            return false;
+                        }
+                        SmsManager manager = new SmsManager(db, IosMajorVersion <= 5, GetBackupFile("HomeDomain", DataTypeHelper.GetDataBasePath(DataType.Contact)), _backupModel != null ? GetDomainFiles("MediaDomain") : null, _sftpClient);
+                        foreach (SMSChatModel chat in manager.QueryData() ?? new List<SMSChatModel>())
+                        {
+                            model.DataDetailList.Add(new SMSContactViewModel(chat));
+                        }
+                        return true;
+                    }
+                case ScanDataType.Calendar:
+                    {
+                        string db = GetBackupFile("HomeDomain", DataTypeHelper.GetDataBasePath(DataType.Calendar));
+                        if (db == null)
+                        {
+                            return false;
+                        }
+                        CalendarManager manager = new CalendarManager(db, IosMajorVersion > 4);
+                        foreach (CalendarModel calendar in manager.QueryData() ?? new List<CalendarModel>())
+                        {
+                            CalendarViewModel vm = new CalendarViewModel();
+                            vm.RowID = calendar.RowID;
+                            vm.Summary = calendar.Summary;
+                            vm.Description = calendar.Description;
+                            vm.Location = calendar.Location;
+                            vm.IsAllDay = calendar.AllDay;
+                            vm.StartTime = CommonTool.GetDateTimeFromTimeStamp2001(calendar.StartTime);
+                            vm.EndTime = CommonTool.GetDateTimeFromTimeStamp2001(calendar.EndTime);
+                            vm.StartTimeString = vm.StartTime.Value.ToString("yyyy-MM-dd HH:mm");
+                            vm.EndTimeString = vm.EndTime.Value.ToString("yyyy-MM-dd HH:mm");
+                            vm.IsDeleteData = calendar.IsDeleteData;
+                            model.DataDetailList.Add(vm);
+                        }
+                        return true;
+                    }
+                case ScanDataType.SafariBookmark:
+                    {
+                        string db = GetBackupFile("HomeDomain", DataTypeHelper.GetDataBasePath(DataType.Bookmark));
+                        if (db == null)
+                        {
+                            return false;
+                        }
+                        BookmarkManager manager = new BookmarkManager(db);
+                        List<BookmarkModel> bookmarks = manager.QueryData() ?? new List<BookmarkModel>();
+                        manager.QureyDeleteData(bookmarks);
+                        foreach (BookmarkModel bookmark in bookmarks)
+                        {
+                            SafariBookmarkViewModel vm = new SafariBookmarkViewModel();
+                            vm.Key = bookmark.Id;
+                            vm.ParentId = bookmark.Parent;
+                            vm.Title = bookmark.Title;
+                            vm.Url = bookmark.Url;
+                            vm.IsFolder = bookmark.IsFolder;
+                            vm.IsDeleteData = bookmark.IsDeleteData;
+                            model.DataDetailList.Add(vm);
+                        }
+                        return true;
+                    }
+                case ScanDataType.VoiceMome:
+                    {
+                        string db = GetBackupFile("MediaDomain", DataTypeHelper.GetDataBasePath(DataType.VoiceMemos));
+                        if (db == null)
+                        {
+                            return false;
+                        }
+                        VoiceMemosManager manager = new VoiceMemosManager(db, _backupModel != null ? GetDomainFiles("MediaDomain") : null, _sftpClient);
+                        foreach (VoiceMemosModel memo in manager.QueryData() ?? new List<VoiceMemosModel>())
+                        {
+                            VoiceMomeViewModel vm = new VoiceMomeViewModel();
+                            vm.Name = memo.Name;
+                            vm.Date = CommonTool.GetDateTimeFromTimeStamp2001(memo.Date).ToString("yyyy-MM-dd HH:mm:ss");
+                            vm.Duration = TimeSpan.FromSeconds(memo.Duration).ToString(@"hh\:mm\:ss");
+                            vm.FilePath = memo.Path;
+                            vm.RealPath = memo.RealPath;
+                            vm.FileSize = File.Exists(memo.RealPath) ? new FileInfo(memo.RealPath).Length : 0;
+                            model.DataDetailList.Add(vm);
+                        }
+                        return true;
+                    }
+                case ScanDataType.WhatsApp:
+                    {
+                        string db = GetBackupFile("AppDomainGroup-group.net.whatsapp.WhatsApp.shared", "ChatStorage.sqlite");
+                        if (db == null)
+                        {
+                            return false;
+                        }
+                        WhatsAppManager manager = new WhatsAppManager(db, _manifestManager != null ? _manifestManager.MbFileModelList : null, _sftpClient);
+                        foreach (ChatSessionModel chat in manager.GetChatSession() ?? new List<ChatSessionModel>())
+                        {
+                            model.DataDetailList.Add(new WhatsAppViewModel(chat));
+                        }
+                        return true;
+                    }
+                case ScanDataType.iBook:
+                    {
+                        // the books are read off the phone or the ramdisk; a backup holds none
+                        if (_backupModel != null || (_sftpClient == null && Device == null))
+                        {
+                            return false;
+                        }
+                        string folder = Path.Combine(_decryptFolder, "Books");
+                        CommonTool.BuildDir(folder);
+                        BooksManager manager = _sftpClient != null ? new BooksManager(_sftpClient, true, folder) : new BooksManager(Device, false, folder);
+                        manager.ReadPlistData();
+                        foreach (BookDataModal book in manager.BooksDataList)
+                        {
+                            iBookViewModel vm = new iBookViewModel();
+                            vm.BookName = book.BooksName;
+                            vm.Author = book.BooksArtist;
+                            vm.Path = book.BooksPath;
+                            vm.IBooksize = book.BooksSize;
+                            vm.Size = book.BooksSizeString;
+                            vm.Format = Path.GetExtension(book.BooksPath ?? "").TrimStart('.');
+                            model.DataDetailList.Add(vm);
+                        }
+                        return true;
+                    }
+                case ScanDataType.CameraRoll:
+                case ScanDataType.PhotoStream:
+                case ScanDataType.PhotoLibrary:
+                    {
+                        if (_photos == null)
+                        {
+                            string db = GetBackupFile("CameraRollDomain", DataTypeHelper.GetDataBasePath(DataType.Photo));
+                            if (db == null)
+                            {
+                                return false;
+                            }
+                            _photoManager = _sftpClient != null ? new PhotoManager(db, _sftpClient) : _backupModel == null ? new PhotoManager(db, Device) : new PhotoManager(db);
+                            _photos = _photoManager.QueryData() ?? new List<SqliteDAO.Model.PhotoModel>();
+                        }
+                        SqliteDAO.Model.PhotoType type = model.DataType == ScanDataType.CameraRoll ? SqliteDAO.Model.PhotoType.CameroRoll
+                            : model.DataType == ScanDataType.PhotoStream ? SqliteDAO.Model.PhotoType.PhotoStream : SqliteDAO.Model.PhotoType.PhotoLibrary;
+                        foreach (SqliteDAO.Model.PhotoModel photo in _photos.Where(p => p.Type == type))
+                        {
+                            string local = null;
+                            if (_backupModel != null)
+                            {
+                                local = GetBackupFile("CameraRollDomain", "Media/" + photo.Path.Replace('\\', '/').TrimStart('/'));
+                                if (local == null)
+                                {
+                                    continue;
+                                }
+                            }
+                            PhotoViewModel vm = new PhotoViewModel();
+                            vm.Zpk = photo.Zpk;
+                            vm.Name = photo.Name;
+                            vm.FilePath = photo.Path;
+                            vm.LocalPath = local;
+                            vm.BackupFilePath = local;
+                            vm.FileSize = photo.FileSize > 0 || local == null ? photo.FileSize : new FileInfo(local).Length;
+                            vm.Width = photo.Width;
+                            vm.Height = photo.Height;
+                            vm.IsVideo = photo.IsVideo;
+                            vm.CreateTime = CommonTool.GetDateTimeFromTimeStamp2001(photo.CreatTime);
+                            vm.ModifyTime = CommonTool.GetDateTimeFromTimeStamp2001(photo.ModifyTime);
+                            vm.PhotoType = photo.Type;
+                            vm.PhotoThumbnailDirectory = photo.ThumbnailImageDirectory;
+                            vm.PhotoSource = recoverType;
+                            model.DataDetailList.Add(vm);
+                        }
+                        return true;
+                    }
+                case ScanDataType.AppDocument:
+                case ScanDataType.AppPhoto:
+                case ScanDataType.AppAudio:
+                case ScanDataType.AppVideo:
+                    {
+                        // one pass over the apps' files fills the four app categories
+                        if (_appFileManager == null)
+                        {
+                            Func<ScanDataType, DataTypeModel> find = t => _buttonModelList.FirstOrDefault(m => m.DataType == t) ?? new DataTypeModel(t);
+                            if (_sftpClient != null)
+                            {
+                                _appFileManager = new AppFileManager(_sftpClient, find(ScanDataType.AppDocument), find(ScanDataType.AppPhoto), find(ScanDataType.AppAudio), find(ScanDataType.AppVideo), this);
+                                _appFileManager.GetDataBySftp();
+                            }
+                            else if (_backupModel == null)
+                            {
+                                _appFileManager = new AppFileManager(Device, find(ScanDataType.AppDocument), find(ScanDataType.AppPhoto), find(ScanDataType.AppAudio), find(ScanDataType.AppVideo), this);
+                                _appFileManager.GetData();
+                            }
+                            else
+                            {
+                                _appFileManager = new AppFileManager(_decription, _manifestManager.MbFileModelList, _decription != null,
+                                    find(ScanDataType.AppDocument), find(ScanDataType.AppPhoto), find(ScanDataType.AppAudio), find(ScanDataType.AppVideo), this);
+                                _appFileManager.GetDataByBackup();
+                            }
+                        }
+                        return model.DataDetailList.Count > 0 || model.AppList.Count > 0;
+                    }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// The local path of a backup file (decrypted first into the temp folder when the backup
+        /// is encrypted); null when the backup doesn't hold it.
+        /// </summary>
+        public string GetBackupFile(string domain, string relativePath)
+        {
+            if (_backupModel == null)
+            {
+                return GetDeviceFile(domain, relativePath);
+            }
+            ManifestDataModel item = GetDomainFiles(domain).FirstOrDefault(m => m.FilePath == relativePath);
+            if (item == null || string.IsNullOrEmpty(item.FileBackUpPath) || !File.Exists(item.FileBackUpPath))
+            {
+                return null;
+            }
+            if (_decription == null)
+            {
+                return item.FileBackUpPath;
+            }
+            string target = Path.Combine(_decryptFolder, domain, relativePath.Replace('/', Path.DirectorySeparatorChar));
+            if (!File.Exists(target))
+            {
+                CommonTool.BuildDir(Path.GetDirectoryName(target));
+                if (_decription is DecriptionAbove4)
+                {
+                    ((DecriptionAbove4)_decription).DecryptSingleFile(item.MbFileRecord, target);
+                }
+                else if (_decription is DecriptionBelow4)
+                {
+                    ((DecriptionBelow4)_decription).DecryptSingleFile(item.FileBackUpPath, target);
+                }
+            }
+            return File.Exists(target) ? target : null;
+        }
+
+        /// <summary>
+        /// A copy in the temp folder of the file the backup would hold under domain and path: from
+        /// the ramdisk (under /mnt2/mobile/) in advanced mode, else from the phone's media
+        /// partition (the "Media/" files). Apps' files aren't found this way.
+        /// </summary>
+        private string GetDeviceFile(string domain, string relativePath)
+        {
+            if (domain.StartsWith("AppDomain"))
+            {
+                return null;
+            }
+            string target = Path.Combine(_decryptFolder, domain, relativePath.Replace('/', Path.DirectorySeparatorChar));
+            if (File.Exists(target))
+            {
+                return target;
+            }
+            try
+            {
+                if (_sftpClient != null)
+                {
+                    string remote = "/mnt2/mobile/" + relativePath;
+                    if (!_sftpClient.Exsit(remote))
+                    {
+                        return null;
+                    }
+                    CommonTool.BuildDir(Path.GetDirectoryName(target));
+                    _sftpClient.DownloadFile(remote, target);
+                }
+                else
+                {
+                    iDevice device = Device;
+                    if (device == null || !relativePath.StartsWith("Media/"))
+                    {
+                        return null;
+                    }
+                    string path = relativePath.Substring("Media".Length);
+                    if (!device.ItemExists(path))
+                    {
+                        return null;
+                    }
+                    CommonTool.BuildDir(Path.GetDirectoryName(target));
+                    device.CopyFileFromDevice(path, target);
+                }
+            }
+            catch (Exception ex)
+            {
+                LogMessager.WriteInfo("Copy device file error:" + ex.Message);
+                return null;
+            }
+            return File.Exists(target) ? target : null;
+        }
+
+        /// <summary>
+        /// The backup's iOS major version (the readers of iOS 4 and 5 databases are chosen by it);
+        /// a phone or the ramdisk counts as a recent one.
+        /// </summary>
+        private int IosMajorVersion
+        {
+            get
+            {
+                int major;
+                string version = _backupModel != null ? _backupModel.IosVersion : null;
+                return !string.IsNullOrEmpty(version) && int.TryParse(version.Split('.')[0], out major) ? major : int.MaxValue;
+            }
+        }
+
+        /// <summary>
+        /// The connected phone; null when there's none.
+        /// </summary>
+        private iDevice Device
+        {
+            get
+            {
+                MainWindowViewModel main = MainWindowManager.getInstence().MainWindowViewModelObj;
+                return main != null ? main.idevice : null;
+            }
+        }
+
+        private List<ManifestDataModel> GetDomainFiles(string domain)
+        {
+            List<ManifestDataModel> list;
+            if (_manifestData != null && _manifestData.TryGetValue(domain, out list))
+            {
+                return list;
+            }
+            return new List<ManifestDataModel>();
+        }
+
+        private static ContactViewModel ToContactViewModel(SqliteDAO.Model.ContactModel contact)
+        {
+            ContactViewModel vm = new ContactViewModel();
+            vm.FirstName = contact.FirstName;
+            vm.LastName = contact.LastName;
+            vm.MiddleName = contact.MiddleName;
+            vm.NickName = contact.NickName;
+            vm.Notes = contact.Note;
+            vm.Company = contact.Organization;
+            vm.Department = contact.Department;
+            vm.JobTitle = contact.JobTitle;
+            vm.Image = contact.Image;
+            vm.IsDeleteData = contact.IsDeleteData;
+            vm.ValueList = new List<ContactValueViewModel>();
+            foreach (SqliteDAO.Model.ContactDetailModel value in contact.ContactDetailList ?? new List<SqliteDAO.Model.ContactDetailModel>())
+            {
+                ContactValueViewModel valueVM = new ContactValueViewModel();
+                valueVM.ContentType = value.ContentType;
+                valueVM.Label = value.Label;
+                valueVM.Value = value.Value;
+                valueVM.Service = value.Service;
+                valueVM.City = value.City;
+                valueVM.Street = value.Street;
+                valueVM.State = value.State;
+                valueVM.Country = value.Country;
+                valueVM.PostalCode = value.PotalCode;
+                valueVM.CountryCode = value.CountryCode;
+                vm.ValueList.Add(valueVM);
+            }
+            return vm;
+        }
+
+        /// <summary>
+        /// Opens the category's detail view on its scanned model, coming back to this scan view.
+        /// </summary>
+        public void OpenDetailView(DataTypeModel model)
+        {
+            UserControl view = null;
+            object viewModel = null;
+            switch (model.DataType)
+            {
+                case ScanDataType.Contact:
+                    view = new ContactDetailView(_scanView);
+                    viewModel = new ContactDetailViewModel(model);
+                    break;
+                case ScanDataType.CallHistory:
+                    view = new CallDetailView(_scanView);
+                    viewModel = new CallHistoryDetailViewModel(model);
+                    break;
+                case ScanDataType.Message:
+                    view = new SMSDetailView(_scanView);
+                    viewModel = new SMSDetailViewModel(model);
+                    break;
+                case ScanDataType.Calendar:
+                case ScanDataType.Reminder:
+                    view = new CalendarDetailView(_scanView);
+                    viewModel = new CalendarDetailViewModel(model);
+                    break;
+                case ScanDataType.Note:
+                    view = new NoteDetailView(_scanView);
+                    viewModel = new NoteDetailViewModel(model);
+                    break;
+                case ScanDataType.SafariBookmark:
+                    view = new SafariBookmarkDetailView(_scanView);
+                    viewModel = new SafariBookmarkDetailViewModel(model);
+                    break;
+                case ScanDataType.VoiceMome:
+                    view = new VoiceMomeDetailView(_scanView);
+                    viewModel = new VoiceMomeDetailViewModel(model, _sftpClient);
+                    break;
+                case ScanDataType.VoiceMail:
+                    view = new VoiceMailDetailView(_scanView);
+                    viewModel = new VoiceMailDetailViewModel(model, _sftpClient);
+                    break;
+                case ScanDataType.WhatsApp:
+                    view = new WhatsAppDetailView(_scanView);
+                    viewModel = new WhatsAppDetailViewModel(model, _sftpClient);
+                    break;
+                case ScanDataType.WhatsAppAttachment:
+                    view = new WhatsAppAttachDetailView(_scanView);
+                    viewModel = new WhatsAppAttachDetailViewModel(model, _sftpClient);
+                    break;
+                case ScanDataType.CameraRoll:
+                case ScanDataType.PhotoStream:
+                case ScanDataType.PhotoLibrary:
+                    view = new PhotoDetaiView(_scanView);
+                    viewModel = new PhotoDetailViewModel(model, _photoManager, _sftpClient);
+                    break;
+                case ScanDataType.AppDocument:
+                case ScanDataType.AppAudio:
+                case ScanDataType.AppVideo:
+                case ScanDataType.AppPhoto:
+                    view = new AppDetailView(_scanView);
+                    viewModel = new AppDetailViewModel(model, _appFileManager, _sftpClient);
+                    break;
+                case ScanDataType.MessageAttachment:
+                    view = new MessageAttachDetailView(_scanView);
+                    viewModel = new MessageAttachDetailViewModel(model);
+                    break;
+                case ScanDataType.iBook:
+                case ScanDataType.AudioBook:
+                    view = new iBookDetailView(_scanView);
+                    viewModel = new iBookDetailViewModel(model, _sftpClient);
+                    break;
+            }
+            if (view != null)
+            {
+                view.DataContext = viewModel;
+                MainWindowManager.getInstence().MainWindowViewModelObj.ContentView = view;
+            }
+        }
+
+        /// <summary>
+        /// Removes the files this scan decrypted or copied into the temp folder.
+        /// </summary>
+        public void DeleteDeviceBackup()
+        {
+            try
+            {
+                if (!string.IsNullOrEmpty(_decryptFolder) && Directory.Exists(_decryptFolder))
+                {
+                    Directory.Delete(_decryptFolder, true);
+                }
+            }
+            catch (Exception ex)
+            {
+                LogMessager.WriteInfo("Delete scan temp folder error:" + ex.Message);
+            }
+        }
+    }
+}
