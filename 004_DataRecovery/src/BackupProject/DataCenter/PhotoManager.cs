@@ -11,6 +11,7 @@ using System.Windows.Media.Imaging;
 using LibSSH2.Sftp;
 using System.Linq;
 using DataRecovery.DataCenter.DataBaseParse;
+using SqliteDAO.Model;
 namespace BackupProject.DataCenter
 {
     /// <summary>

@@ -1,3 +1,4 @@
+using ToolsBag.Plist;
 using DeviceConnector;
 using Microsoft.Win32;
 using System;

@@ -1,3 +1,4 @@
+using ToolsBag.Plist;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -5,6 +5,7 @@ using DataRecovery.DataCenter.MediaSqliteParses.DataTypes;
 using ToolsBag.SysLog;
 using System.IO;
 using DeviceConnector;
+using SqliteDAO.Model.MediaModel;
 
 namespace DataRecovery.DataCenter.MediaSqliteParses
 {

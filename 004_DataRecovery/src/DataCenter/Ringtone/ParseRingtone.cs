@@ -1,3 +1,4 @@
+using ToolsBag.Plist;
 using DeviceConnector;
 using System;
 using System.Collections.Generic;

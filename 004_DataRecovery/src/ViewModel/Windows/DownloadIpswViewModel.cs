@@ -13,6 +13,7 @@ using System.Diagnostics;
 using DataRecovery.View.ContentViews;
 using System.Windows.Threading;
 using System.Timers;
+using System.Management;
 namespace DataRecovery.ViewModel.Windows
 {
     /// <summary>
