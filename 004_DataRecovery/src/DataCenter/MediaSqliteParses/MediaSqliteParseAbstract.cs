@@ -134,7 +134,7 @@ namespace DataRecovery.DataCenter.MediaSqliteParses
             this._trackList.Add(track);
         }
 
-        private bool CheckTrackIsVideo(string filePath)
+        protected bool CheckTrackIsVideo(string filePath)
         {
             string extension = System.IO.Path.GetExtension(filePath);
             if (string.IsNullOrEmpty(extension))
