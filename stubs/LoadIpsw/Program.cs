@@ -30,25 +30,24 @@ namespace LoadIpsw
 
         public static void Main(string[] args)
         {
-            while (true)
+            using (NamedPipeServerStream pipe = new NamedPipeServerStream("DownLoadFile", PipeDirection.InOut, 1))
             {
-                using (NamedPipeServerStream pipe = new NamedPipeServerStream("DownLoadFile", PipeDirection.InOut, 1))
+                while (true)
                 {
                     pipe.WaitForConnection();
-                    string message;
                     try
                     {
-                        message = Read(pipe);
+                        string message = Read(pipe);
+                        if (message == "quit")
+                        {
+                            return;
+                        }
+                        Write(pipe, Answer(message));
                     }
                     catch (IOException)
                     {
-                        continue;
                     }
-                    if (message == "quit")
-                    {
-                        return;
-                    }
-                    Write(pipe, Answer(message));
+                    pipe.Disconnect();
                 }
             }
         }
