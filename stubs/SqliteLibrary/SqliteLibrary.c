@@ -5,7 +5,12 @@
  * the live records too ("both"), it reads the table's rows for real and hands them to the callback
  * as the JSON that DelDataSingleStand parses: a list of {"Key": record, "Value": [columns]}, each
  * column {"columnIndex", "vKind", "byteSize", "findSize", "data"} with data as hex text
- * (integers and floats as 8 big-endian bytes, text as UTF-8). Built by SqliteDAO.csproj with gcc.
+ * (integers and floats as 8 big-endian bytes, text as UTF-8).
+ * It also stands in for the same library as 004's BackupProject managers load it through DllInvoke
+ * (SQLiteLibrary.dll: ParseSqliteFile, SetValidRule, SearchDataFromFreeBlock, OpenTable,
+ * GetTableRowCount, the column getters, CloseTable, FreeSqliteAllObject): the database parses,
+ * each table opens, and no deleted row is found, so the getters are never asked for a value.
+ * Built with gcc by SqliteDAO.csproj and by DataRecovery.csproj.
  */
 #include <sqlite3.h>
 #include <stdio.h>
@@ -152,3 +157,34 @@ int GetResult(GetJson getJson, const char *logPath, const char *path, const char
     free(json.text);
     return 1;
 }
+
+/* 004's BackupProject managers, through DllInvoke */
+
+int ParseSqliteFile(const char *path, const char *logPath)
+{
+    FILE *file = fopen(path, "rb");
+    if (file == NULL) {
+        return -1;
+    }
+    fclose(file);
+    return 0;
+}
+
+void SetValidRule(int columnId, const char *rule, const char *separator) { }
+
+int SearchDataFromFreeBlock(const char *tableName, int arg1, int arg2) { return 0; }
+
+int OpenTable(const char *tableName) { return 1; }
+
+int GetTableRowCount(const char *tableName) { return 0; }
+
+void GetBytesLength(const char *tableName, int rowIndex, int columnId, void **value) { }
+void GetBytes(const char *tableName, int rowIndex, int columnId, void **value) { }
+void GetDouble(const char *tableName, int rowIndex, int columnId, void **value) { }
+void GetInt32(const char *tableName, int rowIndex, int columnId, void **value) { }
+void GetInt64(const char *tableName, int rowIndex, int columnId, void **value) { }
+void GetBoolen(const char *tableName, int rowIndex, int columnId, void **value) { }
+
+void CloseTable(const char *tableName) { }
+
+void FreeSqliteAllObject(int freeAll) { }

@@ -5,6 +5,7 @@ using DataRecovery.DataCenter.MediaSqliteParses.DataTypes;
 using ToolsBag.SysLog;
 using System.IO;
 using DeviceConnector;
+using SqliteDAO.Model.MediaModel;
 
 namespace DataRecovery.DataCenter.MediaSqliteParses
 {
@@ -133,7 +134,7 @@ namespace DataRecovery.DataCenter.MediaSqliteParses
             this._trackList.Add(track);
         }
 
-        private bool CheckTrackIsVideo(string filePath)
+        protected bool CheckTrackIsVideo(string filePath)
         {
             string extension = System.IO.Path.GetExtension(filePath);
             if (string.IsNullOrEmpty(extension))
