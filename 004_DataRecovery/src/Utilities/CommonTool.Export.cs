@@ -98,18 +98,6 @@ namespace DataRecovery.Utilities
             return path;
         }
 
-        public static string GetIcloudTempPath(string appleID)
-        {
-            string path = Path.Combine(Tools.GetAPPDATAPath(), "iCloud", CorrectFileName(appleID));
-            BuildDir(path);
-            return path;
-        }
-
-        public static string GetDownLoadFilePath(string appleID, string uuid, string snapshotID)
-        {
-            return Path.Combine(GetIcloudTempPath(appleID), uuid, snapshotID);
-        }
-
         /// <summary>
         /// The name with each character a file name can't hold replaced by "_".
         /// </summary>

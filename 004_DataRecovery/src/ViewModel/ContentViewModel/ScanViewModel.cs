@@ -18,6 +18,7 @@ using DataRecovery.ViewModel.Windows;
 using DataRecovery.View.ContentViews;
 using DataRecovery.View.DataDetailViews;
 using DataRecovery.ViewModel.ScanDataDetailViewModel;
+using DataRecovery.iCloud;
 using DeviceConnector;
 using ToolsBag.SysLog;
 
@@ -45,6 +46,8 @@ namespace DataRecovery.ViewModel.ContentViewModel
         private PhotoManager _photoManager;
         private List<SqliteDAO.Model.PhotoModel> _photos;
         private AppFileManager _appFileManager;
+        private iCloudBackup _icloudBackup;
+        private iCloudClient _icloudClient;
 
         /// <summary>
         /// Set to stop a running scan; each category checks it before it starts.
@@ -76,6 +79,16 @@ namespace DataRecovery.ViewModel.ContentViewModel
             : this(buttonModelList, type, scanView)
         {
             _sftpClient = sftpClient;
+        }
+
+        /// <summary>
+        /// An iCloud backup: the chosen categories are downloaded when the scan starts.
+        /// </summary>
+        public ScanViewModel(List<DataTypeModel> buttonModelList, RecoverType type, iCloudBackup icloudBackup, iCloudClient client, ScanView scanView)
+            : this(buttonModelList, type, scanView)
+        {
+            _icloudBackup = icloudBackup;
+            _icloudClient = client;
         }
 
         /// <summary>
@@ -169,6 +182,12 @@ namespace DataRecovery.ViewModel.ContentViewModel
                     _manifestManager = new ManifestManager(_backupModel.FolderPath);
                     _manifestData = _manifestManager.ReadManifestDataBase();
                     _decryptFolder = Path.Combine(CommonTool.GetTempFolderPath(), "Backup", Path.GetFileName(_backupModel.FolderPath.TrimEnd('\\', '/')));
+                }
+                else if (_icloudBackup != null)
+                {
+                    DownloadICloudFiles();
+                    _manifestManager = new ManifestManager(CommonTool.GetIcloudTempPath(_icloudClient.LoginInfo.AppleID));
+                    _manifestData = _manifestManager.ReadICloudManifestDataBase(_icloudBackup, _icloudClient);
                 }
                 else
                 {
@@ -445,9 +464,27 @@ namespace DataRecovery.ViewModel.ContentViewModel
         /// The local path of a backup file (decrypted first into the temp folder when the backup
         /// is encrypted); null when the backup doesn't hold it.
         /// </summary>
+        /// <summary>
+        /// Downloads the chosen categories of the iCloud backup, with the progress window, before
+        /// they are read.
+        /// </summary>
+        private void DownloadICloudFiles()
+        {
+            List<DataTypeModel> selected = _buttonModelList.Where(m => m.IsSelected).ToList();
+            Application.Current.Dispatcher.Invoke(new Action(() =>
+            {
+                ProgressWindow progress = new ProgressWindow();
+                progress.Owner = MainWindowManager.getInstence().MainWindowObject;
+                ExportProgressViewModel download = new ExportProgressViewModel(_icloudBackup, _icloudClient, progress, selected);
+                progress.DataContext = download;
+                download.StartDownloadICloudFiles();
+                progress.ShowDialog();
+            }));
+        }
+
         public string GetBackupFile(string domain, string relativePath)
         {
-            if (_backupModel == null)
+            if (_backupModel == null && _icloudBackup == null)
             {
                 return GetDeviceFile(domain, relativePath);
             }
