@@ -86,8 +86,8 @@ insert into bookmarks values(0, null, 1, '', null, 0), (1, 0, 0, 'Example', 'htt
             var ann = contactList.Single();
             Assert.Equal(("Ann", "Lee", "Acme"), (ann.FirstName, ann.LastName, ann.Company));
             Assert.Equal(new byte[] { 0xFF, 0xD8, 0xFF }, ann.Image);
-            Assert.Equal("+15550001", ann.ContactDetailList.Single(v => v.ContentType == SqliteDAO.Model.ContactContentType.Phone).Value);
-            Assert.Equal("ann@example.org", ann.ContactDetailList.Single(v => v.ContentType == SqliteDAO.Model.ContactContentType.Email).Value);
+            Assert.Equal("+15550001", ann.ContactDetailList.Single(v => v.ContentType == global::SqliteDAO.Model.ContactContentType.Phone).Value);
+            Assert.Equal("ann@example.org", ann.ContactDetailList.Single(v => v.ContentType == global::SqliteDAO.Model.ContactContentType.Email).Value);
 
             var chats = new SmsManager(FileOf(manifest, "HomeDomain", "Library/SMS/sms.db"), false, FileOf(manifest, "HomeDomain", AddressBook),
                 manifest["MediaDomain"], null).QueryData();
@@ -189,7 +189,7 @@ insert into ZWAMESSAGE values(1, 8, 0, 1, 0, null, 400000000, '15550001@s.whatsa
 
             var photos = new PhotoManager(FileOf(domains, "CameraRollDomain", "Media/PhotoData/Photos.sqlite")).QueryData();
             Assert.Equal(new[] { "DCIM/100APPLE/IMG_0001.JPG", "DCIM/100Cloud/IMG_0002.MOV" }, photos.Select(p => p.Path));
-            Assert.Equal(new[] { SqliteDAO.Model.PhotoType.CameroRoll, SqliteDAO.Model.PhotoType.PhotoStream }, photos.Select(p => p.Type));
+            Assert.Equal(new[] { global::SqliteDAO.Model.PhotoType.CameroRoll, global::SqliteDAO.Model.PhotoType.PhotoStream }, photos.Select(p => p.Type));
             Assert.Equal(new[] { false, true }, photos.Select(p => p.IsVideo));
             // the camera roll photo's file in the backup, as the scan finds it
             Assert.Equal(new byte[] { 0xFF, 0xD8, 0xFF, 0xE0 }, File.ReadAllBytes(FileOf(domains, "CameraRollDomain", "Media/" + photos[0].Path)));

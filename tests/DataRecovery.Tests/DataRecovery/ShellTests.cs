@@ -19,7 +19,7 @@ namespace DataRecovery.Tests.DataRecovery
             LanguageResManager.Culture = "ja-JP";
             LanguageResManager.SetCultureSetting();
             Assert.Equal("デバイスに接続しています...", LanguageResManager.GetResourceValue("text_ConnectView_id_2"));
-            Assert.Contains("\"Culture\":\"ja-JP\"", File.ReadAllText(Path.Combine(ToolsBag.Tool.Tools.GetAPPDATAPath(), "Settings.json")));
+            Assert.Contains("\"Culture\":\"ja-JP\"", File.ReadAllText(Path.Combine(global::ToolsBag.Tool.Tools.GetAPPDATAPath(), "Settings.json")));
 
             LanguageResManager.Culture = "";
             LanguageResManager.GetCultureSetting();
