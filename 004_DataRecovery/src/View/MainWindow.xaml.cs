@@ -4,8 +4,10 @@ using System.Windows;
 using System.Windows.Interop;
 using DataRecovery.Utilities;
 using DataRecovery.Utilities.keyManagement;
+using DataRecovery.View.ContentViews;
 using DataRecovery.View.Windows;
 using DataRecovery.ViewModel;
+using DataRecovery.ViewModel.ContentViewModel;
 using ToolsBag.SysLog;
 
 namespace DataRecovery.View
@@ -94,6 +96,32 @@ namespace DataRecovery.View
         {
             _viewModel.recoverType = RecoverType.Device;
             _viewModel.ContentView = _viewModel.connectView;
+        }
+
+        /// <summary>
+        /// iTunes备份恢复：列出iTunes备份目录里的备份
+        /// </summary>
+        private void BackupModeBtn_Click(object sender, RoutedEventArgs e)
+        {
+            _viewModel.recoverType = RecoverType.Backup;
+            BackupFolderView view = new BackupFolderView(_viewModel.connectView);
+            BackupFolderViewModel model = new BackupFolderViewModel(_viewModel.connectView);
+            view.DataContext = model;
+            _viewModel.ContentView = view;
+            System.Threading.Thread thread = new System.Threading.Thread(model.GetBackupFoldersInfo);
+            thread.IsBackground = true;
+            thread.Start();
+        }
+
+        /// <summary>
+        /// iCloud恢复：选择iCloud备份或iCloud云盘
+        /// </summary>
+        private void ICloudModeBtn_Click(object sender, RoutedEventArgs e)
+        {
+            _viewModel.recoverType = RecoverType.iCloud;
+            iCloudSelectView view = new iCloudSelectView();
+            view.DataContext = new iCloudSelectViewModel();
+            _viewModel.ContentView = view;
         }
 
         private void LanguageBtn_Click(object sender, RoutedEventArgs e)
