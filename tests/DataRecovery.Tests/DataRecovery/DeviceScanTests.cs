@@ -15,6 +15,7 @@ namespace DataRecovery.Tests.DataRecovery
     /// <summary>
     /// The phone's readers over the ramdisk stand-in (DATARECOVERY_RAMDISK_FOLDER) in advanced mode.
     /// </summary>
+    [Collection("Phone stand-in")]
     public class DeviceScanTests
     {
         private static void AddFile(string folder, string path, int length)

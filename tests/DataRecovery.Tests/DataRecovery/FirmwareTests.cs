@@ -16,6 +16,7 @@ namespace DataRecovery.Tests.DataRecovery
     /// The firmware of the phone's model from the firmware server stand-in, downloaded through the
     /// pipe "DownLoadFile" by the LoadIpsw stand-in, checked and unzipped.
     /// </summary>
+    [Collection("Firmware server")]
     public class FirmwareTests
     {
         private static string Exchange(IInterProcessConnection pipe, string message)

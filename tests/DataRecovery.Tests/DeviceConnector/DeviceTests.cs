@@ -16,6 +16,7 @@ namespace DataRecovery.Tests.DeviceConnector
     /// The phone is a folder (DATARECOVERY_DEVICE_FOLDER) that DeviceListener finds; the tests of
     /// this class run one after another, each with its own phone.
     /// </summary>
+    [Collection("Phone stand-in")]
     public class DeviceTests
     {
         private static readonly ConcurrentQueue<iDevice> connected = new ConcurrentQueue<iDevice>();

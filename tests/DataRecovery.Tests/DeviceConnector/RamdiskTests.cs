@@ -8,6 +8,7 @@ using Xunit;
 
 namespace DataRecovery.Tests.DeviceConnector
 {
+    [Collection("Phone stand-in")]
     public class RamdiskTests
     {
         private static void AddFile(string folder, string path, byte[] content)

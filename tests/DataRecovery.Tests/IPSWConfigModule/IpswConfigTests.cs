@@ -12,6 +12,8 @@ using Xunit;
 
 namespace DataRecovery.Tests.IPSWConfigModule
 {
+    // the firmware server's address is one setting for the whole run: its tests run one at a time
+    [Collection("Firmware server")]
     public class IpswConfigTests
     {
         private static string Entry(int id, string productType, string version, int productState, string winState, int downCount)
