@@ -51,7 +51,7 @@ namespace DataRecovery.Tests.DataRecovery
             File.WriteAllText(exe, "#!/bin/sh\necho \"$@\" > '" + args + "'\n");
             File.SetUnixFileMode(exe, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
 
-            CommonTool.Open_DriverInstall(new System.IntPtr(123456), exe, "123456 PhoneRescue.exe");
+            CommonTool.Open_DriverInstall(new System.IntPtr(123456), exe, "123456 Product.exe");
 
             Stopwatch watch = Stopwatch.StartNew();
             while (!File.Exists(args) && watch.ElapsedMilliseconds < 10000)
@@ -59,7 +59,7 @@ namespace DataRecovery.Tests.DataRecovery
                 Thread.Sleep(50);
             }
             Thread.Sleep(100);
-            Assert.Equal("123456 PhoneRescue.exe", File.ReadAllText(args).Trim());
+            Assert.Equal("123456 Product.exe", File.ReadAllText(args).Trim());
         }
     }
 }

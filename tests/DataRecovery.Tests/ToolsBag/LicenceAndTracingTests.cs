@@ -36,7 +36,7 @@ namespace DataRecovery.Tests.ToolsBag
             Assert.Equal(10, SoftwareInfo.TodayImportExportCount);
             Assert.Equal(1, SoftwareInfo.TodayConvertCount);
             var config = (Dictionary<string, object>)PListReadWrite.readPlist(regPlist);
-            Assert.Equal("PhoneRescue", config["ProductName"]);
+            Assert.Equal(AppNameEnum.PhoneRescue.ToString(), config["ProductName"]);
             Assert.Equal(10L, config["TransTab"]);
             Assert.IsType<DateTime>(config["LastTime"]);
 
