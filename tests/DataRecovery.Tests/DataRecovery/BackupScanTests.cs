@@ -7,7 +7,10 @@ using System.Text;
 using BackupProject.Backup.BackupDecription.Decriptions;
 using BackupProject.DataCenter;
 using DataRecovery.DataCenter;
+using DataRecovery.DataCenter.Backup;
 using DataRecovery.DataCenter.DataBaseParse;
+using DataRecovery.Utilities;
+using DataRecovery.ViewModel.ScanDataDetailViewModel;
 using Org.BouncyCastle.Crypto.Engines;
 using Org.BouncyCastle.Crypto.Parameters;
 using ToolsBag.Plist;
@@ -27,6 +30,38 @@ namespace DataRecovery.Tests.Backup
         private static string FileOf(Dictionary<string, List<ManifestDataModel>> manifest, string domain, string path)
         {
             return manifest[domain].Single(m => m.FilePath == path).FileBackUpPath;
+        }
+
+        [Fact]
+        public void BackupsAreListedWithTheirDeviceTimeSerialSizeAndLock()
+        {
+            // where iTunes keeps the backups, under the application-data folder
+            string root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Apple Computer\\MobileSync\\Backup");
+            string backup = Path.Combine(root, "0123abcd"), damaged = Path.Combine(root, "damaged");
+            Directory.CreateDirectory(Path.Combine(backup, "ab"));
+            Directory.CreateDirectory(damaged);
+            Directory.CreateDirectory(Path.Combine(root, "no-manifest"));
+            DateTime date = new DateTime(2015, 3, 1, 8, 30, 0, DateTimeKind.Utc);
+            PListReadWrite.writeBinary(new Dictionary<string, object>
+            {
+                { "Date", date }, { "IsEncrypted", true }, { "BackupKeyBag", new byte[4] },
+                { "Lockdown", new Dictionary<string, object> { { "DeviceName", "Ann's iPhone" }, { "ProductVersion", "9.3" }, { "SerialNumber", "F2LN1" } } }
+            }, Path.Combine(backup, "Manifest.plist"));
+            File.WriteAllBytes(Path.Combine(backup, "ab", "ab12"), new byte[3000]);
+            File.WriteAllText(Path.Combine(damaged, "Manifest.plist"), "not a plist");
+
+            Assert.Equal(new[] { backup, damaged }, BackupHelper.GetiTunesBackupFolders().OrderBy(f => f, StringComparer.Ordinal));
+            Dictionary<string, object> info = BackupHelper.GetInfoDic(backup);
+            var lockdown = (Dictionary<string, object>)info["Lockdown"];
+            Assert.Equal(("Ann's iPhone", "F2LN1", "9.3"), (lockdown["DeviceName"], lockdown["SerialNumber"], lockdown["ProductVersion"]));
+            Assert.Equal(date, ((DateTime?)info["Date"]).Value.ToUniversalTime());
+            var helper = new BackupHelper(backup);
+            Assert.True(helper.IsEncrypted() && helper.BlockAbove4() && !helper.BackupFileDamaged());
+            // the size counts the files in the backup's subfolders too
+            Assert.Equal(3000 + new FileInfo(Path.Combine(backup, "Manifest.plist")).Length, CommonTool.GetSizeOfDir(backup));
+            // a manifest that doesn't parse leaves the backup out of the list
+            Assert.Null(BackupHelper.GetInfoDic(damaged));
+            Assert.True(new BackupHelper(damaged).BackupFileDamaged());
         }
 
         [Fact]
@@ -97,11 +132,15 @@ insert into bookmarks values(0, null, 1, '', null, 0), (1, 0, 0, 'Example', 'htt
             var attachment = chat.MsgModelList[0].AttachmentList.Single().AttachDetailList.Single();
             Assert.Equal("IMG_1.jpg", attachment.FileName);
             Assert.Equal(new byte[] { 0xFF, 0xD8, 0xFF, 0xE0 }, File.ReadAllBytes(attachment.AttCachePath));
+            // the chat as ScanViewModel hands it to the messages detail view
+            Assert.Equal("+15550001", new SMSContactViewModel(chat).PhoneNumber);
 
             var call = new CallHistoryManager(FileOf(manifest, "HomeDomain", "Library/CallHistoryDB/CallHistory.storedata"),
                 FileOf(manifest, "HomeDomain", AddressBook), true).QueryData().Single();
             Assert.Equal(("+15550001", 65, 1), (call.Address, call.Duration, call.Originated));
             Assert.Equal(400000000.5, call.Date);
+            var callView = new CallHistoryViewModel(call, true);
+            Assert.Equal(("+15550001", "00:01:05", CommonTool.GetDateTimeFromTimeStamp2001(400000000.5)), (callView.Number, callView.Duration, callView.CallTime));
 
             var calendar = new CalendarManager(FileOf(manifest, "HomeDomain", "Library/Calendar/Calendar.sqlitedb"), true).QueryData().Single();
             Assert.Equal(("Review", "Quarterly", "Office", 400000000.0), (calendar.Summary, calendar.Description, calendar.Location, calendar.StartTime));
@@ -165,7 +204,7 @@ insert into bookmarks values(0, null, 1, '', null, 0), (1, 0, 0, 'Example', 'htt
         }
 
         [Fact]
-        public void PhotosAndWhatsAppChatsAreReadFromABackup()
+        public void PhotosWhatsAppChatsAndAppFilesAreReadFromABackup()
         {
             var backup = new BackupFolder();
             backup.AddDatabase("CameraRollDomain", "Media/PhotoData/Photos.sqlite", @"
@@ -184,6 +223,8 @@ create table ZWAMESSAGE(Z_PK integer primary key, ZMESSAGESTATUS integer, ZMESSA
 insert into ZWACHATSESSION values(1, 0, 0, 1, null, 400000000, '15550001@s.whatsapp.net', 'Ann');
 insert into ZWAMESSAGE values(1, 8, 0, 1, 0, null, 400000000, '15550001@s.whatsapp.net', null, 'Ann', 'S1', 'Hi there');");
 
+            backup.AddFile("AppDomain-com.example.notes", "Documents/plan.pdf", Encoding.ASCII.GetBytes("%PDF"));
+
             var manifest = new ManifestManager(backup.Path);
             var domains = manifest.ReadManifestDataBase();
 
@@ -198,6 +239,12 @@ insert into ZWAMESSAGE values(1, 8, 0, 1, 0, null, 400000000, '15550001@s.whatsa
                 manifest.MbFileModelList, null).GetChatSession().Single();
             Assert.Equal("Ann", chat.ChatName);
             Assert.Equal("Hi there", chat.MsgModelList.Single().MsgText);
+
+            // an app's file, as AppFileManager takes it from the manifest: its app's domain, its name, its file in the backup
+            var appFile = manifest.MbFileModelList.Single(m => m.FileDomain == "AppDomain-com.example.notes");
+            Assert.True(appFile.IsFileExist);
+            Assert.Equal("plan.pdf", appFile.FileName);
+            Assert.Equal("%PDF", File.ReadAllText(appFile.FileBackUpPath));
         }
     }
 }

@@ -119,7 +119,7 @@ namespace BackupProject.DataCenter
                                     // Device, iCloud and the enum default all take the manifest
                                     // route. Rows whose backup file cannot be found are skipped
                                     // and are left out of the result.
-                                    if (_recoverType==RecoverType.Device||_recoverType==default(RecoverType)||_recoverType==RecoverType.iCloud)
+                                    if (_recoverType==RecoverType.Device||_recoverType==default(RecoverType)||_recoverType==RecoverType.Backup||_recoverType==RecoverType.iCloud)
                                     {
                                         // Where several manifest entries match, only the first one
                                         // is used.

@@ -220,7 +220,7 @@ namespace DataRecovery.Utilities.Generate
             {
                 _baseGenarate = new FileExpoter(scanData,GenerateEnum.Other,viewModel, _exportPath, _sftpClient);
             }
-            else if (_recoverType == RecoverType.Device || _recoverType == RecoverType.Normal || _recoverType == RecoverType.iCloud)
+            else if (_recoverType == RecoverType.Device || _recoverType == RecoverType.Normal || _recoverType == RecoverType.Backup || _recoverType == RecoverType.iCloud)
             {
                 _baseGenarate = new FileExpoter(scanData, GenerateEnum.Other,viewModel, _exportPath, _sftpClient);
             }
