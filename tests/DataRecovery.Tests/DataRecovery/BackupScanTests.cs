@@ -21,7 +21,8 @@ namespace DataRecovery.Tests.Backup
     /// <summary>
     /// Recovering from an iTunes backup (issue 7): the backup's index is read by ManifestManager and
     /// each category by its manager, the way ScanViewModel joins them (its DataTypeModels hold WPF
-    /// values, so the tests call the managers themselves).
+    /// values, so the tests call the managers themselves); the list of backups by BackupHelper, as
+    /// GetBackupFoldersInfo reads it (its BackUpFolderModel holds a Visibility).
     /// </summary>
     public class BackupScanTests
     {
@@ -132,8 +133,14 @@ insert into bookmarks values(0, null, 1, '', null, 0), (1, 0, 0, 'Example', 'htt
             var attachment = chat.MsgModelList[0].AttachmentList.Single().AttachDetailList.Single();
             Assert.Equal("IMG_1.jpg", attachment.FileName);
             Assert.Equal(new byte[] { 0xFF, 0xD8, 0xFF, 0xE0 }, File.ReadAllBytes(attachment.AttCachePath));
-            // the chat as ScanViewModel hands it to the messages detail view
-            Assert.Equal("+15550001", new SMSContactViewModel(chat).PhoneNumber);
+            // the chat as ScanViewModel hands it to the messages detail view, and as the text and HTML
+            // exports take its messages: oldest first, the attachment copied from its file in the backup
+            var chatView = new SMSContactViewModel(chat);
+            Assert.Equal("+15550001", chatView.PhoneNumber);
+            var messages = chatView.GetMessages(true);
+            Assert.Equal(new[] { "Hello", "￼" }, messages.Select(m => m.MsgText));
+            var exported = messages[1].AttachmentList.Single().AttachDetailList.Single();
+            Assert.Equal(new byte[] { 0xFF, 0xD8, 0xFF, 0xE0 }, File.ReadAllBytes(exported.AttachFilePath));
 
             var call = new CallHistoryManager(FileOf(manifest, "HomeDomain", "Library/CallHistoryDB/CallHistory.storedata"),
                 FileOf(manifest, "HomeDomain", AddressBook), true).QueryData().Single();

@@ -11,7 +11,8 @@ namespace DataRecovery.Tests.DataRecovery
     /// Exporting what was found (issue 8), behind the registration check: the generators and
     /// FileExpoter take the detail view models or DataTypeModel, which hold WPF values, so the tests
     /// drive what they rest on: the format and folder the setting stores for each category, and
-    /// the names of the files copied out.
+    /// the names of the files copied out (the messages and their attachment as the exports take
+    /// them are checked by BackupScanTests' scan).
     /// </summary>
     [Collection("Export setting")]
     public class ExportTests

@@ -330,7 +330,7 @@ namespace DataRecovery.Utilities.Generate
                 }
 
                 //Address
-                phoneList = item.ValueList.Where(a => a.ContentType == ContactContentType.Url);
+                phoneList = item.ValueList.Where(a => a.ContentType == ContactContentType.Address);
                 if (phoneList != null && phoneList.Count() > 0)
                 {
                     foreach (var temp in phoneList)
