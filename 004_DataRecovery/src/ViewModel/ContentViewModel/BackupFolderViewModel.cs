@@ -588,8 +588,10 @@ namespace DataRecovery.ViewModel.ContentViewModel
                             item.IconPath = @"/Resources/Images/BackupView/iphone.png";
                         }
 
-                        // Backups of iOS 1, 2 or 3, or that have no version, are rejected.
-                        if (!string.IsNullOrEmpty(item.IosVersion) && !item.IosVersion.StartsWith("1.") && !item.IosVersion.StartsWith("2.") && !item.IosVersion.StartsWith("3."))
+                        // Backups whose version starts with 1, 2 or 3, or that have no version,
+                        // are rejected. This is a prefix test, so a version such as "10.3" also
+                        // starts with "1" and is rejected.
+                        if (!string.IsNullOrEmpty(item.IosVersion) && !item.IosVersion.StartsWith("1") && !item.IosVersion.StartsWith("2") && !item.IosVersion.StartsWith("3"))
                         {
                             isVerifyiOS = true;
                         }
@@ -776,7 +778,7 @@ namespace DataRecovery.ViewModel.ContentViewModel
                                     item.IconPath = @"/Resources/Images/BackupView/iphone.png";
                                 }
 
-                                if (!string.IsNullOrEmpty(item.IosVersion) && !item.IosVersion.StartsWith("1.") && !item.IosVersion.StartsWith("2.") && !item.IosVersion.StartsWith("3."))
+                                if (!string.IsNullOrEmpty(item.IosVersion) && !item.IosVersion.StartsWith("1") && !item.IosVersion.StartsWith("2") && !item.IosVersion.StartsWith("3"))
                                 {
                                     isVerifyiOS = true;
                                 }
