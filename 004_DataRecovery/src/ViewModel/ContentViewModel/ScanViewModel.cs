@@ -11,6 +11,9 @@ using BackupProject.DataCenter;
 using DataRecovery.DataCenter;
 using DataRecovery.DataCenter.Books;
 using DataRecovery.DataCenter.DataBaseParse;
+using DataRecovery.DataCenter.MediaSqliteParses;
+using DataRecovery.DataCenter.MediaSqliteParses.DataTypes;
+using DataRecovery.DataCenter.Ringtone;
 using DataRecovery.Utilities;
 using DataRecovery.Utilities.Generate;
 using DataRecovery.View.Windows;
@@ -48,6 +51,7 @@ namespace DataRecovery.ViewModel.ContentViewModel
         private AppFileManager _appFileManager;
         private iCloudBackup _icloudBackup;
         private iCloudClient _icloudClient;
+        private MediaLibrarySqliteParse _mediaLibrary;
 
         /// <summary>
         /// Set to stop a running scan; each category checks it before it starts.
@@ -170,6 +174,7 @@ namespace DataRecovery.ViewModel.ContentViewModel
             Isbreak = false;
             _photos = null;
             _appFileManager = null;
+            _mediaLibrary = null;
             foreach (DataTypeModel model in _buttonModelList)
             {
                 model.DataDetailList.Clear();
@@ -268,7 +273,7 @@ namespace DataRecovery.ViewModel.ContentViewModel
                         {
                             return false;
                         }
-                        SmsManager manager = new SmsManager(db, IosMajorVersion <= 5, GetBackupFile("HomeDomain", DataTypeHelper.GetDataBasePath(DataType.Contact)), _backupModel != null ? GetDomainFiles("MediaDomain") : null, _sftpClient);
+                        SmsManager manager = new SmsManager(db, IosMajorVersion <= 5, GetBackupFile("HomeDomain", DataTypeHelper.GetDataBasePath(DataType.Contact)), _manifestData != null ? GetDomainFiles("MediaDomain") : null, _sftpClient);
                         foreach (SMSChatModel chat in manager.QueryData() ?? new List<SMSChatModel>())
                         {
                             model.DataDetailList.Add(new SMSContactViewModel(chat));
@@ -330,7 +335,14 @@ namespace DataRecovery.ViewModel.ContentViewModel
                         {
                             return false;
                         }
-                        VoiceMemosManager manager = new VoiceMemosManager(db, _backupModel != null ? GetDomainFiles("MediaDomain") : null, _sftpClient);
+                        List<ManifestDataModel> files = GetDomainFiles("MediaDomain");
+                        if (_manifestData == null && _sftpClient == null)
+                        {
+                            // the phone's recordings, copied off it like the backup's files they stand for
+                            files = Device.GetItemsInDirectory("/Recordings", DirectoryItems.RegularFiles).Select(f => new ManifestDataModel
+                            { FilePath = "Media/Recordings/" + f.Name, FileBackUpPath = GetDeviceFile("MediaDomain", "Media/Recordings/" + f.Name) }).ToList();
+                        }
+                        VoiceMemosManager manager = new VoiceMemosManager(db, files, _sftpClient);
                         foreach (VoiceMemosModel memo in manager.QueryData() ?? new List<VoiceMemosModel>())
                         {
                             VoiceMomeViewModel vm = new VoiceMomeViewModel();
@@ -361,7 +373,7 @@ namespace DataRecovery.ViewModel.ContentViewModel
                 case ScanDataType.iBook:
                     {
                         // the books are read off the phone or the ramdisk; a backup holds none
-                        if (_backupModel != null || (_sftpClient == null && Device == null))
+                        if (_manifestData != null || (_sftpClient == null && Device == null))
                         {
                             return false;
                         }
@@ -382,6 +394,60 @@ namespace DataRecovery.ViewModel.ContentViewModel
                         }
                         return true;
                     }
+                case ScanDataType.Music:
+                case ScanDataType.Video:
+                case ScanDataType.Playlist:
+                    {
+                        // the media library is read off the phone or the ramdisk; a backup holds none
+                        if (_manifestData != null || (_sftpClient == null && Device == null))
+                        {
+                            return false;
+                        }
+                        if (_mediaLibrary == null)
+                        {
+                            string folder = Path.Combine(_decryptFolder, "Media");
+                            _mediaLibrary = _sftpClient != null ? new MediaLibrarySqliteParse(_sftpClient, true, folder) : new MediaLibrarySqliteParse(Device, false, folder);
+                            _mediaLibrary.OpenDB();
+                            _mediaLibrary.QueryMediaLibrary();
+                            _mediaLibrary.CloseDB();
+                            _mediaLibrary.QueryDeleteTracks();
+                        }
+                        if (model.DataType == ScanDataType.Playlist)
+                        {
+                            foreach (SqliteDAO.Model.MediaModel.PlaylistFromSqlite playlist in _mediaLibrary.PlaylistList)
+                            {
+                                model.DataDetailList.Add(new MediaPlaylistViewModel(playlist));
+                            }
+                        }
+                        else
+                        {
+                            foreach (TrackFromSqlite track in _mediaLibrary.TrackList.Where(t => t.IsVideo == (model.DataType == ScanDataType.Video)))
+                            {
+                                model.DataDetailList.Add(new MediaTrackViewModel(track));
+                            }
+                        }
+                        return true;
+                    }
+                case ScanDataType.Ringtone:
+                    {
+                        if (_manifestData != null || (_sftpClient == null && Device == null))
+                        {
+                            return false;
+                        }
+                        string folder = Path.Combine(_decryptFolder, "Ringtone");
+                        ParseRingtone parser = _sftpClient != null ? new ParseRingtone(_sftpClient, true, folder) : new ParseRingtone(Device, false, folder);
+                        foreach (RingtoneModel ringtone in parser.Parse())
+                        {
+                            TrackFromSqlite track = new TrackFromSqlite();
+                            track.Title = ringtone.FileName;
+                            track.Path = ringtone.FilePath;
+                            track.FileSize = new IPodTrackSize((uint)ringtone.FileSize);
+                            track.TrackLength = new IPodTrackLength((uint)ringtone.Duration);
+                            track.IsDeleteData = ringtone.IsDeleteData;
+                            model.DataDetailList.Add(new MediaTrackViewModel(track));
+                        }
+                        return true;
+                    }
                 case ScanDataType.CameraRoll:
                 case ScanDataType.PhotoStream:
                 case ScanDataType.PhotoLibrary:
@@ -393,7 +459,7 @@ namespace DataRecovery.ViewModel.ContentViewModel
                             {
                                 return false;
                             }
-                            _photoManager = _sftpClient != null ? new PhotoManager(db, _sftpClient) : _backupModel == null ? new PhotoManager(db, Device) : new PhotoManager(db);
+                            _photoManager = _sftpClient != null ? new PhotoManager(db, _sftpClient) : _manifestData == null ? new PhotoManager(db, Device) : new PhotoManager(db);
                             _photos = _photoManager.QueryData() ?? new List<SqliteDAO.Model.PhotoModel>();
                         }
                         SqliteDAO.Model.PhotoType type = model.DataType == ScanDataType.CameraRoll ? SqliteDAO.Model.PhotoType.CameroRoll
@@ -401,7 +467,7 @@ namespace DataRecovery.ViewModel.ContentViewModel
                         foreach (SqliteDAO.Model.PhotoModel photo in _photos.Where(p => p.Type == type))
                         {
                             string local = null;
-                            if (_backupModel != null)
+                            if (_manifestData != null)
                             {
                                 local = GetBackupFile("CameraRollDomain", "Media/" + photo.Path.Replace('\\', '/').TrimStart('/'));
                                 if (local == null)
@@ -442,14 +508,14 @@ namespace DataRecovery.ViewModel.ContentViewModel
                                 _appFileManager = new AppFileManager(_sftpClient, find(ScanDataType.AppDocument), find(ScanDataType.AppPhoto), find(ScanDataType.AppAudio), find(ScanDataType.AppVideo), this);
                                 _appFileManager.GetDataBySftp();
                             }
-                            else if (_backupModel == null)
+                            else if (_manifestData == null)
                             {
                                 _appFileManager = new AppFileManager(Device, find(ScanDataType.AppDocument), find(ScanDataType.AppPhoto), find(ScanDataType.AppAudio), find(ScanDataType.AppVideo), this);
                                 _appFileManager.GetData();
                             }
                             else
                             {
-                                _appFileManager = new AppFileManager(_decription, _manifestManager.MbFileModelList, _decription != null,
+                                _appFileManager = new AppFileManager(_decription, _icloudBackup != null ? _manifestManager.IcloudMbFileModleList : _manifestManager.MbFileModelList, _decription != null,
                                     find(ScanDataType.AppDocument), find(ScanDataType.AppPhoto), find(ScanDataType.AppAudio), find(ScanDataType.AppVideo), this);
                                 _appFileManager.GetDataByBackup();
                             }
@@ -460,10 +526,6 @@ namespace DataRecovery.ViewModel.ContentViewModel
             return false;
         }
 
-        /// <summary>
-        /// The local path of a backup file (decrypted first into the temp folder when the backup
-        /// is encrypted); null when the backup doesn't hold it.
-        /// </summary>
         /// <summary>
         /// Downloads the chosen categories of the iCloud backup, with the progress window, before
         /// they are read.
@@ -482,6 +544,10 @@ namespace DataRecovery.ViewModel.ContentViewModel
             }));
         }
 
+        /// <summary>
+        /// The local path of a backup file (decrypted first into the temp folder when the backup
+        /// is encrypted); null when the backup doesn't hold it.
+        /// </summary>
         public string GetBackupFile(string domain, string relativePath)
         {
             if (_backupModel == null && _icloudBackup == null)
@@ -699,6 +765,10 @@ namespace DataRecovery.ViewModel.ContentViewModel
                 case ScanDataType.MessageAttachment:
                     view = new MessageAttachDetailView(_scanView);
                     viewModel = new MessageAttachDetailViewModel(model);
+                    break;
+                case ScanDataType.Playlist:
+                    view = new PlaylistDetailView(_scanView);
+                    viewModel = new PlaylistDetailViewModel(model, _sftpClient);
                     break;
                 case ScanDataType.iBook:
                 case ScanDataType.AudioBook:
