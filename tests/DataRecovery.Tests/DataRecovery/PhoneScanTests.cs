@@ -1,0 +1,175 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Data.SQLite;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using BackupProject.DataCenter;
+using DataRecovery.DataCenter.Backup;
+using DataRecovery.DataCenter.Books;
+using DataRecovery.DataCenter.Ringtone;
+using DeviceConnector;
+using ToolsBag.Plist;
+using Xunit;
+
+namespace DataRecovery.Tests.DataRecovery
+{
+    /// <summary>
+    /// The readers ScanViewModel joins for the phone in normal mode (the phone stand-in,
+    /// DATARECOVERY_DEVICE_FOLDER) and for the ramdisk in advanced mode (SFTPClient over
+    /// DATARECOVERY_RAMDISK_FOLDER), each file copied off the phone as ScanViewModel copies it.
+    /// ScanViewModel itself holds DataTypeModels (WPF values), so the tests call the readers.
+    /// VoiceMemosManager and AppFileManager don't load here: the first reads MainWindowViewModel
+    /// (a WPF UserControl field) in its constructor, the second fills DataTypeModels.
+    /// </summary>
+    [Collection("Phone stand-in")]
+    public class PhoneScanTests
+    {
+        private static readonly ConcurrentQueue<iDevice> connected = new ConcurrentQueue<iDevice>();
+
+        static PhoneScanTests()
+        {
+            DeviceListener.Connected += (sender, e) => connected.Enqueue((iDevice)sender);
+        }
+
+        private static string NewPhone(string serial, bool willEncrypt)
+        {
+            string folder = TestEnvironment.NewFolder();
+            PListReadWrite.writeBinary(new Dictionary<string, object>
+            {
+                { "SerialNumber", serial }, { "UniqueDeviceID", "00008030" + serial }, { "ProductVersion", "8.1" }, { "WillEncrypt", willEncrypt }
+            }, Path.Combine(folder, "Lockdown.plist"));
+            Directory.CreateDirectory(Path.Combine(folder, "Media"));
+            return folder;
+        }
+
+        private static iDevice PlugIn(string folder, string serial)
+        {
+            Environment.SetEnvironmentVariable("DATARECOVERY_DEVICE_FOLDER", folder);
+            DeviceListener.ListenForEvents(Configure.getInstence());
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!connected.Any(d => d.SerialNumber == serial) && watch.Elapsed < TimeSpan.FromSeconds(20))
+            {
+                Thread.Sleep(50);
+            }
+            return connected.Last(d => d.SerialNumber == serial);
+        }
+
+        private static void AddFile(string folder, string path, byte[] content)
+        {
+            string file = Path.Combine(folder, path);
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllBytes(file, content);
+        }
+
+        private static void AddDatabase(string folder, string path, string sql)
+        {
+            string file = Path.Combine(folder, path);
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + file))
+            {
+                connection.Open();
+                using (SQLiteCommand command = new SQLiteCommand(sql, connection))
+                {
+                    command.ExecuteNonQuery();
+                }
+            }
+        }
+
+        private const string Photos = @"
+create table ZGENERICASSET(Z_PK integer primary key, ZHEIGHT integer, ZWIDTH integer, ZKIND integer, ZSAVEDASSETTYPE integer,
+  ZDATECREATED real, ZMODIFICATIONDATE real, ZDIRECTORY text, ZFILENAME text);
+create table ZADDITIONALASSETATTRIBUTES(ZASSET integer, ZORIGINALFILESIZE integer);
+insert into ZGENERICASSET values(1, 480, 640, 0, 3, 400000000, 400000000, 'DCIM/100APPLE', 'IMG_0001.JPG'),
+  (2, 480, 640, 0, 3, 400000000, 400000000, 'DCIM/100APPLE', 'IMG_0002.JPG');
+insert into ZADDITIONALASSETATTRIBUTES values(1, 4), (2, 4);";
+
+        [Fact]
+        public void ThePhonesPhotosRingtonesAndBooksAreFound()
+        {
+            string phone = NewPhone("F3PH1", false);
+            string media = Path.Combine(phone, "Media");
+            AddDatabase(media, "PhotoData/Photos.sqlite", Photos);
+            AddFile(media, "DCIM/100APPLE/IMG_0001.JPG", new byte[] { 0xFF, 0xD8, 0xFF, 0xE0 });
+            PListReadWrite.writeBinary(new Dictionary<string, object>
+            {
+                { "Ringtones", new Dictionary<string, object> { { "RING.m4r", new Dictionary<string, object> { { "Name", "Bell" }, { "Total Time", 3000L } } } } }
+            }, Path.Combine(Directory.CreateDirectory(Path.Combine(media, "iTunes_Control/iTunes")).FullName, "Ringtones.plist"));
+            AddFile(media, "iTunes_Control/Ringtones/RING.m4r", new byte[300]);
+            AddFile(media, "Books/Story.epub/mimetype", new byte[20]);
+            PListReadWrite.writeBinary(new Dictionary<string, object>
+            {
+                { "Books", new List<object> { new Dictionary<string, object> { { "Artist", "Ann" }, { "Name", "Story" }, { "Path", "Story.epub" } } } }
+            }, Path.Combine(media, "Books/Books.plist"));
+            iDevice device = PlugIn(phone, "F3PH1");
+            Assert.False(BackupHelper.CheckDeviceBackUpEncryption(device));
+            string local = TestEnvironment.NewFolder();
+
+            string photoDb = Path.Combine(local, "Photos.sqlite");
+            device.CopyFileFromDevice("/PhotoData/Photos.sqlite", photoDb);
+            // the photo whose file is gone from the phone is left out
+            var photo = Assert.Single(new PhotoManager(photoDb, device).QueryData());
+            Assert.Equal("DCIM\\100APPLE\\IMG_0001.JPG", photo.Path);
+            Assert.Equal(global::SqliteDAO.Model.PhotoType.CameroRoll, photo.Type);
+
+            RingtoneModel ringtone = Assert.Single(new ParseRingtone(device, false, Path.Combine(local, "Ringtone")).Parse());
+            Assert.Equal(("Bell", "/iTunes_Control/Ringtones/RING.m4r", 300.0), (ringtone.FileName, ringtone.FilePath, ringtone.FileSize));
+
+            BooksManager books = new BooksManager(device, false, Directory.CreateDirectory(Path.Combine(local, "Books")).FullName);
+            books.ReadPlistData();
+            BookDataModal book = Assert.Single(books.BooksDataList);
+            Assert.Equal(("Story", "/Books/Story.epub"), (book.BooksName, book.BooksPath));
+        }
+
+        [Fact]
+        public void APhoneWhoseBackupsAreEncryptedIsRefused()
+        {
+            iDevice device = PlugIn(NewPhone("F3PH2", true), "F3PH2");
+
+            Assert.True(BackupHelper.CheckDeviceBackUpEncryption(device));
+            Assert.False(BackupHelper.CheckDeviceBackUpEncryption(null));
+        }
+
+        [Fact]
+        public void MessagesWithTheirAttachmentsAndPhotosAreFoundOnTheRamdisk()
+        {
+            string ramdisk = TestEnvironment.NewFolder();
+            string mobile = Path.Combine(ramdisk, "mnt2/mobile");
+            AddDatabase(mobile, "Library/SMS/sms.db", @"
+create table chat(ROWID integer primary key, guid text, chat_identifier text, service_name text);
+create table handle(ROWID integer primary key, id text);
+create table message(ROWID integer primary key, text text, handle_id integer, subject text, date integer, date_read integer,
+  is_delivered integer, is_finished integer, cache_has_attachments integer, is_read integer, is_sent integer);
+create table chat_message_join(chat_id integer, message_id integer);
+create table attachment(ROWID integer primary key, guid text, created_date integer, start_date integer, filename text, uti text,
+  mime_type text, transfer_state integer, is_outgoing integer);
+create table message_attachment_join(message_id integer, attachment_id integer);
+insert into chat values(1, 'SMS;-;+15550001', '+15550001', 'SMS');
+insert into handle values(1, '+15550001');
+insert into message values(1, 'Hello', 1, null, 400000000, 0, 1, 1, 0, 1, 0), (2, '￼', 1, null, 400000100, 0, 1, 1, 1, 0, 1);
+insert into chat_message_join values(1, 1), (1, 2);
+insert into attachment values(5, 'AT-1', 400000100, 400000100, '~/Library/SMS/Attachments/ab/12/AT-1/IMG_9.jpg', 'public.jpeg', 'image/jpeg', 5, 1);
+insert into message_attachment_join values(2, 5);");
+            AddFile(mobile, "Library/SMS/Attachments/ab/12/AT-1/IMG_9.jpg", new byte[] { 0xFF, 0xD8, 0xFF, 0xE1 });
+            AddDatabase(mobile, "Media/PhotoData/Photos.sqlite", Photos);
+            AddFile(mobile, "Media/DCIM/100APPLE/IMG_0002.JPG", new byte[] { 0xFF, 0xD8, 0xFF, 0xE0 });
+            Environment.SetEnvironmentVariable("DATARECOVERY_RAMDISK_FOLDER", ramdisk);
+            SFTPClient sftp = new SFTPClient();
+            string local = TestEnvironment.NewFolder();
+
+            string smsDb = Path.Combine(local, "sms.db");
+            sftp.DownloadFile("/mnt2/mobile/Library/SMS/sms.db", smsDb);
+            var chat = Assert.Single(new SmsManager(smsDb, false, null, null, sftp).QueryData());
+            Assert.Equal(new[] { "￼", "Hello" }, chat.MsgModelList.Select(m => m.MsgText));
+            var attachment = chat.MsgModelList[0].AttachmentList.Single().AttachDetailList.Single();
+            Assert.Equal(new byte[] { 0xFF, 0xD8, 0xFF, 0xE1 }, File.ReadAllBytes(attachment.AttCachePath));
+
+            string photoDb = Path.Combine(local, "Photos.sqlite");
+            sftp.DownloadFile("/mnt2/mobile/Media/PhotoData/Photos.sqlite", photoDb);
+            var photo = Assert.Single(new PhotoManager(photoDb, sftp).QueryData());
+            Assert.Equal("\\mnt2\\mobile\\Media\\DCIM\\100APPLE\\IMG_0002.JPG", photo.Path);
+        }
+    }
+}
