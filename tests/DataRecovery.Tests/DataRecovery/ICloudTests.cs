@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Data.SQLite;
 using System.IO;
 using System.Linq;
+using BackupProject.DataCenter;
 using DataRecovery.DataCenter;
 using DataRecovery.iCloud;
 using ToolsBag.Plist;
@@ -25,14 +27,47 @@ namespace DataRecovery.Tests.DataRecovery
                 { "DeviceName", "Anna's iPhone" }, { "ProductType", "iPhone6,1" }, { "ProductVersion", "8.1" },
                 { "SerialNumber", "F2LN1" }, { "LastModified", new DateTime(2015, 3, 1, 0, 0, 0, DateTimeKind.Utc) }, { "SnapshotID", 3L }
             }, Path.Combine(backup, "Info.plist"));
-            AddFile(backup, "Files/HomeDomain/Library/AddressBook/AddressBook.sqlitedb", 10);
-            AddFile(backup, "Files/HomeDomain/Library/SMS/sms.db", 20);
-            AddFile(backup, "Files/MediaDomain/Library/SMS/Attachments/ab/IMG_1.jpg", 30);
+            AddDatabase(backup, "Files/HomeDomain/Library/AddressBook/AddressBook.sqlitedb", @"
+create table ABPerson(ROWID integer primary key, First text, Middle text, Last text, DisplayName text, Nickname text, Organization text,
+  Department text, JobTitle text, Note text, Birthday text);
+create table ABMultiValue(UID integer primary key, record_id integer, property integer, identifier integer, label integer, value text);
+create table ABMultiValueLabel(value text);
+create table ABMultiValueEntry(parent_id integer, key integer, value text);
+insert into ABPerson values(1, 'Ann', null, 'Lee', null, null, null, null, null, null, null);
+create table ABPersonFullTextSearch_content(docid integer, c0First text, c1Last text, c2Middle text, c15Phone text);
+insert into ABPersonFullTextSearch_content values(1, 'Ann', 'Lee', null, '+15550001 15550001');");
+            AddDatabase(backup, "Files/HomeDomain/Library/SMS/sms.db", @"
+create table chat(ROWID integer primary key, guid text, chat_identifier text, service_name text);
+create table handle(ROWID integer primary key, id text);
+create table message(ROWID integer primary key, text text, handle_id integer, subject text, date integer, date_read integer,
+  is_delivered integer, is_finished integer, cache_has_attachments integer, is_read integer, is_sent integer);
+create table chat_message_join(chat_id integer, message_id integer);
+create table attachment(ROWID integer primary key, guid text, created_date integer, start_date integer, filename text, uti text,
+  mime_type text, transfer_state integer, is_outgoing integer);
+create table message_attachment_join(message_id integer, attachment_id integer);
+insert into chat values(1, 'SMS;-;+15550001', '+15550001', 'SMS');
+insert into handle values(1, '+15550001');
+insert into message values(1, 'Hello', 1, null, 400000000, 0, 1, 1, 1, 1, 0);
+insert into chat_message_join values(1, 1);
+insert into attachment values(5, 'AT-1', 400000000, 400000000, '~/Library/SMS/Attachments/ab/AT-1/IMG_1.jpg', 'public.jpeg', 'image/jpeg', 5, 0);
+insert into message_attachment_join values(1, 5);");
+            AddFile(backup, "Files/MediaDomain/Library/SMS/Attachments/ab/AT-1/IMG_1.jpg", 30);
             AddFile(backup, "Files/HomeDomain/Library/Notes/notes.sqlite", 40);
             AddFile(account, "Drive/Report.txt", 50);
             AddFile(account, "Drive/Trip/Plan.pages", 60);
             Environment.SetEnvironmentVariable("DATARECOVERY_ICLOUD_FOLDER", root);
             return account;
+        }
+
+        private static void AddDatabase(string folder, string path, string sql)
+        {
+            string file = Path.Combine(folder, path);
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + file + ";Pooling=False"))
+            {
+                connection.Open();
+                new SQLiteCommand(sql, connection).ExecuteNonQuery();
+            }
         }
 
         private static void AddFile(string folder, string path, int length)
@@ -45,7 +80,7 @@ namespace DataRecovery.Tests.DataRecovery
         [Fact]
         public void SigningInListsTheAccountsBackupsAndAWrongPasswordIsRefused()
         {
-            MakeAccount("anna@example.com", "secret");
+            string account = MakeAccount("anna@example.com", "secret");
 
             iCloudClient refused = new iCloudClient();
             Assert.False(refused.Login("anna@example.com", "wrong"));
@@ -62,7 +97,7 @@ namespace DataRecovery.Tests.DataRecovery
             Assert.Equal("8.1", backup.IOSVersion);
             Assert.Equal(3, backup.SnapshotID);
             Assert.Equal(new DateTimeOffset(2015, 3, 1, 0, 0, 0, TimeSpan.Zero).ToUnixTimeSeconds(), backup.LastModified);
-            Assert.Equal(100, backup.BackupSize);
+            Assert.Equal(Directory.GetFiles(Path.Combine(account, "Backups", "f00d", "Files"), "*", SearchOption.AllDirectories).Sum(f => new FileInfo(f).Length), backup.BackupSize);
         }
 
         [Fact]
@@ -88,11 +123,15 @@ namespace DataRecovery.Tests.DataRecovery
             Assert.Equal(3, Directory.GetFiles(folder).Length);
             ManifestManager manifest = new ManifestManager(folder);
             Dictionary<string, List<ManifestDataModel>> domains = manifest.ReadICloudManifestDataBase(backup, client);
-            ManifestDataModel sms = domains["HomeDomain"].Single(m => m.FilePath == "Library/SMS/sms.db");
-            Assert.True(sms.IsFileExist);
-            Assert.Equal(20, new FileInfo(Path.Combine(folder, sms.Filekey)).Length);
-            Assert.True(domains["MediaDomain"].Single(m => m.FilePath.EndsWith("IMG_1.jpg")).IsFileExist);
             Assert.False(domains["HomeDomain"].Single(m => m.FilePath == "Library/Notes/notes.sqlite").IsFileExist);
+            // read from the downloaded files, as the iCloud scan's GetBackupFile hands them on
+            string addressBook = domains["HomeDomain"].Single(m => m.FilePath == "Library/AddressBook/AddressBook.sqlitedb").FileBackUpPath;
+            global::SqliteDAO.Model.ContactModel ann = Assert.Single(new ContactManager(addressBook, null).QueryData());
+            Assert.Equal(("Ann", "Lee"), (ann.FirstName, ann.LastName));
+            SMSChatModel chat = Assert.Single(new SmsManager(domains["HomeDomain"].Single(m => m.FilePath == "Library/SMS/sms.db").FileBackUpPath,
+                false, addressBook, domains["MediaDomain"], null).QueryData());
+            Assert.Equal(("Ann Lee", "Hello"), (chat.ContactName, chat.MsgModelList.Single().MsgText));
+            Assert.Equal(30, File.ReadAllBytes(chat.MsgModelList.Single().AttachmentList.Single().AttachDetailList.Single().AttCachePath).Length);
         }
 
         [Fact]
