@@ -183,6 +183,8 @@ namespace DataRecovery.ViewModel.ContentViewModel
             // The serial number is recorded before the restart, so the later callback can tell
             // whether the reconnect came from this device.
             this._deviceSN = idevice.DeviceInfo.SerialNumber;
+            // the phone's reconnection after the restart closes the window
+            DeviceListener.Connected += OnRestartedDeviceConnected;
             // The restart request is sent only if the SpringBoard connection opens, and that
             // connection is closed right after.
             if (idevice.InitRestartDeviceSpringBoard())
@@ -190,6 +192,11 @@ namespace DataRecovery.ViewModel.ContentViewModel
                 idevice.RestartUserDevice();
                 idevice.CloseRestartDeviceconnect();
             }
+        }
+
+        void OnRestartedDeviceConnected(object sender, EventArgs e)
+        {
+            CloseLoadingWindow(((iDevice)sender).SerialNumber);
         }
 
         /// <summary>
@@ -202,6 +209,7 @@ namespace DataRecovery.ViewModel.ContentViewModel
                 {
                     if (deviceSN == this._deviceSN)
                     {
+                        DeviceListener.Connected -= OnRestartedDeviceConnected;
                         _loadingWindow.LoadingEvent -= new LoadingWindow.LoadingEventHandler(loadingWindow_LoadingEvent);
                         _loadingWindow.Close();
                     }
