@@ -9,6 +9,7 @@ using System.Threading;
 using BackupProject.DataCenter;
 using DataRecovery.DataCenter.Backup;
 using DataRecovery.DataCenter.Books;
+using DataRecovery.DataCenter.MediaSqliteParses;
 using DataRecovery.DataCenter.Ringtone;
 using DeviceConnector;
 using ToolsBag.Plist;
@@ -87,7 +88,7 @@ insert into ZGENERICASSET values(1, 480, 640, 0, 3, 400000000, 400000000, 'DCIM/
 insert into ZADDITIONALASSETATTRIBUTES values(1, 4), (2, 4);";
 
         [Fact]
-        public void ThePhonesPhotosRingtonesAndBooksAreFound()
+        public void ThePhonesPhotosSongsRingtonesAndBooksAreFound()
         {
             string phone = NewPhone("F3PH1", false);
             string media = Path.Combine(phone, "Media");
@@ -103,6 +104,17 @@ insert into ZADDITIONALASSETATTRIBUTES values(1, 4), (2, 4);";
             {
                 { "Books", new List<object> { new Dictionary<string, object> { { "Artist", "Ann" }, { "Name", "Story" }, { "Path", "Story.epub" } } } }
             }, Path.Combine(media, "Books/Books.plist"));
+            AddDatabase(media, "iTunes_Control/iTunes/MediaLibrary.sqlitedb", @"
+create table item(item_pid integer primary key, media_type integer, base_location_id integer);
+create table item_extra(item_pid integer primary key, title text, location text, file_size integer, total_time_ms real, year integer);
+create table base_location(base_location_id integer primary key, path text);
+create table container(container_pid integer primary key, name text, distinguished_kind integer);
+create table container_items(container_pid integer, item_pid integer, position integer);
+insert into base_location values(3, 'iTunes_Control/Music/F00');
+insert into item values(11, 8, 3);
+insert into item_extra values(11, 'Song', 'AAAA.mp3', 40, 180000, 2014);");
+            AddFile(media, "iTunes_Control/Music/F00/AAAA.mp3", new byte[40]);
+            AddFile(media, "iTunes_Control/Music/F01/CCCC.mp3", new byte[60]);
             iDevice device = PlugIn(phone, "F3PH1");
             Assert.False(BackupHelper.CheckDeviceBackUpEncryption(device));
             string local = TestEnvironment.NewFolder();
@@ -116,6 +128,15 @@ insert into ZADDITIONALASSETATTRIBUTES values(1, 4), (2, 4);";
 
             RingtoneModel ringtone = Assert.Single(new ParseRingtone(device, false, Path.Combine(local, "Ringtone")).Parse());
             Assert.Equal(("Bell", "/iTunes_Control/Ringtones/RING.m4r", 300.0), (ringtone.FileName, ringtone.FilePath, ringtone.FileSize));
+
+            // a song the library no longer lists is found in the Music folder as deleted
+            MediaLibrarySqliteParse library = new MediaLibrarySqliteParse(device, false, Path.Combine(local, "Media"));
+            library.OpenDB();
+            library.QueryMediaLibrary();
+            library.CloseDB();
+            library.QueryDeleteTracks();
+            Assert.Equal(new[] { ("Song", "/iTunes_Control/Music/F00/AAAA.mp3", false), ("CCCC.mp3", "/iTunes_Control/Music/F01/CCCC.mp3", true) },
+                library.TrackList.Select(t => (t.Title, t.Path, t.IsDeleteData)));
 
             BooksManager books = new BooksManager(device, false, Directory.CreateDirectory(Path.Combine(local, "Books")).FullName);
             books.ReadPlistData();
