@@ -7,7 +7,9 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using BackupProject.DataCenter;
+using DataRecovery.DataCenter;
 using DataRecovery.DataCenter.Backup;
+using DataRecovery.DataCenter.DataBaseParse;
 using DataRecovery.DataCenter.Books;
 using DataRecovery.DataCenter.MediaSqliteParses;
 using DataRecovery.DataCenter.Ringtone;
@@ -154,7 +156,7 @@ insert into item_extra values(11, 'Song', 'AAAA.mp3', 40, 180000, 2014);");
         }
 
         [Fact]
-        public void MessagesWithTheirAttachmentsAndPhotosAreFoundOnTheRamdisk()
+        public void MessagesWithTheirAttachmentsWhatsAppAndPhotosAreFoundOnTheRamdisk()
         {
             string ramdisk = TestEnvironment.NewFolder();
             string mobile = Path.Combine(ramdisk, "mnt2/mobile");
@@ -176,6 +178,15 @@ insert into message_attachment_join values(2, 5);");
             AddFile(mobile, "Library/SMS/Attachments/ab/12/AT-1/IMG_9.jpg", new byte[] { 0xFF, 0xD8, 0xFF, 0xE1 });
             AddDatabase(mobile, "Media/PhotoData/Photos.sqlite", Photos);
             AddFile(mobile, "Media/DCIM/100APPLE/IMG_0002.JPG", new byte[] { 0xFF, 0xD8, 0xFF, 0xE0 });
+            string whatsApp = Path.Combine(TestEnvironment.NewFolder(), "ChatStorage.sqlite");
+            AddDatabase(Path.GetDirectoryName(whatsApp), "ChatStorage.sqlite", @"
+create table ZWACHATSESSION(Z_PK integer primary key, ZSESSIONTYPE integer, ZUNREADCOUNT integer, ZLASTMESSAGE integer, ZGROUPINFO integer,
+  ZLASTMESSAGEDATE real, ZCONTACTJID text, ZPARTNERNAME text);
+create table ZWAMESSAGE(Z_PK integer primary key, ZMESSAGESTATUS integer, ZMESSAGETYPE integer, ZCHATSESSION integer, ZISFROMME integer,
+  ZMEDIAITEM integer, ZMESSAGEDATE real, ZFROMJID text, ZTOJID text, ZPUSHNAME text, ZSTANZAID text, ZTEXT text);
+insert into ZWACHATSESSION values(1, 0, 0, 1, null, 400000000, '15550001@s.whatsapp.net', 'Ann');
+insert into ZWAMESSAGE values(1, 8, 0, 1, 0, null, 400000000, '15550001@s.whatsapp.net', null, 'Ann', 'S1', 'Hi there');");
+            AddFile(mobile, "Applications/628A52C8-4090-4925-9487-268F2AFF7607/Library/Media/Profile/15550001-1400000000.jpg", new byte[] { 0xFF, 0xD8, 0xFF, 0xE2 });
             Environment.SetEnvironmentVariable("DATARECOVERY_RAMDISK_FOLDER", ramdisk);
             SFTPClient sftp = new SFTPClient();
             string local = TestEnvironment.NewFolder();
@@ -186,6 +197,11 @@ insert into message_attachment_join values(2, 5);");
             Assert.Equal(new[] { "￼", "Hello" }, chat.MsgModelList.Select(m => m.MsgText));
             var attachment = chat.MsgModelList[0].AttachmentList.Single().AttachDetailList.Single();
             Assert.Equal(new byte[] { 0xFF, 0xD8, 0xFF, 0xE1 }, File.ReadAllBytes(attachment.AttCachePath));
+
+            // the chat partner's picture comes off the ramdisk
+            var whatsAppChat = Assert.Single(new WhatsAppManager(whatsApp, new List<ManifestDataModel>(), sftp).GetChatSession());
+            Assert.Equal("Hi there", whatsAppChat.MsgModelList.Single().MsgText);
+            Assert.Equal(new byte[] { 0xFF, 0xD8, 0xFF, 0xE2 }, File.ReadAllBytes(whatsAppChat.ChatImage));
 
             string photoDb = Path.Combine(local, "Photos.sqlite");
             sftp.DownloadFile("/mnt2/mobile/Media/PhotoData/Photos.sqlite", photoDb);

@@ -578,6 +578,7 @@ namespace DataRecovery.DataCenter.DataBaseParse
                 string filePath = fileManifestData.FullName;
                 if (_sftpClient.Exsit(filePath))
                 {
+                    directory = Path.Combine(_whatsAppTempPath, fileManifestData.Name);
                     _sftpClient.DownloadFile(filePath, directory);
                 }
             }
