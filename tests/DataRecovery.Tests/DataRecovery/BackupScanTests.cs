@@ -18,8 +18,10 @@ namespace DataRecovery.Tests.Backup
     /// <summary>
     /// Recovering from an iTunes backup (issue 7): the backup's index is read by ManifestManager and
     /// each category by its manager, the way ScanViewModel joins them (its DataTypeModels hold WPF
-    /// values, so the tests call the managers themselves).
+    /// values, so the tests call the managers themselves). WhatsAppManager clears its temp folder
+    /// when it starts, so these run apart from the ramdisk scan's (PhoneScanTests).
     /// </summary>
+    [Collection("Phone stand-in")]
     public class BackupScanTests
     {
         private const string AddressBook = "Library/AddressBook/AddressBook.sqlitedb";
