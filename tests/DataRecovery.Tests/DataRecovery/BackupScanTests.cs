@@ -15,6 +15,7 @@ using Org.BouncyCastle.Crypto.Engines;
 using Org.BouncyCastle.Crypto.Parameters;
 using ToolsBag.Plist;
 using Xunit;
+using ManifestDataModel = ToolsBag.BackupTools.ManifestDataModel;
 
 namespace DataRecovery.Tests.Backup
 {

@@ -8,6 +8,7 @@ using DataRecovery.DataCenter;
 using DataRecovery.iCloud;
 using ToolsBag.Plist;
 using Xunit;
+using ManifestDataModel = ToolsBag.BackupTools.ManifestDataModel;
 
 namespace DataRecovery.Tests.DataRecovery
 {

@@ -16,6 +16,7 @@ using DataRecovery.DataCenter.Ringtone;
 using DeviceConnector;
 using ToolsBag.Plist;
 using Xunit;
+using ManifestDataModel = ToolsBag.BackupTools.ManifestDataModel;
 
 namespace DataRecovery.Tests.DataRecovery
 {

@@ -10,6 +10,7 @@ using DeviceConnector;
 using DataRecovery.Utilities;
 using DataRecovery.DataCenter;
 using DataRecovery.DataCenter.SqliteRecovery;
+using ToolsBag.BackupTools;
 
 namespace BackupProject.DataCenter
 {

@@ -8,6 +8,7 @@ using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using ToolsBag.SysLog;
+using ToolsBag.BackupTools;
 
 namespace BackupProject.DataCenter
 {

@@ -13,6 +13,7 @@ using DeviceConnector;
 using System.Data.Common;
 using LibSSH2.Sftp;
 using LibSSH2;
+using ToolsBag.BackupTools;
 namespace DataRecovery.DataCenter.DataBaseParse
 {
     /// <summary>

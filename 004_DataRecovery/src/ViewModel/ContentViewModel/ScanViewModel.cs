@@ -24,6 +24,7 @@ using DataRecovery.ViewModel.ScanDataDetailViewModel;
 using DataRecovery.iCloud;
 using DeviceConnector;
 using ToolsBag.SysLog;
+using ManifestDataModel = ToolsBag.BackupTools.ManifestDataModel;
 
 namespace DataRecovery.ViewModel.ContentViewModel
 {

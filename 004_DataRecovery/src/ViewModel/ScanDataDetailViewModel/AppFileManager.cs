@@ -18,6 +18,7 @@ using ToolsBag;
 using ToolsBag.SysLog;
 using ToolsBag.Plist;
 using ToolsBag.Tool;
+using ToolsBag.BackupTools;
 
 #endregion
 
