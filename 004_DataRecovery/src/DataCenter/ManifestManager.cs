@@ -12,15 +12,11 @@ using System.Threading;
 namespace DataRecovery.DataCenter
 {
     /// <summary>
-    /// Reads backup file indexes into per-domain lists and builds per-domain download lists from
-    /// the data types the user selected.
+    /// ToolsBag's backup index reader (ReadManifestDataBase, MbFileModelList), with a cloud
+    /// backup's listing and per-domain download lists from the data types the user selected.
     /// </summary>
-    public class ManifestManager
+    public class ManifestManager : ToolsBag.BackupTools.ManifestManager
     {
-        /// <summary>
-        /// ios db base from  mbdb .
-        /// </summary>
-        public List<ManifestDataModel> MbFileModelList = new List<ManifestDataModel>();
         /// <summary>
         /// Holds every file and directory entry read from a cloud backup.
         /// </summary>
@@ -30,58 +26,18 @@ namespace DataRecovery.DataCenter
             get { return _icloudMbFileModleList; }
             set { _icloudMbFileModleList = value; }
         }
-        public string BackUpFolder = "";
         public ManifestManager(string backupDir)
+            : base(backupDir)
         {
             BackUpFolder = backupDir;
         }
 
         /// <summary>
-        /// Leaves BackUpFolder empty, so ReadManifestDataBase returns an empty dictionary.
+        /// Leaves BackUpFolder empty, so the backup's ReadManifestDataBase (ToolsBag's) returns an
+        /// empty dictionary.
         /// </summary>
         public ManifestManager()
         {
-        }
-
-        /// <summary>
-        /// Groups local backup records by domain, keeping read order within each domain. A missing
-        /// or empty BackUpFolder yields an empty dictionary.
-        /// </summary>
-        public Dictionary<string, List<ManifestDataModel>> ReadManifestDataBase()
-        {
-            Dictionary<string, List<ManifestDataModel>> DataBaseResult = new Dictionary<string, List<ManifestDataModel>>();
-            if (!string.IsNullOrEmpty(BackUpFolder) && Directory.Exists(BackUpFolder))
-            {
-                List<MBFileRecord> mbFileRecords = mbdb.ReadMBDB(BackUpFolder);
-                if (mbFileRecords != null && mbFileRecords.Count > 0)
-                {
-                    foreach (var record in mbFileRecords)
-                    {
-                        ManifestDataModel manifestItem = new ManifestDataModel(record);
-                        manifestItem.Filekey = record.key;
-                        manifestItem.FilePath = record.Path;
-                        manifestItem.FileDomain = record.Domain;
-                        manifestItem.Data = record.data;
-                        GetBackUpFileInfo(BackUpFolder, record.key, record.Path, manifestItem);
-
-                        if (!DataBaseResult.ContainsKey(record.Domain))
-                        {
-                            List<ManifestDataModel> tempModelList = new List<ManifestDataModel>();
-                            tempModelList.Add(manifestItem);
-                            DataBaseResult.Add(record.Domain, tempModelList);
-                        }
-                        else
-                        {
-                            List<ManifestDataModel> tempModelList = DataBaseResult[record.Domain];
-                            tempModelList.Add(manifestItem);
-                        }
-                        // MbFileModelList is never cleared here, so each call appends another full
-                        // set of records.
-                        MbFileModelList.Add(manifestItem);
-                    }
-                }
-            }
-            return DataBaseResult;
         }
 
         /// <summary>
