@@ -68,12 +68,7 @@ namespace DataRecovery.Tests
         /// <summary>Adds a SQLite database made by the given statements; returns its path in the folder.</summary>
         public string AddDatabase(string domain, string relativePath, string sql)
         {
-            string file = System.IO.Path.Combine(TestEnvironment.NewFolder(), "db.sqlite");
-            using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + file + ";Pooling=False"))
-            {
-                connection.Open();
-                new SQLiteCommand(sql, connection).ExecuteNonQuery();
-            }
+            string file = TestEnvironment.AddDatabase(TestEnvironment.NewFolder(), "db.sqlite", sql);
             return AddFile(domain, relativePath, File.ReadAllBytes(file));
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Data.SQLite;
 using System.Runtime.CompilerServices;
 
 namespace DataRecovery.Tests
@@ -29,6 +30,31 @@ namespace DataRecovery.Tests
             string path = Path.Combine(Root, Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(path);
             return path;
+        }
+
+        /// <summary>Writes a file at folder/path, making its folders; returns its full path.</summary>
+        public static string AddFile(string folder, string path, byte[] content)
+        {
+            string file = Path.Combine(folder, path);
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllBytes(file, content);
+            return file;
+        }
+
+        /// <summary>Makes a SQLite database at folder/path from the SQL given; returns its full path.</summary>
+        public static string AddDatabase(string folder, string path, string sql)
+        {
+            string file = Path.Combine(folder, path);
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + file + ";Pooling=False"))
+            {
+                connection.Open();
+                using (SQLiteCommand command = new SQLiteCommand(sql, connection))
+                {
+                    command.ExecuteNonQuery();
+                }
+            }
+            return file;
         }
     }
 }

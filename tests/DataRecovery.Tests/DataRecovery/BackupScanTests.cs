@@ -30,6 +30,18 @@ namespace DataRecovery.Tests.Backup
     [Collection("Phone stand-in")]
     public class BackupScanTests
     {
+        /// <summary>The tables of sms.db that the messages reader queries.</summary>
+        internal const string SmsTables = @"
+create table chat(ROWID integer primary key, guid text, chat_identifier text, service_name text);
+create table handle(ROWID integer primary key, id text);
+create table message(ROWID integer primary key, text text, handle_id integer, subject text, date integer, date_read integer,
+  is_delivered integer, is_finished integer, cache_has_attachments integer, is_read integer, is_sent integer);
+create table chat_message_join(chat_id integer, message_id integer);
+create table attachment(ROWID integer primary key, guid text, created_date integer, start_date integer, filename text, uti text,
+  mime_type text, transfer_state integer, is_outgoing integer);
+create table message_attachment_join(message_id integer, attachment_id integer);
+";
+
         private const string AddressBook = "Library/AddressBook/AddressBook.sqlitedb";
 
         private static string FileOf(Dictionary<string, List<ManifestDataModel>> manifest, string domain, string path)
@@ -87,15 +99,7 @@ insert into ABPersonFullTextSearch_content values(1, 'Ann', 'Lee', null, '+15550
             backup.AddDatabase("HomeDomain", "Library/AddressBook/AddressBookImages.sqlitedb", @"
 create table ABFullSizeImage(record_id integer, data blob);
 insert into ABFullSizeImage values(1, x'FFD8FF');");
-            backup.AddDatabase("HomeDomain", "Library/SMS/sms.db", @"
-create table chat(ROWID integer primary key, guid text, chat_identifier text, service_name text);
-create table handle(ROWID integer primary key, id text);
-create table message(ROWID integer primary key, text text, handle_id integer, subject text, date integer, date_read integer,
-  is_delivered integer, is_finished integer, cache_has_attachments integer, is_read integer, is_sent integer);
-create table chat_message_join(chat_id integer, message_id integer);
-create table attachment(ROWID integer primary key, guid text, created_date integer, start_date integer, filename text, uti text,
-  mime_type text, transfer_state integer, is_outgoing integer);
-create table message_attachment_join(message_id integer, attachment_id integer);
+            backup.AddDatabase("HomeDomain", "Library/SMS/sms.db", SmsTables + @"
 insert into chat values(1, 'SMS;-;+15550001', '+15550001', 'SMS');
 insert into handle values(1, '+15550001');
 insert into message values(1, 'Hello', 1, null, 400000000, 0, 1, 1, 0, 1, 0), (2, '￼', 1, null, 400000100, 0, 1, 1, 1, 0, 1);

@@ -18,13 +18,6 @@ namespace DataRecovery.Tests.DataRecovery
     [Collection("Phone stand-in")]
     public class DeviceScanTests
     {
-        private static void AddFile(string folder, string path, int length)
-        {
-            string file = Path.Combine(folder, path);
-            Directory.CreateDirectory(Path.GetDirectoryName(file));
-            File.WriteAllBytes(file, new byte[length]);
-        }
-
         private static void MakeMediaLibrary(string path)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(path));
@@ -54,13 +47,13 @@ namespace DataRecovery.Tests.DataRecovery
             string ramdisk = TestEnvironment.NewFolder();
             string media = Path.Combine(ramdisk, "mnt2/mobile/Media");
             MakeMediaLibrary(Path.Combine(media, "iTunes_Control/iTunes/MediaLibrary.sqlitedb"));
-            AddFile(media, "iTunes_Control/Music/F00/AAAA.mp3", 4000);
+            TestEnvironment.AddFile(media, "iTunes_Control/Music/F00/AAAA.mp3", new byte[4000]);
             PListReadWrite.writeBinary(new Dictionary<string, object>
             {
                 { "Ringtones", new Dictionary<string, object> { { "RING.m4r", new Dictionary<string, object> { { "Name", "Bell" }, { "Total Time", 3000L } } } } }
             }, Path.Combine(media, "iTunes_Control/iTunes/Ringtones.plist"));
-            AddFile(media, "iTunes_Control/Ringtones/RING.m4r", 300);
-            AddFile(media, "Books/Story.epub/mimetype", 20);
+            TestEnvironment.AddFile(media, "iTunes_Control/Ringtones/RING.m4r", new byte[300]);
+            TestEnvironment.AddFile(media, "Books/Story.epub/mimetype", new byte[20]);
             PListReadWrite.writeBinary(new Dictionary<string, object>
             {
                 { "Books", new List<object> { new Dictionary<string, object> { { "Artist", "Ann" }, { "Name", "Story" }, { "Path", "Story.epub" } } } }

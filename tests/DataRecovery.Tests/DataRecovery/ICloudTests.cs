@@ -28,7 +28,7 @@ namespace DataRecovery.Tests.DataRecovery
                 { "DeviceName", "Anna's iPhone" }, { "ProductType", "iPhone6,1" }, { "ProductVersion", "8.1" },
                 { "SerialNumber", "F2LN1" }, { "LastModified", new DateTime(2015, 3, 1, 0, 0, 0, DateTimeKind.Utc) }, { "SnapshotID", 3L }
             }, Path.Combine(backup, "Info.plist"));
-            AddDatabase(backup, "Files/HomeDomain/Library/AddressBook/AddressBook.sqlitedb", @"
+            TestEnvironment.AddDatabase(backup, "Files/HomeDomain/Library/AddressBook/AddressBook.sqlitedb", @"
 create table ABPerson(ROWID integer primary key, First text, Middle text, Last text, DisplayName text, Nickname text, Organization text,
   Department text, JobTitle text, Note text, Birthday text);
 create table ABMultiValue(UID integer primary key, record_id integer, property integer, identifier integer, label integer, value text);
@@ -37,15 +37,7 @@ create table ABMultiValueEntry(parent_id integer, key integer, value text);
 insert into ABPerson values(1, 'Ann', null, 'Lee', null, null, null, null, null, null, null);
 create table ABPersonFullTextSearch_content(docid integer, c0First text, c1Last text, c2Middle text, c15Phone text);
 insert into ABPersonFullTextSearch_content values(1, 'Ann', 'Lee', null, '+15550001 15550001');");
-            AddDatabase(backup, "Files/HomeDomain/Library/SMS/sms.db", @"
-create table chat(ROWID integer primary key, guid text, chat_identifier text, service_name text);
-create table handle(ROWID integer primary key, id text);
-create table message(ROWID integer primary key, text text, handle_id integer, subject text, date integer, date_read integer,
-  is_delivered integer, is_finished integer, cache_has_attachments integer, is_read integer, is_sent integer);
-create table chat_message_join(chat_id integer, message_id integer);
-create table attachment(ROWID integer primary key, guid text, created_date integer, start_date integer, filename text, uti text,
-  mime_type text, transfer_state integer, is_outgoing integer);
-create table message_attachment_join(message_id integer, attachment_id integer);
+            TestEnvironment.AddDatabase(backup, "Files/HomeDomain/Library/SMS/sms.db", Backup.BackupScanTests.SmsTables + @"
 insert into chat values(1, 'SMS;-;+15550001', '+15550001', 'SMS');
 insert into handle values(1, '+15550001');
 insert into message values(1, 'Hello', 1, null, 400000000, 0, 1, 1, 1, 1, 0);
@@ -60,22 +52,9 @@ insert into message_attachment_join values(1, 5);");
             return account;
         }
 
-        private static void AddDatabase(string folder, string path, string sql)
-        {
-            string file = Path.Combine(folder, path);
-            Directory.CreateDirectory(Path.GetDirectoryName(file));
-            using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + file + ";Pooling=False"))
-            {
-                connection.Open();
-                new SQLiteCommand(sql, connection).ExecuteNonQuery();
-            }
-        }
-
         private static void AddFile(string folder, string path, int length)
         {
-            string file = Path.Combine(folder, path);
-            Directory.CreateDirectory(Path.GetDirectoryName(file));
-            File.WriteAllBytes(file, Enumerable.Range(0, length).Select(i => (byte)i).ToArray());
+            TestEnvironment.AddFile(folder, path, Enumerable.Range(0, length).Select(i => (byte)i).ToArray());
         }
 
         [Fact]

@@ -61,27 +61,6 @@ namespace DataRecovery.Tests.DataRecovery
             return connected.Last(d => d.SerialNumber == serial);
         }
 
-        private static void AddFile(string folder, string path, byte[] content)
-        {
-            string file = Path.Combine(folder, path);
-            Directory.CreateDirectory(Path.GetDirectoryName(file));
-            File.WriteAllBytes(file, content);
-        }
-
-        private static void AddDatabase(string folder, string path, string sql)
-        {
-            string file = Path.Combine(folder, path);
-            Directory.CreateDirectory(Path.GetDirectoryName(file));
-            using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + file))
-            {
-                connection.Open();
-                using (SQLiteCommand command = new SQLiteCommand(sql, connection))
-                {
-                    command.ExecuteNonQuery();
-                }
-            }
-        }
-
         private const string Photos = @"
 create table ZGENERICASSET(Z_PK integer primary key, ZHEIGHT integer, ZWIDTH integer, ZKIND integer, ZSAVEDASSETTYPE integer,
   ZDATECREATED real, ZMODIFICATIONDATE real, ZDIRECTORY text, ZFILENAME text);
@@ -95,19 +74,19 @@ insert into ZADDITIONALASSETATTRIBUTES values(1, 4), (2, 4);";
         {
             string phone = NewPhone("F3PH1", false);
             string media = Path.Combine(phone, "Media");
-            AddDatabase(media, "PhotoData/Photos.sqlite", Photos);
-            AddFile(media, "DCIM/100APPLE/IMG_0001.JPG", new byte[] { 0xFF, 0xD8, 0xFF, 0xE0 });
+            TestEnvironment.AddDatabase(media, "PhotoData/Photos.sqlite", Photos);
+            TestEnvironment.AddFile(media, "DCIM/100APPLE/IMG_0001.JPG", new byte[] { 0xFF, 0xD8, 0xFF, 0xE0 });
             PListReadWrite.writeBinary(new Dictionary<string, object>
             {
                 { "Ringtones", new Dictionary<string, object> { { "RING.m4r", new Dictionary<string, object> { { "Name", "Bell" }, { "Total Time", 3000L } } } } }
             }, Path.Combine(Directory.CreateDirectory(Path.Combine(media, "iTunes_Control/iTunes")).FullName, "Ringtones.plist"));
-            AddFile(media, "iTunes_Control/Ringtones/RING.m4r", new byte[300]);
-            AddFile(media, "Books/Story.epub/mimetype", new byte[20]);
+            TestEnvironment.AddFile(media, "iTunes_Control/Ringtones/RING.m4r", new byte[300]);
+            TestEnvironment.AddFile(media, "Books/Story.epub/mimetype", new byte[20]);
             PListReadWrite.writeBinary(new Dictionary<string, object>
             {
                 { "Books", new List<object> { new Dictionary<string, object> { { "Artist", "Ann" }, { "Name", "Story" }, { "Path", "Story.epub" } } } }
             }, Path.Combine(media, "Books/Books.plist"));
-            AddDatabase(media, "iTunes_Control/iTunes/MediaLibrary.sqlitedb", @"
+            TestEnvironment.AddDatabase(media, "iTunes_Control/iTunes/MediaLibrary.sqlitedb", @"
 create table item(item_pid integer primary key, media_type integer, base_location_id integer);
 create table item_extra(item_pid integer primary key, title text, location text, file_size integer, total_time_ms real, year integer);
 create table base_location(base_location_id integer primary key, path text);
@@ -116,8 +95,8 @@ create table container_items(container_pid integer, item_pid integer, position i
 insert into base_location values(3, 'iTunes_Control/Music/F00');
 insert into item values(11, 8, 3);
 insert into item_extra values(11, 'Song', 'AAAA.mp3', 40, 180000, 2014);");
-            AddFile(media, "iTunes_Control/Music/F00/AAAA.mp3", new byte[40]);
-            AddFile(media, "iTunes_Control/Music/F01/CCCC.mp3", new byte[60]);
+            TestEnvironment.AddFile(media, "iTunes_Control/Music/F00/AAAA.mp3", new byte[40]);
+            TestEnvironment.AddFile(media, "iTunes_Control/Music/F01/CCCC.mp3", new byte[60]);
             iDevice device = PlugIn(phone, "F3PH1");
             Assert.False(BackupHelper.CheckDeviceBackUpEncryption(device));
             string local = TestEnvironment.NewFolder();
@@ -161,33 +140,25 @@ insert into item_extra values(11, 'Song', 'AAAA.mp3', 40, 180000, 2014);");
         {
             string ramdisk = TestEnvironment.NewFolder();
             string mobile = Path.Combine(ramdisk, "mnt2/mobile");
-            AddDatabase(mobile, "Library/SMS/sms.db", @"
-create table chat(ROWID integer primary key, guid text, chat_identifier text, service_name text);
-create table handle(ROWID integer primary key, id text);
-create table message(ROWID integer primary key, text text, handle_id integer, subject text, date integer, date_read integer,
-  is_delivered integer, is_finished integer, cache_has_attachments integer, is_read integer, is_sent integer);
-create table chat_message_join(chat_id integer, message_id integer);
-create table attachment(ROWID integer primary key, guid text, created_date integer, start_date integer, filename text, uti text,
-  mime_type text, transfer_state integer, is_outgoing integer);
-create table message_attachment_join(message_id integer, attachment_id integer);
+            TestEnvironment.AddDatabase(mobile, "Library/SMS/sms.db", Backup.BackupScanTests.SmsTables + @"
 insert into chat values(1, 'SMS;-;+15550001', '+15550001', 'SMS');
 insert into handle values(1, '+15550001');
 insert into message values(1, 'Hello', 1, null, 400000000, 0, 1, 1, 0, 1, 0), (2, '￼', 1, null, 400000100, 0, 1, 1, 1, 0, 1);
 insert into chat_message_join values(1, 1), (1, 2);
 insert into attachment values(5, 'AT-1', 400000100, 400000100, '~/Library/SMS/Attachments/ab/12/AT-1/IMG_9.jpg', 'public.jpeg', 'image/jpeg', 5, 1);
 insert into message_attachment_join values(2, 5);");
-            AddFile(mobile, "Library/SMS/Attachments/ab/12/AT-1/IMG_9.jpg", new byte[] { 0xFF, 0xD8, 0xFF, 0xE1 });
-            AddDatabase(mobile, "Media/PhotoData/Photos.sqlite", Photos);
-            AddFile(mobile, "Media/DCIM/100APPLE/IMG_0002.JPG", new byte[] { 0xFF, 0xD8, 0xFF, 0xE0 });
+            TestEnvironment.AddFile(mobile, "Library/SMS/Attachments/ab/12/AT-1/IMG_9.jpg", new byte[] { 0xFF, 0xD8, 0xFF, 0xE1 });
+            TestEnvironment.AddDatabase(mobile, "Media/PhotoData/Photos.sqlite", Photos);
+            TestEnvironment.AddFile(mobile, "Media/DCIM/100APPLE/IMG_0002.JPG", new byte[] { 0xFF, 0xD8, 0xFF, 0xE0 });
             string whatsApp = Path.Combine(TestEnvironment.NewFolder(), "ChatStorage.sqlite");
-            AddDatabase(Path.GetDirectoryName(whatsApp), "ChatStorage.sqlite", @"
+            TestEnvironment.AddDatabase(Path.GetDirectoryName(whatsApp), "ChatStorage.sqlite", @"
 create table ZWACHATSESSION(Z_PK integer primary key, ZSESSIONTYPE integer, ZUNREADCOUNT integer, ZLASTMESSAGE integer, ZGROUPINFO integer,
   ZLASTMESSAGEDATE real, ZCONTACTJID text, ZPARTNERNAME text);
 create table ZWAMESSAGE(Z_PK integer primary key, ZMESSAGESTATUS integer, ZMESSAGETYPE integer, ZCHATSESSION integer, ZISFROMME integer,
   ZMEDIAITEM integer, ZMESSAGEDATE real, ZFROMJID text, ZTOJID text, ZPUSHNAME text, ZSTANZAID text, ZTEXT text);
 insert into ZWACHATSESSION values(1, 0, 0, 1, null, 400000000, '15550001@s.whatsapp.net', 'Ann');
 insert into ZWAMESSAGE values(1, 8, 0, 1, 0, null, 400000000, '15550001@s.whatsapp.net', null, 'Ann', 'S1', 'Hi there');");
-            AddFile(mobile, "Applications/628A52C8-4090-4925-9487-268F2AFF7607/Library/Media/Profile/15550001-1400000000.jpg", new byte[] { 0xFF, 0xD8, 0xFF, 0xE2 });
+            TestEnvironment.AddFile(mobile, "Applications/628A52C8-4090-4925-9487-268F2AFF7607/Library/Media/Profile/15550001-1400000000.jpg", new byte[] { 0xFF, 0xD8, 0xFF, 0xE2 });
             Environment.SetEnvironmentVariable("DATARECOVERY_RAMDISK_FOLDER", ramdisk);
             SFTPClient sftp = new SFTPClient();
             string local = TestEnvironment.NewFolder();

@@ -62,13 +62,6 @@ namespace DataRecovery.Tests.DeviceConnector
             return connected.Last(d => d.SerialNumber == serial);
         }
 
-        private static void AddFile(string folder, string path, byte[] content)
-        {
-            string file = Path.Combine(folder, path);
-            Directory.CreateDirectory(Path.GetDirectoryName(file));
-            File.WriteAllBytes(file, content);
-        }
-
         [Fact]
         public void APluggedInPhoneIsAnnouncedWithWhatItsLockdownValuesSay()
         {
@@ -99,11 +92,11 @@ namespace DataRecovery.Tests.DeviceConnector
         {
             string phone = PlugInPhone("F2LN2", new Dictionary<string, object> { { "ProductVersion", "7.0.4" } });
             byte[] photo = Enumerable.Range(0, 100).Select(i => (byte)(i == 0 ? 0xFF : i == 1 ? 0xD8 : i == 2 ? 0xFF : i)).ToArray();
-            AddFile(phone, "Media/DCIM/100APPLE/IMG_0001.JPG", photo);
-            AddFile(phone, "Media/Books/Books.plist", new byte[] { 1, 2, 3 });
+            TestEnvironment.AddFile(phone, "Media/DCIM/100APPLE/IMG_0001.JPG", photo);
+            TestEnvironment.AddFile(phone, "Media/Books/Books.plist", new byte[] { 1, 2, 3 });
             PListReadWrite.writeBinary(new Dictionary<string, object> { { "CFBundleDisplayName", "Notes X" } },
                 Path.Combine(Directory.CreateDirectory(Path.Combine(phone, "Applications/com.x.notes/Notes.app")).FullName, "Info.plist"));
-            AddFile(phone, "Applications/com.x.notes/Documents/todo.txt", new byte[] { 7, 7 });
+            TestEnvironment.AddFile(phone, "Applications/com.x.notes/Documents/todo.txt", new byte[] { 7, 7 });
             iDevice device = Connected("F2LN2");
 
             List<iDeviceFileInfo> photos = device.GetItemsInDirectory("/DCIM/100APPLE/", DirectoryItems.FilesOnly);
@@ -138,9 +131,9 @@ namespace DataRecovery.Tests.DeviceConnector
         public void RegularFilesLeaveOutFoldersAndAFolderSizeCountsWhatItsSubfoldersHold()
         {
             string phone = PlugInPhone("F2LN3", new Dictionary<string, object> { { "ProductVersion", "7.0.4" } });
-            AddFile(phone, "Media/iTunes_Control/Ringtones/a.m4r", new byte[10]);
-            AddFile(phone, "Media/iTunes_Control/Ringtones/Old/b.m4r", new byte[20]);
-            AddFile(phone, "Media/iTunes_Control/Ringtones/Old/Older/c.m4r", new byte[30]);
+            TestEnvironment.AddFile(phone, "Media/iTunes_Control/Ringtones/a.m4r", new byte[10]);
+            TestEnvironment.AddFile(phone, "Media/iTunes_Control/Ringtones/Old/b.m4r", new byte[20]);
+            TestEnvironment.AddFile(phone, "Media/iTunes_Control/Ringtones/Old/Older/c.m4r", new byte[30]);
             iDevice device = Connected("F2LN3");
 
             Assert.Equal(new[] { "Old", "a.m4r" }, device.GetItemsInDirectory("/iTunes_Control/Ringtones", DirectoryItems.All).Select(f => f.Name));

@@ -11,20 +11,13 @@ namespace DataRecovery.Tests.DeviceConnector
     [Collection("Phone stand-in")]
     public class RamdiskTests
     {
-        private static void AddFile(string folder, string path, byte[] content)
-        {
-            string file = Path.Combine(folder, path);
-            Directory.CreateDirectory(Path.GetDirectoryName(file));
-            File.WriteAllBytes(file, content);
-        }
-
         [Fact]
         public void SftpClientListsAndDownloadsTheRamdisksFilesAndFolders()
         {
             string ramdisk = TestEnvironment.NewFolder();
-            AddFile(ramdisk, "mnt2/mobile/Media/Books/Purchases/Purchases.plist", new byte[] { 1, 2, 3 });
-            AddFile(ramdisk, "mnt2/mobile/Media/Books/Story.epub/mimetype", new byte[10]);
-            AddFile(ramdisk, "mnt2/mobile/Media/Books/Story.epub/OPS/chapter1.xhtml", new byte[20]);
+            TestEnvironment.AddFile(ramdisk, "mnt2/mobile/Media/Books/Purchases/Purchases.plist", new byte[] { 1, 2, 3 });
+            TestEnvironment.AddFile(ramdisk, "mnt2/mobile/Media/Books/Story.epub/mimetype", new byte[10]);
+            TestEnvironment.AddFile(ramdisk, "mnt2/mobile/Media/Books/Story.epub/OPS/chapter1.xhtml", new byte[20]);
             Environment.SetEnvironmentVariable("DATARECOVERY_RAMDISK_FOLDER", ramdisk);
             SFTPClient sftp = new SFTPClient();
 
