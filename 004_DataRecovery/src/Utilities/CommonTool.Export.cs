@@ -103,12 +103,7 @@ namespace DataRecovery.Utilities
         /// </summary>
         public static string CorrectFileName(string fileName)
         {
-            if (string.IsNullOrEmpty(fileName))
-            {
-                return "";
-            }
-            char[] invalid = Path.GetInvalidFileNameChars().Concat(new char[] { '\\', '/', ':', '*', '?', '"', '<', '>', '|' }).ToArray();
-            return new string(fileName.Select(c => invalid.Contains(c) ? '_' : c).ToArray()).Trim();
+            return Tools.CorrectFileName(fileName).Trim();
         }
 
         /// <summary>
@@ -167,8 +162,8 @@ namespace DataRecovery.Utilities
         }
 
         /// <summary>
-        /// The size in B, KB, MB, GB or TB with the given number of decimals, e.g. 3500 with 1 gives
-        /// "3.4 KB"; "" for 0 when emptyIfZero.
+        /// The size as 005's CommonTool writes it (B, KB, MB or GB with the given number of
+        /// decimals); "" for 0 when emptyIfZero.
         /// </summary>
         public static string GetFileSizeString(long size, int decimals = 2, bool emptyIfZero = false)
         {
@@ -176,15 +171,7 @@ namespace DataRecovery.Utilities
             {
                 return "";
             }
-            string[] units = { "B", "KB", "MB", "GB", "TB" };
-            double value = size;
-            int unit = 0;
-            while (value >= 1024 && unit < units.Length - 1)
-            {
-                value /= 1024;
-                unit++;
-            }
-            return value.ToString("F" + decimals) + " " + units[unit];
+            return SqliteDAO.Utility.CommonTool.GetFileSizeString(size, decimals);
         }
 
         /// <summary>
