@@ -184,6 +184,7 @@ namespace DataRecovery.DataCenter
                         fileNameFilter.Add("Library/CallHistory/call_history.db");
                         break;
                     case ScanDataType.Message:
+                    case ScanDataType.MessageAttachment:
                         if (downloadFileFilter.ContainsKey("HomeDomain"))
                         {
                             fileNameFilter = downloadFileFilter["HomeDomain"] as List<string>;
@@ -217,7 +218,8 @@ namespace DataRecovery.DataCenter
                             fileNameFilter = new List<string>();
                             downloadFileFilter["HomeDomain"] = fileNameFilter;
                         }
-                        fileNameFilter.Add("Library/Voicemail/voicemail.db");
+                        // the database and the recordings beside it
+                        fileNameFilter.Add("Library/Voicemail");
                         break;
                     case ScanDataType.Calendar:
                     // Calendar and Reminder share one database, so selecting both adds the same
@@ -246,6 +248,8 @@ namespace DataRecovery.DataCenter
                         }
                         fileNameFilter.Add("Library/Notes/notes.sqlite");
                         fileNameFilter.Add("Library/Notes/notes.db");
+                        // from iOS 9 the notes are in NoteStore.sqlite
+                        downloadFileFilter["AppDomainGroup-group.com.apple.notes"] = new List<string> { "NoteStore.sqlite" };
                         break;
                     case ScanDataType.SafariBookmark:
                         if (downloadFileFilter.ContainsKey("HomeDomain"))

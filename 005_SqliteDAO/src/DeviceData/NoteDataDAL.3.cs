@@ -116,7 +116,7 @@ namespace SqliteDAO.DeviceData
                 {
                     ToolsBag.BackupTools.MBFileRecord mbFile = null;
                     string domainName = "AppDomainGroup-group.com.apple.notes";
-                    if (mbFileRecords.Count > 0)
+                    if (mbFileRecords != null && mbFileRecords.Count > 0)
                     {
                         if (!string.IsNullOrEmpty(name))
                         {

@@ -366,9 +366,9 @@ namespace SqliteDAO.DeviceData
             {
                 return false;
             }
-            // Only the Notes key switches to the new layout. A dictionary holding only NotesLow
-            // returns false, and dbPath stays unset.
-            if (dictPath.ContainsKey(DBTypeEnum.Notes))//new version data
+            // The Notes key switches to the new layout; a dictionary holding only NotesLow reads
+            // the old one.
+            if (dictPath.ContainsKey(DBTypeEnum.Notes) || dictPath.ContainsKey(DBTypeEnum.NotesLow))//new version data
             {
                 if (dictPath.ContainsKey(DBTypeEnum.Notes))
                 {

@@ -28,8 +28,8 @@ namespace SqliteDAO.DeviceData
         public string dbPath = "";
         public string sourceDBPath = "";
 
-        List<MBFileRecord> mbFileRecords;
-        private string currentPath = "";
+        public List<MBFileRecord> mbFileRecords;
+        public string currentPath = "";
 
         public Dictionary<string, string> voiceMailAttaList = new Dictionary<string, string>();
 

@@ -11,11 +11,12 @@ using DataRecovery.DataCenter.Backup;
 using DataRecovery.DataCenter.DataBaseParse;
 using DataRecovery.Utilities;
 using DataRecovery.ViewModel.ScanDataDetailViewModel;
-using Org.BouncyCastle.Crypto.Engines;
-using Org.BouncyCastle.Crypto.Parameters;
+using SqliteDAO.DeviceData;
+using SqliteDAO.Interface;
 using ToolsBag.Plist;
 using Xunit;
 using ManifestDataModel = ToolsBag.BackupTools.ManifestDataModel;
+using MBFileRecord = ToolsBag.BackupTools.MBFileRecord;
 
 namespace DataRecovery.Tests.Backup
 {
@@ -41,6 +42,14 @@ create table attachment(ROWID integer primary key, guid text, created_date integ
   mime_type text, transfer_state integer, is_outgoing integer);
 create table message_attachment_join(message_id integer, attachment_id integer);
 ";
+
+        /// <summary>The tables of ChatStorage.sqlite that the WhatsApp reader queries, with one chat.</summary>
+        private const string WhatsAppTables = @"
+create table ZWACHATSESSION(Z_PK integer primary key, ZSESSIONTYPE integer, ZUNREADCOUNT integer, ZLASTMESSAGE integer, ZGROUPINFO integer,
+  ZLASTMESSAGEDATE real, ZCONTACTJID text, ZPARTNERNAME text);
+create table ZWAMESSAGE(Z_PK integer primary key, ZMESSAGESTATUS integer, ZMESSAGETYPE integer, ZCHATSESSION integer, ZISFROMME integer,
+  ZMEDIAITEM integer, ZMESSAGEDATE real, ZFROMJID text, ZTOJID text, ZPUSHNAME text, ZSTANZAID text, ZTEXT text);
+insert into ZWACHATSESSION values(1, 0, 0, 1, null, 400000000, '15550001@s.whatsapp.net', 'Ann');";
 
         private const string AddressBook = "Library/AddressBook/AddressBook.sqlitedb";
 
@@ -167,40 +176,9 @@ insert into bookmarks values(0, null, 1, '', null, 0), (1, 0, 0, 'Example', 'htt
         [Fact]
         public void AnEncryptedBackupOpensWithItsPasswordOnly()
         {
-            // the keybag: the class key wrapped by the key of the password, the file's key by the class key
-            byte[] salt = RandomNumberGenerator.GetBytes(20), classKey = RandomNumberGenerator.GetBytes(32), fileKey = RandomNumberGenerator.GetBytes(32);
-            byte[] passwordKey = Rfc2898DeriveBytes.Pbkdf2("secret", salt, 10, HashAlgorithmName.SHA1, 32);
-            var keybag = new MemoryStream();
-            void Tag(string tag, byte[] value)
-            {
-                keybag.Write(Encoding.ASCII.GetBytes(tag));
-                keybag.Write(BitConverter.GetBytes(value.Length).Reverse().ToArray());
-                keybag.Write(value);
-            }
-            byte[] Int(int value) => BitConverter.GetBytes(value).Reverse().ToArray();
-            Tag("VERS", Int(3));
-            Tag("TYPE", Int(1));
-            Tag("UUID", new byte[16]);
-            Tag("WRAP", Int(0));
-            Tag("SALT", salt);
-            Tag("ITER", Int(10));
-            Tag("UUID", new byte[16]);
-            Tag("CLAS", Int(3));
-            Tag("WRAP", Int(2));
-            Tag("KTYP", Int(0));
-            Tag("WPKY", Wrap(passwordKey, classKey));
-
             byte[] content = Encoding.UTF8.GetBytes("the address book");
-            byte[] encrypted;
-            using (Aes aes = Aes.Create())
-            {
-                aes.Key = fileKey;
-                encrypted = aes.EncryptCbc(content, new byte[16]);
-            }
-            var backup = new BackupFolder();
-            backup.AddFile("HomeDomain", AddressBook, encrypted, new byte[] { 3, 0, 0, 0 }.Concat(Wrap(classKey, fileKey)).ToArray());
-            PListReadWrite.writeBinary(new Dictionary<string, object> { { "BackupKeyBag", keybag.ToArray() }, { "IsEncrypted", true } },
-                Path.Combine(backup.Path, "Manifest.plist"));
+            var backup = new BackupFolder(password: "secret");
+            backup.AddFile("HomeDomain", AddressBook, content);
 
             Assert.False(new DecriptionAbove4(backup.Path).VerifyPassword("wrong"));
             var decription = new DecriptionAbove4(backup.Path);
@@ -209,13 +187,6 @@ insert into bookmarks values(0, null, 1, '', null, 0), (1, 0, 0, 'Example', 'htt
             string target = Path.Combine(TestEnvironment.NewFolder(), "AddressBook.sqlitedb");
             decription.DecryptSingleFile(record, target);
             Assert.Equal(content, File.ReadAllBytes(target));
-        }
-
-        private static byte[] Wrap(byte[] kek, byte[] key)
-        {
-            var engine = new AesWrapEngine();
-            engine.Init(true, new KeyParameter(kek));
-            return engine.Wrap(key, 0, key.Length);
         }
 
         [Fact]
@@ -230,12 +201,7 @@ insert into ZGENERICASSET values(1, 480, 640, 0, 3, 400000000, 400000000, 'DCIM/
   (2, 480, 640, 1, 2, 400000000, 400000000, 'DCIM/100Cloud', 'IMG_0002.MOV');
 insert into ZADDITIONALASSETATTRIBUTES values(1, 4), (2, 8);");
             backup.AddFile("CameraRollDomain", "Media/DCIM/100APPLE/IMG_0001.JPG", new byte[] { 0xFF, 0xD8, 0xFF, 0xE0 });
-            backup.AddDatabase("AppDomainGroup-group.net.whatsapp.WhatsApp.shared", "ChatStorage.sqlite", @"
-create table ZWACHATSESSION(Z_PK integer primary key, ZSESSIONTYPE integer, ZUNREADCOUNT integer, ZLASTMESSAGE integer, ZGROUPINFO integer,
-  ZLASTMESSAGEDATE real, ZCONTACTJID text, ZPARTNERNAME text);
-create table ZWAMESSAGE(Z_PK integer primary key, ZMESSAGESTATUS integer, ZMESSAGETYPE integer, ZCHATSESSION integer, ZISFROMME integer,
-  ZMEDIAITEM integer, ZMESSAGEDATE real, ZFROMJID text, ZTOJID text, ZPUSHNAME text, ZSTANZAID text, ZTEXT text);
-insert into ZWACHATSESSION values(1, 0, 0, 1, null, 400000000, '15550001@s.whatsapp.net', 'Ann');
+            backup.AddDatabase("AppDomainGroup-group.net.whatsapp.WhatsApp.shared", "ChatStorage.sqlite", WhatsAppTables + @"
 insert into ZWAMESSAGE values(1, 8, 0, 1, 0, null, 400000000, '15550001@s.whatsapp.net', null, 'Ann', 'S1', 'Hi there');");
 
             backup.AddFile("AppDomain-com.example.notes", "Documents/plan.pdf", Encoding.ASCII.GetBytes("%PDF"));
@@ -260,6 +226,113 @@ insert into ZWAMESSAGE values(1, 8, 0, 1, 0, null, 400000000, '15550001@s.whatsa
             Assert.True(appFile.IsFileExist);
             Assert.Equal("plan.pdf", appFile.FileName);
             Assert.Equal("%PDF", File.ReadAllText(appFile.FileBackUpPath));
+        }
+
+        [Fact]
+        public void NotesRemindersVoicemailAndSafariHistoryAreReadFromABackup()
+        {
+            var backup = new BackupFolder();
+            backup.AddDatabase("HomeDomain", "Library/Notes/notes.sqlite", global::DataRecovery.Tests.SqliteDAO.NotesTests.NotesSqlite);
+            backup.AddDatabase("HomeDomain", "Library/Calendar/Calendar.sqlitedb", @"
+create table CalendarItem(ROWID integer primary key, summary text, description text, start_date real, end_date real, completion_date real,
+  all_day integer, url text, entity_type integer, location_id integer);
+create table Location(ROWID integer primary key, title text);
+insert into CalendarItem values(1, 'Review', null, 400000000, 400003600, null, 0, null, 2, null), (2, 'Call the bank', null, 400000000, 400000000, 400100000, 0, null, 3, null);");
+            backup.AddDatabase("HomeDomain", "Library/Voicemail/voicemail.db", global::DataRecovery.Tests.SqliteDAO.VoiceTests.VoicemailDb);
+            string audio = backup.AddFile("HomeDomain", "Library/Voicemail/100.amr", new byte[] { 1, 2 });
+            backup.AddDatabase("AppDomain-com.apple.mobilesafari", "Library/Safari/History.db", global::DataRecovery.Tests.SqliteDAO.SafariTests.HistoryDb);
+            var source = new ScanSource(new ManifestManager(backup.Path).ReadManifestDataBase(), null, TestEnvironment.NewFolder(), null, null);
+
+            // a backup with notes.sqlite only
+            var notes = new NoteDataDAL(new Version(8, 4));
+            Assert.True(notes.InitDFUDataBase(new Dictionary<DBTypeEnum, string> { { DBTypeEnum.NotesLow, source.GetBackupFile("HomeDomain", "Library/Notes/notes.sqlite") } }));
+            notes.QueryDataBaseData();
+            Assert.Equal(new[] { ("Old list", "Old list<div>bread</div>", 400000100d), ("Gone", "Gone", 400000300d) }, notes.NoteItemList.Select(n => (n.Title, n.Content, n.ModifyDate)));
+
+            var reminder = new CalendarManager(source.GetBackupFile("HomeDomain", "Library/Calendar/Calendar.sqlitedb"), true).QueryData().Single(c => c.IsReminder);
+            Assert.Equal(("Call the bank", 400100000d), (reminder.Summary, reminder.CompletionTime));
+
+            // the recordings as the scan hands them to the reader: each one's key is its local file
+            var voicemail = new VoiceMailDataDAL(new Version(8, 4));
+            voicemail.InitDFUDataBase(new Dictionary<DBTypeEnum, string> { { DBTypeEnum.VoiceMail, source.GetBackupFile("HomeDomain", "Library/Voicemail/voicemail.db") } });
+            voicemail.mbFileRecords = source.GetFiles("HomeDomain", "Library/Voicemail/").Select(f => new MBFileRecord { Domain = "HomeDomain", Path = f.FilePath, key = f.FileBackUpPath }).ToList();
+            voicemail.currentPath = TestEnvironment.Root;
+            voicemail.QueryDataBaseData();
+            Assert.Equal(("+15550001", audio, 1400000000d, 12d), voicemail.VoiceMailList.Select(v => (v.Sender, v.FilePath, v.Date, v.Duration)).Single());
+
+            var history = new SafariHistoryDataDAL(new Version(8, 4));
+            history.InitDFUDataBase(new Dictionary<DBTypeEnum, string> { { DBTypeEnum.SafariHistory, source.GetBackupFile("AppDomain-com.apple.mobilesafari", "Library/Safari/History.db") } });
+            Assert.True(history.QueryDataBaseData());
+            Assert.Equal(("Shop", "https://shop.example/", 600100000d), history.SafariHistoryList.Select(h => (h.Title, h.RedirectDistinationUrl, h.LastVisitDate)).Last());
+        }
+
+        [Fact]
+        public void MessageAndWhatsAppAttachmentsComeOutOfAnEncryptedBackupDecrypted()
+        {
+            byte[] photo = { 0xFF, 0xD8, 0xFF, 0xE0 }, voice = { 0x23, 0x21, 0x41, 0x4D, 0x52 };
+            var backup = new BackupFolder(password: "secret");
+            backup.AddDatabase("HomeDomain", "Library/SMS/sms.db", SmsTables + @"
+insert into chat values(1, 'SMS;-;+15550001', '+15550001', 'SMS');
+insert into handle values(1, '+15550001');
+insert into message values(1, '￼', 1, null, 400000100, 0, 1, 1, 1, 0, 1);
+insert into chat_message_join values(1, 1);
+insert into attachment values(5, 'AT-1', 400000100, 400000100, '~/Library/SMS/Attachments/ab/12/AT-1/IMG_1.jpg', 'public.jpeg', 'image/jpeg', 5, 1);
+insert into message_attachment_join values(1, 5);");
+            backup.AddFile("MediaDomain", "Library/SMS/Attachments/ab/12/AT-1/IMG_1.jpg", photo);
+            backup.AddDatabase("AppDomainGroup-group.net.whatsapp.WhatsApp.shared", "ChatStorage.sqlite", WhatsAppTables + @"
+create table ZWAMEDIAITEM(Z_PK integer primary key, ZFILESIZE integer, ZMESSAGE integer, ZMEDIALOCALPATH text, ZMEDIAURL text, ZTITLE text,
+  ZVCARDNAME text, ZVCARDSTRING text, ZXMPPTHUMBPATH text);
+insert into ZWAMESSAGE values(1, 8, 3, 1, 0, 1, 400000000, '15550001@s.whatsapp.net', null, 'Ann', 'S1', null);
+insert into ZWAMEDIAITEM values(1, 5, 1, 'Media/15550001@s.whatsapp.net/a/note.opus', null, null, null, null, null);");
+            backup.AddFile("AppDomain-net.whatsapp.WhatsApp", "Library/Media/15550001@s.whatsapp.net/a/note.opus", voice);
+            var decription = new DecriptionAbove4(backup.Path);
+            Assert.True(decription.VerifyPassword("secret"));
+            var source = new ScanSource(new ManifestManager(backup.Path).ReadManifestDataBase(), decription, TestEnvironment.NewFolder(), null, null);
+
+            var chat = new SmsManager(source.GetBackupFile("HomeDomain", "Library/SMS/sms.db"), false, null,
+                source.GetFiles("MediaDomain", "Library/SMS/Attachments/"), null).QueryData().Single();
+            var attachment = chat.MsgModelList.Single().AttachmentList.Single().AttachDetailList.Single();
+            Assert.Equal("IMG_1.jpg", attachment.FileName);
+            Assert.Equal(photo, File.ReadAllBytes(attachment.AttCachePath));
+
+            var whatsApp = new WhatsAppManager(source.GetBackupFile("AppDomainGroup-group.net.whatsapp.WhatsApp.shared", "ChatStorage.sqlite"),
+                source.GetFiles("AppDomain-net.whatsapp.WhatsApp", ""), null).GetChatSession().Single();
+            var media = whatsApp.MsgModelList.Single().MsgAttachList.Single();
+            Assert.Equal(("note.opus", 5), (media.AttachTitle, media.AttachFileSize));
+            Assert.Equal(voice, File.ReadAllBytes(media.RealAttachLocalPath));
+        }
+
+        [Fact]
+        public void SkypeConversationsAreReadWithTheirMessagesAndTransferredFiles()
+        {
+            const string skype = "AppDomain-com.skype.skype", folder = "Library/Application Support/Skype/";
+            var backup = new BackupFolder();
+            backup.AddDatabase(skype, folder + "ann.lee/main.db", @"
+create table Accounts(id integer primary key, skypename text);
+create table Conversations(id integer primary key, identity text, type integer, displayname text, creator text, my_status integer, meta_picture blob);
+create table Messages(id integer primary key, convo_id integer, author text, from_dispname text, timestamp integer, type integer,
+  sending_status integer, body_xml text, guid blob);
+create table Transfers(id integer primary key, filepath text, filename text, chatmsg_guid blob);
+insert into Accounts values(1, 'ann.lee');
+insert into Conversations values(7, 'bob', 1, 'Bob', 'ann.lee', 1, null);
+insert into Messages values(1, 7, 'bob', 'Bob', 1400000000, 61, 2, 'Hi Ann', x'01'), (2, 7, 'ann.lee', 'Ann', 1400000060, 68, 2,
+  '<files><file>trip.jpg</file></files>', x'02'), (3, 7, 'ann.lee', 'Ann', 1400000120, 61, 2, 'See you', x'03');
+insert into Transfers values(1, '/var/mobile/Containers/Data/Application/0A1B/Library/Caches/Transfers/trip.jpg', 'trip.jpg', x'02');");
+            backup.AddFile(skype, "Library/Caches/Transfers/trip.jpg", new byte[] { 0xFF, 0xD8 });
+            backup.AddFile(skype, folder + "shared.xml", new byte[] { 0x3C });
+            var source = new ScanSource(new ManifestManager(backup.Path).ReadManifestDataBase(), null, TestEnvironment.NewFolder(), null, null);
+
+            // the scan reads the main.db of each account folder
+            Assert.Equal(new[] { "ann.lee", "shared.xml" }, source.GetNames(skype, folder).OrderBy(n => n, StringComparer.Ordinal));
+            var manager = new SkypeManager(source.GetBackupFile(skype, folder + "ann.lee/main.db"), path => source.GetBackupFile(skype, path));
+            var conversation = manager.GetConversations().Single();
+            Assert.Equal("ann.lee", manager.SkypeName);
+            Assert.Equal(("bob", "Bob", "See you"), (conversation.Identity, conversation.Displayname, conversation.LastMsgText));
+            Assert.Equal(new[] { ("bob", "Hi Ann"), ("ann.lee", null), ("ann.lee", "See you") },
+                conversation.SmessageModelList.Select(m => (m.Author, m.Attachment == null ? m.Bodyxml : null)));
+            var file = conversation.SmessageModelList[1].Attachment;
+            Assert.Equal("trip.jpg", file.FileName);
+            Assert.Equal(new byte[] { 0xFF, 0xD8 }, File.ReadAllBytes(file.LocalfilePath));
         }
     }
 }

@@ -667,7 +667,8 @@ namespace DataRecovery.DataCenter.DataBaseParse
             // The manifest is filtered by domain on every call, so each attachment scans the whole
             // manifest.
             List<ManifestDataModel> results = this._manifestData.FindAll(m => m.FileDomain == _keyDomain);
-            var manifestData = results.Find(s => s.FilePath.Contains(msgattach.AttachThumbPath));
+            // an attachment without a thumbnail (or without a file) matches no file
+            var manifestData = string.IsNullOrEmpty(msgattach.AttachThumbPath) ? null : results.Find(s => s.FilePath.Contains(msgattach.AttachThumbPath));
             if (manifestData != null)
             {
                 string srcFilePath = "";
@@ -688,7 +689,7 @@ namespace DataRecovery.DataCenter.DataBaseParse
 
             // The full attachment is matched and copied separately from the thumbnail, and either
             // may be found without the other.
-            var manifest = results.Find(s => s.FilePath.Contains(msgattach.AttachLocalPath));
+            var manifest = string.IsNullOrEmpty(msgattach.AttachLocalPath) ? null : results.Find(s => s.FilePath.Contains(msgattach.AttachLocalPath));
             if (manifest != null)
             {
                 string srcFilePath = "";

@@ -192,13 +192,8 @@ namespace DataRecovery.Utilities.Generate
                 case ScanDataType.Music:
                 case ScanDataType.Video:
                 case ScanDataType.Ringtone:
-                case ScanDataType.AudioBook:
                     {
-                        if (GenerateSource == ScanDataType.AudioBook)
-                        {
-                            CurrName = LanguageResManager.GetResourceValue("text_ScanTypeButton_id_18");
-                        }
-                        else if (GenerateSource == ScanDataType.Music)
+                        if (GenerateSource == ScanDataType.Music)
                         {
                             CurrName = LanguageResManager.GetResourceValue("text_ScanTypeButton_id_13");
                         }
@@ -373,8 +368,10 @@ namespace DataRecovery.Utilities.Generate
                         }
                     } break;
                 case ScanDataType.iBook:
+                case ScanDataType.AudioBook:
                     {
-                        CurrName = LanguageResManager.GetResourceValue("text_ScanTypeButton_id_17");
+                        // audiobooks are listed as books (iBookViewModel), in iBookDetailView
+                        CurrName = LanguageResManager.GetResourceValue(GenerateSource == ScanDataType.AudioBook ? "text_ScanTypeButton_id_18" : "text_ScanTypeButton_id_17");
                         //ibook viewmodel
                         List<DataRecovery.ViewModel.ScanDataDetailViewModel.iBookViewModel> iinbookList = null;
                         if (ViewModelObject is DataRecovery.ViewModel.ScanDataDetailViewModel.iBookDetailViewModel)

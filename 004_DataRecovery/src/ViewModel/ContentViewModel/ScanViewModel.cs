@@ -23,8 +23,16 @@ using DataRecovery.View.DataDetailViews;
 using DataRecovery.ViewModel.ScanDataDetailViewModel;
 using DataRecovery.iCloud;
 using DeviceConnector;
+using SqliteDAO.DeviceData;
+using SqliteDAO.Model.AppDataModel;
 using ToolsBag.SysLog;
 using ManifestDataModel = ToolsBag.BackupTools.ManifestDataModel;
+using MBFileRecord = ToolsBag.BackupTools.MBFileRecord;
+using DBTypeEnum = SqliteDAO.Interface.DBTypeEnum;
+using NoteModel = SqliteDAO.Model.NoteModel;
+using VoiceMailModel = SqliteDAO.Model.VoiceMailModel;
+using SafariHistoryModel = SqliteDAO.Model.SafariHistoryModel;
+using MediaType = SqliteDAO.Utility.MediaType;
 
 namespace DataRecovery.ViewModel.ContentViewModel
 {
@@ -53,6 +61,10 @@ namespace DataRecovery.ViewModel.ContentViewModel
         private iCloudBackup _icloudBackup;
         private iCloudClient _icloudClient;
         private MediaLibrarySqliteParse _mediaLibrary;
+        private ScanSource _source;
+        private List<SMSChatModel> _smsChats;
+        private List<ChatSessionModel> _whatsAppChats;
+        private List<SkypeUserViewModel> _skypeUsers;
 
         /// <summary>
         /// Set to stop a running scan; each category checks it before it starts.
@@ -176,6 +188,9 @@ namespace DataRecovery.ViewModel.ContentViewModel
             _photos = null;
             _appFileManager = null;
             _mediaLibrary = null;
+            _smsChats = null;
+            _whatsAppChats = null;
+            _skypeUsers = null;
             foreach (DataTypeModel model in _buttonModelList)
             {
                 model.DataDetailList.Clear();
@@ -199,6 +214,7 @@ namespace DataRecovery.ViewModel.ContentViewModel
                 {
                     _decryptFolder = Path.Combine(CommonTool.GetTempFolderPath(), recoverType.ToString());
                 }
+                _source = new ScanSource(_manifestData, _decription, _decryptFolder, _sftpClient, _sftpClient == null ? Device : null);
                 foreach (DataTypeModel model in _buttonModelList.Where(m => m.IsSelected).ToList())
                 {
                     if (Isbreak)
@@ -268,20 +284,46 @@ namespace DataRecovery.ViewModel.ContentViewModel
                         return true;
                     }
                 case ScanDataType.Message:
+                case ScanDataType.MessageAttachment:
                     {
-                        string db = GetBackupFile("HomeDomain", DataTypeHelper.GetDataBasePath(DataType.SMS));
-                        if (db == null)
+                        // one read of the messages serves both categories
+                        if (_smsChats == null)
                         {
-                            return false;
+                            string db = GetBackupFile("HomeDomain", DataTypeHelper.GetDataBasePath(DataType.SMS));
+                            if (db == null)
+                            {
+                                return false;
+                            }
+                            SmsManager manager = new SmsManager(db, IosMajorVersion <= 5, GetBackupFile("HomeDomain", DataTypeHelper.GetDataBasePath(DataType.Contact)), _manifestData != null ? _source.GetFiles("MediaDomain", "Library/SMS/Attachments/") : null, _sftpClient);
+                            _smsChats = manager.QueryData() ?? new List<SMSChatModel>();
                         }
-                        SmsManager manager = new SmsManager(db, IosMajorVersion <= 5, GetBackupFile("HomeDomain", DataTypeHelper.GetDataBasePath(DataType.Contact)), _manifestData != null ? GetDomainFiles("MediaDomain") : null, _sftpClient);
-                        foreach (SMSChatModel chat in manager.QueryData() ?? new List<SMSChatModel>())
+                        foreach (SMSChatModel chat in _smsChats)
                         {
-                            model.DataDetailList.Add(new SMSContactViewModel(chat));
+                            if (model.DataType == ScanDataType.Message)
+                            {
+                                model.DataDetailList.Add(new SMSContactViewModel(chat));
+                                continue;
+                            }
+                            foreach (MessageModel message in chat.MsgModelList)
+                            {
+                                foreach (AttachmentModel attachment in message.AttachmentList ?? new List<AttachmentModel>())
+                                {
+                                    foreach (AttachDetailModel file in attachment.AttachDetailList.Where(f => !f.IsPerviewImage))
+                                    {
+                                        AttachViewModel vm = new AttachViewModel();
+                                        vm.AttachName = file.FileName;
+                                        vm.AttachFilePath = file.AttCachePath;
+                                        vm.FileSize = file.FileSize;
+                                        vm.IsDeleteData = chat.IsDeleteData;
+                                        model.DataDetailList.Add(vm);
+                                    }
+                                }
+                            }
                         }
                         return true;
                     }
                 case ScanDataType.Calendar:
+                case ScanDataType.Reminder:
                     {
                         string db = GetBackupFile("HomeDomain", DataTypeHelper.GetDataBasePath(DataType.Calendar));
                         if (db == null)
@@ -289,18 +331,25 @@ namespace DataRecovery.ViewModel.ContentViewModel
                             return false;
                         }
                         CalendarManager manager = new CalendarManager(db, IosMajorVersion > 4);
-                        foreach (CalendarModel calendar in manager.QueryData() ?? new List<CalendarModel>())
+                        foreach (CalendarModel calendar in (manager.QueryData() ?? new List<CalendarModel>()).Where(c => c.IsReminder == (model.DataType == ScanDataType.Reminder)))
                         {
                             CalendarViewModel vm = new CalendarViewModel();
                             vm.RowID = calendar.RowID;
                             vm.Summary = calendar.Summary;
                             vm.Description = calendar.Description;
                             vm.Location = calendar.Location;
+                            vm.Url = calendar.Url;
                             vm.IsAllDay = calendar.AllDay;
                             vm.StartTime = CommonTool.GetDateTimeFromTimeStamp2001(calendar.StartTime);
                             vm.EndTime = CommonTool.GetDateTimeFromTimeStamp2001(calendar.EndTime);
                             vm.StartTimeString = vm.StartTime.Value.ToString("yyyy-MM-dd HH:mm");
                             vm.EndTimeString = vm.EndTime.Value.ToString("yyyy-MM-dd HH:mm");
+                            vm.IsReminder = calendar.IsReminder;
+                            if (calendar.CompletionTime > 0)
+                            {
+                                vm.CompletionTime = CommonTool.GetDateTimeFromTimeStamp2001(calendar.CompletionTime);
+                                vm.CompletTimeString = vm.CompletionTime.Value.ToString("yyyy-MM-dd HH:mm");
+                            }
                             vm.IsDeleteData = calendar.IsDeleteData;
                             model.DataDetailList.Add(vm);
                         }
@@ -336,13 +385,8 @@ namespace DataRecovery.ViewModel.ContentViewModel
                         {
                             return false;
                         }
-                        List<ManifestDataModel> files = GetDomainFiles("MediaDomain");
-                        if (_manifestData == null && _sftpClient == null)
-                        {
-                            // the phone's recordings, copied off it like the backup's files they stand for
-                            files = Device.GetItemsInDirectory("/Recordings", DirectoryItems.RegularFiles).Select(f => new ManifestDataModel
-                            { FilePath = "Media/Recordings/" + f.Name, FileBackUpPath = GetDeviceFile("MediaDomain", "Media/Recordings/" + f.Name) }).ToList();
-                        }
+                        // the ramdisk's recordings are downloaded by the manager itself
+                        List<ManifestDataModel> files = _sftpClient == null ? _source.GetFiles("MediaDomain", "Media/Recordings/") : new List<ManifestDataModel>();
                         VoiceMemosManager manager = new VoiceMemosManager(db, files, _sftpClient);
                         foreach (VoiceMemosModel memo in manager.QueryData() ?? new List<VoiceMemosModel>())
                         {
@@ -358,16 +402,174 @@ namespace DataRecovery.ViewModel.ContentViewModel
                         return true;
                     }
                 case ScanDataType.WhatsApp:
+                case ScanDataType.WhatsAppAttachment:
                     {
-                        string db = GetBackupFile("AppDomainGroup-group.net.whatsapp.WhatsApp.shared", "ChatStorage.sqlite");
-                        if (db == null)
+                        // one read of the chats serves both categories
+                        if (_whatsAppChats == null)
+                        {
+                            string db = GetBackupFile("AppDomainGroup-group.net.whatsapp.WhatsApp.shared", "ChatStorage.sqlite");
+                            if (db == null)
+                            {
+                                return false;
+                            }
+                            WhatsAppManager manager = new WhatsAppManager(db, _source.GetFiles("AppDomain-net.whatsapp.WhatsApp", ""), _sftpClient);
+                            _whatsAppChats = manager.GetChatSession() ?? new List<ChatSessionModel>();
+                        }
+                        foreach (ChatSessionModel chat in _whatsAppChats)
+                        {
+                            if (model.DataType == ScanDataType.WhatsApp)
+                            {
+                                model.DataDetailList.Add(new WhatsAppViewModel(chat));
+                                continue;
+                            }
+                            foreach (WAMessageModel message in chat.MsgModelList)
+                            {
+                                foreach (WAmessageAttachModel attachment in message.MsgAttachList ?? new List<WAmessageAttachModel>())
+                                {
+                                    WAttachViewModel vm = new WAttachViewModel();
+                                    vm.AttachZpk = attachment.AttachZpk;
+                                    vm.AttachMsgId = attachment.AttachMsgId;
+                                    vm.AttachFileSize = attachment.AttachFileSize;
+                                    vm.AttachLocalPath = attachment.RealAttachLocalPath;
+                                    vm.AttachRealPath = attachment.RealAttachLocalPath;
+                                    vm.AttachThumbPath = attachment.AttachThumbPath;
+                                    vm.AttachUrl = attachment.AttachUrl;
+                                    vm.AttachTitle = attachment.AttachTitle;
+                                    vm.AttachVcardName = attachment.AttachVcardName;
+                                    vm.AttachVcardString = attachment.AttachVcardString;
+                                    vm.AttachmentType = attachment.AttachType;
+                                    vm.IsDeleteData = chat.IsDeleted;
+                                    model.DataDetailList.Add(vm);
+                                }
+                            }
+                        }
+                        return true;
+                    }
+                case ScanDataType.Skype:
+                case ScanDataType.SkypeAttachment:
+                    {
+                        // each account's main.db, in its folder of the app's container; one read serves both categories
+                        const string skype = "AppDomain-com.skype.skype", folder = "Library/Application Support/Skype/";
+                        if (_skypeUsers == null)
+                        {
+                            _skypeUsers = new List<SkypeUserViewModel>();
+                            foreach (string account in _source.GetNames(skype, folder))
+                            {
+                                string db = GetBackupFile(skype, folder + account + "/main.db");
+                                if (db != null)
+                                {
+                                    SkypeManager manager = new SkypeManager(db, path => GetBackupFile(skype, path));
+                                    SkypeUserViewModel user = new SkypeUserViewModel();
+                                    user.SConversationModelList = manager.GetConversations();
+                                    user.UserName = manager.SkypeName;
+                                    _skypeUsers.Add(user);
+                                }
+                            }
+                        }
+                        if (_skypeUsers.Count == 0)
                         {
                             return false;
                         }
-                        WhatsAppManager manager = new WhatsAppManager(db, _manifestManager != null ? _manifestManager.MbFileModelList : null, _sftpClient);
-                        foreach (ChatSessionModel chat in manager.GetChatSession() ?? new List<ChatSessionModel>())
+                        foreach (SkypeUserViewModel user in _skypeUsers)
                         {
-                            model.DataDetailList.Add(new WhatsAppViewModel(chat));
+                            if (model.DataType == ScanDataType.Skype)
+                            {
+                                model.DataDetailList.Add(user);
+                                continue;
+                            }
+                            foreach (SMessageModel message in user.SConversationModelList.SelectMany(c => c.SmessageModelList).Where(m => m.Attachment != null && m.Attachment.LocalfilePath != null))
+                            {
+                                SkypeAttachViewModel vm = new SkypeAttachViewModel();
+                                vm.AttachMsgId = message.Id;
+                                vm.AttachTitle = message.Attachment.FileName;
+                                vm.AttachLocalPath = message.Attachment.LocalfilePath;
+                                vm.AttachFileSize = new FileInfo(message.Attachment.LocalfilePath).Length;
+                                model.DataDetailList.Add(vm);
+                            }
+                        }
+                        return true;
+                    }
+                case ScanDataType.Note:
+                    {
+                        // notes.sqlite, and from iOS 9 NoteStore.sqlite beside it
+                        Dictionary<DBTypeEnum, string> databases = new Dictionary<DBTypeEnum, string>();
+                        string store = GetBackupFile("AppDomainGroup-group.com.apple.notes", "NoteStore.sqlite");
+                        string notes = GetBackupFile("HomeDomain", DataTypeHelper.GetDataBasePath(DataType.Notes));
+                        if (store != null)
+                        {
+                            databases[DBTypeEnum.Notes] = store;
+                        }
+                        if (notes != null)
+                        {
+                            databases[DBTypeEnum.NotesLow] = notes;
+                        }
+                        NoteDataDAL reader = new NoteDataDAL(IosVersion);
+                        if (!reader.InitDFUDataBase(databases))
+                        {
+                            return false;
+                        }
+                        reader.QueryDataBaseData();
+                        reader.QueryDataBaseDelData();
+                        foreach (NoteModel note in reader.NoteItemList.Concat(reader.NoteDelItemList))
+                        {
+                            NoteViewModel vm = new NoteViewModel();
+                            vm.RowId = note.RowId;
+                            vm.Author = note.Author;
+                            vm.Title = note.Title;
+                            vm.Content = note.Content;
+                            vm.CreatDate = CommonTool.GetDateTimeFromTimeStamp2001(note.CreatDate);
+                            vm.CreatDateString = vm.CreatDate.Value.ToString("yyyy-MM-dd HH:mm");
+                            vm.ModifyDate = CommonTool.GetDateTimeFromTimeStamp2001(note.ModifyDate);
+                            vm.ModifyDateString = vm.ModifyDate.Value.ToString("yyyy-MM-dd HH:mm");
+                            vm.IsDeleteData = note.IsDeleteData;
+                            model.DataDetailList.Add(vm);
+                        }
+                        return true;
+                    }
+                case ScanDataType.VoiceMail:
+                    {
+                        string db = GetBackupFile("HomeDomain", DataTypeHelper.GetDataBasePath(DataType.VoiceMail));
+                        VoiceMailDataDAL reader = new VoiceMailDataDAL(IosVersion);
+                        if (db == null || !reader.InitDFUDataBase(new Dictionary<DBTypeEnum, string> { { DBTypeEnum.VoiceMail, db } }))
+                        {
+                            return false;
+                        }
+                        // the recordings, as the reader looks them up: each record's key is the plain local
+                        // file, a full path, which the reader's Path.Combine with its folder keeps as it is
+                        reader.mbFileRecords = _source.GetFiles("HomeDomain", "Library/Voicemail/")
+                            .Select(f => new MBFileRecord { Domain = "HomeDomain", Path = f.FilePath, key = f.FileBackUpPath }).ToList();
+                        reader.currentPath = CommonTool.GetTempFolderPath();
+                        reader.QueryDataBaseData();
+                        foreach (VoiceMailModel voicemail in reader.VoiceMailList ?? new List<VoiceMailModel>())
+                        {
+                            VoiceMailViewModel vm = new VoiceMailViewModel();
+                            vm.Name = voicemail.Sender;
+                            vm.CallDate = CommonTool.GetDateTimeFromTimeStamp1970(voicemail.Date);
+                            vm.Duration = TimeSpan.FromSeconds(voicemail.Duration).ToString(@"hh\:mm\:ss");
+                            vm.FilePath = voicemail.FilePath;
+                            vm.FileName = voicemail.FileName;
+                            model.DataDetailList.Add(vm);
+                        }
+                        return true;
+                    }
+                case ScanDataType.SafariHistory:
+                    {
+                        string db = GetBackupFile("AppDomain-com.apple.mobilesafari", "Library/Safari/History.db");
+                        SafariHistoryDataDAL reader = new SafariHistoryDataDAL(IosVersion);
+                        if (db == null || !reader.InitDFUDataBase(new Dictionary<DBTypeEnum, string> { { DBTypeEnum.SafariHistory, db } }) || !reader.QueryDataBaseData())
+                        {
+                            return false;
+                        }
+                        reader.QueryDataBaseDelData();
+                        foreach (SafariHistoryModel history in reader.SafariHistoryList.Concat(reader.SafariHistoryDelItemList))
+                        {
+                            SafariBookmarkViewModel vm = new SafariBookmarkViewModel();
+                            vm.Key = history.RowId;
+                            vm.Title = history.Title;
+                            vm.Url = history.RedirectDistinationUrl;
+                            vm.LastVisitDate = CommonTool.GetDateTimeFromTimeStamp2001(history.LastVisitDate);
+                            vm.IsDeleteData = history.IsDeleteData;
+                            model.DataDetailList.Add(vm);
                         }
                         return true;
                     }
@@ -398,6 +600,7 @@ namespace DataRecovery.ViewModel.ContentViewModel
                 case ScanDataType.Music:
                 case ScanDataType.Video:
                 case ScanDataType.Playlist:
+                case ScanDataType.AudioBook:
                     {
                         // the media library is read off the phone or the ramdisk; a backup holds none
                         if (_manifestData != null || (_sftpClient == null && Device == null))
@@ -420,6 +623,20 @@ namespace DataRecovery.ViewModel.ContentViewModel
                                 model.DataDetailList.Add(new MediaPlaylistViewModel(playlist));
                             }
                         }
+                        else if (model.DataType == ScanDataType.AudioBook)
+                        {
+                            foreach (TrackFromSqlite track in _mediaLibrary.TrackList.Where(t => t.Media_Type == (int)MediaType.Audiobook))
+                            {
+                                iBookViewModel vm = new iBookViewModel();
+                                vm.BookName = track.Title;
+                                vm.Path = track.Path;
+                                vm.IBooksize = track.FileSize != null ? track.FileSize.ByteCount : 0;
+                                vm.Size = CommonTool.GetFileSizeString(vm.IBooksize, 1);
+                                vm.Format = Path.GetExtension(track.Location ?? "").TrimStart('.');
+                                vm.IsDeleteData = track.IsDeleteData;
+                                model.DataDetailList.Add(vm);
+                            }
+                        }
                         else
                         {
                             foreach (TrackFromSqlite track in _mediaLibrary.TrackList.Where(t => t.IsVideo == (model.DataType == ScanDataType.Video)))
@@ -440,7 +657,8 @@ namespace DataRecovery.ViewModel.ContentViewModel
                         foreach (RingtoneModel ringtone in parser.Parse())
                         {
                             TrackFromSqlite track = new TrackFromSqlite();
-                            track.Title = ringtone.FileName;
+                            // a ringtone the phone no longer lists is titled by its file's name
+                            track.Title = string.IsNullOrEmpty(ringtone.FileName) ? ringtone.Name : ringtone.FileName;
                             track.Path = ringtone.FilePath;
                             track.FileSize = new IPodTrackSize((uint)ringtone.FileSize);
                             track.TrackLength = new IPodTrackLength((uint)ringtone.Duration);
@@ -546,90 +764,12 @@ namespace DataRecovery.ViewModel.ContentViewModel
         }
 
         /// <summary>
-        /// The local path of a backup file (decrypted first into the temp folder when the backup
-        /// is encrypted); null when the backup doesn't hold it.
+        /// The local path of the source's file (ScanSource.GetBackupFile); null when the source
+        /// doesn't hold it.
         /// </summary>
         public string GetBackupFile(string domain, string relativePath)
         {
-            if (_backupModel == null && _icloudBackup == null)
-            {
-                return GetDeviceFile(domain, relativePath);
-            }
-            ManifestDataModel item = GetDomainFiles(domain).FirstOrDefault(m => m.FilePath == relativePath);
-            if (item == null || string.IsNullOrEmpty(item.FileBackUpPath) || !File.Exists(item.FileBackUpPath))
-            {
-                return null;
-            }
-            if (_decription == null)
-            {
-                return item.FileBackUpPath;
-            }
-            string target = Path.Combine(_decryptFolder, domain, relativePath.Replace('/', Path.DirectorySeparatorChar));
-            if (!File.Exists(target))
-            {
-                CommonTool.BuildDir(Path.GetDirectoryName(target));
-                if (_decription is DecriptionAbove4)
-                {
-                    ((DecriptionAbove4)_decription).DecryptSingleFile(item.MbFileRecord, target);
-                }
-                else if (_decription is DecriptionBelow4)
-                {
-                    ((DecriptionBelow4)_decription).DecryptSingleFile(item.FileBackUpPath, target);
-                }
-            }
-            return File.Exists(target) ? target : null;
-        }
-
-        /// <summary>
-        /// A copy in the temp folder of the file the backup would hold under domain and path: from
-        /// the ramdisk (under /mnt2/mobile/) in advanced mode, else from the phone's media
-        /// partition (the "Media/" files). Apps' files aren't found this way.
-        /// </summary>
-        private string GetDeviceFile(string domain, string relativePath)
-        {
-            if (domain.StartsWith("AppDomain"))
-            {
-                return null;
-            }
-            string target = Path.Combine(_decryptFolder, domain, relativePath.Replace('/', Path.DirectorySeparatorChar));
-            if (File.Exists(target))
-            {
-                return target;
-            }
-            try
-            {
-                if (_sftpClient != null)
-                {
-                    string remote = "/mnt2/mobile/" + relativePath;
-                    if (!_sftpClient.Exsit(remote))
-                    {
-                        return null;
-                    }
-                    CommonTool.BuildDir(Path.GetDirectoryName(target));
-                    _sftpClient.DownloadFile(remote, target);
-                }
-                else
-                {
-                    iDevice device = Device;
-                    if (device == null || !relativePath.StartsWith("Media/"))
-                    {
-                        return null;
-                    }
-                    string path = relativePath.Substring("Media".Length);
-                    if (!device.ItemExists(path))
-                    {
-                        return null;
-                    }
-                    CommonTool.BuildDir(Path.GetDirectoryName(target));
-                    device.CopyFileFromDevice(path, target);
-                }
-            }
-            catch (Exception ex)
-            {
-                LogMessager.WriteInfo("Copy device file error:" + ex.Message);
-                return null;
-            }
-            return File.Exists(target) ? target : null;
+            return _source.GetBackupFile(domain, relativePath);
         }
 
         /// <summary>
@@ -647,6 +787,19 @@ namespace DataRecovery.ViewModel.ContentViewModel
         }
 
         /// <summary>
+        /// The backup's iOS version, as 005's readers take it; a phone or the ramdisk counts as a
+        /// recent one.
+        /// </summary>
+        private Version IosVersion
+        {
+            get
+            {
+                Version version;
+                return _backupModel != null && Version.TryParse(_backupModel.IosVersion, out version) ? version : new Version(IosMajorVersion, 0);
+            }
+        }
+
+        /// <summary>
         /// The connected phone; null when there's none.
         /// </summary>
         private iDevice Device
@@ -658,16 +811,6 @@ namespace DataRecovery.ViewModel.ContentViewModel
             }
         }
 
-        private List<ManifestDataModel> GetDomainFiles(string domain)
-        {
-            List<ManifestDataModel> list;
-            if (_manifestData != null && _manifestData.TryGetValue(domain, out list))
-            {
-                return list;
-            }
-            return new List<ManifestDataModel>();
-        }
-
         private static ContactViewModel ToContactViewModel(SqliteDAO.Model.ContactModel contact)
         {
             ContactViewModel vm = new ContactViewModel();
@@ -676,7 +819,7 @@ namespace DataRecovery.ViewModel.ContentViewModel
             vm.MiddleName = contact.MiddleName;
             vm.NickName = contact.NickName;
             vm.Notes = contact.Note;
-            vm.Company = contact.Organization;
+            vm.Company = contact.Company;
             vm.Department = contact.Department;
             vm.JobTitle = contact.JobTitle;
             vm.Image = contact.Image;
@@ -731,6 +874,7 @@ namespace DataRecovery.ViewModel.ContentViewModel
                     viewModel = new NoteDetailViewModel(model);
                     break;
                 case ScanDataType.SafariBookmark:
+                case ScanDataType.SafariHistory:
                     view = new SafariBookmarkDetailView(_scanView);
                     viewModel = new SafariBookmarkDetailViewModel(model);
                     break;
@@ -766,6 +910,14 @@ namespace DataRecovery.ViewModel.ContentViewModel
                 case ScanDataType.MessageAttachment:
                     view = new MessageAttachDetailView(_scanView);
                     viewModel = new MessageAttachDetailViewModel(model);
+                    break;
+                case ScanDataType.Skype:
+                    view = new SkypeDetailView(_scanView);
+                    viewModel = new SkypeDetailViewModel(model);
+                    break;
+                case ScanDataType.SkypeAttachment:
+                    view = new SkypeAttachDetailView(_scanView);
+                    viewModel = new SkypeAttachDetailViewModel(model);
                     break;
                 case ScanDataType.Playlist:
                     view = new PlaylistDetailView(_scanView);
