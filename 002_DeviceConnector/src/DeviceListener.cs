@@ -9,8 +9,8 @@ namespace DeviceConnector
 {
     /// <summary>
     /// Watches for devices and tells of their coming and going. Connected and Disconnected send
-    /// the iDevice; the other events send no sender. The events are raised on the listener's own
-    /// thread.
+    /// the iDevice, RecoveryModeEnter the handle of the phone in DFU mode that the restore takes;
+    /// the other events send no sender. The events are raised on the listener's own thread.
     /// </summary>
     public static class DeviceListener
     {
@@ -46,6 +46,11 @@ namespace DeviceConnector
         private static string _failed;
 
         private static bool _ramdisk;
+
+        /// <summary>
+        /// The folder of the phone in DFU mode, or null.
+        /// </summary>
+        private static string _dfu;
 
         /// <summary>
         /// Starts listening, once; StartListenFailedEvent sends "error_001" when no driver is
@@ -91,6 +96,7 @@ namespace DeviceConnector
                 try
                 {
                     CheckDevice();
+                    CheckDfu();
                     CheckRamdisk();
                 }
                 catch (Exception ex)
@@ -143,6 +149,31 @@ namespace DeviceConnector
             _devices[phone.Folder] = device;
             LogMessager.WriteInfo("Device connected: " + device.SerialNumber);
             Raise(Connected, device);
+        }
+
+        /// <summary>
+        /// The phone in DFU mode: RecoveryModeEnter hands on its handle, which the restore takes, and
+        /// DfuConnect follows; RecoveryModeLeave and DfuDisconnect when it leaves DFU mode.
+        /// </summary>
+        private static void CheckDfu()
+        {
+            StandInPhone phone = StandInPhone.InDfu();
+            string folder = phone != null ? phone.Folder : null;
+            if (folder == _dfu)
+            {
+                return;
+            }
+            if (_dfu != null)
+            {
+                Raise(RecoveryModeLeave, null);
+                Raise(DfuDisconnect, null);
+            }
+            _dfu = folder;
+            if (phone != null)
+            {
+                Raise(RecoveryModeEnter, phone.DfuHandle());
+                Raise(DfuConnect, null);
+            }
         }
 
         private static void CheckRamdisk()

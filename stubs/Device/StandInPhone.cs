@@ -3,7 +3,8 @@
 // DeviceClass, ProductType, ProductVersion, the capacity values, WillEncrypt, ...), Media/ is the
 // media partition its file service shows, and Applications/<bundle id>/ is each app's container,
 // holding its <Name>.app/Info.plist. The phone is plugged in while the folder holds Lockdown.plist;
-// with the variable unset no driver is installed.
+// with the variable unset no driver is installed. While the folder holds the file DFU the phone is
+// in DFU mode (and answers no lockdown) until the restore boots its ramdisk, which deletes the file.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -14,6 +15,14 @@ namespace DeviceConnector
     internal class StandInPhone
     {
         private const string Setting = "DATARECOVERY_DEVICE_FOLDER";
+
+        private const string DfuMarker = "DFU";
+
+        /// <summary>
+        /// The folders of the phones handed out in DFU mode: a phone's handle is its place here plus
+        /// one.
+        /// </summary>
+        private static readonly List<string> dfuHandles = new List<string>();
 
         /// <summary>
         /// Phones that are restarting, by folder, with the time they are back.
@@ -36,7 +45,7 @@ namespace DeviceConnector
         public static StandInPhone Attached()
         {
             string folder = Environment.GetEnvironmentVariable(Setting);
-            if (string.IsNullOrEmpty(folder) || !File.Exists(Path.Combine(folder, "Lockdown.plist")))
+            if (string.IsNullOrEmpty(folder) || !File.Exists(Path.Combine(folder, "Lockdown.plist")) || InDfu(folder) != null)
             {
                 return null;
             }
@@ -49,6 +58,50 @@ namespace DeviceConnector
                 }
             }
             return new StandInPhone(folder);
+        }
+
+        /// <summary>
+        /// The phone in DFU mode now, or null.
+        /// </summary>
+        public static StandInPhone InDfu()
+        {
+            return InDfu(Environment.GetEnvironmentVariable(Setting));
+        }
+
+        /// <summary>
+        /// The phone with this handle while it is in DFU mode, or null.
+        /// </summary>
+        public static StandInPhone InDfu(IntPtr handle)
+        {
+            lock (dfuHandles)
+            {
+                return handle > 0 && handle <= dfuHandles.Count ? InDfu(dfuHandles[(int)handle - 1]) : null;
+            }
+        }
+
+        private static StandInPhone InDfu(string folder)
+        {
+            return string.IsNullOrEmpty(folder) || !File.Exists(Path.Combine(folder, DfuMarker)) ? null : new StandInPhone(folder);
+        }
+
+        /// <summary>
+        /// The handle the driver hands out for this phone in DFU mode.
+        /// </summary>
+        public IntPtr DfuHandle()
+        {
+            lock (dfuHandles)
+            {
+                dfuHandles.Add(Folder);
+                return dfuHandles.Count;
+            }
+        }
+
+        /// <summary>
+        /// The ramdisk is booted: the phone leaves DFU mode.
+        /// </summary>
+        public void LeaveDfu()
+        {
+            File.Delete(Path.Combine(Folder, DfuMarker));
         }
 
         public string Folder { get; private set; }

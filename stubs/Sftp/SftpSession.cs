@@ -1,7 +1,7 @@
 // Stand-in for the SFTP session of LibSSH2 (not served on NuGet) to the phone's ramdisk over SSH.
 // The ramdisk is the folder that DATARECOVERY_RAMDISK_FOLDER names, laid out like the ramdisk's
 // root (mnt2/mobile/Media/..., mnt2/mobile/Applications/...); it is reachable while that folder
-// exists.
+// exists and the phone is not in DFU mode (its ramdisk not yet booted).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,7 +18,7 @@ namespace LibSSH2.Sftp
             get
             {
                 string root = Environment.GetEnvironmentVariable(Setting);
-                return !string.IsNullOrEmpty(root) && Directory.Exists(root);
+                return !string.IsNullOrEmpty(root) && Directory.Exists(root) && DeviceConnector.StandInPhone.InDfu() == null;
             }
         }
 

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Threading;
 using DeviceConnector;
 using DeviceConnector.Applications;
+using DeviceConnector.RestoreIPSW;
 using ToolsBag.Plist;
 using Xunit;
 
@@ -22,12 +23,18 @@ namespace DataRecovery.Tests.DeviceConnector
         private static readonly ConcurrentQueue<iDevice> connected = new ConcurrentQueue<iDevice>();
         private static readonly ConcurrentQueue<iDevice> disconnected = new ConcurrentQueue<iDevice>();
         private static readonly ConcurrentQueue<string> failed = new ConcurrentQueue<string>();
+        private static readonly ConcurrentQueue<string> modes = new ConcurrentQueue<string>();
+        private static IntPtr recoveryDevice;
 
         static DeviceTests()
         {
             DeviceListener.Connected += (sender, e) => connected.Enqueue((iDevice)sender);
             DeviceListener.Disconnected += (sender, e) => disconnected.Enqueue((iDevice)sender);
             DeviceListener.ConnectFailedEvent += msgID => failed.Enqueue(msgID);
+            DeviceListener.RecoveryModeEnter += (sender, e) => recoveryDevice = (IntPtr)sender;
+            DeviceListener.DfuConnect += (sender, e) => modes.Enqueue("DfuConnect");
+            DeviceListener.DfuDisconnect += (sender, e) => modes.Enqueue("DfuDisconnect");
+            DeviceListener.RamdiskConnect += (sender, e) => modes.Enqueue("RamdiskConnect");
         }
 
         private static void WaitFor(Func<bool> condition)
@@ -173,6 +180,39 @@ namespace DataRecovery.Tests.DeviceConnector
             Thread.Sleep(1500);
             Assert.Equal(before + 1, failed.Count);
             Assert.DoesNotContain(connected, d => d.SerialNumber == "F2LN5");
+        }
+
+        [Fact]
+        public unsafe void APhoneInDfuModeIsAnnouncedAndTheRestoreBootsItsRamdiskFromTheFirmwareFiles()
+        {
+            string phone = TestEnvironment.NewFolder();
+            TestEnvironment.AddFile(phone, "DFU", new byte[0]);
+            string firmware = TestEnvironment.NewFolder();
+            Dictionary<string, object> manifest = new Dictionary<string, object>();
+            foreach (string component in new[] { "iBSS", "iBEC", "DeviceTree", "RestoreRamDisk", "RestoreKernelCache" })
+            {
+                manifest[component] = new Dictionary<string, object> { { "Info", new Dictionary<string, object> { { "Path", "Firmware/" + component } } } };
+                TestEnvironment.AddFile(firmware, "Firmware/" + component, new byte[10]);
+            }
+            PListReadWrite.writeBinary(new Dictionary<string, object> { { "BuildIdentities", new List<object> { new Dictionary<string, object> { { "Manifest", manifest } } } } },
+                Path.Combine(firmware, "BuildManifest.plist"));
+            Environment.SetEnvironmentVariable("DATARECOVERY_RAMDISK_FOLDER", TestEnvironment.NewFolder());
+            Environment.SetEnvironmentVariable("DATARECOVERY_DEVICE_FOLDER", phone);
+            int before = modes.Count;
+            DeviceListener.ListenForEvents(Configure.getInstence());
+            WaitFor(() => modes.Skip(before).Contains("DfuConnect"));
+            Assert.Throws<IOException>(() => new SFTPClient());
+
+            // a firmware folder without the boot files boots nothing
+            fixed (char* empty = TestEnvironment.NewFolder(), bundle = firmware)
+            {
+                Assert.Equal(-1, RestoreIPSWBase.AMRestorePerformRecoveryModeRestore(recoveryDevice, empty));
+                Assert.True(File.Exists(Path.Combine(phone, "DFU")));
+                Assert.Equal(0, RestoreIPSWBase.AMRestorePerformRecoveryModeRestore(recoveryDevice, bundle));
+            }
+            WaitFor(() => modes.Skip(before).Contains("RamdiskConnect"));
+            Assert.Equal(new[] { "DfuConnect", "DfuDisconnect", "RamdiskConnect" }, modes.Skip(before));
+            Assert.True(new SFTPClient().Exsit("/"));
         }
     }
 }

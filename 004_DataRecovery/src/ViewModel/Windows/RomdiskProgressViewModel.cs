@@ -77,7 +77,11 @@ namespace DataRecovery.ViewModel.Windows
                     IntPtr device = mainvm != null && mainvm.connectViewModel != null ? mainvm.connectViewModel.DeviceIntPrt : IntPtr.Zero;
                     if (device != IntPtr.Zero)
                     {
-                        RestoreIPSWBase.AMRestorePerformRecoveryModeRestore(device, null);
+                        // the boot options: the firmware folder
+                        fixed (char* bundle = _ipswPath)
+                        {
+                            RestoreIPSWBase.AMRestorePerformRecoveryModeRestore(device, bundle);
+                        }
                     }
                     ProgressValue = "10%";
                     for (int second = 0; second < WaitSeconds && !_isStop && sftp == null; second++)
@@ -92,6 +96,10 @@ namespace DataRecovery.ViewModel.Windows
                             ProgressValue = (10 + second * 89 / WaitSeconds) + "%";
                         }
                     }
+                    if (sftp != null)
+                    {
+                        ProgressValue = "100%";
+                    }
                 }
             }
             catch (Exception ex)
@@ -103,7 +111,6 @@ namespace DataRecovery.ViewModel.Windows
                 _window.Close();
                 if (sftp != null)
                 {
-                    ProgressValue = "100%";
                     _guideView.GoToScanView(sftp);
                 }
                 else
