@@ -126,8 +126,8 @@ namespace DeviceConnector
         }
 
         /// <summary>
-        /// The installed apps: each one's CFBundleIdentifier and the values of its bundle's
-        /// Info.plist.
+        /// The installed apps: each one's CFBundleIdentifier, Path (its bundle's path in its
+        /// container) and the values of its bundle's Info.plist.
         /// </summary>
         public List<Dictionary<string, object>> BrowseApplications()
         {
@@ -146,6 +146,7 @@ namespace DeviceConnector
                     if (info != null)
                     {
                         app = info;
+                        app["Path"] = "/" + Path.GetFileName(bundle);
                     }
                 }
                 app["CFBundleIdentifier"] = Path.GetFileName(container);

@@ -97,6 +97,7 @@ insert into item values(11, 8, 3);
 insert into item_extra values(11, 'Song', 'AAAA.mp3', 40, 180000, 2014);");
             TestEnvironment.AddFile(media, "iTunes_Control/Music/F00/AAAA.mp3", new byte[40]);
             TestEnvironment.AddFile(media, "iTunes_Control/Music/F01/CCCC.mp3", new byte[60]);
+            TestEnvironment.AddFile(media, "iTunes_Control/Music/F01/DDDD.mp3", new byte[70]);
             iDevice device = PlugIn(phone, "F3PH1");
             Assert.False(BackupHelper.CheckDeviceBackUpEncryption(device));
             string local = TestEnvironment.NewFolder();
@@ -111,13 +112,14 @@ insert into item_extra values(11, 'Song', 'AAAA.mp3', 40, 180000, 2014);");
             RingtoneModel ringtone = Assert.Single(new ParseRingtone(device, false, Path.Combine(local, "Ringtone")).Parse());
             Assert.Equal(("Bell", "/iTunes_Control/Ringtones/RING.m4r", 300.0), (ringtone.FileName, ringtone.FilePath, ringtone.FileSize));
 
-            // a song the library no longer lists is found in the Music folder as deleted
+            // the songs the library no longer lists are found in the Music folder as deleted
             MediaLibrarySqliteParse library = new MediaLibrarySqliteParse(device, false, Path.Combine(local, "Media"));
             library.OpenDB();
             library.QueryMediaLibrary();
             library.CloseDB();
             library.QueryDeleteTracks();
-            Assert.Equal(new[] { ("Song", "/iTunes_Control/Music/F00/AAAA.mp3", false), ("CCCC.mp3", "/iTunes_Control/Music/F01/CCCC.mp3", true) },
+            Assert.Equal(new[] { ("Song", "/iTunes_Control/Music/F00/AAAA.mp3", false), ("CCCC.mp3", "/iTunes_Control/Music/F01/CCCC.mp3", true),
+                ("DDDD.mp3", "/iTunes_Control/Music/F01/DDDD.mp3", true) },
                 library.TrackList.Select(t => (t.Title, t.Path, t.IsDeleteData)));
 
             BooksManager books = new BooksManager(device, false, Directory.CreateDirectory(Path.Combine(local, "Books")).FullName);

@@ -101,9 +101,10 @@ namespace DataRecovery.Tests.DeviceConnector
             byte[] photo = Enumerable.Range(0, 100).Select(i => (byte)(i == 0 ? 0xFF : i == 1 ? 0xD8 : i == 2 ? 0xFF : i)).ToArray();
             TestEnvironment.AddFile(phone, "Media/DCIM/100APPLE/IMG_0001.JPG", photo);
             TestEnvironment.AddFile(phone, "Media/Books/Books.plist", new byte[] { 1, 2, 3 });
-            PListReadWrite.writeBinary(new Dictionary<string, object> { { "CFBundleDisplayName", "Notes X" } },
+            PListReadWrite.writeBinary(new Dictionary<string, object> { { "CFBundleDisplayName", "Notes X" }, { "CFBundleIconFiles", new List<object> { "Icon", "Icon@2x.png" } } },
                 Path.Combine(Directory.CreateDirectory(Path.Combine(phone, "Applications/com.x.notes/Notes.app")).FullName, "Info.plist"));
             TestEnvironment.AddFile(phone, "Applications/com.x.notes/Documents/todo.txt", new byte[] { 7, 7 });
+            TestEnvironment.AddFile(phone, "Applications/com.x.notes/Notes.app/Icon@2x.png", new byte[] { 0x89, 0x50 });
             iDevice device = Connected("F2LN2");
 
             List<iDeviceFileInfo> photos = device.GetItemsInDirectory("/DCIM/100APPLE/", DirectoryItems.FilesOnly);
@@ -123,6 +124,7 @@ namespace DataRecovery.Tests.DeviceConnector
             ApplicationEntry app = Assert.Single(new VerifyAppInfo(device).StartVerifyApp(apps));
             Assert.Equal("com.x.notes", app.AppKey);
             Assert.Equal("Notes X", app.AppName);
+            Assert.Equal(new byte[] { 0x89, 0x50 }, app.AppIcon);
             Assert.False(device.ItemExists("/Documents/todo.txt"));
             Assert.True(device.AppConnection(app.AppKey));
             Assert.Equal(new[] { "Documents", "Notes.app" }, device.GetItemsInDirectory("/", DirectoryItems.FilesOnly).Select(f => f.Name));

@@ -90,6 +90,7 @@ namespace DataRecovery.DataCenter.MediaSqliteParses
             TrackFromSqlite track = new TrackFromSqlite();
             track.Title = trackfile.Name;
             track.Location = trackfile.Path;
+            track.FilePath = trackfile.Path;
 
             IPodTrackSize ipodTrackSize = null;
             try
