@@ -189,7 +189,7 @@ namespace DataRecovery.iCloud
             string relative = drivewsid.Substring("FOLDER::".Length).TrimEnd('/');
             DriveFolder folder = new DriveFolder();
             folder.Drivewsid = drivewsid;
-            folder.Name = relative.Length == 0 ? "iCloud Drive" : Path.GetFileName(path);
+            folder.Name = relative.Length == 0 ? "iCloud Drive" : Path.GetFileName(relative);
             folder.ParentId = relative.Length == 0 ? "" : "FOLDER::" + (relative.Substring(0, relative.LastIndexOf('/') + 1));
             foreach (string entry in Directory.GetFileSystemEntries(path).OrderBy(e => e))
             {

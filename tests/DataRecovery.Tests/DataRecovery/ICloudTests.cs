@@ -48,6 +48,7 @@ insert into message_attachment_join values(1, 5);");
             AddFile(backup, "Files/HomeDomain/Library/Notes/notes.sqlite", 40);
             AddFile(account, "Drive/Report.txt", 50);
             AddFile(account, "Drive/Trip/Plan.pages", 60);
+            AddFile(account, "Drive/Trip/Days/Day1.txt", 70);
             Environment.SetEnvironmentVariable("DATARECOVERY_ICLOUD_FOLDER", root);
             return account;
         }
@@ -131,7 +132,10 @@ insert into message_attachment_join values(1, 5);");
             IMBiCloudDriveFolderEntity trip = client.GetDriveChild(root.FileItemsList[1].Drivewsid);
             Assert.Equal("Trip", trip.Name);
             Assert.Equal("FOLDER::/", trip.ParentId);
-            IMBiCloudDriveFileEntity plan = Assert.Single(trip.FileItemsList);
+            IMBiCloudDriveFileEntity plan = trip.FileItemsList.Single(i => i.Type == "FILE");
+            // going back up from a nested folder: the parent keeps its name
+            IMBiCloudDriveFolderEntity days = client.GetDriveChild(trip.FileItemsList.Single(i => i.Type == "FOLDER").Drivewsid);
+            Assert.Equal("Trip", client.GetDriveChild(days.ParentId).Name);
             Assert.Equal("com.apple.pages", plan.Zone);
             string url = client.DownloadiCloudDrive(plan.Docwsid, plan.Zone, "");
             Assert.Equal(Path.Combine(account, "Drive", "Trip", "Plan.pages"), new Uri(url).LocalPath);

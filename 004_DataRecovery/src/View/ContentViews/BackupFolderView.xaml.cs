@@ -14,9 +14,21 @@ namespace DataRecovery.View.ContentViews
         {
             this.InitializeComponent();
             BackControl = control;
-            // Hooked as a Preview handler so the double-click is seen before the list items handle
-            // it.
-            ChooseBackupFolderListView.PreviewMouseDoubleClick += new System.Windows.Input.MouseButtonEventHandler(ChooseBackupFolderListView_PreviewMouseDoubleClick);
+        }
+
+        /// <summary>
+        /// The selected row is marked IsSelected, which the scan takes
+        /// </summary>
+        private void ChooseBackupFolderListView_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            foreach (BackUpFolderModel item in e.RemovedItems)
+            {
+                item.IsSelected = false;
+            }
+            foreach (BackUpFolderModel item in e.AddedItems)
+            {
+                item.IsSelected = true;
+            }
         }
 
         /// <summary>

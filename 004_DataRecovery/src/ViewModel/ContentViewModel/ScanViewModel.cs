@@ -150,34 +150,6 @@ namespace DataRecovery.ViewModel.ContentViewModel
         }
 
         /// <summary>
-        /// Exports every selected category that was scanned, behind the licence check, with the
-        /// progress window.
-        /// </summary>
-        public ICommand RecoverCommand
-        {
-            get
-            {
-                return new RelayCommand(o =>
-                {
-                    List<DataTypeModel> selected = _buttonModelList.Where(m => m.IsSelected && m.ScanningStateVisibility == Visibility.Visible).ToList();
-                    if (selected.Count == 0)
-                    {
-                        CommonTool.PopNoticeWindow(LanguageResManager.GetResourceValue("text_Common_id_20"));
-                        return;
-                    }
-                    if (IsAnalysising || !CommonTool.CheckProgramIsRegister())
-                    {
-                        return;
-                    }
-                    ProgressWindow progress = new ProgressWindow();
-                    progress.Owner = MainWindowManager.getInstence().MainWindowObject;
-                    progress.DataContext = new ExportProgressViewModel(new GenerateMultiple(selected, _sftpClient), progress, true);
-                    progress.ShowDialog();
-                });
-            }
-        }
-
-        /// <summary>
         /// Scans every selected category in turn, marking each model scanned (or failed) as it
         /// ends.
         /// </summary>
