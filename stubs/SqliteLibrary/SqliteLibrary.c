@@ -1,11 +1,8 @@
 /*
  * Stand-in for SqliteLibrary.dll, the native reader of deleted SQLite records behind
  * 005_SqliteDAO's DelDataSingleStand (Prepare, GetResult). Its carving of free pages is not in
- * the source and is not rebuilt: this stand-in finds no deleted records. Where the caller asks for
- * the live records too ("both"), it reads the table's rows for real and hands them to the callback
- * as the JSON that DelDataSingleStand parses: a list of {"Key": record, "Value": [columns]}, each
- * column {"columnIndex", "vKind", "byteSize", "findSize", "data"} with data as hex text
- * (integers and floats as 8 big-endian bytes, text as UTF-8).
+ * the source and is not rebuilt: this stand-in finds no deleted records, so the callback is never
+ * called.
  * It also stands in for the same library as 004's BackupProject managers load it through DllInvoke
  * (SQLiteLibrary.dll: ParseSqliteFile, SetValidRule, SearchDataFromFreeBlock, OpenTable,
  * GetTableRowCount, the column getters, CloseTable, FreeSqliteAllObject): the database parses,
@@ -14,49 +11,8 @@
  */
 #include <sqlite3.h>
 #include <stdio.h>
-#include <stdlib.h>
-#include <string.h>
 
 typedef void (*GetJson)(const char *json);
-
-/* VKIND of 005_SqliteDAO */
-enum { VNULL, VINT, VFLOAT, BLOBEX, TEXT };
-
-typedef struct {
-    char *text;
-    size_t length;
-    size_t size;
-} Buffer;
-
-static void append(Buffer *buffer, const char *text, size_t length)
-{
-    if (buffer->length + length + 1 > buffer->size) {
-        buffer->size = (buffer->length + length + 1) * 2;
-        buffer->text = realloc(buffer->text, buffer->size);
-    }
-    memcpy(buffer->text + buffer->length, text, length);
-    buffer->length += length;
-    buffer->text[buffer->length] = '\0';
-}
-
-static void append_hex(Buffer *buffer, const unsigned char *bytes, size_t count)
-{
-    static const char digits[] = "0123456789ABCDEF";
-    for (size_t i = 0; i < count; i++) {
-        char pair[2] = { digits[bytes[i] >> 4], digits[bytes[i] & 15] };
-        append(buffer, pair, 2);
-    }
-}
-
-static void append_big_endian(Buffer *buffer, unsigned long long value)
-{
-    unsigned char bytes[8];
-    for (int i = 7; i >= 0; i--) {
-        bytes[i] = (unsigned char)(value & 0xFF);
-        value >>= 8;
-    }
-    append_hex(buffer, bytes, 8);
-}
 
 static void write_log(const char *logPath, const char *message)
 {
@@ -91,71 +47,11 @@ int Prepare(const char *path, const char *logPath, const char *tmp)
     return ok;
 }
 
-/* Deleted records of table_name: none are found. With both set, the live records follow. */
+/* Deleted records of table_name: none are found. */
 int GetResult(GetJson getJson, const char *logPath, const char *path, const char *tmp, const char *table_name,
               const int *careColumnArray, int careLen, int both)
 {
-    if (!getJson || !table_name)
-        return 0;
-    if (!both)
-        return 1;
-    sqlite3 *db = open_database(path, logPath);
-    if (!db)
-        return 0;
-
-    Buffer sql = { 0 };
-    append(&sql, "SELECT * FROM \"", 15);
-    for (const char *c = table_name; *c; c++)
-        append(&sql, *c == '"' ? "\"\"" : c, *c == '"' ? 2 : 1);
-    append(&sql, "\"", 1);
-
-    sqlite3_stmt *statement = NULL;
-    int ok = sqlite3_prepare_v2(db, sql.text, -1, &statement, NULL) == SQLITE_OK;
-    free(sql.text);
-    if (!ok) {
-        write_log(logPath, sqlite3_errmsg(db));
-        sqlite3_close(db);
-        return 0;
-    }
-
-    Buffer json = { 0 };
-    char number[128];
-    int records = 0;
-    append(&json, "[", 1);
-    while (sqlite3_step(statement) == SQLITE_ROW) {
-        int length = snprintf(number, sizeof number, "%s{\"Key\":\"%d\",\"Value\":[", records ? "," : "", records + 1);
-        append(&json, number, length);
-        for (int column = 0; column < sqlite3_column_count(statement); column++) {
-            int type = sqlite3_column_type(statement, column);
-            int kind = type == SQLITE_INTEGER ? VINT : type == SQLITE_FLOAT ? VFLOAT : type == SQLITE_TEXT ? TEXT : type == SQLITE_BLOB ? BLOBEX : VNULL;
-            int size = kind == VINT || kind == VFLOAT ? 8 : kind == VNULL ? 0 : sqlite3_column_bytes(statement, column);
-            length = snprintf(number, sizeof number, "%s{\"columnIndex\":%d,\"vKind\":%d,\"byteSize\":%d,\"findSize\":%d,\"data\":\"",
-                              column ? "," : "", column, kind, size, size);
-            append(&json, number, length);
-            if (kind == VINT) {
-                append_big_endian(&json, (unsigned long long)sqlite3_column_int64(statement, column));
-            } else if (kind == VFLOAT) {
-                double value = sqlite3_column_double(statement, column);
-                unsigned long long bits;
-                memcpy(&bits, &value, sizeof bits);
-                append_big_endian(&json, bits);
-            } else if (kind != VNULL) {
-                const unsigned char *bytes = kind == TEXT ? sqlite3_column_text(statement, column) : sqlite3_column_blob(statement, column);
-                append_hex(&json, bytes, (size_t)size);
-            }
-            append(&json, "\"}", 2);
-        }
-        append(&json, "]}", 2);
-        records++;
-    }
-    append(&json, "]", 1);
-    sqlite3_finalize(statement);
-    sqlite3_close(db);
-
-    if (records > 0)
-        getJson(json.text);
-    free(json.text);
-    return 1;
+    return getJson && table_name;
 }
 
 /* 004's BackupProject managers, through DllInvoke */

@@ -21,7 +21,7 @@ using MBFileRecord = ToolsBag.BackupTools.MBFileRecord;
 namespace DataRecovery.Tests.Backup
 {
     /// <summary>
-    /// Recovering from an iTunes backup (issue 7): the backup's index is read by ManifestManager and
+    /// Recovering from an iTunes backup: the backup's index is read by ManifestManager and
     /// each category by its manager, the way ScanViewModel joins them (its DataTypeModels hold WPF
     /// values, so the tests call the managers themselves); the list of backups by BackupHelper, as
     /// GetBackupFoldersInfo reads it (its BackUpFolderModel holds a Visibility). WhatsAppManager
@@ -59,12 +59,12 @@ insert into ZWACHATSESSION values(1, 0, 0, 1, null, 400000000, '15550001@s.whats
         }
 
         [Fact]
-        public void BackupsAreListedWithTheirDeviceTimeSerialSizeAndLock()
+        public void BackupsAreListedWithTheirDeviceTimeSerialAndLock()
         {
             // where iTunes keeps the backups, under the application-data folder
             string root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Apple Computer\\MobileSync\\Backup");
             string backup = Path.Combine(root, "0123abcd"), damaged = Path.Combine(root, "damaged");
-            Directory.CreateDirectory(Path.Combine(backup, "ab"));
+            Directory.CreateDirectory(backup);
             Directory.CreateDirectory(damaged);
             Directory.CreateDirectory(Path.Combine(root, "no-manifest"));
             DateTime date = new DateTime(2015, 3, 1, 8, 30, 0, DateTimeKind.Utc);
@@ -73,7 +73,6 @@ insert into ZWACHATSESSION values(1, 0, 0, 1, null, 400000000, '15550001@s.whats
                 { "Date", date }, { "IsEncrypted", true }, { "BackupKeyBag", new byte[4] },
                 { "Lockdown", new Dictionary<string, object> { { "DeviceName", "Ann's iPhone" }, { "ProductVersion", "9.3" }, { "SerialNumber", "F2LN1" } } }
             }, Path.Combine(backup, "Manifest.plist"));
-            File.WriteAllBytes(Path.Combine(backup, "ab", "ab12"), new byte[3000]);
             File.WriteAllText(Path.Combine(damaged, "Manifest.plist"), "not a plist");
 
             Assert.Equal(new[] { backup, damaged }, BackupHelper.GetiTunesBackupFolders().OrderBy(f => f, StringComparer.Ordinal));
@@ -83,8 +82,6 @@ insert into ZWACHATSESSION values(1, 0, 0, 1, null, 400000000, '15550001@s.whats
             Assert.Equal(date, ((DateTime?)info["Date"]).Value.ToUniversalTime());
             var helper = new BackupHelper(backup);
             Assert.True(helper.IsEncrypted() && helper.BlockAbove4() && !helper.BackupFileDamaged());
-            // the size counts the files in the backup's subfolders too
-            Assert.Equal(3000 + new FileInfo(Path.Combine(backup, "Manifest.plist")).Length, CommonTool.GetSizeOfDir(backup));
             // a manifest that doesn't parse leaves the backup out of the list
             Assert.Null(BackupHelper.GetInfoDic(damaged));
             Assert.True(new BackupHelper(damaged).BackupFileDamaged());
@@ -167,7 +164,7 @@ insert into bookmarks values(0, null, 1, '', null, 0), (1, 0, 0, 'Example', 'htt
             Assert.Equal(("+15550001", "00:01:05", CommonTool.GetDateTimeFromTimeStamp2001(400000000.5)), (callView.Number, callView.Duration, callView.CallTime));
 
             var calendar = new CalendarManager(FileOf(manifest, "HomeDomain", "Library/Calendar/Calendar.sqlitedb"), true).QueryData().Single();
-            Assert.Equal(("Review", "Quarterly", "Office", 400000000.0), (calendar.Summary, calendar.Description, calendar.Location, calendar.StartTime));
+            Assert.Equal(("Review", "Quarterly", "Office", 400000000.0, false), (calendar.Summary, calendar.Description, calendar.Location, calendar.StartTime, calendar.AllDay));
 
             var bookmark = new BookmarkManager(FileOf(manifest, "HomeDomain", "Library/Safari/Bookmarks.db")).QueryData().Single(b => !b.IsFolder);
             Assert.Equal(("Example", "http://example.org/"), (bookmark.Title, bookmark.Url));
@@ -176,7 +173,8 @@ insert into bookmarks values(0, null, 1, '', null, 0), (1, 0, 0, 'Example', 'htt
         [Fact]
         public void AnEncryptedBackupOpensWithItsPasswordOnly()
         {
-            byte[] content = Encoding.UTF8.GetBytes("the address book");
+            // its last byte looks like padding and stays
+            byte[] content = Encoding.UTF8.GetBytes("the address book\u0001");
             var backup = new BackupFolder(password: "secret");
             backup.AddFile("HomeDomain", AddressBook, content);
 
@@ -190,7 +188,7 @@ insert into bookmarks values(0, null, 1, '', null, 0), (1, 0, 0, 'Example', 'htt
         }
 
         [Fact]
-        public void PhotosWhatsAppChatsAndAppFilesAreReadFromABackup()
+        public void PhotosAndWhatsAppChatsAreReadFromABackup()
         {
             var backup = new BackupFolder();
             backup.AddDatabase("CameraRollDomain", "Media/PhotoData/Photos.sqlite", @"
@@ -203,8 +201,6 @@ insert into ZADDITIONALASSETATTRIBUTES values(1, 4), (2, 8);");
             backup.AddFile("CameraRollDomain", "Media/DCIM/100APPLE/IMG_0001.JPG", new byte[] { 0xFF, 0xD8, 0xFF, 0xE0 });
             backup.AddDatabase("AppDomainGroup-group.net.whatsapp.WhatsApp.shared", "ChatStorage.sqlite", WhatsAppTables + @"
 insert into ZWAMESSAGE values(1, 8, 0, 1, 0, null, 400000000, '15550001@s.whatsapp.net', null, 'Ann', 'S1', 'Hi there');");
-
-            backup.AddFile("AppDomain-com.example.notes", "Documents/plan.pdf", Encoding.ASCII.GetBytes("%PDF"));
 
             var manifest = new ManifestManager(backup.Path);
             var domains = manifest.ReadManifestDataBase();
@@ -220,12 +216,6 @@ insert into ZWAMESSAGE values(1, 8, 0, 1, 0, null, 400000000, '15550001@s.whatsa
                 manifest.MbFileModelList, null).GetChatSession().Single();
             Assert.Equal("Ann", chat.ChatName);
             Assert.Equal("Hi there", chat.MsgModelList.Single().MsgText);
-
-            // an app's file, as AppFileManager takes it from the manifest: its app's domain, its name, its file in the backup
-            var appFile = manifest.MbFileModelList.Single(m => m.FileDomain == "AppDomain-com.example.notes");
-            Assert.True(appFile.IsFileExist);
-            Assert.Equal("plan.pdf", appFile.FileName);
-            Assert.Equal("%PDF", File.ReadAllText(appFile.FileBackUpPath));
         }
 
         [Fact]

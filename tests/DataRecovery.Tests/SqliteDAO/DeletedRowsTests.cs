@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using SqliteDAO.DeviceData;
-using SqliteDAO.Model;
 using ToolsBag.BackupTools;
 using Xunit;
 
@@ -15,8 +14,7 @@ namespace DataRecovery.Tests.SqliteDAO
         {
             var backup = new BackupFolder();
             backup.AddDatabase("HomeDomain", "Library/Safari/Bookmarks.db", SafariTests.BookmarksDb);
-            backup.AddDatabase("HomeDomain", "Library/Notes/notes.sqlite", NotesTests.NotesSqlite
-                + "update ZNOTEBODY set ZCONTENT = 'Old list' where Z_PK = 1; insert into ZNOTEBODY values(3, 'Draft<div>plan</div>');");
+            backup.AddDatabase("HomeDomain", "Library/Notes/notes.sqlite", NotesTests.NotesSqlite);
 
             // no deleted bookmark is found
             var bookmarks = new BookmarkDataDAL(new Version(9, 0));
@@ -25,15 +23,14 @@ namespace DataRecovery.Tests.SqliteDAO
             Assert.True(bookmarks.QueryDataBaseDelData());
             Assert.Empty(bookmarks.BookmarkDelItemList);
 
-            // asked for the live rows of notes.sqlite too, it hands back the body whose note is gone; the others are listed already
+            // asked for the live rows of notes.sqlite too, it lists no live note again as deleted
             var notes = new NoteDataDAL(new Version(8, 4));
             Assert.True(notes.InitNormalDataBase(backup.Path));
             Assert.True(notes.QueryDataBaseData());
             Assert.True(notes.QueryDataBaseDelData());
-            NoteModel draft = Assert.Single(notes.NoteDelItemList);
-            Assert.Equal(("Draftplan", true), (draft.Title, draft.IsDeleteData));
+            Assert.Empty(notes.NoteDelItemList);
 
-            // asked for the live rows of Line's messages too, it hands back each of them: each with text joins its chat once more, as deleted
+            // nor a live Line message
             var lineBackup = new BackupFolder(manifestDb: true);
             lineBackup.AddDatabase(ChatAppsTests.Line, ChatAppsTests.LineStore + "Messages/Line.sqlite", ChatAppsTests.LineDb);
             ManifestManager.CreateInstence().CleanData();
@@ -41,7 +38,7 @@ namespace DataRecovery.Tests.SqliteDAO
             Assert.True(line.InitNormalDataBase(lineBackup.Path));
             Assert.True(line.QueryDataBaseData());
             Assert.True(line.QueryDataBaseDelData());
-            Assert.Equal(new[] { "Family:Hi all|Hi all*", "Ann:Look||Look*" },
+            Assert.Equal(new[] { "Family:Hi all", "Ann:Look|" },
                 line.LineChatItemList.Select(c => c.ZNAME + ":" + string.Join("|", c.MsgModelList.Select(m => m.MsgText + (m.IsDeleteData ? "*" : "")))));
         }
     }

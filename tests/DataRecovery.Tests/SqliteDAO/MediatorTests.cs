@@ -93,7 +93,7 @@ namespace DataRecovery.Tests.SqliteDAO
                 (b, d) => new SafariHistoryMediator(b, d), (m, r) => ((SafariHistoryMediator)m).CompareProgressEvent += c => r.Add(c.RedirectDistinationUrl)));
 
             // notes are matched by content; against the device's data read before, one deleted there is queued too
-            const string notes = "Library/Notes/notes.sqlite", plainNotes = NotesTests.NotesSqlite + "update ZNOTEBODY set ZCONTENT = 'Old list' where Z_PK = 1;";
+            const string notes = "Library/Notes/notes.sqlite", plainNotes = NotesTests.NotesSqlite;
             Assert.Equal(("Recipe", 2, 1), Compare(
                 Backup("HomeDomain", notes, plainNotes + "insert into ZNOTE values(3, 0, 'Recipe', 400000400, 400000500, 3); insert into ZNOTEBODY values(3, 'Recipe');"),
                 Backup("HomeDomain", notes, plainNotes), p => Init(new NoteDataDAL(new Version(8, 4)), p),

@@ -117,8 +117,8 @@ namespace BackupProject.DataCenter
                                     }
 
                                     // AllDay is set to true only when all_day is present and equal
-                                    // to 0. A NULL or any other value gives false.
-                                    if (dr["all_day"] != null && !string.IsNullOrEmpty(dr["all_day"].ToString()) && Convert.ToInt32(dr["all_day"]) == 0)
+                                    // to 1. A NULL or any other value gives false.
+                                    if (dr["all_day"] != null && !string.IsNullOrEmpty(dr["all_day"].ToString()) && Convert.ToInt32(dr["all_day"]) == 1)
                                     {
                                         model.AllDay = true;
                                     }
@@ -204,7 +204,7 @@ namespace BackupProject.DataCenter
                                         model.EndTime = Convert.ToDouble(dr["end_date"]);
                                     }
 
-                                    if (dr["all_day"] != null && !string.IsNullOrEmpty(dr["all_day"].ToString()) && Convert.ToInt32(dr["all_day"]) == 0)
+                                    if (dr["all_day"] != null && !string.IsNullOrEmpty(dr["all_day"].ToString()) && Convert.ToInt32(dr["all_day"]) == 1)
                                     {
                                         model.AllDay = true;
                                     }

@@ -124,12 +124,6 @@ namespace BackupProject.Backup.BackupDecription
                 }
             }
             
-            // With padding true, RemovePadding makes a second pass over output that is already
-            // unpadded.
-            if (padding) {
-                result = RemovePadding(16, result);
-            }
-
             return result;
         }
 

@@ -458,38 +458,6 @@ namespace BackupProject.Backup.BackupDecription.Decriptions
                         plainOut.Flush();
                     }
 
-                    // Strips block padding from the decrypted data: the last byte n says how many
-                    // trailing bytes to drop, if the last n bytes all equal n. Example: a
-                    // 4096-byte result ending in 04 04 04 04 is cut to 4092 bytes.
-                    if (cbc != null)
-                    {
-                        if (placeholderData != null && placeholderData.Length > 0)
-                        {
-                            byte lastByte = placeholderData[placeholderData.Length - 1];
-                            int lastByteNum = (int)lastByte;
-                            if (placeholderData.Length >= lastByteNum + 1)
-                            {
-                                byte[] lastBytes = new byte[lastByteNum];
-                                Array.Copy(placeholderData, placeholderData.Length - lastByteNum, lastBytes, 0, lastByteNum);
-                                byte[] result = new byte[lastByteNum];
-                                for (int j = 0; j < lastByteNum; j++)
-                                {
-                                    result[j] = lastByte;
-                                }
-                                // n from 0 to 16, at most one 16-byte AES block of padding; larger
-                                // values are left in place.
-                                if (lastByteNum < 17)
-                                {
-                                    if (CompareBytes(lastBytes, result))
-                                    {
-                                        plainOut.SetLength(placeholderData.Length - lastByteNum);
-                                    }
-                                    
-                                }
-                            }
-                        }
-                    }
-
                 }
             }
 
@@ -548,33 +516,6 @@ namespace BackupProject.Backup.BackupDecription.Decriptions
                         
                         plainOut.Write(data, 0, data.Length);
                         plainOut.Flush();
-                    }
-
-                    if (cbc != null)
-                    {
-                        if (placeholderData != null && placeholderData.Length > 0)
-                        {
-                            byte lastByte = placeholderData[placeholderData.Length - 1];
-                            int lastByteNum = (int)lastByte;
-                            if (placeholderData.Length >= lastByteNum + 1)
-                            {
-                                byte[] lastBytes = new byte[lastByteNum];
-                                Array.Copy(placeholderData, placeholderData.Length - lastByteNum, lastBytes, 0, lastByteNum);
-                                byte[] result = new byte[lastByteNum];
-                                for (int j = 0; j < lastByteNum; j++)
-                                {
-                                    result[j] = lastByte;
-                                }
-                                if (lastByteNum < 17)
-                                {
-                                    if (CompareBytes(lastBytes, result))
-                                    {
-                                        plainOut.SetLength(placeholderData.Length - lastByteNum);
-                                    }
-                                    
-                                }
-                            }
-                        }
                     }
 
                 }
