@@ -6,7 +6,6 @@ namespace DataRecovery.Utilities
     public enum RecoverType
     {
         Device,
-        iPhone,
         Backup,
         iCloud,
         Advance,

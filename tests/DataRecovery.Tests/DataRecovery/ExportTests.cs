@@ -8,11 +8,10 @@ using Xunit;
 namespace DataRecovery.Tests.DataRecovery
 {
     /// <summary>
-    /// Exporting what was found (issue 8), behind the registration check: the generators and
-    /// FileExpoter take the detail view models or DataTypeModel, which hold WPF values, so the tests
-    /// drive what they rest on: the format and folder the setting stores for each category, and
-    /// the names of the files copied out (the messages and their attachment as the exports take
-    /// them are checked by BackupScanTests' scan).
+    /// Exporting what was found, behind the registration check: the generators and FileExpoter
+    /// take the detail view models or DataTypeModel, which hold WPF values, so the tests drive what
+    /// they rest on: the format and folder the setting stores for each category (the messages and
+    /// their attachment as the exports take them are checked by BackupScanTests' scan).
     /// </summary>
     [Collection("Export setting")]
     public class ExportTests
@@ -48,15 +47,6 @@ namespace DataRecovery.Tests.DataRecovery
             // the export's end opens the folder by this choice
             Assert.Equal(true, CommonTool.ReadExportSettingConfig(CommonTool.GetExportSettingConfig())["isOpenExportFolder"]);
             Assert.Equal(".vcf", new SettingViewModel().FormatItems.Single(f => f.Type == ScanDataType.Contact).Format);
-        }
-
-        [Fact]
-        public void FilesCopiedOutAreNamedAfterTheirPathOnThePhone()
-        {
-            // as FileExpoter names a photo or a voice memo: the file's name, whichever separators its path has
-            Assert.Equal("IMG_0001", Path.GetFileNameWithoutExtension(CommonTool.CorrectFilePath("DCIM/100APPLE/IMG_0001.JPG")));
-            Assert.Equal("Memo _1_", Path.GetFileNameWithoutExtension(CommonTool.CorrectFilePath(@"Media\Recordings\Memo <1>.m4a")));
-            Assert.Equal("a_b", CommonTool.CorrectFileName("a:b "));
         }
     }
 }

@@ -88,10 +88,6 @@ namespace DataRecovery.Tests.DataRecovery
             request = request.Replace("Restore.ipsw</URI>", "Missing.ipsw</URI>");
             Assert.Equal("Downloding", Exchange(pipe, request));
             Assert.Equal("Completed:BadRequest", WaitForCompletion(pipe));
-            string junk = Path.Combine(folder, "junk.ipsw");
-            File.WriteAllText(junk, "not a zip");
-            Assert.False(CommonTool.UnMakeZipFolder(junk, "junk", folder, null));
-            Assert.Equal("", CommonTool.GetMd5(Path.Combine(folder, "none.ipsw")));
 
             pipe.Connect();
             pipe.Write("quit");

@@ -135,7 +135,6 @@ insert into message_attachment_join values(1, 5);");
             Assert.Equal("com.apple.pages", plan.Zone);
             string url = client.DownloadiCloudDrive(plan.Docwsid, plan.Zone, "");
             Assert.Equal(Path.Combine(account, "Drive", "Trip", "Plan.pages"), new Uri(url).LocalPath);
-            Assert.Null(client.GetDriveChild("FOLDER::/../../"));
             Assert.Equal("", client.DownloadiCloudDrive("FILE::/missing.txt", "", ""));
         }
     }

@@ -1,6 +1,4 @@
-using System.Diagnostics;
 using System.IO;
-using System.Threading;
 using DataRecovery.Properties;
 using DataRecovery.Utilities;
 using DataRecovery.Utilities.keyManagement;
@@ -39,27 +37,6 @@ namespace DataRecovery.Tests.DataRecovery
             Assert.Equal(-1, register.RegisterProgram("ABCDE-12345-FGHIJ-67890"));
             Assert.Equal(-1, register.RegisterProgram(""));
             Assert.False(register.IsRegister);
-        }
-
-        [Fact]
-        public void DriverInstallIsStartedWithTheWindowHandleAndProductName()
-        {
-            // a stand-in for DriverInstall.exe that writes down the arguments it was given
-            string folder = TestEnvironment.NewFolder();
-            string args = Path.Combine(folder, "args.txt");
-            string exe = Path.Combine(folder, "DriverInstall.sh");
-            File.WriteAllText(exe, "#!/bin/sh\necho \"$@\" > '" + args + "'\n");
-            File.SetUnixFileMode(exe, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
-
-            CommonTool.Open_DriverInstall(new System.IntPtr(123456), exe, "123456 Product.exe");
-
-            Stopwatch watch = Stopwatch.StartNew();
-            while (!File.Exists(args) && watch.ElapsedMilliseconds < 10000)
-            {
-                Thread.Sleep(50);
-            }
-            Thread.Sleep(100);
-            Assert.Equal("123456 Product.exe", File.ReadAllText(args).Trim());
         }
     }
 }

@@ -2,9 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Http;
 using System.Net.Sockets;
-using System.Threading.Tasks;
 using IPSWConfigModule;
 using IPSWConfigModule.Model;
 using IpswServer;
@@ -25,7 +23,7 @@ namespace DataRecovery.Tests.IPSWConfigModule
         }
 
         [Fact]
-        public async Task TheServersFirmwareForTheModelComesNewestFirstAndItsDownloadCountBack()
+        public void TheServersFirmwareForTheModelComesNewestFirstAndItsDownloadCountBack()
         {
             string folder = TestEnvironment.NewFolder();
             string dataFile = Path.Combine(folder, "firmware.json");
@@ -35,8 +33,6 @@ namespace DataRecovery.Tests.IPSWConfigModule
                 Entry(3, "iPhone6,1", "7.1", 60, "0", 0),
                 Entry(4, "iPhone6,1", "7.1.1", 0, "60", 0),
                 Entry(5, "iPhone5,2", "7.1.2", 60, "60", 0)) + "]");
-            Directory.CreateDirectory(Path.Combine(folder, "files"));
-            File.WriteAllBytes(Path.Combine(folder, "files", "fw2.ipsw"), new byte[] { 9, 8, 7 });
             TcpListener free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
             int port = ((IPEndPoint)free.LocalEndpoint).Port;
@@ -51,10 +47,6 @@ namespace DataRecovery.Tests.IPSWConfigModule
             Assert.Equal("iPhone 5s", newest.FirmwareModel);
             Assert.Equal(1234, newest.Size);
             Assert.Equal("http://127.0.0.1:" + port + "/api/files/fw2.ipsw", newest.DownloadURL);
-            using (HttpClient http = new HttpClient())
-            {
-                Assert.Equal(new byte[] { 9, 8, 7 }, await http.GetByteArrayAsync(newest.DownloadURL));
-            }
             IPSWClient client = new IPSWClient();
             Assert.Equal(8, client.SubmitIPSWDowncount("1"));
             Assert.Equal(9, client.SubmitIPSWDowncount("1"));

@@ -53,7 +53,9 @@ namespace DataRecovery.Tests.SqliteDAO
             using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(backup.Path, "Manifest.db") + ";Pooling=False"))
             {
                 connection.Open();
-                new SQLiteCommand("update Files set fileID = '" + new string('0', 40) + "' where relativePath = 'Library/f0'", connection).ExecuteNonQuery();
+                SQLiteCommand command = new SQLiteCommand("update Files set fileID = @fileID where relativePath = 'Library/f0'", connection);
+                command.Parameters.AddWithValue("@fileID", new string('0', 40));
+                command.ExecuteNonQuery();
             }
         }
     }

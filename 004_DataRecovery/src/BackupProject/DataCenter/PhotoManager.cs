@@ -12,7 +12,6 @@ using System.Windows.Media.Imaging;
 using LibSSH2.Sftp;
 using System.Linq;
 using DataRecovery.DataCenter.DataBaseParse;
-using SqliteDAO.Model;
 namespace BackupProject.DataCenter
 {
     /// <summary>

@@ -117,7 +117,7 @@ namespace BackupProject.DataCenter
                                     // recordings with the same file name in different folders
                                     // would resolve to the same backup file.
                                     string fileName = Path.GetFileName(voiceMemosModel.Path);
-                                    // Device, iCloud and the enum default all take the manifest
+                                    // Device, Backup, iCloud and the enum default all take the manifest
                                     // route. Rows whose backup file cannot be found are skipped
                                     // and are left out of the result.
                                     if (_recoverType==RecoverType.Device||_recoverType==default(RecoverType)||_recoverType==RecoverType.Backup||_recoverType==RecoverType.iCloud)

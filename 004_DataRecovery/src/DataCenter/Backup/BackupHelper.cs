@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using ToolsBag.SysLog;
-using ToolsBag.Plist;
 
 namespace DataRecovery.DataCenter.Backup
 {

@@ -2,7 +2,6 @@ using ToolsBag.Plist;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using ToolsBag.Plist;
 using DeviceConnector;
 using ToolsBag.SysLog;
 

@@ -130,7 +130,7 @@ namespace DataRecovery.Utilities.Generate
                             foreach (var item in photoList)
                             {
                                 ExportInfo photoExportInfo = new ExportInfo();
-                                // iPhone and iCloud photos are read from a local extracted copy
+                                // Backup and iCloud photos are read from a local extracted copy
                                 // (LocalPath), while FilePath keeps the name. Device and Advance
                                 // photos are read directly from FilePath on the phone or server.
                                 if (recoverType == RecoverType.Backup || recoverType == RecoverType.iCloud)
@@ -897,7 +897,7 @@ namespace DataRecovery.Utilities.Generate
                             foreach (var item in attachViewModels)
                             {
                                 ExportInfo whatsappAttachExportInfo = new ExportInfo();
-                                // WhatsApp attachments only use the backup-side naming for iPhone.
+                                // WhatsApp attachments only use the backup-side naming for a backup.
                                 // iCloud falls to the else branch, which produces the same name
                                 // from the same path.
                                 whatsappAttachExportInfo.SourcePath = item.AttachRealPath;
