@@ -63,6 +63,7 @@ namespace DataRecovery.ViewModel.ContentViewModel
         private MediaLibrarySqliteParse _mediaLibrary;
         private ScanSource _source;
         private List<SMSChatModel> _smsChats;
+        private List<CalendarModel> _calendars;
         private List<ChatSessionModel> _whatsAppChats;
         private List<SkypeUserViewModel> _skypeUsers;
 
@@ -161,6 +162,7 @@ namespace DataRecovery.ViewModel.ContentViewModel
             _appFileManager = null;
             _mediaLibrary = null;
             _smsChats = null;
+            _calendars = null;
             _whatsAppChats = null;
             _skypeUsers = null;
             foreach (DataTypeModel model in _buttonModelList)
@@ -297,13 +299,17 @@ namespace DataRecovery.ViewModel.ContentViewModel
                 case ScanDataType.Calendar:
                 case ScanDataType.Reminder:
                     {
-                        string db = GetBackupFile("HomeDomain", DataTypeHelper.GetDataBasePath(DataType.Calendar));
-                        if (db == null)
+                        // one read of the calendar database serves both categories
+                        if (_calendars == null)
                         {
-                            return false;
+                            string db = GetBackupFile("HomeDomain", DataTypeHelper.GetDataBasePath(DataType.Calendar));
+                            if (db == null)
+                            {
+                                return false;
+                            }
+                            _calendars = new CalendarManager(db, IosMajorVersion > 4).QueryData() ?? new List<CalendarModel>();
                         }
-                        CalendarManager manager = new CalendarManager(db, IosMajorVersion > 4);
-                        foreach (CalendarModel calendar in (manager.QueryData() ?? new List<CalendarModel>()).Where(c => c.IsReminder == (model.DataType == ScanDataType.Reminder)))
+                        foreach (CalendarModel calendar in _calendars.Where(c => c.IsReminder == (model.DataType == ScanDataType.Reminder)))
                         {
                             CalendarViewModel vm = new CalendarViewModel();
                             vm.RowID = calendar.RowID;
