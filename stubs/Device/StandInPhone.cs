@@ -140,7 +140,13 @@ namespace DeviceConnector
             foreach (string container in Directory.GetDirectories(folder))
             {
                 Dictionary<string, object> app = new Dictionary<string, object>();
-                foreach (string bundle in Directory.GetDirectories(container, "*.app"))
+                string[] bundles = Directory.GetDirectories(container, "*.app");
+                if (bundles.Length == 0)
+                {
+                    // an app group's shared container is no app
+                    continue;
+                }
+                foreach (string bundle in bundles)
                 {
                     Dictionary<string, object> info = PListReadWrite.readPlist(Path.Combine(bundle, "Info.plist")) as Dictionary<string, object>;
                     if (info != null)

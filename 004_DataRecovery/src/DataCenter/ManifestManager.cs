@@ -182,6 +182,12 @@ namespace DataRecovery.DataCenter
                             downloadFileFilter["WirelessDomain"] = fileNameFilter;
                         }
                         fileNameFilter.Add("Library/CallHistory/call_history.db");
+                        // from iOS 8 the calls are in CallHistory.storedata
+                        if (!downloadFileFilter.ContainsKey("HomeDomain"))
+                        {
+                            downloadFileFilter["HomeDomain"] = new List<string>();
+                        }
+                        ((List<string>)downloadFileFilter["HomeDomain"]).Add("Library/CallHistoryDB/CallHistory.storedata");
                         break;
                     case ScanDataType.Message:
                     case ScanDataType.MessageAttachment:

@@ -14,7 +14,8 @@ namespace DataRecovery.DataCenter
     /// once downloaded), decrypted first into the temp folder when the backup is encrypted; or
     /// copies in the temp folder of the files a backup would hold under the same domain and path,
     /// from the ramdisk (under /mnt2/mobile/) in advanced mode, or from the phone (its media
-    /// partition, "Media/...", and the containers of its apps, "AppDomain-&lt;bundle id&gt;").
+    /// partition, "Media/...", and the containers of its apps, "AppDomain-&lt;bundle id&gt;", and app
+    /// groups, "AppDomainGroup-&lt;group id&gt;").
     /// </summary>
     public class ScanSource
     {
@@ -68,8 +69,8 @@ namespace DataRecovery.DataCenter
         }
 
         /// <summary>
-        /// The files under the folder (in a backup, its subfolders' too), as the managers take
-        /// them: each FileBackUpPath is the plain local file.
+        /// The files under the folder and its subfolders, as the managers take them: each
+        /// FileBackUpPath is the plain local file; a file that can't be had is left out.
         /// </summary>
         public List<ManifestDataModel> GetFiles(string domain, string folder)
         {
@@ -79,13 +80,24 @@ namespace DataRecovery.DataCenter
                 return _decription == null ? files : files.Select(m => new ManifestDataModel
                 {
                     FileDomain = m.FileDomain, FilePath = m.FilePath, FileName = m.FileName, Filekey = m.Filekey, FileSize = m.FileSize,
-                    IsFileExist = m.IsFileExist, FileBackUpPath = GetBackupFile(domain, m.FilePath) ?? ""
-                }).ToList();
+                    IsFileExist = m.IsFileExist, FileBackUpPath = GetBackupFile(domain, m.FilePath)
+                }).Where(m => m.FileBackUpPath != null).ToList();
             }
-            return GetNames(domain, folder).Select(name => new ManifestDataModel
+            List<ManifestDataModel> found = new List<ManifestDataModel>();
+            foreach (string name in GetNames(domain, folder))
             {
-                FileDomain = domain, FilePath = folder + name, FileName = name, IsFileExist = true, FileBackUpPath = GetDeviceFile(domain, folder + name)
-            }).Where(m => m.FileBackUpPath != null).ToList();
+                string local = GetDeviceFile(domain, folder + name);
+                if (local != null)
+                {
+                    found.Add(new ManifestDataModel { FileDomain = domain, FilePath = folder + name, FileName = name, IsFileExist = true, FileBackUpPath = local });
+                }
+                else if (_sftpClient == null)
+                {
+                    // a folder on the phone: its files
+                    found.AddRange(GetFiles(domain, folder + name + "/"));
+                }
+            }
+            return found;
         }
 
         /// <summary>
@@ -166,8 +178,9 @@ namespace DataRecovery.DataCenter
         }
 
         /// <summary>
-        /// The path on the phone of a backup's domain and path; an app's container is opened for
-        /// it. Null where the phone doesn't give the domain.
+        /// The path on the phone of a backup's domain and path; an app's container, or an app
+        /// group's shared one ("AppDomainGroup-&lt;group id&gt;"), is opened for it. Null where the
+        /// phone doesn't give the domain.
         /// </summary>
         private string OpenDevicePath(string domain, string relativePath)
         {
@@ -175,9 +188,9 @@ namespace DataRecovery.DataCenter
             {
                 return null;
             }
-            if (domain.StartsWith("AppDomain-"))
+            if (domain.StartsWith("AppDomain-") || domain.StartsWith("AppDomainGroup-"))
             {
-                return _device.AppConnection(domain.Substring("AppDomain-".Length)) ? "/" + relativePath : null;
+                return _device.AppConnection(domain.Substring(domain.IndexOf('-') + 1)) ? "/" + relativePath : null;
             }
             return relativePath.StartsWith("Media/") ? relativePath.Substring("Media".Length) : null;
         }

@@ -44,7 +44,7 @@ create table message_attachment_join(message_id integer, attachment_id integer);
 ";
 
         /// <summary>The tables of ChatStorage.sqlite that the WhatsApp reader queries, with one chat.</summary>
-        private const string WhatsAppTables = @"
+        internal const string WhatsAppTables = @"
 create table ZWACHATSESSION(Z_PK integer primary key, ZSESSIONTYPE integer, ZUNREADCOUNT integer, ZLASTMESSAGE integer, ZGROUPINFO integer,
   ZLASTMESSAGEDATE real, ZCONTACTJID text, ZPARTNERNAME text);
 create table ZWAMESSAGE(Z_PK integer primary key, ZMESSAGESTATUS integer, ZMESSAGETYPE integer, ZCHATSESSION integer, ZISFROMME integer,
@@ -257,7 +257,7 @@ insert into CalendarItem values(1, 'Review', null, 400000000, 400003600, null, 0
         }
 
         [Fact]
-        public void MessageAndWhatsAppAttachmentsComeOutOfAnEncryptedBackupDecrypted()
+        public void MessageAndWhatsAppAttachmentsAndVoicemailComeOutOfAnEncryptedBackupDecrypted()
         {
             byte[] photo = { 0xFF, 0xD8, 0xFF, 0xE0 }, voice = { 0x23, 0x21, 0x41, 0x4D, 0x52 };
             var backup = new BackupFolder(password: "secret");
@@ -275,6 +275,10 @@ create table ZWAMEDIAITEM(Z_PK integer primary key, ZFILESIZE integer, ZMESSAGE 
 insert into ZWAMESSAGE values(1, 8, 3, 1, 0, 1, 400000000, '15550001@s.whatsapp.net', null, 'Ann', 'S1', null);
 insert into ZWAMEDIAITEM values(1, 5, 1, 'Media/15550001@s.whatsapp.net/a/note.opus', null, null, null, null, null);");
             backup.AddFile("AppDomain-net.whatsapp.WhatsApp", "Library/Media/15550001@s.whatsapp.net/a/note.opus", voice);
+            backup.AddDatabase("HomeDomain", "Library/Voicemail/voicemail.db", global::DataRecovery.Tests.SqliteDAO.VoiceTests.VoicemailDb);
+            backup.AddFile("HomeDomain", "Library/Voicemail/100.amr", voice);
+            // a recording the backup lists but doesn't hold
+            File.Delete(backup.AddFile("HomeDomain", "Library/Voicemail/101.amr", photo));
             var decription = new DecriptionAbove4(backup.Path);
             Assert.True(decription.VerifyPassword("secret"));
             var source = new ScanSource(new ManifestManager(backup.Path).ReadManifestDataBase(), decription, TestEnvironment.NewFolder(), null, null);
@@ -290,6 +294,14 @@ insert into ZWAMEDIAITEM values(1, 5, 1, 'Media/15550001@s.whatsapp.net/a/note.o
             var media = whatsApp.MsgModelList.Single().MsgAttachList.Single();
             Assert.Equal(("note.opus", 5), (media.AttachTitle, media.AttachFileSize));
             Assert.Equal(voice, File.ReadAllBytes(media.RealAttachLocalPath));
+
+            // the voicemail whose recording is missing is left out, the others still listed
+            var voicemail = new VoiceMailDataDAL(new Version(8, 4));
+            voicemail.InitDFUDataBase(new Dictionary<DBTypeEnum, string> { { DBTypeEnum.VoiceMail, source.GetBackupFile("HomeDomain", "Library/Voicemail/voicemail.db") } });
+            voicemail.mbFileRecords = source.GetFiles("HomeDomain", "Library/Voicemail/").Select(f => new MBFileRecord { Domain = "HomeDomain", Path = f.FilePath, key = f.FileBackUpPath }).ToList();
+            voicemail.currentPath = TestEnvironment.Root;
+            voicemail.QueryDataBaseData();
+            Assert.Equal(voice, File.ReadAllBytes(voicemail.VoiceMailList.Single().FilePath));
         }
 
         [Fact]
@@ -321,7 +333,8 @@ insert into Transfers values(1, '/var/mobile/Containers/Data/Application/0A1B/Li
             Assert.Equal(new[] { ("bob", "Hi Ann"), ("ann.lee", null), ("ann.lee", "See you") },
                 conversation.SmessageModelList.Select(m => (m.Author, m.Attachment == null ? m.Bodyxml : null)));
             var file = conversation.SmessageModelList[1].Attachment;
-            Assert.Equal("trip.jpg", file.FileName);
+            // the file as exported, under its own name
+            Assert.Equal(("trip.jpg", "trip.jpg"), (file.FileName, Path.GetFileName(file.LocalfilePath)));
             Assert.Equal(new byte[] { 0xFF, 0xD8 }, File.ReadAllBytes(file.LocalfilePath));
         }
     }

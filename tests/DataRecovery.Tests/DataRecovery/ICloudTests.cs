@@ -45,6 +45,10 @@ insert into chat_message_join values(1, 1);
 insert into attachment values(5, 'AT-1', 400000000, 400000000, '~/Library/SMS/Attachments/ab/AT-1/IMG_3.jpg', 'public.jpeg', 'image/jpeg', 5, 0);
 insert into message_attachment_join values(1, 5);");
             AddFile(backup, "Files/MediaDomain/Library/SMS/Attachments/ab/AT-1/IMG_3.jpg", 30);
+            // an iOS 8 backup keeps its calls here only
+            TestEnvironment.AddDatabase(backup, "Files/HomeDomain/Library/CallHistoryDB/CallHistory.storedata", @"
+create table ZCALLRECORD(Z_PK integer primary key, ZADDRESS text, ZDATE real, ZDURATION real, ZANSWERED integer, ZORIGINATED integer, ZCALLTYPE integer);
+insert into ZCALLRECORD values(1, '+15550001', 400000000, 65, 1, 1, 1);");
             AddFile(backup, "Files/HomeDomain/Library/Notes/notes.sqlite", 40);
             AddFile(account, "Drive/Report.txt", 50);
             AddFile(account, "Drive/Trip/Plan.pages", 60);
@@ -88,10 +92,12 @@ insert into message_attachment_join values(1, 5);");
             iCloudClient client = new iCloudClient();
             Assert.True(client.Login("carl@example.com", "pw"));
             iCloudBackup backup = client.GetBackupList().Single();
-            // the filter CreateDownloadFilter makes for contacts and messages
+            // the filter CreateDownloadFilter makes for contacts, call history and messages
             Dictionary<string, object> filter = new Dictionary<string, object>
             {
-                { "HomeDomain", new List<string> { "Library/AddressBook/AddressBook.sqlitedb", "Library/AddressBook/AddressBookImages.sqlitedb", "Library/SMS/sms.db" } },
+                { "HomeDomain", new List<string> { "Library/AddressBook/AddressBook.sqlitedb", "Library/AddressBook/AddressBookImages.sqlitedb",
+                    "Library/CallHistoryDB/CallHistory.storedata", "Library/SMS/sms.db" } },
+                { "WirelessDomain", new List<string> { "Library/CallHistory/call_history.db" } },
                 { "MediaDomain", new List<string> { "Library/SMS/Attachments" } }
             };
             string folder = TestEnvironment.NewFolder();
@@ -101,7 +107,7 @@ insert into message_attachment_join values(1, 5);");
             client.DownloadBackup(backup, filter, folder);
 
             Assert.Equal(100, progress.Last());
-            Assert.Equal(3, Directory.GetFiles(folder).Length);
+            Assert.Equal(4, Directory.GetFiles(folder).Length);
             ManifestManager manifest = new ManifestManager(folder);
             Dictionary<string, List<ManifestDataModel>> domains = manifest.ReadICloudManifestDataBase(backup, client);
             Assert.False(domains["HomeDomain"].Single(m => m.FilePath == "Library/Notes/notes.sqlite").IsFileExist);
@@ -113,6 +119,9 @@ insert into message_attachment_join values(1, 5);");
                 false, addressBook, domains["MediaDomain"], null).QueryData());
             Assert.Equal(("Ann Lee", "Hello"), (chat.ContactName, chat.MsgModelList.Single().MsgText));
             Assert.Equal(30, File.ReadAllBytes(chat.MsgModelList.Single().AttachmentList.Single().AttachDetailList.Single().AttCachePath).Length);
+            var call = Assert.Single(new CallHistoryManager(domains["HomeDomain"].Single(m => m.FilePath == "Library/CallHistoryDB/CallHistory.storedata").FileBackUpPath,
+                addressBook, true).QueryData());
+            Assert.Equal(("+15550001", 65), (call.Address, call.Duration));
         }
 
         [Fact]

@@ -70,7 +70,7 @@ insert into ZGENERICASSET values(1, 480, 640, 0, 3, 400000000, 400000000, 'DCIM/
 insert into ZADDITIONALASSETATTRIBUTES values(1, 4), (2, 4);";
 
         [Fact]
-        public void ThePhonesPhotosSongsRingtonesAndBooksAreFound()
+        public void ThePhonesPhotosSongsRingtonesBooksAndWhatsAppChatsAreFound()
         {
             string phone = NewPhone("F3PH1", false);
             string media = Path.Combine(phone, "Media");
@@ -93,11 +93,22 @@ create table base_location(base_location_id integer primary key, path text);
 create table container(container_pid integer primary key, name text, distinguished_kind integer);
 create table container_items(container_pid integer, item_pid integer, position integer);
 insert into base_location values(3, 'iTunes_Control/Music/F00');
-insert into item values(11, 8, 3);
-insert into item_extra values(11, 'Song', 'AAAA.mp3', 40, 180000, 2014);");
+insert into item values(11, 8, 3), (12, 1, 3);
+insert into item_extra values(11, 'Song', 'AAAA.mp3', 40, 180000, 2014), (12, 'Online', '', 0, 200000, 2015);");
             TestEnvironment.AddFile(media, "iTunes_Control/Music/F00/AAAA.mp3", new byte[40]);
             TestEnvironment.AddFile(media, "iTunes_Control/Music/F01/CCCC.mp3", new byte[60]);
             TestEnvironment.AddFile(media, "iTunes_Control/Music/F01/DDDD.mp3", new byte[70]);
+            // two WhatsApp chats with a picture each: the chats in the app group's container, the pictures in the app's
+            TestEnvironment.AddDatabase(phone, "Applications/group.net.whatsapp.WhatsApp.shared/ChatStorage.sqlite", Backup.BackupScanTests.WhatsAppTables + @"
+insert into ZWACHATSESSION values(2, 0, 0, 2, null, 400000100, '15550002@s.whatsapp.net', 'Bob');
+create table ZWAMEDIAITEM(Z_PK integer primary key, ZFILESIZE integer, ZMESSAGE integer, ZMEDIALOCALPATH text, ZMEDIAURL text, ZTITLE text,
+  ZVCARDNAME text, ZVCARDSTRING text, ZXMPPTHUMBPATH text);
+insert into ZWAMESSAGE values(1, 8, 1, 1, 0, 1, 400000000, '15550001@s.whatsapp.net', null, 'Ann', 'S1', null),
+  (2, 8, 1, 2, 0, 2, 400000100, '15550002@s.whatsapp.net', null, 'Bob', 'S2', null);
+insert into ZWAMEDIAITEM values(1, 2, 1, 'Media/15550001@s.whatsapp.net/a/beach.jpg', null, null, null, null, null),
+  (2, 2, 2, 'Media/15550002@s.whatsapp.net/b/cake.jpg', null, null, null, null, null);");
+            TestEnvironment.AddFile(phone, "Applications/net.whatsapp.WhatsApp/Library/Media/15550001@s.whatsapp.net/a/beach.jpg", new byte[] { 0xFF, 0xD1 });
+            TestEnvironment.AddFile(phone, "Applications/net.whatsapp.WhatsApp/Library/Media/15550002@s.whatsapp.net/b/cake.jpg", new byte[] { 0xFF, 0xD2 });
             iDevice device = PlugIn(phone, "F3PH1");
             Assert.False(BackupHelper.CheckDeviceBackUpEncryption(device));
             string local = TestEnvironment.NewFolder();
@@ -112,13 +123,13 @@ insert into item_extra values(11, 'Song', 'AAAA.mp3', 40, 180000, 2014);");
             RingtoneModel ringtone = Assert.Single(new ParseRingtone(device, false, Path.Combine(local, "Ringtone")).Parse());
             Assert.Equal(("Bell", "/iTunes_Control/Ringtones/RING.m4r", 300.0), (ringtone.FileName, ringtone.FilePath, ringtone.FileSize));
 
-            // the songs the library no longer lists are found in the Music folder as deleted
+            // the songs the library no longer lists are found in the Music folder as deleted, beside a song with no file
             MediaLibrarySqliteParse library = new MediaLibrarySqliteParse(device, false, Path.Combine(local, "Media"));
             library.OpenDB();
             library.QueryMediaLibrary();
             library.CloseDB();
             library.QueryDeleteTracks();
-            Assert.Equal(new[] { ("Song", "/iTunes_Control/Music/F00/AAAA.mp3", false), ("CCCC.mp3", "/iTunes_Control/Music/F01/CCCC.mp3", true),
+            Assert.Equal(new[] { ("Song", "/iTunes_Control/Music/F00/AAAA.mp3", false), ("Online", "", false), ("CCCC.mp3", "/iTunes_Control/Music/F01/CCCC.mp3", true),
                 ("DDDD.mp3", "/iTunes_Control/Music/F01/DDDD.mp3", true) },
                 library.TrackList.Select(t => (t.Title, t.Path, t.IsDeleteData)));
 
@@ -126,6 +137,13 @@ insert into item_extra values(11, 'Song', 'AAAA.mp3', 40, 180000, 2014);");
             books.ReadPlistData();
             BookDataModal book = Assert.Single(books.BooksDataList);
             Assert.Equal(("Story", "/Books/Story.epub"), (book.BooksName, book.BooksPath));
+
+            // the chats and their pictures, as the scan reads them off the phone
+            var source = new ScanSource(null, null, TestEnvironment.NewFolder(), null, device);
+            var chats = new WhatsAppManager(source.GetBackupFile("AppDomainGroup-group.net.whatsapp.WhatsApp.shared", "ChatStorage.sqlite"),
+                source.GetFiles("AppDomain-net.whatsapp.WhatsApp", ""), null).GetChatSession();
+            Assert.Equal(new[] { ("Ann", new byte[] { 0xFF, 0xD1 }), ("Bob", new byte[] { 0xFF, 0xD2 }) },
+                chats.Select(c => (c.ChatName, File.ReadAllBytes(c.MsgModelList.Single().MsgAttachList.Single().RealAttachLocalPath))));
         }
 
         [Fact]

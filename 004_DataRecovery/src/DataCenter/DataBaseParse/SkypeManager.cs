@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
+using System.IO;
 using System.Text.RegularExpressions;
 using BackupProject.DataCenter;
+using DataRecovery.Utilities;
 
 namespace DataRecovery.DataCenter.DataBaseParse
 {
@@ -10,7 +12,8 @@ namespace DataRecovery.DataCenter.DataBaseParse
     /// Reads one Skype account's database (main.db, in "Library/Application Support/Skype/&lt;account&gt;/"
     /// of the app's container): the account's name, its conversations with their messages, and the
     /// file each file-transfer message carried. A transferred file is looked for by its path in the
-    /// app's container, through getAppFile (that path to the local file, or null).
+    /// app's container, through getAppFile (that path to the local file, or null), and handed on
+    /// under its own name.
     /// </summary>
     public class SkypeManager : AbstractDataDB
     {
@@ -90,7 +93,16 @@ namespace DataRecovery.DataCenter.DataBaseParse
                             Match inContainer = Regex.Match(filePath, "/Applications?/[^/]+/(.+)$");
                             message.Attachment = new SMsgAttachmentModel();
                             message.Attachment.FileName = dr["filename"] as string;
-                            message.Attachment.LocalfilePath = inContainer.Success ? _getAppFile(inContainer.Groups[1].Value) : null;
+                            string local = inContainer.Success ? _getAppFile(inContainer.Groups[1].Value) : null;
+                            if (local != null && Path.GetFileName(local) != Path.GetFileName(filePath))
+                            {
+                                // a plain backup keeps the file under its hash: a copy under its own name is handed on
+                                string copy = Path.Combine(CommonTool.GetTempFolderPath(), "Skype", inContainer.Groups[1].Value);
+                                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                                File.Copy(local, copy, true);
+                                local = copy;
+                            }
+                            message.Attachment.LocalfilePath = local;
                         }
                         else if (message.Type == 61)
                         {

@@ -169,11 +169,11 @@ namespace DataRecovery.DataCenter.MediaSqliteParses
 
             // Removes slashes and lowers case before a substring test against each track's
             // ComparePath, so any track whose ComparePath appears inside this path counts as a
-            // match.
+            // match; a track with no file (an empty ComparePath) matches nothing.
             string checkPath = filePath.Replace("/", "").Replace("\\", "").ToLower();
             List<TrackFromSqlite> tracklist = _trackList.FindAll(delegate(TrackFromSqlite t)
             {
-                return checkPath.Contains(t.ComparePath);
+                return t.ComparePath.Length > 0 && checkPath.Contains(t.ComparePath);
             });
 
             if (tracklist != null && tracklist.Count > 0)

@@ -318,10 +318,17 @@ namespace DataRecovery.ViewModel.ContentViewModel
                             vm.Location = calendar.Location;
                             vm.Url = calendar.Url;
                             vm.IsAllDay = calendar.AllDay;
-                            vm.StartTime = CommonTool.GetDateTimeFromTimeStamp2001(calendar.StartTime);
-                            vm.EndTime = CommonTool.GetDateTimeFromTimeStamp2001(calendar.EndTime);
-                            vm.StartTimeString = vm.StartTime.Value.ToString("yyyy-MM-dd HH:mm");
-                            vm.EndTimeString = vm.EndTime.Value.ToString("yyyy-MM-dd HH:mm");
+                            // a reminder may have no start or end date
+                            if (calendar.StartTime != 0)
+                            {
+                                vm.StartTime = CommonTool.GetDateTimeFromTimeStamp2001(calendar.StartTime);
+                                vm.StartTimeString = vm.StartTime.Value.ToString("yyyy-MM-dd HH:mm");
+                            }
+                            if (calendar.EndTime != 0)
+                            {
+                                vm.EndTime = CommonTool.GetDateTimeFromTimeStamp2001(calendar.EndTime);
+                                vm.EndTimeString = vm.EndTime.Value.ToString("yyyy-MM-dd HH:mm");
+                            }
                             vm.IsReminder = calendar.IsReminder;
                             if (calendar.CompletionTime > 0)
                             {
@@ -617,7 +624,7 @@ namespace DataRecovery.ViewModel.ContentViewModel
                         }
                         else
                         {
-                            foreach (TrackFromSqlite track in _mediaLibrary.TrackList.Where(t => t.IsVideo == (model.DataType == ScanDataType.Video)))
+                            foreach (TrackFromSqlite track in _mediaLibrary.TrackList.Where(t => t.IsVideo == (model.DataType == ScanDataType.Video) && t.Media_Type != (int)MediaType.Audiobook))
                             {
                                 model.DataDetailList.Add(new MediaTrackViewModel(track));
                             }

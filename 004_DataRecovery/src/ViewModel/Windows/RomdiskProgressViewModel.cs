@@ -75,16 +75,18 @@ namespace DataRecovery.ViewModel.Windows
                 {
                     MainWindowViewModel mainvm = MainWindowManager.getInstence().MainWindowViewModelObj;
                     IntPtr device = mainvm != null && mainvm.connectViewModel != null ? mainvm.connectViewModel.DeviceIntPrt : IntPtr.Zero;
+                    long restored = -1;
                     if (device != IntPtr.Zero)
                     {
                         // the boot options: the firmware folder
                         fixed (char* bundle = _ipswPath)
                         {
-                            RestoreIPSWBase.AMRestorePerformRecoveryModeRestore(device, bundle);
+                            restored = RestoreIPSWBase.AMRestorePerformRecoveryModeRestore(device, bundle);
                         }
                     }
                     ProgressValue = "10%";
-                    for (int second = 0; second < WaitSeconds && !_isStop && sftp == null; second++)
+                    // a failed restore, or no phone in DFU mode, boots no ramdisk to wait for
+                    for (int second = 0; restored == 0 && second < WaitSeconds && !_isStop && sftp == null; second++)
                     {
                         try
                         {
