@@ -127,6 +127,7 @@ create table bookmarks(id integer primary key, parent integer, type integer, tit
 insert into bookmarks values(0, null, 1, '', null, 0), (1, 0, 0, 'Example', 'http://example.org/', 0);");
 
             var manifest = new ManifestManager(backup.Path).ReadManifestDataBase();
+            var source = new ScanSource(manifest, null, TestEnvironment.NewFolder(), null, null);
 
             var contacts = new ContactManager(FileOf(manifest, "HomeDomain", AddressBook),
                 FileOf(manifest, "HomeDomain", "Library/AddressBook/AddressBookImages.sqlitedb"));
@@ -140,7 +141,7 @@ insert into bookmarks values(0, null, 1, '', null, 0), (1, 0, 0, 'Example', 'htt
             Assert.Equal("ann@example.org", ann.ContactDetailList.Single(v => v.ContentType == global::SqliteDAO.Model.ContactContentType.Email).Value);
 
             var chats = new SmsManager(FileOf(manifest, "HomeDomain", "Library/SMS/sms.db"), false, FileOf(manifest, "HomeDomain", AddressBook),
-                manifest["MediaDomain"], null).QueryData();
+                source.GetFiles("MediaDomain", "Library/SMS/Attachments/"), null).QueryData();
             var chat = chats.Single();
             Assert.Equal("+15550001", chat.ChatIdentifier);
             Assert.Equal(new[] { "￼", "Hello" }, chat.MsgModelList.Select(m => m.MsgText));
@@ -202,8 +203,8 @@ insert into ZADDITIONALASSETATTRIBUTES values(1, 4), (2, 8);");
             backup.AddDatabase("AppDomainGroup-group.net.whatsapp.WhatsApp.shared", "ChatStorage.sqlite", WhatsAppTables + @"
 insert into ZWAMESSAGE values(1, 8, 0, 1, 0, null, 400000000, '15550001@s.whatsapp.net', null, 'Ann', 'S1', 'Hi there');");
 
-            var manifest = new ManifestManager(backup.Path);
-            var domains = manifest.ReadManifestDataBase();
+            var domains = new ManifestManager(backup.Path).ReadManifestDataBase();
+            var source = new ScanSource(domains, null, TestEnvironment.NewFolder(), null, null);
 
             var photos = new PhotoManager(FileOf(domains, "CameraRollDomain", "Media/PhotoData/Photos.sqlite")).QueryData();
             Assert.Equal(new[] { "DCIM/100APPLE/IMG_0001.JPG", "DCIM/100Cloud/IMG_0002.MOV" }, photos.Select(p => p.Path));
@@ -213,7 +214,7 @@ insert into ZWAMESSAGE values(1, 8, 0, 1, 0, null, 400000000, '15550001@s.whatsa
             Assert.Equal(new byte[] { 0xFF, 0xD8, 0xFF, 0xE0 }, File.ReadAllBytes(FileOf(domains, "CameraRollDomain", "Media/" + photos[0].Path)));
 
             var chat = new WhatsAppManager(FileOf(domains, "AppDomainGroup-group.net.whatsapp.WhatsApp.shared", "ChatStorage.sqlite"),
-                manifest.MbFileModelList, null).GetChatSession().Single();
+                source.GetFiles("AppDomain-net.whatsapp.WhatsApp", ""), null).GetChatSession().Single();
             Assert.Equal("Ann", chat.ChatName);
             Assert.Equal("Hi there", chat.MsgModelList.Single().MsgText);
         }
@@ -325,8 +326,8 @@ insert into Transfers values(1, '/var/mobile/Containers/Data/Application/0A1B/Li
             var source = new ScanSource(new ManifestManager(backup.Path).ReadManifestDataBase(), null, TestEnvironment.NewFolder(), null, null);
 
             // the scan reads the main.db of each account folder
-            Assert.Equal(new[] { "ann.lee", "shared.xml" }, source.GetNames(skype, folder).OrderBy(n => n, StringComparer.Ordinal));
-            var manager = new SkypeManager(source.GetBackupFile(skype, folder + "ann.lee/main.db"), path => source.GetBackupFile(skype, path));
+            string db = Assert.Single(source.GetNames(skype, folder).Select(account => source.GetBackupFile(skype, folder + account + "/main.db")).Where(f => f != null));
+            var manager = new SkypeManager(db, path => source.GetBackupFile(skype, path));
             var conversation = manager.GetConversations().Single();
             Assert.Equal("ann.lee", manager.SkypeName);
             Assert.Equal(("bob", "Bob", "See you"), (conversation.Identity, conversation.Displayname, conversation.LastMsgText));

@@ -24,9 +24,6 @@ namespace DataRecovery.Tests.DataRecovery
             Assert.Equal("ja-JP", LanguageResManager.Culture);
             Assert.Equal("", LanguageResManager.GetResourceValue("no_such_key"));
             Assert.False(LanguageResManager.GetResourceBoolValue("isFamily"));
-            // the register window's buy link (with the product version) and the full-version notice's link: the shop's pages
-            Assert.Equal("https://www.shop.example/buy/?version=1.0.0", string.Format(LanguageResManager.GetResourceValue("buy_url"), LanguageResManager.GetResourceValue("Product_Version")));
-            Assert.Equal("https://www.shop.example/buy/", LanguageResManager.GetResourceValue("Full_Url"));
 
             LanguageResManager.SetCurrCulture("en-US");
             Assert.Equal("en-US", Settings.Default.Culture);

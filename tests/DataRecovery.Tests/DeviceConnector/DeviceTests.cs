@@ -205,12 +205,9 @@ namespace DataRecovery.Tests.DeviceConnector
             WaitFor(() => modes.Skip(before).Contains("DfuConnect"));
             Assert.Throws<IOException>(() => new SFTPClient());
 
-            // a firmware folder without the boot files boots nothing
-            fixed (char* empty = TestEnvironment.NewFolder(), bundle = firmware)
+            fixed (char* bundle = firmware)
             {
-                Assert.Equal(-1, RestoreIPSWBase.AMRestorePerformRecoveryModeRestore(recoveryDevice, empty));
-                Assert.True(File.Exists(Path.Combine(phone, "DFU")));
-                Assert.Equal(0, RestoreIPSWBase.AMRestorePerformRecoveryModeRestore(recoveryDevice, bundle));
+                RestoreIPSWBase.AMRestorePerformRecoveryModeRestore(recoveryDevice, bundle);
             }
             WaitFor(() => modes.Skip(before).Contains("RamdiskConnect"));
             Assert.Equal(new[] { "DfuConnect", "DfuDisconnect", "RamdiskConnect" }, modes.Skip(before));

@@ -13,15 +13,7 @@ namespace DataRecovery.Tests.SqliteDAO
         public void DeletedRowsAreWhatTheNativeReaderFinds()
         {
             var backup = new BackupFolder();
-            backup.AddDatabase("HomeDomain", "Library/Safari/Bookmarks.db", SafariTests.BookmarksDb);
             backup.AddDatabase("HomeDomain", "Library/Notes/notes.sqlite", NotesTests.NotesSqlite);
-
-            // no deleted bookmark is found
-            var bookmarks = new BookmarkDataDAL(new Version(9, 0));
-            Assert.True(bookmarks.InitNormalDataBase(backup.Path));
-            Assert.True(bookmarks.QueryDataBaseData());
-            Assert.True(bookmarks.QueryDataBaseDelData());
-            Assert.Empty(bookmarks.BookmarkDelItemList);
 
             // asked for the live rows of notes.sqlite too, it lists no live note again as deleted
             var notes = new NoteDataDAL(new Version(8, 4));

@@ -14,6 +14,9 @@ namespace DataRecovery.View.ContentViews
         {
             this.InitializeComponent();
             BackControl = control;
+            // Hooked as a Preview handler so the double-click is seen before the list items handle
+            // it.
+            ChooseBackupFolderListView.PreviewMouseDoubleClick += new System.Windows.Input.MouseButtonEventHandler(ChooseBackupFolderListView_PreviewMouseDoubleClick);
         }
 
         /// <summary>
