@@ -326,7 +326,7 @@ insert into Transfers values(1, '/var/mobile/Containers/Data/Application/0A1B/Li
             var source = new ScanSource(new ManifestManager(backup.Path).ReadManifestDataBase(), null, TestEnvironment.NewFolder(), null, null);
 
             // the scan reads the main.db of each account folder
-            string db = Assert.Single(source.GetNames(skype, folder).Select(account => source.GetBackupFile(skype, folder + account + "/main.db")).Where(f => f != null));
+            string db = Assert.Single(source.GetNames(skype, folder).Select(account => source.GetBackupFile(skype, folder + account + "/main.db")), f => f != null);
             var manager = new SkypeManager(db, path => source.GetBackupFile(skype, path));
             var conversation = manager.GetConversations().Single();
             Assert.Equal("ann.lee", manager.SkypeName);
