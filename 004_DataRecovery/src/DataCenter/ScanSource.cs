@@ -84,20 +84,26 @@ namespace DataRecovery.DataCenter
                 }).Where(m => m.FileBackUpPath != null).ToList();
             }
             List<ManifestDataModel> found = new List<ManifestDataModel>();
-            foreach (string name in GetNames(domain, folder))
+            List<string> names = _sftpClient != null ? GetNames(domain, folder) : new List<string>();
+            if (_sftpClient == null)
             {
-                string local = GetDeviceFile(domain, folder + name);
-                if (local != null)
+                foreach (iDeviceFileInfo item in GetDeviceItems(domain, folder))
                 {
-                    found.Add(new ManifestDataModel { FileDomain = domain, FilePath = folder + name, FileName = name, IsFileExist = true, FileBackUpPath = local });
-                }
-                else if (_sftpClient == null)
-                {
-                    // a folder on the phone: its files
-                    found.AddRange(GetFiles(domain, folder + name + "/"));
+                    // on the phone, a subfolder's files too
+                    if (item.Type == FileType.Directory)
+                    {
+                        found.AddRange(GetFiles(domain, folder + item.Name + "/"));
+                    }
+                    else
+                    {
+                        names.Add(item.Name);
+                    }
                 }
             }
-            return found;
+            return found.Concat(names.Select(name => new ManifestDataModel
+            {
+                FileDomain = domain, FilePath = folder + name, FileName = name, IsFileExist = true, FileBackUpPath = GetDeviceFile(domain, folder + name)
+            }).Where(m => m.FileBackUpPath != null)).ToList();
         }
 
         /// <summary>
@@ -109,15 +115,23 @@ namespace DataRecovery.DataCenter
             {
                 return GetDomainFiles(domain).Where(m => m.FilePath.StartsWith(folder)).Select(m => m.FilePath.Substring(folder.Length).Split('/')[0]).Distinct().ToList();
             }
+            if (_sftpClient != null)
+            {
+                return domain.StartsWith("AppDomain") ? new List<string>()
+                    : _sftpClient.ls("/mnt2/mobile/" + folder).Select(f => f.Name).Where(n => n != "." && n != "..").ToList();
+            }
+            return GetDeviceItems(domain, folder).Select(f => f.Name).ToList();
+        }
+
+        /// <summary>
+        /// The files and folders right in the phone's folder.
+        /// </summary>
+        private List<iDeviceFileInfo> GetDeviceItems(string domain, string folder)
+        {
             try
             {
-                if (_sftpClient != null)
-                {
-                    return domain.StartsWith("AppDomain") ? new List<string>()
-                        : _sftpClient.ls("/mnt2/mobile/" + folder).Select(f => f.Name).Where(n => n != "." && n != "..").ToList();
-                }
                 string path = OpenDevicePath(domain, folder);
-                return path == null ? new List<string>() : _device.GetItemsInDirectory(path, DirectoryItems.All).Select(f => f.Name).ToList();
+                return path == null ? new List<iDeviceFileInfo>() : _device.GetItemsInDirectory(path, DirectoryItems.All);
             }
             finally
             {
