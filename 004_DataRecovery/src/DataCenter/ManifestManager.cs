@@ -227,6 +227,19 @@ namespace DataRecovery.DataCenter
                         // the database and the recordings beside it
                         fileNameFilter.Add("Library/Voicemail");
                         break;
+                    case ScanDataType.VoiceMome:
+                        if (downloadFileFilter.ContainsKey("MediaDomain"))
+                        {
+                            fileNameFilter = downloadFileFilter["MediaDomain"] as List<string>;
+                        }
+                        else
+                        {
+                            fileNameFilter = new List<string>();
+                            downloadFileFilter["MediaDomain"] = fileNameFilter;
+                        }
+                        // Recordings.db and the recordings beside it
+                        fileNameFilter.Add("Media/Recordings");
+                        break;
                     case ScanDataType.Calendar:
                     // Calendar and Reminder share one database, so selecting both adds the same
                     // path twice to HomeDomain.
@@ -270,11 +283,12 @@ namespace DataRecovery.DataCenter
                         fileNameFilter.Add("Library/Safari/Bookmarks.db");
                         break;
                     case ScanDataType.SafariHistory:
-                        // iOS 8 keeps Safari history as History.db and iOS 7 as History.plist,
-                        // both in the Safari app domain; any other version uses History.plist in
-                        // HomeDomain. Only the leading character of IOSVersion is checked.
+                        // iOS 8 and later keep Safari history as History.db and iOS 7 as
+                        // History.plist, both in the Safari app domain; any other version uses
+                        // History.plist in HomeDomain. The major version of IOSVersion decides.
                         string currentiosversoin = iCloudBackupItem.IOSVersion;
-                        if (currentiosversoin.StartsWith("8"))
+                        int currentiosmajor;
+                        if (int.TryParse(currentiosversoin.Split('.')[0], out currentiosmajor) && currentiosmajor >= 8)
                         {
                             if (downloadFileFilter.ContainsKey("AppDomain-com.apple.mobilesafari"))
                             {

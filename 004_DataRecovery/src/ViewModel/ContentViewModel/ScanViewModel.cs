@@ -673,7 +673,9 @@ namespace DataRecovery.ViewModel.ContentViewModel
                             string local = null;
                             if (_manifestData != null)
                             {
-                                local = GetBackupFile("CameraRollDomain", "Media/" + photo.Path.Replace('\\', '/').TrimStart('/'));
+                                // a photo stream photo is kept in MediaDomain
+                                string relative = "Media/" + photo.Path.Replace('\\', '/').TrimStart('/');
+                                local = GetBackupFile("CameraRollDomain", relative) ?? GetBackupFile("MediaDomain", relative);
                                 if (local == null)
                                 {
                                     continue;
