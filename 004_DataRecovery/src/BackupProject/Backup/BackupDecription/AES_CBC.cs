@@ -60,13 +60,13 @@ namespace BackupProject.Backup.BackupDecription
             aes_global.Mode = CipherMode.CBC;
             aes_global.Padding = PaddingMode.PKCS7;
 
-            using (MemoryStream inStream = new MemoryStream(data))
+            using (MemoryStream inStream = new MemoryStream())
             {
                 using (CryptoStream cStream = new CryptoStream(inStream, aes_global.CreateEncryptor(aes_global.Key, aes_global.IV), CryptoStreamMode.Write))
                 {
                     using (StreamWriter strWrite = new StreamWriter(cStream))
                     {
-                        strWrite.Write(data);
+                        cStream.Write(data, 0, data.Length);
                         strWrite.Flush();
                         cStream.FlushFinalBlock();
                         strWrite.Flush();
@@ -160,7 +160,7 @@ namespace BackupProject.Backup.BackupDecription
                 {
                     using (StreamWriter strWrite = new StreamWriter(cStream))
                     {
-                        strWrite.Write(data);
+                        cStream.Write(data, 0, data.Length);
                     }
                     cpyData = inStream.ToArray();
                 }
@@ -180,7 +180,7 @@ namespace BackupProject.Backup.BackupDecription
             if (data != null && data.Length > 0)
             {
             	byte lastByteFlag = data[data.Length-1];
-                int numberPadding = lastByteFlag;
+                int numberPadding = lastByteFlag <= data.Length ? lastByteFlag : 0;
                 byte[] padding = new byte[numberPadding];
                 Array.Copy(data, data.Length-numberPadding, padding, 0, numberPadding);
                 byte[] paddingCompared = new byte[numberPadding];
