@@ -112,6 +112,7 @@ namespace BackupProject.Backup.BackupDecription.Decriptions
             {
                 totalFiles = selectRecordList.Count();
                 currentFile = 0;
+                Directory.CreateDirectory(Path.Combine(targetDir, domainName));
                 foreach (MBFileRecord record in selectRecordList)
                 {
                     currentFile++;
@@ -178,6 +179,7 @@ namespace BackupProject.Backup.BackupDecription.Decriptions
 
         public void DecryptSingleFile(MBFileRecord record)
         {
+            Directory.CreateDirectory(Path.Combine(this.targetDir, "SingleFile"));
             ExtractSingleFile(record, Path.Combine(this.targetDir, "SingleFile"));
         }
 
