@@ -195,6 +195,7 @@ namespace BackupProject.DataCenter
             // Double quotes in the name are doubled so it stays one quoted identifier; a null name
             // becomes an empty one.
             string sql = string.Format("PRAGMA table_info(\"{0}\");", (tableName ?? "").Replace("\"", "\"\""));
+            _pragmaList.Clear();
 
             using (SQLiteCommand sqlCommand = new SQLiteCommand(sql, dbConnection))
             {
@@ -209,9 +210,8 @@ namespace BackupProject.DataCenter
                         // must pass names already in lower case.
                         sqlitePragma.SearchName = sqlitePragma.Name.ToLower();
                         sqlitePragma.Type = sqlDataReader["type"] != DBNull.Value ? sqlDataReader["type"].ToString() : "";
-                        // Rows are appended and the list is never cleared, so calling this for a
-                        // second table merges both tables' columns and Find returns the first
-                        // match.
+                        // The list is cleared at the start of each call, so it holds only this
+                        // table's columns.
                         _pragmaList.Add(sqlitePragma);
                     }
                 }
@@ -387,8 +387,8 @@ namespace BackupProject.DataCenter
 
             try
             {
-                // A native access violation is caught here and turned into -1 so the method
-                // returns a row count of 0 instead of letting the exception escape.
+                // An AccessViolationException is turned into -1 so the method returns a row count
+                // of 0; a native access violation itself ends the process on this runtime.
                 result = searchDataFromFreeBlock(tableName, 1, 1);
             }
             catch (AccessViolationException ex)
@@ -458,6 +458,7 @@ namespace BackupProject.DataCenter
                     GCHandle gCHandle = GCHandle.Alloc(intArray, GCHandleType.Pinned);
                     IntPtr intPtr = gCHandle.AddrOfPinnedObject();
                     getBytesLength(tableName, rowIndex, sqlitePragma.ColumnId, ref intPtr);
+                    gCHandle.Free();
                     dataLength = BitConverter.ToInt32(intArray, 0);
 
                     // A zero or negative length means there is nothing to read, and the method
@@ -473,6 +474,7 @@ namespace BackupProject.DataCenter
                     gCHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
                     intPtr = gCHandle.AddrOfPinnedObject();
                     getBytes(tableName, rowIndex, sqlitePragma.ColumnId, ref intPtr);
+                    gCHandle.Free();
                     text = Encoding.UTF8.GetString(array);
                 }
                 catch (Exception ex)
@@ -511,6 +513,7 @@ namespace BackupProject.DataCenter
                         GCHandle gCHandle = GCHandle.Alloc(intArray, GCHandleType.Pinned);
                         IntPtr intPtr = gCHandle.AddrOfPinnedObject();
                         getDouble(tableName, rowIndex, sqlitePragma.ColumnId, ref intPtr);
+                        gCHandle.Free();
                         num = BitConverter.ToDouble(intArray, 0);
                     }
                     catch (Exception ex)
@@ -550,6 +553,7 @@ namespace BackupProject.DataCenter
                         GCHandle gCHandle = GCHandle.Alloc(intArray, GCHandleType.Pinned);
                         IntPtr intPtr = gCHandle.AddrOfPinnedObject();
                         getInt(tableName, rowIndex, sqlitePragma.ColumnId, ref intPtr);
+                        gCHandle.Free();
                         num = BitConverter.ToInt32(intArray, 0);
                     }
                     catch (Exception ex)
@@ -591,6 +595,7 @@ namespace BackupProject.DataCenter
                         GCHandle gCHandle = GCHandle.Alloc(intArray, GCHandleType.Pinned);
                         IntPtr intPtr = gCHandle.AddrOfPinnedObject();
                         getInt(tableName, rowIndex, sqlitePragma.ColumnId, ref intPtr);
+                        gCHandle.Free();
                         num = BitConverter.ToInt64(intArray, 0);
                     }
                     catch (Exception ex)
@@ -634,6 +639,7 @@ namespace BackupProject.DataCenter
                         GCHandle gCHandle = GCHandle.Alloc(intArray, GCHandleType.Pinned);
                         IntPtr intPtr = gCHandle.AddrOfPinnedObject();
                         getBool(tableName, rowIndex, sqlitePragma.ColumnId, ref intPtr);
+                        gCHandle.Free();
                         flag = BitConverter.ToBoolean(intArray, 0);
                     }
                     catch (Exception ex)
