@@ -81,11 +81,11 @@ namespace BackupProject.DataCenter
                                 while (reader.Read())
                                 {
                                     BookmarkModel model = new BookmarkModel();
-                                    // A SQL NULL comes back as DBNull, not null, so these null
-                                    // checks do not stop Convert from throwing on a NULL id or
-                                    // order_index.
-                                    model.Id = reader["id"] != null ? Convert.ToInt32(reader["id"]) : 0;
-                                    model.Position = reader["order_index"] != null ? Convert.ToInt32(reader["order_index"]) : 0;
+                                    // A SQL NULL comes back as DBNull, not null, so id and
+                                    // order_index are also checked against DBNull before Convert
+                                    // is called.
+                                    model.Id = reader["id"] != null && reader["id"] != DBNull.Value ? Convert.ToInt32(reader["id"]) : 0;
+                                    model.Position = reader["order_index"] != null && reader["order_index"] != DBNull.Value ? Convert.ToInt32(reader["order_index"]) : 0;
                                     model.Title = reader["title"] != null ? reader["title"].ToString() : "";
                                     model.Url = reader["url"] != null ? reader["url"].ToString() : "";
                                     // Parent is left at its default of 0 when the column is empty.
@@ -118,6 +118,10 @@ namespace BackupProject.DataCenter
                 CloseDBCon();
 
                 LogMessager.WriteInfo("---------Query Bookmark Delete Data-----------");
+                if (modelList == null)
+                {
+                    modelList = new List<BookmarkModel>();
+                }
                 QureyDeleteData(modelList);
             }
 
