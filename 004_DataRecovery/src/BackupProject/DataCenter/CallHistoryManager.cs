@@ -107,8 +107,8 @@ namespace BackupProject.DataCenter
         /// <returns></returns>
         public List<CallHistoryModel> QueryiOSLowData()
         {
-            // Null if the database will not open, the table is missing or it has no rows; the
-            // deleted-row pass then works on its own local list.
+            // Null if the database will not open, the table is missing or it has no rows; it is
+            // then created before the deleted-row pass so recovered rows are kept.
             List<CallHistoryModel> modelList = null;
             if (OpenDBCon())
             {
@@ -161,8 +161,11 @@ namespace BackupProject.DataCenter
             }
 
             LogMessager.WriteInfo("---------Query CallHistory Delete Datas----------");
-            // A null list is replaced inside this call by a new local one, so any deleted rows
-            // found are not returned to the caller.
+            // The list is created here when still null, so deleted rows found are returned.
+            if (modelList == null)
+            {
+                modelList = new List<CallHistoryModel>();
+            }
             QueryDeletedData(modelList);
             if (modelList != null && modelList.Count > 0)
             {
@@ -225,8 +228,7 @@ namespace BackupProject.DataCenter
                                 reader.Close();
                             }
                         }
-                        // This runs even when the contact database did not open, so every record
-                        // ends up with a name.
+                        // Falls back to the number when no name was found for this record.
                         if (string.IsNullOrEmpty(item.Name))
                         {
                             item.Name = item.Address;
@@ -235,6 +237,13 @@ namespace BackupProject.DataCenter
                 }
                 // This runs even if opening failed; the close method checks for null.
                 CloseContactDBCon();
+                foreach (var item in contactList)
+                {
+                    if (string.IsNullOrEmpty(item.Name))
+                    {
+                        item.Name = item.Address;
+                    }
+                }
             }
         }
 
