@@ -48,8 +48,8 @@ namespace BackupProject.DataCenter
         /// <returns></returns>
         public List<ContactModel> QueryData()
         {
-            // This stays null when the database cannot be opened, ABPerson is missing, or it has
-            // no rows.
+            // This stays null through the live query when the database cannot be opened, ABPerson
+            // is missing, or it has no rows.
             List<ContactModel> modelList = null;
             if (OpenDBCon())
             {
@@ -111,6 +111,10 @@ namespace BackupProject.DataCenter
 
             // Each deleted-record pass appends its results to modelList after the live contacts,
             // in this order: persons, then multi-values, then address entries.
+            if (modelList == null)
+            {
+                modelList = new List<ContactModel>();
+            }
             QueryDeletedContact(modelList);
             QueryDeletedMultiValue(modelList);
             QueryDeletedAddress(modelList);
