@@ -147,14 +147,14 @@ namespace BackupProject.DataCenter
                                 PhotoModel photoModel = new PhotoModel();
                                 photoModel.Zpk = reader.GetInt32(0);
                                 photoModel.Name = (reader["title"] == System.DBNull.Value) ? "" : reader["title"].ToString();
-                                photoModel.Width = reader.GetInt32(2);
-                                photoModel.Height = reader.GetInt32(3);
+                                photoModel.Width = reader.IsDBNull(2) ? 0 : reader.GetInt32(2);
+                                photoModel.Height = reader.IsDBNull(3) ? 0 : reader.GetInt32(3);
                                 // The slash is added only with a directory, so a null directory
                                 // leaves just the file name.
                                 string directory = (reader["directory"] == System.DBNull.Value) ? "" : reader["directory"].ToString() + "/";
                                 string fileName = (reader["filename"] == System.DBNull.Value) ? "" : reader["filename"].ToString();
                                 photoModel.Path = directory + fileName;
-                                photoModel.CreatTime = Convert.ToDouble(reader["captureTime"]);
+                                photoModel.CreatTime = reader["captureTime"] != System.DBNull.Value ? Convert.ToDouble(reader["captureTime"]) : 0;
                                 photoModel.Type = PhotoType.CameroRoll;
                                 modelList.Add(photoModel);
                             }
@@ -234,13 +234,13 @@ namespace BackupProject.DataCenter
                                     PhotoModel model = new PhotoModel();
                                     model.Name = fileName;
                                     model.Path = filePath;
-                                    model.Zpk = (reader2["z_pk"] != null) ? Convert.ToInt32(reader2["z_pk"]) : -1;
-                                    model.Height = (reader2["zheight"] != null) ? Convert.ToInt32(reader2["zheight"]) : 0;
-                                    model.Width = (reader2["zwidth"] != null) ? Convert.ToInt32(reader2["zwidth"]) : 0;
+                                    model.Zpk = (reader2["z_pk"] != System.DBNull.Value) ? Convert.ToInt32(reader2["z_pk"]) : -1;
+                                    model.Height = (reader2["zheight"] != System.DBNull.Value) ? Convert.ToInt32(reader2["zheight"]) : 0;
+                                    model.Width = (reader2["zwidth"] != System.DBNull.Value) ? Convert.ToInt32(reader2["zwidth"]) : 0;
                                     // Ordinals 5 and 6 are zdatecreated and zmodificationdate in
                                     // the select order.
-                                    model.CreatTime = reader2.GetDouble(5);
-                                    model.ModifyTime = reader2.GetDouble(6);
+                                    model.CreatTime = reader2.IsDBNull(5) ? 0 : reader2.GetDouble(5);
+                                    model.ModifyTime = reader2.IsDBNull(6) ? 0 : reader2.GetDouble(6);
                                     // FileSize keeps its default when the left join found no
                                     // attribute row.
                                     if (reader2["zoriginalfilesize"] != null && !string.IsNullOrEmpty((reader2["zoriginalfilesize"]).ToString()))
@@ -284,7 +284,7 @@ namespace BackupProject.DataCenter
                                     }
                                     // zkind 1 marks a video. Every other value, including null, is
                                     // treated as a photo.
-                                    if (reader2["zkind"] != null && Convert.ToInt32(reader2["zkind"]) == 1)
+                                    if (reader2["zkind"] != System.DBNull.Value && Convert.ToInt32(reader2["zkind"]) == 1)
                                     {
                                         model.IsVideo = true;
                                     }
@@ -333,7 +333,7 @@ namespace BackupProject.DataCenter
                     List<SftpFile> thumbnailList = result.Where(item => item.IsRegularFile).ToList();
                     if (thumbnailList != null && thumbnailList.Count > 0)
                     {
-                        string thumbnailDirectory = result.First().FullName;
+                        string thumbnailDirectory = thumbnailList.First().FullName;
                         if (sftpClient.Exsit(thumbnailDirectory))
                         {
                             try
