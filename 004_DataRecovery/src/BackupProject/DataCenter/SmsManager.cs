@@ -96,16 +96,30 @@ namespace BackupProject.DataCenter
                 LogMessager.WriteInfo("---------Query SMS DataBase Ios5 Datas----------");
                 chatList = Get5ChatInfor();
                 Query5DeletedData(deleteMessages);
+                // Recovered old-layout rows carry no handle, so they are kept together in one
+                // chat flagged IsDeleteData.
+                if (deleteMessages.Count > 0)
+                {
+                    if (chatList == null) chatList = new List<SMSChatModel>();
+                    SMSChatModel deletedChat = new SMSChatModel();
+                    deletedChat.IsDeleteData = true;
+                    deletedChat.ChatIdentifier = LanguageResManager.GetResourceValue("text_Common_id_12");
+                    deletedChat.FirstName = deletedChat.ChatIdentifier;
+                    deletedChat.MsgModelList = deleteMessages;
+                    chatList.Add(deletedChat);
+                }
             }
             else
             {
                 LogMessager.WriteInfo("---------Query SMS Datas----------");
                 chatList = Get6ChatInfor();
+                Query6DeletedData(deleteMessages);
                 Dictionary<int, string> handleDic = QueryMessageHandler();
                 // Each recovered message joins the chat whose identifier matches its handle, or
                 // starts a new chat flagged IsDeleteData when none matches.
                 if (deleteMessages != null && deleteMessages.Count > 0)
                 {
+                    if (chatList == null) chatList = new List<SMSChatModel>();
                     foreach (MessageModel model in deleteMessages)
                     {
                         if (handleDic.ContainsKey(model.HandleId))
@@ -311,6 +325,7 @@ namespace BackupProject.DataCenter
                                 {
                                     SMSChatModel chatModel = new SMSChatModel();
                                     chatModel.RowId = reader["group_id"] != null ? Convert.ToInt32(reader["group_id"]) : 0;
+                                    if (chatList.Exists(c => c.RowId == chatModel.RowId)) continue;
 
                                     chatModel.ChatIdentifier = reader["address"] != null ? reader["address"].ToString() : "";
                                     chatList.Add(chatModel);
@@ -653,8 +668,8 @@ namespace BackupProject.DataCenter
                             AttModel.MsgID = MsgID;
                             AttModel.RowID = reader["ROWID"] != null ? Convert.ToInt32(reader["ROWID"]) : 0;
                             AttModel.AttGUID = reader["guid"] != DBNull.Value ? reader["guid"].ToString() : "";
-                            AttModel.CreateDate = reader["created_date"] != null ? long.Parse(reader["created_date"].ToString()) : 0;
-                            AttModel.StartDate = reader["start_date"] != null ? long.Parse(reader["start_date"].ToString()) : 0;
+                            AttModel.CreateDate = reader["created_date"] != DBNull.Value ? long.Parse(reader["created_date"].ToString()) : 0;
+                            AttModel.StartDate = reader["start_date"] != DBNull.Value ? long.Parse(reader["start_date"].ToString()) : 0;
                             AttModel.FileName = reader["filename"] != null ? reader["filename"].ToString() : "";
                             AttModel.UtiName = reader["uti"] != null ? reader["uti"].ToString() : "";
                             AttModel.MimeType = reader["mime_type"] != null ? reader["mime_type"].ToString() : "";
@@ -706,8 +721,8 @@ namespace BackupProject.DataCenter
                             AttModel.MsgID = MsgID;
                             AttModel.RowID = reader["ROWID"] != null ? Convert.ToInt32(reader["ROWID"]) : 0;
                             AttModel.AttGUID = reader["attachment_guid"] != DBNull.Value ? reader["attachment_guid"].ToString() : "";
-                            AttModel.CreateDate = reader["created_date"] != null ? long.Parse(reader["created_date"].ToString()) : 0;
-                            AttModel.StartDate = reader["start_date"] != null ? long.Parse(reader["start_date"].ToString()) : 0;
+                            AttModel.CreateDate = reader["created_date"] != DBNull.Value ? long.Parse(reader["created_date"].ToString()) : 0;
+                            AttModel.StartDate = reader["start_date"] != DBNull.Value ? long.Parse(reader["start_date"].ToString()) : 0;
                             AttModel.FileName = reader["filename"] != null ? reader["filename"].ToString() : "";
                             AttModel.UtiName = reader["uti_type"] != null ? reader["uti_type"].ToString() : "";
                             AttModel.MimeType = reader["mime_type"] != null ? reader["mime_type"].ToString() : "";
@@ -755,9 +770,9 @@ namespace BackupProject.DataCenter
         }
 
         /// <summary>
-        /// Splits the madrid_attachmentInfo blob into named byte chunks. A blob shorter than this
-        /// layout expects makes an index run past the end and throw. Get5ChatInfor catches that and
-        /// leaves the message without attachments.
+        /// Splits the madrid_attachmentInfo blob into named byte chunks, up to the last whole
+        /// record. A blob shorter than its header makes an index run past the end and throw.
+        /// Get5ChatInfor catches that and leaves the message without attachments.
         /// </summary>
         private Dictionary<string, object> AnalyzeAttachmentInfoData(object attchmentObj)
         {
@@ -795,7 +810,7 @@ namespace BackupProject.DataCenter
             // either by a 4-byte gap or, when exactly one byte is left, by a final byte stored
             // under "f". With a 66-byte header and one record the blob is 66 + 38 + 1 = 105 bytes;
             // with two records it is 66 + 38 + 4 + 38 + 1 = 147 bytes.
-            while (true)
+            while (headL + s + 38 <= value.Length)
             {
                 int L = 38;
                 byte[] bodyCb = new byte[L];
@@ -824,6 +839,8 @@ namespace BackupProject.DataCenter
                 }
                 else
                 {
+                    if (headL + s + 4 > value.Length)
+                        break;
                     int pL = 4;
                     byte[] pb = new byte[pL];
                     for (int p = 0; p != pL; p++)
@@ -1081,7 +1098,7 @@ namespace BackupProject.DataCenter
                             sms.FirstName = reader["c0First"] != null ? reader["c0First"].ToString() : "";
                             sms.LastName = reader["c1last"] != null ? reader["c1last"].ToString() : "";
                             sms.MiddName = reader["c2Middle"] != null ? reader["c2Middle"].ToString() : "";
-                            sms.ContactName = sms.FirstName + " " + sms.LastName;
+                            sms.ContactName = (sms.FirstName + " " + sms.LastName).Trim();
                         }
                         // With no matching contact, the chat shows its identifier as the name.
                         if (string.IsNullOrEmpty(sms.ContactName))
