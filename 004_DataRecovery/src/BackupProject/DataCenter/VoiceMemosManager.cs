@@ -98,14 +98,14 @@ namespace BackupProject.DataCenter
                                     // so this check does not catch NULL columns; Convert.ToInt32
                                     // and ToString receive DBNull in that case.
                                     voiceMemosModel.ZPK = reader["Z_PK"] != null ? Convert.ToInt32(reader["Z_PK"]) : 0;
-                                    // GetDouble throws on a NULL ZDATE. A double always formats to
-                                    // a non-empty string, so the test below is always true.
-                                    var date = reader.GetDouble(1);
+                                    // A NULL ZDATE is read as an empty nullable double, which formats
+                                    // to an empty string, so the test below skips it.
+                                    var date = reader.IsDBNull(1) ? (double?)null : reader.GetDouble(1);
                                     if (!string.IsNullOrEmpty(date.ToString()))
                                     {
                                         voiceMemosModel.Date = reader.GetDouble(1);
                                     }
-                                    var temp=reader.GetDouble(2);
+                                    var temp=reader.IsDBNull(2) ? (double?)null : reader.GetDouble(2);
                                     if (!string.IsNullOrEmpty(temp.ToString()))
                                     {
                                         voiceMemosModel.Duration = reader.GetDouble(2);
