@@ -47,14 +47,14 @@ namespace DataRecovery.DataCenter.DataBaseParse
         {
             _imageBytes = new byte[_sourceRect.Height * _stride];
 
-            sourceBitmap.CopyPixels(_sourceRect, _imageBytes, _stride, 0);
+            new FormatConvertedBitmap(sourceBitmap, PixelFormats.Bgra32, null, 0).CopyPixels(_sourceRect, _imageBytes, _stride, 0);
         }
 
         private void GetStride(BitmapImage sourceBitmap)
         {
             // Bytes per row of the crop; a 32-bit pixel format with width 100 gives 32 * 100 / 8 =
             // 400.
-            _stride = sourceBitmap.Format.BitsPerPixel * _sourceRect.Width / 8;
+            _stride = PixelFormats.Bgra32.BitsPerPixel * _sourceRect.Width / 8;
         }
 
 
@@ -97,8 +97,7 @@ namespace DataRecovery.DataCenter.DataBaseParse
             
             try
             {
-                // The pixels are read back as Bgra32, so the stride only matches when the source
-                // is 32 bits per pixel.
+                // The pixels are captured as Bgra32, so they are read back in the same format.
                 return BitmapSource.Create(_sourceRect.Width, _sourceRect.Height, 0, 0, PixelFormats.Bgra32, null, _imageBytes, _stride);
             }
             catch
