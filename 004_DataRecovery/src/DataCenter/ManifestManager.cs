@@ -419,8 +419,14 @@ namespace DataRecovery.DataCenter
             {
                 // With no backup copy, EditTime falls back to the backup folder's creation time,
                 // and FileSize and FileName keep whatever they held before.
-                FileInfo info = new FileInfo(BackUpFolder);
-                ManifestDataItem.EditTime = info.CreationTime.ToString("yyyy-MM-dd HH:mm:ss");
+                try
+                {
+                    FileInfo info = new FileInfo(BackUpFolder);
+                    ManifestDataItem.EditTime = info.CreationTime.ToString("yyyy-MM-dd HH:mm:ss");
+                }
+                catch
+                {
+                }
                 ManifestDataItem.IsFileExist = false;
             }
         }
