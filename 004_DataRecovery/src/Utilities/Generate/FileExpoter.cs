@@ -757,9 +757,16 @@ namespace DataRecovery.Utilities.Generate
                                 string exisfile = CreatFilePath(SavePath, fileName, fileExtension);
                                 voiceExportInfo.TargetPath = exisfile;
                                 // File.Copy throws if the source is missing or the target already
-                                // exists. Nothing in this branch catches it, so the exception
-                                // leaves PrepareData.
-                                File.Copy(voiceExportInfo.SourcePath, voiceExportInfo.TargetPath);
+                                // exists. The exception is logged, and the File.Exists test below
+                                // then counts the item.
+                                try
+                                {
+                                    File.Copy(voiceExportInfo.SourcePath, voiceExportInfo.TargetPath);
+                                }
+                                catch (Exception ex)
+                                {
+                                    SysLog.LogMessager.WriteInfo("export file copy exception:" + ex.Message);
+                                }
                                 bool tempexpbool = false;
                                 if (File.Exists(voiceExportInfo.TargetPath))
                                 {
@@ -837,9 +844,16 @@ namespace DataRecovery.Utilities.Generate
                                 else
                                 {
                                     attachExportInfo.TargetPath = CreatFilePath(SavePath, attachExportInfo.FileName, fileExtension);
-                                    // An exception from File.Copy is not caught here, so it ends
-                                    // preparation for all remaining attachments.
-                                    File.Copy(attachExportInfo.SourcePath, attachExportInfo.TargetPath);
+                                    // An exception from File.Copy is logged, and the File.Exists
+                                    // test below then counts the item.
+                                    try
+                                    {
+                                        File.Copy(attachExportInfo.SourcePath, attachExportInfo.TargetPath);
+                                    }
+                                    catch (Exception ex)
+                                    {
+                                        SysLog.LogMessager.WriteInfo("export file copy exception:" + ex.Message);
+                                    }
                                     bool tempexpbool = false;
                                     if (File.Exists(attachExportInfo.TargetPath))
                                     {
@@ -939,7 +953,14 @@ namespace DataRecovery.Utilities.Generate
                                 }
                                 
                                 whatsappAttachExportInfo.TargetPath = CreatFilePath(SavePath, whatsappAttachExportInfo.FileName, fileExtension);
-                                File.Copy(whatsappAttachExportInfo.SourcePath, whatsappAttachExportInfo.TargetPath);
+                                try
+                                {
+                                    File.Copy(whatsappAttachExportInfo.SourcePath, whatsappAttachExportInfo.TargetPath);
+                                }
+                                catch (Exception ex)
+                                {
+                                    SysLog.LogMessager.WriteInfo("export file copy exception:" + ex.Message);
+                                }
                                 bool tempexpbool = false;
                                 if (File.Exists(whatsappAttachExportInfo.TargetPath))
                                 {
