@@ -664,9 +664,9 @@ namespace DataRecovery.Utilities.Generate
                             result += "&iad;";
                             result += item.Label;
                             result += "&iap;";
-                            // Date.Value is read without a null check, so an anniversary without a
-                            // date throws here.
-                            result += item.Date.Value.ToString("MM-dd-yyyy");
+                            // An anniversary without a date leaves the date part empty.
+                            if (item.Date != null)
+                                result += item.Date.Value.ToString("MM-dd-yyyy");
                         }
                         if (result.StartsWith("&iad;"))
                         {
