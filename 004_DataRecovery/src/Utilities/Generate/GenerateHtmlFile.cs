@@ -1053,7 +1053,7 @@ namespace DataRecovery.Utilities.Generate
                 {
                     builderList.Add("<li class=\"list_fileder\">");
                     builderList.Add("<div class=\"cont_block\">");
-                    builderList.Add("<p class=\"li_p tree\">Bookmark bar</p>");
+                    builderList.Add(string.Format("<p class=\"li_p tree\">{0}</p>", WebUtility.HtmlEncode(child.Title)));
                     builderList.Add("<ul class=\"cont_block_ul_block\">");
                     if (child.Key != 0)
                     {
@@ -1255,13 +1255,14 @@ namespace DataRecovery.Utilities.Generate
                             {
                                 for (int titem = 0; titem < msgtexts.Length; titem++)
                                 {
-                                    CreateMsgTextHtml(WebUtility.HtmlEncode(msgtexts[titem]), isimessage, isread);
+                                    if (titem < msgtexts.Length - 1 || msgtexts[titem].Length > 0)
+                                        CreateMsgTextHtml(WebUtility.HtmlEncode(msgtexts[titem]), isimessage, isread);
                                     if (msgItemvm.AttachmentList != null && msgItemvm.AttachmentList.Count > 0)
                                     {
                                         // 如果已经到最后一个图片了，但是内容还是没完，那则补上
                                         if (titem == msgtexts.Length - 1)
                                         {
-                                            if (msgItemvm.MsgText[msgItemvm.MsgText.Length - 1] == 65532)
+                                            if (msgItemvm.MsgText[msgItemvm.MsgText.Length - 1] == 65532 && attlist.Count > emoIndex)
                                             {
                                                 CreateAttachemntHtml(attlist[attlist.Count - 1], isread);
                                             }
@@ -1407,6 +1408,14 @@ namespace DataRecovery.Utilities.Generate
                     filename = Path.GetFileName(sourcePath);
                 }
                 savefilepath = Path.Combine(savedir, filename);
+                string baseName = Path.GetFileNameWithoutExtension(filename);
+                string extension = Path.GetExtension(filename);
+                int copyIndex = 1;
+                while (File.Exists(savefilepath))
+                {
+                    filename = string.Format("{0}_{1}{2}", baseName, copyIndex++, extension);
+                    savefilepath = Path.Combine(savedir, filename);
+                }
                 File.Copy(sourcePath, savefilepath);
                 targetRelativePath = string.Format("img/{0}", filename);
             }
@@ -1623,7 +1632,7 @@ namespace DataRecovery.Utilities.Generate
         {
             DateTime chacheT = Convert.ToDateTime(cacheTime);
             DateTime currT = Convert.ToDateTime(currTime);
-            return (currT - chacheT).Days;
+            return (currT.Date - chacheT.Date).Days;
         }
         /// <summary>
         /// 
@@ -1880,6 +1889,13 @@ namespace DataRecovery.Utilities.Generate
                 }
                 string fileName = Path.GetFileName(sourcePath);
                 savePath = Path.Combine(dir, fileName);
+                string baseName = Path.GetFileNameWithoutExtension(fileName);
+                string extension = Path.GetExtension(fileName);
+                int copyIndex = 1;
+                while (File.Exists(savePath))
+                {
+                    savePath = Path.Combine(dir, string.Format("{0}_{1}{2}", baseName, copyIndex++, extension));
+                }
                 File.Copy(sourcePath, savePath);
             }
             catch
@@ -2085,6 +2101,13 @@ namespace DataRecovery.Utilities.Generate
                 }
                 string fileName = Path.GetFileName(sourcePath);
                 savePath = Path.Combine(dir, fileName);
+                string baseName = Path.GetFileNameWithoutExtension(fileName);
+                string extension = Path.GetExtension(fileName);
+                int copyIndex = 1;
+                while (File.Exists(savePath))
+                {
+                    savePath = Path.Combine(dir, string.Format("{0}_{1}{2}", baseName, copyIndex++, extension));
+                }
                 File.Copy(sourcePath, savePath);
             }
             catch
