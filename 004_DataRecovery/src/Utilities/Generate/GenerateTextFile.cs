@@ -1048,7 +1048,7 @@ namespace DataRecovery.Utilities.Generate
             String targetFilePath = Path.Combine(attachmentPath, fileName);
             try
             {
-                if (File.Exists(targetFilePath))
+                if (File.Exists(CheckFileExtension(targetFilePath)))
                 {
                     // When a file of that name is already in the attachment folder, the copy goes
                     // to folderPath instead, under a name prefixed with the current time to the
