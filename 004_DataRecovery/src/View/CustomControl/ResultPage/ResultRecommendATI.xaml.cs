@@ -106,10 +106,10 @@ namespace DataRecovery.View.CustomControl.ResultPage
                 PointF curDpi = GetCurrentDIPScale();
                 if ((int)(curDpi.X * 100) != 100)
                 {
-                    // The zoom is X scale times Y scale as a percent: at 144 DPI on both axes 1.5
-                    // * 1.5 * 100 gives 225. At 96 DPI the X check skips the call and the page
+                    // The zoom is the X scale as a percent: at 144 DPI 1.5 * 100 gives 150.
+                    // At 96 DPI the X check skips the call and the page
                     // keeps 100%.
-                    SetZoom(B_WebBrowser, (int)((curDpi.X * curDpi.Y) * 100));
+                    SetZoom(B_WebBrowser, (int)(curDpi.X * 100));
                 }
             }
             catch (Exception ex)
