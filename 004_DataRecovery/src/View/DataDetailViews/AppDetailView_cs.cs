@@ -226,13 +226,13 @@ namespace DataRecovery.View.DataDetailViews
 
 
         /// <summary>
-        /// An empty tag means the user typed, so the placeholder only comes back when the box had
-        /// been cleared for input.
+        /// An empty tag means the box was cleared for input, so the placeholder only comes back when
+        /// it is still empty.
         /// </summary>
         private void TextBox_LostFocus(object sender, RoutedEventArgs e)
         {
             TextBox textBox = sender as TextBox;
-            if (string.IsNullOrEmpty(textBox.Tag.ToString()))
+            if (string.IsNullOrEmpty(textBox.Tag.ToString()) && string.IsNullOrEmpty(textBox.Text))
             {
                 textBox.Tag = "search";
                 textBox.Text = LanguageResManager.GetResourceValue("MainView_id_1");
