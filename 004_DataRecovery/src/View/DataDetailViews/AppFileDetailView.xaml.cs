@@ -112,9 +112,9 @@ namespace DataRecovery.View.DataDetailViews
         private void TextBox_LostFocus(object sender, RoutedEventArgs e)
         {
             TextBox textBox = (TextBox)sender;
-            // The placeholder is restored only when Tag is empty. This happens on every focus loss
-            // after real input, and it overwrites whatever text was typed.
-            if (String.IsNullOrEmpty(textBox.Tag.ToString()))
+            // The placeholder is restored only when Tag is empty. This happens on focus loss
+            // when the box holds no typed text.
+            if (String.IsNullOrEmpty(textBox.Tag.ToString()) && String.IsNullOrEmpty(textBox.Text))
             {
                 textBox.Tag = "search";
                 textBox.Text = LanguageResManager.GetResourceValue("MainView_id_1");
