@@ -150,6 +150,8 @@ namespace DataRecovery.View.DataDetailViews
                     {
                         return;
                     }
+                    lock (this.photoList)
+                    {
                     try
                     {
                         for (int i = 0; i < this.photoList.Count; i++)
@@ -209,6 +211,7 @@ namespace DataRecovery.View.DataDetailViews
                     for (int i = 0; i < this.photoList.Count; i++)
                     {
                         pdvm.GetPhotoThumbnail(this.photoList[i]);
+                    }
                     }
                     panelPVM.Clear();
                 });
