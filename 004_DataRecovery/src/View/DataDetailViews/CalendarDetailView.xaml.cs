@@ -21,7 +21,7 @@ namespace DataRecovery.View.DataDetailViews
     public partial class CalendarDetailView : UserControl
     {
         #region Fileds
-        private bool _search;
+        private volatile bool _search;
         /// <summary>
         /// The header "select all" checkbox, captured when it loads. It stays null until then, and
         /// CheckBox_Click_1 dereferences it.
@@ -319,30 +319,32 @@ namespace DataRecovery.View.DataDetailViews
 
         private void TickEventMethod(Object sender, EventArgs e)
         {
+            // While a previous search is still running, the timer keeps ticking and retries.
+            if (_search)
+            {
+                return;
+            }
             // One-shot timer. Clearing the field lets the next keystroke start a new one-second
             // wait.
             _timer.Stop();
             _timer = null;
+            _search = true;
             var contactVM = this.DataContext as CalendarDetailViewModel;
-            // The search runs off the UI thread. _search and _searchText are shared without
-            // locking, and the flag only drops overlapping runs rather than queueing them.
+            string searchText = this._searchText;
+            // The search runs off the UI thread on a copy of the text. The flag makes later
+            // ticks wait until the running search finishes.
             Thread thread = new Thread(() =>
             {
-                if (_search)
+                if (!string.IsNullOrEmpty(searchText))
                 {
-                    return;
-                }
-                _search = true;
-                if (!string.IsNullOrEmpty(this._searchText))
-                {
-                    this._searchText = this._searchText.ToLower().Trim();
+                    searchText = searchText.ToLower().Trim();
                 }
                 // Carets are stripped after lowercasing and trimming. For example, " ^Meet "
                 // becomes "meet".
-                this._searchText = this._searchText.Replace("^", "").Trim();
+                searchText = searchText.Replace("^", "").Trim();
                 if (contactVM != null)
                 {
-                    contactVM.SearchContactData(this._searchText);
+                    contactVM.SearchContactData(searchText);
                 }
                 _search = false;
             });
@@ -384,9 +386,9 @@ namespace DataRecovery.View.DataDetailViews
         private void TextBox_LostFocus(object sender, RoutedEventArgs e)
         {
             var ctrl = sender as TextBox;
-            // The placeholder is restored on every focus loss, even if the user typed text, so the
-            // typed query stays applied but is no longer shown.
-            if (string.IsNullOrEmpty(ctrl.Tag.ToString()))
+            // The placeholder is restored on focus loss only when the box is empty, so a typed
+            // query stays visible while it is applied.
+            if (string.IsNullOrEmpty(ctrl.Tag.ToString()) && string.IsNullOrEmpty(ctrl.Text))
             {
                 ctrl.Tag = "search";
                 ctrl.Text = LanguageResManager.GetResourceValue("MainView_id_1");
