@@ -680,7 +680,7 @@ namespace DataRecovery.View.DataDetailViews
         {
             TextBox textbox = sender as TextBox;
 
-            if (string.IsNullOrEmpty(textbox.Tag.ToString()))
+            if (string.IsNullOrEmpty(textbox.Tag.ToString()) && string.IsNullOrEmpty(textbox.Text))
             {
                 textbox.Tag = "search";
                 textbox.Text = LanguageResManager.GetResourceValue("MainView_id_1");
