@@ -137,7 +137,7 @@ namespace DataRecovery.View.DataDetailViews
         private void TextBox_LostFocus(object sender, RoutedEventArgs e)
         {
             TextBox st = sender as TextBox;
-            if (string.IsNullOrEmpty(st.Tag.ToString()))
+            if (string.IsNullOrEmpty(st.Text))
             {
                 // Tag is restored before Text, so putting the placeholder back does not trigger a
                 // search.
