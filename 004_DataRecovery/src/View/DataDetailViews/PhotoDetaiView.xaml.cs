@@ -173,6 +173,8 @@ namespace DataRecovery.View.DataDetailViews
                 {
                     return;
                 }
+                lock (obj)
+                {
                 try
                 {
                     // Starts at index 1, so the first entry of the previous page keeps its
@@ -248,6 +250,7 @@ namespace DataRecovery.View.DataDetailViews
                     {
                         pdvm.GetPhotoThumbnail(this.photoList[i]);
                     }
+                }
                 }
                 panelPhotoVM.Clear();
             });
