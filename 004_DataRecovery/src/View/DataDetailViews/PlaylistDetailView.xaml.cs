@@ -151,7 +151,8 @@ namespace DataRecovery.View.DataDetailViews
                         playlistContext.TrackList.Clear();
                         foreach (MediaTrackViewModel data in playlist.TrackList)
                         {
-                            playlistContext.TrackList.Add(data);
+                            if (showType == 0 || data.IsDeleteData == (showType == -1))
+                                playlistContext.TrackList.Add(data);
                         }
                     }
                     else
