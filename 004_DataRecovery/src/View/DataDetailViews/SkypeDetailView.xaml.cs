@@ -94,28 +94,36 @@ namespace DataRecovery.View.DataDetailViews
 
         private void CheckBox_Click(object sender, RoutedEventArgs e)
         {
-            WhatsAppDetailViewModel mainVM = this.DataContext as WhatsAppDetailViewModel;
+            SkypeDetailViewModel mainVM = this.DataContext as SkypeDetailViewModel;
             if (mainVM != null)
             {
                 // With no items, clicking the header changes no item.
-                if (mainVM.DataList == null || mainVM.DataList.Count <= 0)
+                if (mainVM.UserList == null || mainVM.UserList.Count <= 0)
                 {
                     return;
                 }
                 CheckBox checkbox = sender as CheckBox;
                 if (checkbox.IsChecked == true)
                 {
-                    foreach (WhatsAppViewModel item in mainVM.DataList)
+                    foreach (SkypeUserViewModel user in mainVM.UserList)
                     {
-                        item.IsSelected = true;
+                        user.IsSelected = true;
+                        foreach (SkypeViewModel item in user.ConList)
+                        {
+                            item.IsSelected = true;
+                        }
                     }
 
                 }
                 else
                 {
-                    foreach (WhatsAppViewModel item in mainVM.DataList)
+                    foreach (SkypeUserViewModel user in mainVM.UserList)
                     {
-                        item.IsSelected = false;
+                        user.IsSelected = false;
+                        foreach (SkypeViewModel item in user.ConList)
+                        {
+                            item.IsSelected = false;
+                        }
                     }
                 }
 
@@ -141,17 +149,17 @@ namespace DataRecovery.View.DataDetailViews
 
         private void CheckBox_Click_1(object sender, RoutedEventArgs e)
         {
-            WhatsAppDetailViewModel mainVM = this.DataContext as WhatsAppDetailViewModel;
+            SkypeDetailViewModel mainVM = this.DataContext as SkypeDetailViewModel;
             if (mainVM != null)
             {
-                if (mainVM.DataList == null || mainVM.DataList.Count <= 0)
+                if (mainVM.UserList == null || mainVM.UserList.Count <= 0)
                 {
                     return;
                 }
                 // The header box is checked only when every item is selected. For example, 3 of 3
                 // selected gives checked, and 2 of 3 gives unchecked.
-                int lenght = mainVM.DataList.Count;
-                var checkedlist = from item in mainVM.DataList
+                int lenght = mainVM.UserList.Count;
+                var checkedlist = from item in mainVM.UserList
                                   where item.IsSelected == true
                                   select item;
                 if (checkedlist.Count() == lenght)
