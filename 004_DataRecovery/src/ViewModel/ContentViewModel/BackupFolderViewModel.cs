@@ -588,10 +588,10 @@ namespace DataRecovery.ViewModel.ContentViewModel
                             item.IconPath = @"/Resources/Images/BackupView/iphone.png";
                         }
 
-                        // Backups whose version starts with 1, 2 or 3, or that have no version,
-                        // are rejected. This is a prefix test, so a version such as "10.3" also
-                        // starts with "1" and is rejected.
-                        if (!string.IsNullOrEmpty(item.IosVersion) && !item.IosVersion.StartsWith("1") && !item.IosVersion.StartsWith("2") && !item.IosVersion.StartsWith("3"))
+                        // Backups whose major version is 1, 2 or 3, or that have no version,
+                        // are rejected. Only the part before the first dot is compared, so a
+                        // version such as "10.3" is accepted.
+                        if (!string.IsNullOrEmpty(item.IosVersion) && !new[] { "1", "2", "3" }.Contains(item.IosVersion.Split('.')[0]))
                         {
                             isVerifyiOS = true;
                         }
@@ -778,7 +778,7 @@ namespace DataRecovery.ViewModel.ContentViewModel
                                     item.IconPath = @"/Resources/Images/BackupView/iphone.png";
                                 }
 
-                                if (!string.IsNullOrEmpty(item.IosVersion) && !item.IosVersion.StartsWith("1") && !item.IosVersion.StartsWith("2") && !item.IosVersion.StartsWith("3"))
+                                if (!string.IsNullOrEmpty(item.IosVersion) && !new[] { "1", "2", "3" }.Contains(item.IosVersion.Split('.')[0]))
                                 {
                                     isVerifyiOS = true;
                                 }
