@@ -91,9 +91,16 @@ namespace DataRecovery.ViewModel.ContentViewModel
         #region 
 
         /// <summary>
-        /// Not referenced in the code shown.
+        /// Guards folderItemEventUsers and fileItemEventUsers.
         /// </summary>
         private object dlObject = new object();
+
+        // Number of downloads using the folder item event. The handler is subscribed once while
+        // this is above zero.
+        private int folderItemEventUsers = 0;
+
+        // Number of downloads using the file item and message events, counted the same way.
+        private int fileItemEventUsers = 0;
         #endregion
 
 
@@ -557,14 +564,18 @@ namespace DataRecovery.ViewModel.ContentViewModel
         //查找下一个元素
         private void LockFindNextItem(ref int nextId)
         {
-            // The max is read under the cacheDownload lock, but the add at 512 takes the lock
-            // again separately. Two workers that finish together can both read the same max.
+            // The max is read and the next row is reserved under the same cacheDownload lock, so
+            // two workers that finish together take different rows.
             lock (cacheDownload)
             {
                 // The next row is one past the highest DownloadId any worker has queued, not the
                 // next row of this worker. With 4 workers that have queued ids 0 to 3, the first
                 // to finish takes 4.
                 nextId = cacheDownload.Max(c => c.DownloadId) + 1;
+                if (nextId < DataItems.Count)
+                {
+                    cacheDownload.Add(DataItems[nextId]);
+                }
             }
             if (nextId < DataItems.Count)
             {
@@ -641,9 +652,13 @@ namespace DataRecovery.ViewModel.ContentViewModel
                         {
                             if (item.IsFolder)
                             {
-                                // For folders, the result is overwritten by each folder in turn.
-                                // The loop ends early only on an unpaused top-level file.
-                                result = SelectFolderItem(item);
+                                // A folder with an unpaused file ends the loop, like an unpaused
+                                // top-level file.
+                                if (SelectFolderItem(item))
+                                {
+                                    result = true;
+                                    break;
+                                }
                             }
                             else
                             {
@@ -981,10 +996,16 @@ namespace DataRecovery.ViewModel.ContentViewModel
                         ///pages、numbers 、key文件需要通过原有流程下载
                         if (item.Zone.ToLower().Contains("pages") || item.Zone.ToLower().Contains("numbers") || item.Zone.ToLower().Contains("key"))
                         {
-                            // The handlers are added only for the length of this call and removed
-                            // afterwards, so other items' transfers do not update this row.
-                            _icloudClientItem.DownloadDriveItemEvent += new iCloudClient.DownloadDriveItemHandler(_icloudClientItem_DownloadDriveItemEvent);
-                            _icloudClientItem.DownloadDriveMessageEvent += new iCloudClient.DownloadDriveMessageHandler(_icloudClientItem_DownloadMessageEvent);
+                            // The handlers are added once while any such download runs and removed
+                            // after the last one, so each event reaches them once.
+                            lock (dlObject)
+                            {
+                                if (fileItemEventUsers++ == 0)
+                                {
+                                    _icloudClientItem.DownloadDriveItemEvent += new iCloudClient.DownloadDriveItemHandler(_icloudClientItem_DownloadDriveItemEvent);
+                                    _icloudClientItem.DownloadDriveMessageEvent += new iCloudClient.DownloadDriveMessageHandler(_icloudClientItem_DownloadMessageEvent);
+                                }
+                            }
                             bool flag = true;
                             flag = _icloudClientItem.downloadiCloudDriveFile(item, url);
                             if (!flag)
@@ -994,8 +1015,14 @@ namespace DataRecovery.ViewModel.ContentViewModel
                             }
                             // The removal builds new delegates. They still remove the handlers
                             // added above, because delegate equality compares target and method.
-                            _icloudClientItem.DownloadDriveMessageEvent -= new iCloudClient.DownloadDriveMessageHandler(_icloudClientItem_DownloadMessageEvent);
-                            _icloudClientItem.DownloadDriveItemEvent -= new iCloudClient.DownloadDriveItemHandler(_icloudClientItem_DownloadDriveItemEvent);
+                            lock (dlObject)
+                            {
+                                if (--fileItemEventUsers == 0)
+                                {
+                                    _icloudClientItem.DownloadDriveMessageEvent -= new iCloudClient.DownloadDriveMessageHandler(_icloudClientItem_DownloadMessageEvent);
+                                    _icloudClientItem.DownloadDriveItemEvent -= new iCloudClient.DownloadDriveItemHandler(_icloudClientItem_DownloadDriveItemEvent);
+                                }
+                            }
                         }
                         else
                         {
@@ -1166,8 +1193,8 @@ namespace DataRecovery.ViewModel.ContentViewModel
                             }
                             continueItem.IsPause = false;
 
-                            // A resumed retry item is queued and restarted like a main row.
-                            // StartDownloadDriveItems then places it back in the temp folder.
+                            // A resumed retry item is queued and downloaded again into the export
+                            // folder, as a retry is.
                             Thread continueItemThread = new Thread(new ThreadStart(() =>
                             {
                                 if (_isStop)
@@ -1180,7 +1207,7 @@ namespace DataRecovery.ViewModel.ContentViewModel
                                     cacheDownload.Add(continueItem);
                                 }
                                 //执行
-                                StartDownloadDriveItems(continueItem);
+                                StartDownloadErrorDriveItems(folderTitle, errorItems, continueItem);
 
                             }));
                             continueItemThread.Start();
@@ -1473,14 +1500,26 @@ namespace DataRecovery.ViewModel.ContentViewModel
                     ///pages、numbers 、key文件需要通过原有流程下载
                     if (item.Zone.ToLower().Contains("pages") || item.Zone.ToLower().Contains("numbers") || item.Zone.ToLower().Contains("key"))
                     {
-                        _icloudClientItem.DownloadDriveFolderItemEvent += new iCloudClient.DownloadDriveFolderItemHandler(_icloudClientItem_DownloadDriveFolderItemEvent);
+                        lock (dlObject)
+                        {
+                            if (folderItemEventUsers++ == 0)
+                            {
+                                _icloudClientItem.DownloadDriveFolderItemEvent += new iCloudClient.DownloadDriveFolderItemHandler(_icloudClientItem_DownloadDriveFolderItemEvent);
+                            }
+                        }
                         bool flag = true;
                         flag = _icloudClientItem.downloadiCloudDriveFolder(item, url, downloadId);
                         if (!flag)
                         {
                             errorItems.Add(item);
                         }
-                        _icloudClientItem.DownloadDriveFolderItemEvent -= new iCloudClient.DownloadDriveFolderItemHandler(_icloudClientItem_DownloadDriveFolderItemEvent);
+                        lock (dlObject)
+                        {
+                            if (--folderItemEventUsers == 0)
+                            {
+                                _icloudClientItem.DownloadDriveFolderItemEvent -= new iCloudClient.DownloadDriveFolderItemHandler(_icloudClientItem_DownloadDriveFolderItemEvent);
+                            }
+                        }
                     }
                     else
                     {
@@ -1759,13 +1798,13 @@ namespace DataRecovery.ViewModel.ContentViewModel
                         if (!flag)
                         {
                             item.IsStop = true;
-                            DownloadIcloudFileEorror(item, LanguageResManager.GetResourceValue("text_iCloudView_id_17"), item.DownloadId);
+                            ShowReDownloadItemFailed(item);
                         }
                         else
                         {
                             // A successful retry removes the item from its folder's error list, so
                             // the failed count from CloseFolderWindow shrinks.
-                            if (errorItems.Contains(item))
+                            if (!item.IsPause && errorItems.Contains(item))
                             {
                                 errorItems.Remove(item);
                             }
@@ -1783,11 +1822,11 @@ namespace DataRecovery.ViewModel.ContentViewModel
                         if (!flag)
                         {
                             item.IsStop = true;
-                            DownloadIcloudFileEorror(item, LanguageResManager.GetResourceValue("text_iCloudView_id_17"), item.DownloadId);
+                            ShowReDownloadItemFailed(item);
                         }
                         else
                         {
-                            if (errorItems.Contains(item))
+                            if (!item.IsPause && errorItems.Contains(item))
                             {
                                 errorItems.Remove(item);
                             }
@@ -1810,6 +1849,25 @@ namespace DataRecovery.ViewModel.ContentViewModel
             {
                 CancelDownloadItem(item.Drivewsid);
             }
+        }
+
+        /// <summary>
+        /// 重新下载失败显示
+        /// </summary>
+        /// <param name="item"></param>
+        private void ShowReDownloadItemFailed(FolderItemViewModel item)
+        {
+            Application.Current.Dispatcher.Invoke(new System.Action(() =>
+            {
+                item.DownLoadingVisibility = System.Windows.Visibility.Collapsed;
+                item.CancelBtnVisibility = System.Windows.Visibility.Collapsed;
+                item.PauseBtnVisibility = System.Windows.Visibility.Collapsed;
+                item.DownLoadMsgVisibility = System.Windows.Visibility.Visible;
+                item.DownloadMessage = LanguageResManager.GetResourceValue("text_iCloudView_id_17");
+                item.DownLoadMsgBrush = "#f4a823";
+                item.LookupBtnVisibility = System.Windows.Visibility.Collapsed;
+                item.RedownloadBtnVisibility = System.Windows.Visibility.Visible;
+            }));
         }
 
         /// <summary>
@@ -2241,9 +2299,15 @@ namespace DataRecovery.ViewModel.ContentViewModel
                     item.DownLoadMsgBrush = "#f4a823";
                     item.LookupBtnVisibility = System.Windows.Visibility.Visible;
                     item.RedownloadBtnVisibility = System.Windows.Visibility.Collapsed;
-                    // Unlike the other handlers, a copy failure here is not caught inside the
-                    // Invoke.
-                    CopyToTargetDirectory(item);
+                    // As in the other handlers, a copy failure is ignored, so the failed list is
+                    // still stored.
+                    try
+                    {
+                        CopyToTargetDirectory(item);
+                    }
+                    catch (Exception ex)
+                    {
+                    }
                     // The folder's failed list is keyed by title, and the first list stays. Two
                     // folders with the same title share one entry.
                     if (!errorFolders.ContainsKey(item.Title))
