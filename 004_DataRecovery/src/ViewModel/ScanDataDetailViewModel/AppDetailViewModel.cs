@@ -343,17 +343,18 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
             {
                 // Icons are decoded on a further thread so the list shows before every image is
                 // ready.
+                List<SinggleAppViewModel> iconList = _sourceData.ToList();
                 System.Threading.Thread thread = new System.Threading.Thread(() =>
                 {
-                    for (int i = 0; i < DataList.Count; i++)
+                    for (int i = 0; i < iconList.Count; i++)
                     {
-                        if (DataList[i].AppIcon != null && DataList[i].AppIcon.Count() > 0)
+                        if (iconList[i].AppIcon != null && iconList[i].AppIcon.Count() > 0)
                         {
                             // Invoke waits for the UI thread, so the captured i still points at
                             // this item.
                             Application.Current.Dispatcher.Invoke((Action)(() =>
                             {
-                                DataList[i].AppIconSource = ImageHelper.ConvertBytesToBitmapSource(DataList[i].AppIcon);
+                                iconList[i].AppIconSource = ImageHelper.ConvertBytesToBitmapSource(iconList[i].AppIcon);
                             }));
                         }
                         else
@@ -361,7 +362,7 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
                             // A null or empty icon array gets the packaged default image.
                             Application.Current.Dispatcher.Invoke((Action)(() =>
                             {
-                                DataList[i].AppIconSource = new BitmapImage(new Uri("pack://application:,,,/Resources/Images/DataDetailView/app.png"));
+                                iconList[i].AppIconSource = new BitmapImage(new Uri("pack://application:,,,/Resources/Images/DataDetailView/app.png"));
                             }));
                         }
                     }
