@@ -27,6 +27,7 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
         private List<AppPhotoViewModel> _sourceData = new List<AppPhotoViewModel>();
         private string _appPhotoCount = "";
         private ObservableCollection<AppPhotoViewModel> _dataList = new ObservableCollection<AppPhotoViewModel>();
+        private int _loadVersion;
         #region Property
 
         public string AppPhotoCount
@@ -125,6 +126,7 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
                 {
                     DataList.Clear();
                     _sourceData.Clear();
+                    _loadVersion++;
                     AppPhotoViewModel appPhotoVM = null;
                     foreach (AppFileViewModel appFVM in sourceDataModel.FilesList)
                     {
@@ -199,11 +201,13 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
         {
             if (this.sourceDataModel.FilesList != null && sourceDataModel.FilesList.Count > 0)
             {
+                int version = 0;
                 Application.Current.Dispatcher.Invoke(() =>
                 {
                     DefualtImage = new BitmapImage(new Uri("/Resources/Images/DataDetailView/default_image_photo.png", UriKind.Relative));
                     DataList.Clear();
                     _sourceData.Clear();
+                    version = ++_loadVersion;
                 });
 
                 foreach (AppFileViewModel appFVM in sourceDataModel.FilesList)
@@ -213,6 +217,8 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
                     // while loading instead of all at the end.
                     System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
                     {
+                        if (version != _loadVersion)
+                            return;
                         // Every item starts with the shared placeholder image; GetPhotoThumbnail
                         // replaces it later.
                         appPhotoVM.PhotoThumbnail = DefualtImage;
@@ -222,8 +228,13 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
                 }
                 // This runs after the loop's synchronous Invoke calls, so DataList already holds
                 // every item when it is copied into the search source.
-                _sourceData.AddRange(DataList);
-                ComputeAppPhotoCount();
+                Application.Current.Dispatcher.Invoke(() =>
+                {
+                    if (version != _loadVersion)
+                        return;
+                    _sourceData.AddRange(DataList);
+                    ComputeAppPhotoCount();
+                });
             }
             SetTitleName();
         }
