@@ -230,7 +230,6 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
                 strBd.Append(",");
                 if (!string.IsNullOrEmpty(info.MiddleName)) { strBd.Append(ExportTool.CovertSpecialChar(info.MiddleName)); }
                 strBd.Append(",");
-                if (!string.IsNullOrEmpty(info.LastName)) { strBd.Append(ExportTool.CovertSpecialChar(info.MiddleName)); }
                 strBd.Append(",");
                 if (!string.IsNullOrEmpty(info.Company)) { strBd.Append(ExportTool.CovertSpecialChar(info.Company)); }
                 strBd.Append(",");
@@ -363,9 +362,9 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
                                 retVal += "&iad;";
                                 retVal += info.Label;
                                 retVal += "&iap;";
-                                // Every anniversary entry must have a Date; .Value throws
-                                // InvalidOperationException when it is null.
-                                retVal += info.Date.Value.ToString("MM-dd-yyyy");
+                                // An anniversary without a date leaves the date part empty.
+                                if (info.Date != null)
+                                    retVal += info.Date.Value.ToString("MM-dd-yyyy");
                             }
                             if (retVal.StartsWith("&iad;"))
                             {
@@ -389,9 +388,9 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
                 strBd.AppendLine("BEGIN:VCARD");
                 strBd.AppendLine("VERSION:3.0");
                 strBd.AppendLine("FN;CHARSET=utf-8:" + item.FullName);
-                // N lists first, last and middle name in that order, each possibly empty.
+                // N lists last, first and middle name in that order, each possibly empty.
                 strBd.AppendLine("N;CHARSET=utf-8:" +
-                                                    item.FirstName + ";" + item.LastName + ";" + item.MiddleName);
+                                                    item.LastName + ";" + item.FirstName + ";" + item.MiddleName);
                 if (item.Birthdate != null) {strBd.AppendLine("BDAY:" +  item.Birthdate.Value.ToString("yyyy-MM-dd"));}
                 if (!string.IsNullOrEmpty(item.Notes)) { strBd.AppendLine("NOTE;CHARSET=utf-8:" + item.Notes); }
                 // ORG is written only when Company is set. Department then fills the second part
@@ -501,9 +500,10 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
                 {
                     foreach (ContactValueViewModel info in items)
                     {
-                        // Here too, each anniversary must have a Date; it is written as
-                        // yyyy-MM-dd.
-                        strBd.AppendLine("X-DATE;TYPE=" + info.Label + ":" +
+                        // An anniversary's Date is written as yyyy-MM-dd; one without a date is
+                        // left out.
+                        if (info.Date != null)
+                            strBd.AppendLine("X-DATE;TYPE=" + info.Label + ":" +
                                                                     info.Date.Value.ToString("yyyy-MM-dd"));
                     }
                 }
