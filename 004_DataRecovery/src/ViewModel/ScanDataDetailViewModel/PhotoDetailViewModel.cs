@@ -262,6 +262,7 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
                     DataList.Clear();
+                    _sourceData.Clear();
                     if (TotalPhotoSize != 0)
                     {
                         TotalPhotoSize = 0;
@@ -353,6 +354,7 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
             // that call.
             ObservableCollection<PhotoViewModel> dataList = DataList;
             _dataLists.Clear();
+            _sourcePhotoData.Clear();
 
             Application.Current.Dispatcher.Invoke(new Action(() =>
             {
@@ -630,6 +632,11 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
             {
                 // A new list is used here rather than clearing the old one.
                 _dataLists = new List<PhotoViewModel>();
+                _sourcePhotoData.Clear();
+                Application.Current.Dispatcher.Invoke(new Action(() =>
+                {
+                    PhotoDataList.Clear();
+                }));
                 foreach (DataViewModelBase vm in sourceDataModel.DataDetailList)
                 {
                     if (vm is PhotoViewModel)
@@ -823,9 +830,9 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
                 _recordSearch = searchText;
                 if (string.IsNullOrEmpty(searchText))
                 {
-                    // An empty search restores the original groups only when the shown group count
-                    // differs from the source.
-                    if (_sourcePhotoData.Count != PhotoDataList.Count)
+                    // An empty search restores the original groups only when the shown groups
+                    // differ from the source.
+                    if (!_sourcePhotoData.SequenceEqual(PhotoDataList))
                     {
                         ResetContactListData();
                     }
