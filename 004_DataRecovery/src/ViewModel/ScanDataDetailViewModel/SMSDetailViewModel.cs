@@ -177,6 +177,8 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
         }
 
         private object searchObject = new object();
+        private object _loadLock = new object();
+        private int _loadVersion = 0;
         
         /// <summary>
         /// According to the search text to find signfinte MessageCategive.
@@ -393,10 +395,13 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
         {
             if (MsgPanel == null)
                 return;
+            int loadVersion = Interlocked.Increment(ref _loadVersion);
             // Messages are loaded and bubbles are built on a worker thread. Every change to
             // MsgPanel goes through the dispatcher because panel elements belong to the UI thread.
             Thread thread = new Thread(new ThreadStart(() =>
              {
+                 lock (_loadLock)
+                 {
                  bool isiMessage = false;
                  // The conversation counts as iMessage when the service name, lowercased, starts
                  // with "i". A null or empty name means plain text message.
@@ -423,6 +428,8 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
 
                      foreach (var item in messageModels)
                      {
+                         if (loadVersion != Volatile.Read(ref _loadVersion))
+                             return;
                          //get the attachment each message has
                          List<AttachmentViewModel> Attachments = null;
                          // Attachment view models are built on the UI thread because they hold
@@ -480,7 +487,7 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
                              {
                                  // Splitting keeps empty pieces, so "a￼b" gives two pieces and a
                                  // trailing "￼" gives a last piece that is an empty string, which
-                                 // still gets its own text bubble.
+                                 // gets no text bubble of its own.
                                  string[] textAfterSplit = item.MsgText.Split('￼');
                                  if (textAfterSplit != null && textAfterSplit.Count() > 0)
                                  {
@@ -491,18 +498,19 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
                                      // attachment, then c.
                                      for (int i = 0; i < textAfterSplit.Length; i++)
                                      {
-                                         CreateMsgTextElement(textAfterSplit[i], isiMessage, isOthers);
+                                         if (i < textAfterSplit.Length - 1 || textAfterSplit[i].Length > 0)
+                                             CreateMsgTextElement(textAfterSplit[i], isiMessage, isOthers);
                                          if (Attachments != null && Attachments.Count > 0)
                                          {
                                              // After the last piece, an attachment is shown only
                                              // if the text ends on a mark. The last attachment in
-                                             // the list is used then, whatever the running count
-                                             // has reached.
+                                             // the list is used then, unless the running count
+                                             // shows it was already shown.
                                              if (i == textAfterSplit.Length - 1)
                                              {
                                                  // 65532 is the numeric value of the U+FFFC mark used
                                                  // in the split above.
-                                                 if (item.MsgText[item.MsgText.Length - 1] == 65532)
+                                                 if (item.MsgText[item.MsgText.Length - 1] == 65532 && attachCount < Attachments.Count)
                                                  {
                                                      AttachmentViewModel last = Attachments.Last();
                                                      bool horizontal = last.HorizontalImage == System.Windows.HorizontalAlignment.Left ? true : false;
@@ -536,6 +544,7 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
                              #endregion
                          }
                      }
+                 }
                  }
              }));
             thread.Start();
@@ -1007,9 +1016,9 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
                                 {
                                     if (model.IsDeleteData)
                                     {
-                                        // Filtered views always convert dates from the 2001 base,
-                                        // whatever the contact's IsNewDate flag is.
-                                        DateTime smsTime = CommonTool.GetDateTimeFromTimeStamp2001(model.Date);
+                                        // Filtered views convert dates with the contact's own
+                                        // time base, as chosen by its IsNewDate flag.
+                                        DateTime smsTime = model.IsNewDate ? CommonTool.GetDateTimeFromTimeStamp2001(model.Date) : CommonTool.GetDateTimeFromTimeStamp1970(model.Date);
                                         model.DateText = CommonTool.ConvertDateTimeToDateText(smsTime);
                                         ContactList.Add(model);
                                     }
@@ -1018,7 +1027,7 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
                                 {
                                     if (!model.IsDeleteData)
                                     {
-                                        DateTime smsTime = CommonTool.GetDateTimeFromTimeStamp2001(model.Date);
+                                        DateTime smsTime = model.IsNewDate ? CommonTool.GetDateTimeFromTimeStamp2001(model.Date) : CommonTool.GetDateTimeFromTimeStamp1970(model.Date);
                                         model.DateText = CommonTool.ConvertDateTimeToDateText(smsTime);
                                         ContactList.Add(model);
                                     }
