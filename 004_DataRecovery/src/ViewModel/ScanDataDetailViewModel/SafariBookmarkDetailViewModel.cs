@@ -220,8 +220,8 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
                 }
             }
             ComputeBookmarkCount();
-            // Rows are appended, never cleared, so reloading with a filter adds the same rows to
-            // the search source again.
+            // The search source is replaced with the rows just loaded.
+            _sourceData.Clear();
             _sourceData.AddRange(this.DataList);
             SetTitleName();
         }
