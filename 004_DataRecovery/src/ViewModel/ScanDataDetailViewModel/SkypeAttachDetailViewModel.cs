@@ -296,7 +296,7 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
                         }
                     }
                 }
-                catch (IOException ex)
+                catch (Exception ex)
                 {
                     ToolsBag.SysLog.LogMessager.WriteInfo("get backup attach thumbnail error" + ex.ToString());
                 }
