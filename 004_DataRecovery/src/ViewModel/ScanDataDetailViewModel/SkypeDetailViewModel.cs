@@ -642,9 +642,9 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
                 else
                 {
                     DateTime cacheDate = _cacheTime.Value;
-                    // SubDays returns the whole days of the TimeSpan, so a new separator is added
-                    // only once at least 24 hours have passed since the last one.
-                    int subDays = SubDays(cacheDate, receivedDate);
+                    // SubDays is given calendar dates, so a new separator is added whenever the
+                    // day changes since the last one.
+                    int subDays = SubDays(cacheDate.Date, receivedDate.Date);
                     if (subDays > 0)
                     {
                         CreateDayTimeText(receivedDate);
