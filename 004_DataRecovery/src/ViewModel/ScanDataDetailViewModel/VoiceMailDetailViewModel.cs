@@ -344,6 +344,7 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
                 }));
             }
 
+            ComputeVoiceMailCount();
             TitleName = LanguageResManager.GetResourceValue("text_ScanTypeButton_id_4") + " (" + VoiceMailCount + ")";
         }
         #endregion
