@@ -141,6 +141,7 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
                     }
                     // _sourceData keeps the unfiltered set. Searches filter from it, and clearing
                     // the search restores from it.
+                    _sourceData.Clear();
                     _sourceData.AddRange(DataList);
                 }));
                 // Only runs when the scan returned entries. Otherwise the title keeps whatever
