@@ -400,8 +400,7 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
 
         /// <summary>
         /// Returns null when the local path is empty, the file is missing or the file is empty.
-        /// Only IOException is caught; any other exception from opening or decoding passes to the
-        /// caller.
+        /// Any exception from opening or decoding is logged and null is returned.
         /// </summary>
         public ThumbnailData GetAttachThumbnailData(WAttachViewModel attachModel)
         {
@@ -422,7 +421,7 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
                         }
                     }
                 }
-                catch (IOException ex)
+                catch (Exception ex)
                 {
                     LogMessager.WriteInfo("get backup attach thumbnail error" + ex.ToString());
                 }
