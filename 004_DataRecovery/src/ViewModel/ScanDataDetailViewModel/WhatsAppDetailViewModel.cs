@@ -353,9 +353,9 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
                 else
                 {
                     DateTime cacheDate = _cacheTime.Value;
-                    // A header is added only when at least a full 24 hours separate this message
-                    // from the last header's time, as counted by SubDays.
-                    int count = SubDays(cacheDate, makedate);
+                    // A header is added only when this message falls on a later calendar day than
+                    // the last header's date, as counted by SubDays.
+                    int count = SubDays(cacheDate.Date, makedate.Date);
                     if (count > 0)
                     {
                         CreateDayTimeText(makedate);
