@@ -324,6 +324,7 @@ namespace DataRecovery.ViewModel.Windows
                             else
                             {
                                 this.clientConnection.Dispose();
+                                this.clientConnection = null;
                                 if (!p_download.HasExited)
                                 {
                                     p_download.Kill();
@@ -334,6 +335,7 @@ namespace DataRecovery.ViewModel.Windows
                         catch (Exception ex)
                         {
                             this.clientConnection.Dispose();
+                            this.clientConnection = null;
                             LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
                             // Kill is called without a HasExited check, unlike the
                             // handshake-failure branch.
