@@ -161,7 +161,7 @@ namespace DataRecovery.iCloud.Decryption
         static byte[] RemovePadding(int blocksize, byte[] data)
         {
             byte[] output = null;
-            if (data != null && data.Length > 0)
+            if (data != null && data.Length > 0 && data[data.Length - 1] <= data.Length)
             {
                 byte lastbyte = data[data.Length - 1];
                 int removebyte = (int)lastbyte;
