@@ -717,6 +717,7 @@ namespace SqliteDAO.DeviceData
                                     {
                                         //表calenadritem
                                         int newItemID = InsertCalendarItemRecord(item, sourceTargetCalendarIDs, sourceCmd, targetCmd);
+                                        if (newItemID < 0) { continue; }
 
                                         //表scheduledtaskcache
                                         if (version.Major >= 7 && _sourceVersion.Major >= 7)
@@ -780,7 +781,7 @@ namespace SqliteDAO.DeviceData
             using (SQLiteDataReader dr = sourceCmd.ExecuteReader())
             {
 
-                if (dr.Read())
+                while (dr.Read())
                 {
                     string sqlStr = @"insert into ExceptionDate (owner_id,date, sync_order)values(@owner_id,@date, @sync_order)";
                     targetCmd.CommandText = sqlStr;
@@ -791,7 +792,7 @@ namespace SqliteDAO.DeviceData
                         targetCmd.Parameters.AddWithValue("@date", date);
                         targetCmd.Parameters.AddWithValue("@sync_order", dr["sync_order"]);
                     }
-                    else { return; }
+                    else { continue; }
 
                     targetCmd.ExecuteNonQuery();
                 }
@@ -1049,7 +1050,7 @@ namespace SqliteDAO.DeviceData
             {
                 using (SQLiteDataReader dr = sourceCmd.ExecuteReader())
                 {
-                    if (dr.Read())
+                    while (dr.Read())
                     {
                         // Target version 5 has the short column set. Major version 9 and above
                         // with calendaritem_owner_id splits the owner into calendar and item;
@@ -1639,7 +1640,7 @@ namespace SqliteDAO.DeviceData
                     }
 
                     int source_storeid = Convert.ToInt32(dr["store_id"]);
-                    targetCmd.Parameters.AddWithValue("@store_id", 1);
+                    targetCmd.Parameters.AddWithValue("@store_id", sourceTagetStoreIDs.ContainsKey(source_storeid) ? sourceTagetStoreIDs[source_storeid] : 1);
                     string title = dr["title"].ToString();
                     targetCmd.Parameters.AddWithValue("@title", dr["title"]);
                     targetCmd.Parameters.AddWithValue("@flags", dr["flags"]);
@@ -2093,12 +2094,12 @@ namespace SqliteDAO.DeviceData
                         // into local time and is cut to midnight of that local date.
                         DateTime targetTimeL = new DateTime(2001, 1, 1, 0, 0, 0);
                         targetTimeL = targetTimeL.AddSeconds(item.StartTime).ToLocalTime();
-                        var temp = new DateTime(targetTimeL.Year, targetTimeL.Month, targetTimeL.Day, 0, 0, 0).ToLocalTime();
+                        var temp = new DateTime(targetTimeL.Year, targetTimeL.Month, targetTimeL.Day, 0, 0, 0, DateTimeKind.Local).ToUniversalTime();
                         TimeSpan sTimeSpan = new TimeSpan(temp.Ticks - epoch.Ticks);
                         targetCmd.CommandText = "insert into OccurrenceCache(day, event_id, calendar_id, store_id, occurrence_date, occurrence_start_date, occurrence_end_date) values(@day, @event_id, @calendar_id, @store_id, @occurrence_date, @occurrence_start_date, @occurrence_end_date)";
                         targetCmd.Parameters.AddWithValue("@day", sTimeSpan.TotalSeconds);
                         targetCmd.Parameters.AddWithValue("@event_id", itemId);
-                        targetCmd.Parameters.AddWithValue("@calendar_id", 2);
+                        targetCmd.Parameters.AddWithValue("@calendar_id", defaultCalendarId);
                         targetCmd.Parameters.AddWithValue("@store_id", defaultStoreId);
                         targetCmd.Parameters.AddWithValue("@occurrence_date", item.StartTime);
                         targetCmd.Parameters.AddWithValue("@occurrence_start_date", DBNull.Value);
