@@ -221,9 +221,8 @@ namespace SqliteDAO.DeviceData
                             callItem.ZNumberAvailability = dbDataReader["ZNUMBER_AVAILABILITY"] != DBNull.Value ? Convert.ToInt32(dbDataReader["ZNUMBER_AVAILABILITY"]) : 0;
                             callItem.ZOriginated = dbDataReader["ZORIGINATED"] != DBNull.Value ? Convert.ToInt32(dbDataReader["ZORIGINATED"]) : 0;
                             callItem.Read = dbDataReader["ZREAD"] != DBNull.Value ? Convert.ToInt32(dbDataReader["ZREAD"]) : 0;
-                            // Column 9 is ZDATE. A NULL date throws, and the catch then stops the
-                            // whole read.
-                            callItem.Date = dbDataReader.GetDouble(9);
+                            // Column 9 is ZDATE. A NULL date is read as 0.
+                            callItem.Date = dbDataReader.IsDBNull(9) ? 0 : dbDataReader.GetDouble(9);
                             callItem.Duration = dbDataReader["ZDURATION"] != DBNull.Value ? Convert.ToInt32(dbDataReader["ZDURATION"]) : 0;
 
                             //fix single data table only has zaddress column.
@@ -331,7 +330,7 @@ namespace SqliteDAO.DeviceData
                             CallHistoryModel callItem = new CallHistoryModel();
                             callItem.RowId = dbDataReader.GetInt32(0);
                             callItem.Address = dbDataReader["address"] != DBNull.Value ? dbDataReader["address"].ToString() : "";
-                            callItem.Date = dbDataReader.GetDouble(2);
+                            callItem.Date = dbDataReader.IsDBNull(2) ? 0 : dbDataReader.GetDouble(2);
                             callItem.Duration = dbDataReader["duration"] != DBNull.Value ? Convert.ToInt32(dbDataReader["duration"]) : 0;
                             callItem.Flags = dbDataReader["flags"] != DBNull.Value ? Convert.ToInt32(dbDataReader["flags"]) : 0;
                             callItem.Id = dbDataReader["id"] != DBNull.Value ? Convert.ToInt32(dbDataReader["id"]) : 0;
@@ -487,11 +486,14 @@ namespace SqliteDAO.DeviceData
             {
                 CommonMatchingMethod(CallHistoryList);
 
-                CommonMatchingMethod(CallHistoryDelItemList);
+                if (CallHistoryDelItemList != null)
+                {
+                    CommonMatchingMethod(CallHistoryDelItemList);
+                }
                 CloseContactDBCon();
 
                 //match contact
-                 if (contactsList!=null &&  contactsList.Count > 0)
+                 if (contactsList!=null &&  contactsList.Count > 0 && CallHistoryDelItemList != null)
                 {
                     foreach (CallHistoryModel thisCallItem in CallHistoryDelItemList)
                     {
@@ -735,9 +737,9 @@ namespace SqliteDAO.DeviceData
             if (QueryCareTableModel())
             {
                 DelDataSingleStand instence = DelDataSingleStand.CreateInstence();
-                // _version must be set here. The layout choice follows the target major, 8 and
-                // above meaning ZCALLRECORD.
-                if (_version.Major >= 8)
+                // The layout choice follows the target major, 8 and above meaning ZCALLRECORD.
+                // With no version known, it follows the table chosen by QueryCareTableModel.
+                if (_version != null ? _version.Major >= 8 : this.tableName == "ZCALLRECORD")
                 {
                     result = instence.QueryDelData(dbPath, this.tableName, new DelDataSingleStand.GetJson(GetNewCallResultJson), careColumnArray, careLen);
                 }
@@ -985,7 +987,7 @@ namespace SqliteDAO.DeviceData
             {
                 List<string> careColumns = new List<String>();
                 //for Compare Device
-                if (_version.Major >= 8)
+                if (_version != null ? _version.Major >= 8 : CheckTableExist("ZCALLRECORD"))
                 {
                     careColumns.Add("zaddress");
                     tableName = "ZCALLRECORD";
@@ -1126,6 +1128,7 @@ namespace SqliteDAO.DeviceData
                     using (SQLiteCommand targetCmd = new SQLiteCommand(dbConnection))
                     using (SQLiteTransaction trans = targetCmd.Connection.BeginTransaction())
                     {
+                        bool isRolledBack = false;
                         try
                         {
                             //choose merge methods by different versions.
@@ -1157,11 +1160,15 @@ namespace SqliteDAO.DeviceData
                             SuccessCount = 0;
                             LogMessager.WriteInfo("----Error----:Merge insert CallHistory error:" + ex.StackTrace.ToString() + ex.Message);
                             trans.Rollback();
+                            isRolledBack = true;
                         }
-                        // Commit runs even after the catch above has already called Rollback. The
+                        // Commit runs only when the catch above has not called Rollback. The
                         // merge methods catch their own exceptions, so this outer catch only sees
                         // failures raised outside their try blocks.
-                        trans.Commit();
+                        if (!isRolledBack)
+                        {
+                            trans.Commit();
+                        }
                     }
                 }
                 CloseDBCon(true);
@@ -1267,7 +1274,7 @@ namespace SqliteDAO.DeviceData
                                 targetCmd.Parameters.AddWithValue("@ZNUMBER_AVAILABILITY", reader["ZNUMBER_AVAILABILITY"]);
                                 targetCmd.Parameters.AddWithValue("@ZORIGINATED", reader["ZORIGINATED"]);
                                 targetCmd.Parameters.AddWithValue("@ZREAD", reader["ZREAD"]);
-                                double callHistoryDateNum = reader.GetDouble(8);
+                                double callHistoryDateNum = reader.IsDBNull(8) ? 0 : reader.GetDouble(8);
                                 // A zero or negative source date is stored as NULL rather than as
                                 // a zero date.
                                 if (callHistoryDateNum > 0)
@@ -1298,7 +1305,7 @@ namespace SqliteDAO.DeviceData
                                 }
                                 else
                                 {
-                                    callPhoneNumber = Encoding.Default.GetString(reader["ZADDRESS"] as byte[]);
+                                    callPhoneNumber = reader["ZADDRESS"] is byte[] ? Encoding.Default.GetString(reader["ZADDRESS"] as byte[]) : reader["ZADDRESS"].ToString();
                                     targetCmd.Parameters.AddWithValue("@ZADDRESS", reader["ZADDRESS"]);
                                 }
                                 
@@ -2170,6 +2177,7 @@ namespace SqliteDAO.DeviceData
                     using (SQLiteCommand targetCmd = new SQLiteCommand(dbConnection))
                     using (SQLiteTransaction trans = targetCmd.Connection.BeginTransaction())
                     {
+                        bool isRolledBack = false;
                         try
                         {
                             //insert deleted callhistory
@@ -2190,10 +2198,14 @@ namespace SqliteDAO.DeviceData
                         {
                             DelSuccessCount = 0;
                             trans.Rollback();
+                            isRolledBack = true;
                             LogMessager.WriteInfo(string.Format("insert deleted call data failed.stack:{0}message:{1}", ex.StackTrace, ex.Message));
                         }
-                        // As in InsertRecoverData, Commit follows any Rollback done in the catch.
-                        trans.Commit();
+                        // As in InsertRecoverData, Commit runs only when the catch has not rolled back.
+                        if (!isRolledBack)
+                        {
+                            trans.Commit();
+                        }
                     }
                 }
             }
@@ -2343,7 +2355,7 @@ namespace SqliteDAO.DeviceData
                 {
                     // Moving between low majors works as in MergeCallHistoryLowToLow: a lower
                     // target takes the pre-7 flag family and a higher target takes the 7 family.
-                    if (_version.Major < _sourceVersion.Major)
+                    if (_version.Major < 7 && _sourceVersion.Major == 7)
                     {
                         int title = item.Flags & 0xffff;
                         if (title == 0x1)
@@ -2371,7 +2383,7 @@ namespace SqliteDAO.DeviceData
                             targetCmd.Parameters.AddWithValue("@flags", 0x14);
                         }
                     }
-                    else if (_version.Major > _sourceVersion.Major)
+                    else if (_version.Major == 7 && _sourceVersion.Major < 7)
                     {
                         int title = item.Flags & 0xffff;
                         if (title == 0x5)
