@@ -474,10 +474,10 @@ namespace SqliteDAO.DeviceData
                                                             fileSize = fi.Length;
                                                         }
                                                         noteAttachment.FileSize = fileSize;
-                                                        // Only the first media attachment overall is added
-                                                        // to NoteAttachmentItemList, because it is added
-                                                        // only while the list is still empty.
-                                                        if (NoteAttachmentItemList != null && NoteAttachmentItemList.Count == 0)
+                                                        // Each media attachment is added to
+                                                        // NoteAttachmentItemList once; one already in the
+                                                        // list is not added again.
+                                                        if (NoteAttachmentItemList != null && !NoteAttachmentItemList.Contains(noteAttachment))
                                                         {
                                                             NoteAttachmentItemList.Add(noteAttachment);
                                                         }
