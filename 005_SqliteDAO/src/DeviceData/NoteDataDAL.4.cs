@@ -250,6 +250,10 @@ ZMERGEABLEDATA,ZMETADATA,ZATTACHMENT)values(@Z_ENT,@Z_OPT,@ZMARKEDFORDELETION,@Z
                                     break;
                                 }
                             }
+                            if (!hasInsertIDList)
+                            {
+                                targetCmd.Parameters.AddWithValue("@ZNOTE", acursor["ZNOTE"]);
+                            }
                         }
                         else
                         {
@@ -743,7 +747,7 @@ ZMERGEABLEDATA,ZMETADATA,ZATTACHMENT)values(@Z_ENT,@Z_OPT,@ZMARKEDFORDELETION,@Z
                         LogMessager.WriteInfo("ZICCLOUDSYNCINGOBJECT Exception StackTrace:" + ez.StackTrace + "\r\n Message:" + ez.Message);
                     }
                 }
-            if (tmpPk != 0)
+            if (tmpPk > 0)
             {
                 // The first mapping for an item wins.
                 if (!noteIDList.ContainsKey(item))
@@ -815,7 +819,7 @@ ZMERGEABLEDATA,ZMETADATA,ZATTACHMENT)values(@Z_ENT,@Z_OPT,@ZMARKEDFORDELETION,@Z
                             // Otherwise the attachment's own target key is registered under the
                             // source media key. When the media row arrives, it writes its key into
                             // this attachment.
-                            if (!mediaLists.ContainsKey(seletMedia))
+                            if (seletMedia != 0 && !mediaLists.ContainsKey(seletMedia))
                             {
                                 mediaLists.Add(seletMedia, tmpPk);
                             }
