@@ -650,15 +650,14 @@ namespace SqliteDAO.DeviceData
                             string picSavePath = savePath + picSaveRelativePath;
                             if (File.Exists(picSavePath))
                             {
-                                model.BackupPath = picSavePath;
+                                model.BackupThumbnailPath = picSavePath;
                                 return;
                             }
                         }
                     }
                     else
                     {
-                        // This thumbnail branch still excludes thumbnail entries, so it can only
-                        // find a full-size file, and it writes BackupPath rather than
+                        // This thumbnail branch looks up the thumbnail entry and writes
                         // BackupThumbnailPath.
                         if (iCloudCacheList == null)
                         {
@@ -667,14 +666,14 @@ namespace SqliteDAO.DeviceData
                         }
                         if (iCloudCacheList != null && iCloudCacheList.Count > 0)
                         {
-                            var findData = iCloudCacheList.Where(c => c.RelativePath.Contains(fileRelativePath) && !c.RelativePath.Contains("PhotoData/Thumbnails/V2"));
+                            var findData = iCloudCacheList.Where(c => c.RelativePath.Contains(fileRelativePath));
                             if (findData != null && findData.Count() > 0)
                             {
                                 iCloudCacheModel iCloudCache = findData.First();
                                 if (File.Exists(iCloudCache.SavePath))
                                 {
                                     filePath = iCloudCache.SavePath;
-                                    model.BackupPath = filePath;
+                                    model.BackupThumbnailPath = filePath;
                                     return;
                                 }
                             }
