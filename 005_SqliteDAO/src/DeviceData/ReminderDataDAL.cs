@@ -700,9 +700,13 @@ namespace SqliteDAO.DeviceData
                                     foreach (int item in compareKeys)
                                     {
                                         // newItemID is -1 when the source row was not found or the
-                                        // insert failed. The dependent inserts below still run
-                                        // with that id.
+                                        // insert failed. The dependent inserts below are then
+                                        // skipped.
                                         int newItemID = InsertCalendarItemRecord(item, sourceTargetCalendarIDs, sourceCmdSec, changeCmd);
+                                        if (newItemID == -1)
+                                        {
+                                            continue;
+                                        }
 
                                         // ScheduledTaskCache is only copied when both databases
                                         // are major version 7 or later.
@@ -748,8 +752,7 @@ namespace SqliteDAO.DeviceData
         }
 
         /// <summary>
-        /// Copies only the first ExceptionDate row of the source item. A date of 0 or less is not
-        /// copied.
+        /// Copies every ExceptionDate row of the source item. A date of 0 or less is not copied.
         /// </summary>
         private void InsertExceptionDateRecord(int item, int newItemID, SQLiteCommand sourceCmd, SQLiteCommand targetCmd)
         {
@@ -759,7 +762,7 @@ namespace SqliteDAO.DeviceData
             sourceCmd.Parameters.AddWithValue("@owner_id", item);
             using (SQLiteDataReader dbdr = sourceCmd.ExecuteReader())
             {
-                if (dbdr.Read())
+                while (dbdr.Read())
                 {
                     targetCmd.CommandText = "insert into ExceptionDate (owner_id,date, sync_order)"
                                               + "values(@owner_id,@date, @sync_order)";
@@ -772,7 +775,7 @@ namespace SqliteDAO.DeviceData
                     }
                     else
                     {
-                        return;
+                        continue;
                     }
                     targetCmd.ExecuteNonQuery();
                 }
@@ -2051,7 +2054,7 @@ namespace SqliteDAO.DeviceData
             {
                 targetCmd.CommandText = insertSql10;
             }
-            if (version.Major >= 8)
+            else if (version.Major >= 8)
             {
                 targetCmd.CommandText = insertSql8;
             }
