@@ -183,10 +183,10 @@ namespace SqliteDAO.DeviceData
 												item.LastName = sdr["c1last"] != null ? sdr["c1last"].ToString() : "";
 												item.MiddName = sdr["c2Middle"] != null ? sdr["c2Middle"].ToString() : "";
 												item.ImageBytes = QueryContactImage(dbid);
-												// With both first and last name empty this still
-												// yields " ", so the middle-name fallback only
-												// applies when ContactName is otherwise empty.
-												item.ContactName = item.FirstName + " " + item.LastName;
+												// With both first and last name empty this yields
+												// an empty string, so the middle-name fallback
+												// then applies.
+												item.ContactName = (item.FirstName + " " + item.LastName).Trim();
 												if (string.IsNullOrEmpty(item.ContactName))
 												{
 													item.ContactName = item.MiddName;
@@ -239,9 +239,9 @@ namespace SqliteDAO.DeviceData
 										  p.PhoneNumber = item.IsGroupMsg == true ? findHandleId.Split('|')[0] : null;
 										  try
 										  {
-											  // "hh" is the 12-hour clock with no AM/PM marker, so
-											  // morning and evening times format alike.
-											  p.ShotDateTime = Convert.ToDateTime(p.MsgDateText).ToString("hh:mm:ss");
+											  // "HH" is the 24-hour clock, so morning and evening
+											  // times stay distinct.
+											  p.ShotDateTime = Convert.ToDateTime(p.MsgDateText).ToString("HH:mm:ss");
 										  }
 										  catch (Exception ex)
 										  {
@@ -258,7 +258,7 @@ namespace SqliteDAO.DeviceData
 										  p.PhoneNumber = item.IsGroupMsg == true ? findHandleId.Split('|')[1] : null;
 										  try
 										  {
-											  p.ShotDateTime = Convert.ToDateTime(p.MsgDateText).ToString("hh:mm:ss");
+											  p.ShotDateTime = Convert.ToDateTime(p.MsgDateText).ToString("HH:mm:ss");
 										  }
 										  catch (Exception ex)
 										  {
@@ -271,7 +271,7 @@ namespace SqliteDAO.DeviceData
 								  }
 								  try
 								  {
-									  p.SendDateTime = Convert.ToDateTime(p.MsgDateText).ToString("hh:mm:ss");
+									  p.SendDateTime = Convert.ToDateTime(p.MsgDateText).ToString("HH:mm:ss");
 								  }
 								  catch (Exception ex)
 								  {
