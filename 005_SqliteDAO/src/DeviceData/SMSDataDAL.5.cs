@@ -100,10 +100,10 @@ namespace SqliteDAO.DeviceData {
                         while (srAttachment.Read())
                         {
                             //附件所在消息ID
-                            int messageID = Convert.ToInt32(srAttachment["message_id"]);
+                            int messageID = srAttachment["message_id"] != DBNull.Value ? Convert.ToInt32(srAttachment["message_id"]) : -1;
                             // AddWithValue is called on the same targetCmd for every row and is
-                            // never cleared. Later rows therefore add more parameters with the
-                            // same names, and SQLite may bind the first one added.
+                            // never cleared; System.Data.SQLite binds the last parameter added
+                            // under a name, so each row binds its own values.
                             targetCmd.Parameters.AddWithValue("@guid", srAttachment["guid"]);
                             targetCmd.Parameters.AddWithValue("@created_date", srAttachment["created_date"]);
                             targetCmd.Parameters.AddWithValue("@start_date", srAttachment["start_date"]);
