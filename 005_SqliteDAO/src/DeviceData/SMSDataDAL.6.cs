@@ -33,8 +33,7 @@ namespace SqliteDAO.DeviceData
             targetCmd.Parameters.AddWithValue("@date", item.MsgDate);
             targetCmd.Parameters.AddWithValue("@text", item.MsgText);
             // Only sent-unread (3) and received-read (2) get a flags value. Any other
-            // IsSent/IsRead pair adds no @flags parameter, so the insert binds whatever @flags is
-            // already on the command, or null if none is.
+            // IsSent/IsRead pair binds null for @flags.
             if (item.IsSent == 1 && item.IsRead == 0)
             {
                 targetCmd.Parameters.AddWithValue("@flags", 3);
@@ -42,6 +41,10 @@ namespace SqliteDAO.DeviceData
             else if (item.IsSent == 0 && item.IsRead == 1)
             {
                 targetCmd.Parameters.AddWithValue("@flags", 2);
+            }
+            else
+            {
+                targetCmd.Parameters.AddWithValue("@flags", DBNull.Value);
             }
             targetCmd.Parameters.AddWithValue("@replace", 0);
             targetCmd.Parameters.AddWithValue("@group_id", groupId);
