@@ -275,7 +275,9 @@ namespace SqliteDAO.DeviceData
                                             smschat.ChatIdentifier = sdrChat["chat_identifier"] != DBNull.Value ? sdrChat["chat_identifier"].ToString() : "";
                                             smschat.AccountLogin = sdrChat["account_login"] != DBNull.Value ? sdrChat["account_login"].ToString() : "";
                                             smschat.CacheRoomNames= sdrChat["room_name"] != DBNull.Value ? sdrChat["room_name"].ToString() : "";
-                                            List<object> addressobj = (List<object>)PListReadWrite.readPlist(sdrChat["participants"] != DBNull.Value ? sdrChat["participants"] as byte[] : null);
+                                            byte[] participants = sdrChat["participants"] != DBNull.Value ? sdrChat["participants"] as byte[] : null;
+                                            List<object> addressobj = participants != null ? PListReadWrite.readPlist(participants) as List<object> : null;
+                                            if (addressobj != null)
                                             foreach (object item in addressobj)
                                             {
                                                 smschat.AddressList.Add(item.ToString());
@@ -326,12 +328,18 @@ namespace SqliteDAO.DeviceData
                             {
                                 sb.Append("where group_id =");
                                 sb.Append(item.GroupId);
-                                sb.Append(" and address=@address");
+                                sb.Append(" and address in (@address");
                                 string firstAddress = "";
                                 if (item.AddressList != null && item.AddressList.Count > 0)
                                 {
                                     firstAddress = item.AddressList[0];
+                                    for (int i = 1; i < item.AddressList.Count; i++)
+                                    {
+                                        sb.Append(",@address" + i);
+                                        cmdQuery.Parameters.AddWithValue("@address" + i, item.AddressList[i]);
+                                    }
                                 }
+                                sb.Append(")");
                                 cmdQuery.Parameters.AddWithValue("@address", firstAddress);
 
                             }
@@ -540,7 +548,7 @@ namespace SqliteDAO.DeviceData
             }
             attachmentInfoDic.Add("head", headchar);
             string lastkey = "";
-            while (true)
+            while (backLength + 38 <= attDataByteArr.Length)
             {
                 byte[] attachmentlocalbyte = new byte[38];
                 for (int c = 0; c != 38; c++)
@@ -563,6 +571,8 @@ namespace SqliteDAO.DeviceData
                 }
                 else
                 {
+                    if (backLength + 4 > attDataByteArr.Length)
+                        break;
                     byte[] endlocalbyte = new byte[4];
                     for (int c = 0; c != 4; c++)
                     {
