@@ -349,9 +349,9 @@ namespace SqliteDAO.DeviceData
                                 {
                                     foreach (int key in keyReplaceIds)
                                     {
-                                        // AddWithValue is called on every iteration without
-                                        // clearing the parameters, so one named parameter collects
-                                        // several entries across keys.
+                                        // The parameters are cleared on every iteration so the
+                                        // named parameter holds only the current key.
+                                        sourceCmd.Parameters.Clear();
                                         sourceCmd.Parameters.AddWithValue("@ROWID", key);
 
                                         using (SQLiteDataReader reader = sourceCmd.ExecuteReader())
@@ -360,6 +360,7 @@ namespace SqliteDAO.DeviceData
                                             {
                                                 CheckSuspendThread();
 
+                                                targetCmd.Parameters.Clear();
                                                 targetCmd.Parameters.AddWithValue("@remote_uid", reader["remote_uid"]);
                                                 targetCmd.Parameters.AddWithValue("@date", reader["date"]);
                                                 targetCmd.Parameters.AddWithValue("@token", reader["token"]);
