@@ -68,7 +68,7 @@ namespace SqliteDAO.DeviceData
 
         /// <summary>
         /// The starting value for the names of sessions created from recovered messages.
-        /// GetWhatsAppResultJson increments it once per column.
+        /// GetWhatsAppResultJson increments it once per row.
         /// </summary>
         private double deleChatTimeSpan = Tools.ConvertCurrentToHightTime();
 
@@ -430,9 +430,15 @@ namespace SqliteDAO.DeviceData
                         mlmodel.ChatSession = dr["ZCHATSESSION"] != DBNull.Value ? Convert.ToInt32(dr["ZCHATSESSION"]) : 0;
                         mlmodel.IsFromMe = dr["ZISFROMME"] != DBNull.Value ? Convert.ToInt32(dr["ZISFROMME"]) : 0;
                         mlmodel.AttachmentItem = dr["ZMEDIAITEM"] != DBNull.Value ? Convert.ToInt32(dr["ZMEDIAITEM"]) : 0;
-                        // GetDecimal is not guarded here. A NULL or non-numeric ZMESSAGEDATE
-                        // throws, and that stops the whole session query.
-                        mlmodel.MsgDate = dr.GetDecimal(6);
+                        // A NULL or non-numeric ZMESSAGEDATE falls back to zero and the row is kept.
+                        try
+                        {
+                            mlmodel.MsgDate = dr.GetDecimal(6);
+                        }
+                        catch
+                        {
+                            mlmodel.MsgDate = decimal.Zero;
+                        }
                         mlmodel.FromJID = dr["ZFROMJID"] != DBNull.Value ? dr["ZFROMJID"].ToString() : "";
                         mlmodel.ToJID = dr["ZTOJID"] != DBNull.Value ? dr["ZTOJID"].ToString() : "";
                         mlmodel.PushName = dr["ZPUSHNAME"] != DBNull.Value ? dr["ZPUSHNAME"].ToString() : "";
@@ -619,7 +625,14 @@ namespace SqliteDAO.DeviceData
                                 // reaches Convert.ToInt32. Column 2 is ZCREATIONDATE.
                                 model.ZPK = dr["Z_PK"] != null ? Convert.ToInt32(dr["Z_PK"]) : 0;
                                 model.ChatSession = dr["ZCHATSESSION"] != null ? Convert.ToInt32(dr["ZCHATSESSION"]) : 0;
-                                model.CreateGroupDate = dr.GetDecimal(2);
+                                try
+                                {
+                                    model.CreateGroupDate = dr.GetDecimal(2);
+                                }
+                                catch
+                                {
+                                    model.CreateGroupDate = decimal.Zero;
+                                }
                                 model.CreateGroupJid = dr["ZCREATORJID"] != DBNull.Value ? dr["ZCREATORJID"].ToString() : "";
                                 model.PictureId = dr["ZPICTUREID"] != DBNull.Value ? dr["ZPICTUREID"].ToString() : "";
                                 model.PicturePath = dr["ZPICTUREPATH"] != DBNull.Value ? dr["ZPICTUREPATH"].ToString() : "";
@@ -686,9 +699,8 @@ namespace SqliteDAO.DeviceData
             {
                 return;
             }
-            // Contains with an empty thumb path matches any entry, so the first file in the domain
-            // is copied.
-            var threiItem = whatsDomain.Find(s => s.FilePath.Contains(msgattach.AttachThumbPath));
+            // An empty thumb path is not looked up, since Contains would match any entry.
+            var threiItem = string.IsNullOrEmpty(msgattach.AttachThumbPath) ? null : whatsDomain.Find(s => s.FilePath.Contains(msgattach.AttachThumbPath));
             if (threiItem != null)
             {
                 string newPath = "";
@@ -708,7 +720,7 @@ namespace SqliteDAO.DeviceData
                 }
             }
 
-            var attlocalItem = whatsDomain.Find(s => s.FilePath.Contains(msgattach.AttachLocalPath));
+            var attlocalItem = string.IsNullOrEmpty(msgattach.AttachLocalPath) ? null : whatsDomain.Find(s => s.FilePath.Contains(msgattach.AttachLocalPath));
             if (attlocalItem != null)
             {
                 string tmpNewPath = "";
@@ -851,6 +863,8 @@ namespace SqliteDAO.DeviceData
                                 }
                             }
                         }
+                    }
+                }
                         index++;
                         // Each recovered row moves this value forward by one, so every session
                         // created for orphaned deleted messages gets its own timestamp-based name.
@@ -893,8 +907,6 @@ namespace SqliteDAO.DeviceData
                         {
                             CreateNewDelChatModel(smsDataModel, chatsess);
                         }
-                    }
-                }
             }
         }
 
