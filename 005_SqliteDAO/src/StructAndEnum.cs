@@ -43,6 +43,7 @@ namespace SqliteDAO
     [CLSCompliant(true)]
     internal struct AMRecoveryDevice
     {
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 0x14)]
         public string device_id; //0x0  (16 for normal usb1, 22 for usb2) 
         public IntPtr callback; //0x14
         public IntPtr user_info; //0x18
