@@ -310,10 +310,10 @@ namespace SqliteDAO.Utility
             {
                 bool isRead = true;
                 byte[] result = null;
-                using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.ReadWrite))
+                using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Read))
                 {
-                    // Files of 16 bytes or fewer never match. The stream is opened for ReadWrite,
-                    // so a file that cannot be opened for writing throws, gets logged, and returns
+                    // Files of 16 bytes or fewer never match. The stream is opened for Read,
+                    // so a file that cannot be opened for reading throws, gets logged, and returns
                     // false.
                     if (stream.Length > 16)
                     {
@@ -361,7 +361,7 @@ namespace SqliteDAO.Utility
             {
                 bool isRead = true;
                 byte[] result = null;
-                using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.ReadWrite))
+                using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Read))
                 {
                     if (stream.Length > 16)
                     {
@@ -404,7 +404,7 @@ namespace SqliteDAO.Utility
             {
                 bool isRead = true;
                 byte[] result = null;
-                using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.ReadWrite))
+                using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Read))
                 {
                     if (stream.Length > 16)
                     {
