@@ -337,7 +337,7 @@ namespace SqliteDAO.Utility
 
             contentStart += 5;
 
-            if (decompressData.Length - 12 > 128)
+            if (decompressData.Length - 12 >= 128)
             {
                 contentStart += 2;
             }
@@ -353,7 +353,7 @@ namespace SqliteDAO.Utility
             // "{0:x}" gives unpadded lowercase hex, so "1a" means exactly 0x1A.
             for (int i = contentStart; i < decompressData.Count(); i++)
             {
-                if (String.Format("{0:x}", decompressData[i]) == "1a")
+                if (i >= contentStart + (decompressData[contentStart] >= 128 ? 2 : 1) && String.Format("{0:x}", decompressData[i]) == "1a")
                 {
                     break;
                 }
