@@ -64,6 +64,10 @@ namespace ToolsBag.BackupTools
         /// <returns></returns>
         public Dictionary<string, List<ManifestDataModel>> ReadManifestDataBase()
         {
+            if (MbFileModelList == null)
+            {
+                MbFileModelList = new List<ManifestDataModel>();
+            }
             if (MbFileModelList != null && MbFileModelList.Count > 0)
             {
                 MbFileModelList.Clear();
