@@ -139,14 +139,17 @@ namespace ToolsBag.GoogleTracing.Model
         {
             // Drains the whole in-memory queue into a copy, leaving the in-memory queue empty.
             Queue<string> tmpQueue = new Queue<string>();
-            while (true)
+            lock (lockHelper)
             {
-                if (_googleMsgQueue == null || _googleMsgQueue.Count < 1)
+                while (true)
                 {
-                    break;
+                    if (_googleMsgQueue == null || _googleMsgQueue.Count < 1)
+                    {
+                        break;
+                    }
+                    string tmpMsg = _googleMsgQueue.Dequeue();
+                    tmpQueue.Enqueue(tmpMsg);
                 }
-                string tmpMsg = _googleMsgQueue.Dequeue();
-                tmpQueue.Enqueue(tmpMsg);
             }
             BinarySerialize<Queue<string>> seri = new BinarySerialize<Queue<string>>();
             // Writes only when no file exists yet; an existing file is never overwritten.
@@ -176,7 +179,10 @@ namespace ToolsBag.GoogleTracing.Model
             {
                 return;
             }
-            _googleMsgQueue.Enqueue(googleMsg);
+            lock (lockHelper)
+            {
+                _googleMsgQueue.Enqueue(googleMsg);
+            }
             // Ticks are 100 ns, so dividing by 10,000,000 gives seconds: 25,000,000 ticks is 2.5
             // s.
             currentTime = DateTime.Now.Ticks / (10 * 1000 * 1000.0);
@@ -207,11 +213,15 @@ namespace ToolsBag.GoogleTracing.Model
                             // again.
                             while(true)
                             {
-                                if (_googleMsgQueue.Count < 1)
+                                string tmpMsg;
+                                lock (lockHelper)
                                 {
-                                    break;
+                                    if (_googleMsgQueue.Count < 1)
+                                    {
+                                        break;
+                                    }
+                                    tmpMsg = _googleMsgQueue.Dequeue();
                                 }
-                                string tmpMsg = _googleMsgQueue.Dequeue();
                                 SendMsgToGoogle(tmpMsg);
                             }
                             // Reset after draining so the next call can start a new sender.
