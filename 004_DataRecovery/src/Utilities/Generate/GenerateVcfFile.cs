@@ -246,9 +246,9 @@ namespace DataRecovery.Utilities.Generate
                 sb.AppendLine(@"VERSION:3.0");
 
                 sb.AppendLine(@"FN;CHARSET=utf-8:" + item.FullName);
-                // The N components are written as first name, last name, then middle name,
+                // The N components are written as last name, first name, then middle name,
                 // separated by semicolons.
-                sb.AppendLine(@"N;CHARSET=utf-8:" + item.FirstName + ";" + item.LastName + ";" + item.MiddleName);
+                sb.AppendLine(@"N;CHARSET=utf-8:" + item.LastName + ";" + item.FirstName + ";" + item.MiddleName);
                 if (item.Birthdate.HasValue)
                 {
                     // The birthday is written as an ISO date, for example 1990-07-04.
@@ -369,8 +369,10 @@ namespace DataRecovery.Utilities.Generate
                 {
                     foreach (var temp in phoneList)
                     {
-                        // Dates use the same yyyy-MM-dd form as BDAY.
-                        sb.AppendLine(@"X-DATE;TYPE=" + temp.Label + @":" + temp.Date.Value.ToString("yyyy-MM-dd"));
+                        // Dates use the same yyyy-MM-dd form as BDAY; an anniversary without a
+                        // date is left out.
+                        if (temp.Date.HasValue)
+                            sb.AppendLine(@"X-DATE;TYPE=" + temp.Label + @":" + temp.Date.Value.ToString("yyyy-MM-dd"));
                     }
                 }
                 sb.AppendLine(@"END:VCARD");
