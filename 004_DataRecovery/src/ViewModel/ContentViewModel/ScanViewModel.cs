@@ -231,7 +231,6 @@ namespace DataRecovery.ViewModel.ContentViewModel
                         }
                         ContactManager manager = new ContactManager(db, GetBackupFile("HomeDomain", "Library/AddressBook/AddressBookImages.sqlitedb"));
                         List<SqliteDAO.Model.ContactModel> contacts = manager.QueryData() ?? new List<SqliteDAO.Model.ContactModel>();
-                        manager.QueryDeletedContact(contacts);
                         foreach (SqliteDAO.Model.ContactModel contact in contacts)
                         {
                             model.DataDetailList.Add(ToContactViewModel(contact));
@@ -349,7 +348,6 @@ namespace DataRecovery.ViewModel.ContentViewModel
                         }
                         BookmarkManager manager = new BookmarkManager(db);
                         List<BookmarkModel> bookmarks = manager.QueryData() ?? new List<BookmarkModel>();
-                        manager.QureyDeleteData(bookmarks);
                         foreach (BookmarkModel bookmark in bookmarks)
                         {
                             SafariBookmarkViewModel vm = new SafariBookmarkViewModel();
