@@ -163,11 +163,16 @@ namespace DataRecovery.View.DataDetailViews
         /// </summary>
         private void TickEventMethod(object sender, EventArgs e)
         {
+            // While a previous search is still running, the timer keeps ticking and retries.
+            if (_search)
+            {
+                return;
+            }
             _timer.Stop();
             _timer = null;
             AppDetailViewModel contactVM = this.DataContext as AppDetailViewModel;
-            // Search runs on a worker thread to keep typing responsive; if one search is still
-            // running, this one is dropped.
+            // Search runs on a worker thread to keep typing responsive; while one search is still
+            // running, the timer keeps ticking and this one waits.
             Thread t = new Thread(new ThreadStart(() =>
             {
                 if (_search)

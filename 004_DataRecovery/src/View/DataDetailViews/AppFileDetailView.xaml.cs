@@ -128,6 +128,11 @@ namespace DataRecovery.View.DataDetailViews
         /// <param name="e"></param>
         private void TickEventMethod(object sender, EventArgs e)
         {
+            // While a previous search is still running, the timer keeps ticking and retries.
+            if (_search)
+            {
+                return;
+            }
             _timer.Stop();
             // Clearing the timer lets the next keystroke start a new debounce cycle.
             _timer = null;//触发过后将定时器置为null
@@ -136,7 +141,7 @@ namespace DataRecovery.View.DataDetailViews
 
             Thread t = new Thread(() =>
             {
-                // A search that starts while another is running is dropped rather than queued. The
+                // A tick waits while another search is running, so this check rarely fires. The
                 // flag is not synchronized between threads.
                 if (_search)
                 {

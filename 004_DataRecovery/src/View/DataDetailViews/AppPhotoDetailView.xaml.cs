@@ -234,6 +234,11 @@ namespace DataRecovery.View.DataDetailViews
         /// </summary>
         private void TickEventMethod(object sender, EventArgs e)
         {
+            // While a previous search is still running, the timer keeps ticking and retries.
+            if (_search)
+            {
+                return;
+            }
             // Clearing the timer lets the next keystroke start a new one-second wait.
             _timer.Stop();
             _timer = null;
@@ -304,7 +309,7 @@ namespace DataRecovery.View.DataDetailViews
         private void TextBox_LostFocus(object sender, RoutedEventArgs e)
         {
             TextBox box = sender as TextBox;
-            if (string.IsNullOrEmpty(box.Tag.ToString()))
+            if (string.IsNullOrEmpty(box.Tag.ToString()) && string.IsNullOrEmpty(box.Text))
             {
                 box.Tag = "search";
                 box.Text = LanguageResManager.GetResourceValue("MainView_id_1");

@@ -198,6 +198,11 @@ namespace DataRecovery.View.DataDetailViews
         /// <param name="e"></param>
         private void TickEventMethod(object sender, EventArgs e)
         {
+            // While a previous search is still running, the timer keeps ticking and retries.
+            if (_search)
+            {
+                return;
+            }
             // Stopping and dropping the timer lets the next keystroke start a new one. The search
             // runs one second after the first keystroke of a burst and uses whatever text is
             // current then.
@@ -273,7 +278,7 @@ namespace DataRecovery.View.DataDetailViews
         private void TextBox_LostFocus(object sender, RoutedEventArgs e)
         {
             TextBox txtBox = sender as TextBox;
-            if (String.IsNullOrEmpty(txtBox.Tag.ToString()))
+            if (String.IsNullOrEmpty(txtBox.Tag.ToString()) && String.IsNullOrEmpty(txtBox.Text))
             {
                 // Tag is set before Text, so the TextChanged raised by restoring the placeholder
                 // is not treated as a search.

@@ -600,6 +600,11 @@ namespace DataRecovery.View.DataDetailViews
         /// </summary>
         private void TickEventMethod(object sender, EventArgs e)
         {
+            // While a previous search is still running, the timer keeps ticking and retries.
+            if (_search)
+            {
+                return;
+            }
             // The timer is stopped and dropped so the next keystroke creates a new one.
             _timer.Stop();
             _timer = null;

@@ -70,6 +70,11 @@ namespace DataRecovery.View.DataDetailViews
 
         private void TickEventMethod(object sender, EventArgs e)
         {
+            // While a previous search is still running, the timer keeps ticking and retries.
+            if (_search)
+            {
+                return;
+            }
             // Stopping and clearing the timer lets the next keystroke start a fresh one-second
             // delay.
             _timer.Stop();
@@ -79,8 +84,8 @@ namespace DataRecovery.View.DataDetailViews
             MessageAttachDetailViewModel attVM = this.DataContext as MessageAttachDetailViewModel;
             Thread thread = new Thread(new ThreadStart(() =>
                 {
-                    // A tick that arrives while an earlier search is still running is dropped, not
-                    // queued.
+                    // A tick that arrives while an earlier search is still running waits for it, so
+                    // this check rarely fires.
                     if (_search)
                     {
                         return;

@@ -272,6 +272,11 @@ namespace DataRecovery.View.DataDetailViews
         #region 时间差到达后的操作
         private void TickEventMethod(object sender, EventArgs e)
         {
+            // While a previous search is still running, the timer keeps ticking and retries.
+            if (this._search)
+            {
+                return;
+            }
             // Stopping and clearing the timer lets the next keystroke start a new one-second wait.
             this._timer.Stop();
             this._timer = null;

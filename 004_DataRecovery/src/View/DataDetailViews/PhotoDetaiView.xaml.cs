@@ -300,6 +300,11 @@ namespace DataRecovery.View.DataDetailViews
 
         private void TickEventMethod(object sender, EventArgs e)
         {
+            // While a previous search is still running, the timer keeps ticking and retries.
+            if (_search)
+            {
+                return;
+            }
             // The timer is stopped and set to null so the next keystroke starts a new one-second
             // wait.
             _timer.Stop();
@@ -381,8 +386,8 @@ namespace DataRecovery.View.DataDetailViews
         {
             TextBox textbox = sender as TextBox;
             // An empty Tag means the user has typed, so the placeholder and the "search" Tag are
-            // put back on blur; note this happens even when the box still holds text.
-            if (string.IsNullOrEmpty(textbox.Tag.ToString()))
+            // put back on blur when the box is empty.
+            if (string.IsNullOrEmpty(textbox.Tag.ToString()) && string.IsNullOrEmpty(textbox.Text))
             {
                 textbox.Tag = "search";
                 textbox.Text = LanguageResManager.GetResourceValue("MainView_id_1");

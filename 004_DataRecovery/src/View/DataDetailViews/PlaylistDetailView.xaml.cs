@@ -27,8 +27,8 @@ namespace DataRecovery.View.DataDetailViews
         private int showType = 0;//0所有数据，-1已删除，1未删除
         #region 搜索功能
         /// <summary>
-        /// Set while a search thread runs, so a tick that arrives during a search is dropped rather
-        /// than queued.
+        /// Set while a search thread runs, so a tick that arrives during a search waits for the
+        /// next one.
         /// </summary>
         bool _search;
         private string _searchText = "";//输入框内容
@@ -316,6 +316,11 @@ namespace DataRecovery.View.DataDetailViews
 
         private void TickEventMethod(object sender, EventArgs e)
         {
+            // While a previous search is still running, the timer keeps ticking and retries.
+            if (this._search)
+            {
+                return;
+            }
             _timer.Stop();
             _timer = null;
             PlaylistDetailViewModel contactVM = this.DataContext as PlaylistDetailViewModel;
@@ -385,9 +390,9 @@ namespace DataRecovery.View.DataDetailViews
         private void TextBox_LostFocus(object sender, RoutedEventArgs e)
         {
             TextBox text = sender as TextBox;
-            // This only runs if GotFocus cleared the Tag. It restores the placeholder even when
-            // the user has typed text.
-            if (String.IsNullOrEmpty(text.Tag.ToString()))
+            // This only runs if GotFocus cleared the Tag. It restores the placeholder only when
+            // the box is empty.
+            if (String.IsNullOrEmpty(text.Tag.ToString()) && String.IsNullOrEmpty(text.Text))
             {
                 text.Tag = "search";
                 text.Text = LanguageResManager.GetResourceValue("MainView_id_1");

@@ -198,6 +198,11 @@ namespace DataRecovery.View.DataDetailViews
         /// </summary>
         private void TickEventMethod(object sender, EventArgs e)
         {
+            // While a previous search is still running, the timer keeps ticking and retries.
+            if (_search)
+            {
+                return;
+            }
             _timer.Stop();
             _timer = null;
             SafariBookmarkDetailViewModel contactVM = this.DataContext as SafariBookmarkDetailViewModel;
@@ -261,9 +266,9 @@ namespace DataRecovery.View.DataDetailViews
         private void TextBox_LostFocus(object sender, RoutedEventArgs e)
         {
             TextBox textBox = sender as TextBox;
-            // An empty Tag means the user was typing; leaving the box restores the placeholder and
-            // its "search" marker.
-            if (String.IsNullOrEmpty(textBox.Tag.ToString()))
+            // An empty Tag means the user was typing; leaving the box empty restores the
+            // placeholder and its "search" marker.
+            if (String.IsNullOrEmpty(textBox.Tag.ToString()) && String.IsNullOrEmpty(textBox.Text))
             {
                 textBox.Tag = "search";
                 textBox.Text = LanguageResManager.GetResourceValue("MainView_id_1");

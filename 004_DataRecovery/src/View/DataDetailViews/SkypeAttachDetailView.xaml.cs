@@ -66,6 +66,11 @@ namespace DataRecovery.View.DataDetailViews
         /// </summary>
         private void TickEventMethod(object sender, EventArgs e)
         {
+            // While a previous search is still running, the timer keeps ticking and retries.
+            if (_search)
+            {
+                return;
+            }
             _timer.Stop();
             _timer = null;
 
@@ -132,7 +137,7 @@ namespace DataRecovery.View.DataDetailViews
         private void TextBox_LostFocus(object sender, RoutedEventArgs e)
         {
             TextBox txt = (sender) as TextBox;
-            if (string.IsNullOrEmpty(txt.Tag.ToString()))
+            if (string.IsNullOrEmpty(txt.Tag.ToString()) && string.IsNullOrEmpty(txt.Text))
             {
                 // The Tag is set first, so putting the placeholder back does not trigger a search.
                 txt.Tag = "search";

@@ -225,6 +225,11 @@ namespace DataRecovery.View.DataDetailViews
 
         private void TickEventMethod(object sender, EventArgs e)
         {
+            // While a previous search is still running, the timer keeps ticking and retries.
+            if (_search)
+            {
+                return;
+            }
             // 关闭计时器
             _timer.Stop();
             // Dropping the timer lets the next keystroke start a fresh one-second wait.
@@ -289,7 +294,7 @@ namespace DataRecovery.View.DataDetailViews
         private void TextBox_LostFocus(object sender, RoutedEventArgs e)
         {
             TextBox textbox = sender as TextBox;
-            if (String.IsNullOrEmpty(textbox.Tag.ToString()))
+            if (String.IsNullOrEmpty(textbox.Tag.ToString()) && String.IsNullOrEmpty(textbox.Text))
             {
                 // Tag is set before Text so that writing the placeholder is skipped by
                 // TextChanged.

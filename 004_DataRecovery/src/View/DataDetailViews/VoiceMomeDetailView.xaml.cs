@@ -70,12 +70,17 @@ namespace DataRecovery.View.DataDetailViews
 
         private void TickEventMethod(object sender, EventArgs e)
         {
+            // While a previous search is still running, the timer keeps ticking and retries.
+            if (_search)
+            {
+                return;
+            }
             _timer.Stop();
             _timer = null;
             VoiceMomeDetailViewModel contactVM = this.DataContext as VoiceMomeDetailViewModel;
 
-            // The search runs off the UI thread; _search drops a new request while one is running,
-            // and it is set without a lock.
+            // The search runs off the UI thread; while one is running the timer keeps ticking, and
+            // _search is set without a lock.
             Thread workThead = new Thread(new ThreadStart(delegate()
             {
                 if (_search)
@@ -139,8 +144,8 @@ namespace DataRecovery.View.DataDetailViews
             TextBox tb = sender as TextBox;
 
             // An empty Tag means the user had focused the box, so the placeholder is restored on
-            // leaving.
-            if (string.IsNullOrEmpty(tb.Tag.ToString()))
+            // leaving it empty.
+            if (string.IsNullOrEmpty(tb.Tag.ToString()) && string.IsNullOrEmpty(tb.Text))
             {
                 tb.Tag = "search";
                 tb.Text = LanguageResManager.GetResourceValue("MainView_id_1");

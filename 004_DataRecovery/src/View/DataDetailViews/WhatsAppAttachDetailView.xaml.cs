@@ -61,6 +61,11 @@ namespace DataRecovery.View.DataDetailViews
 
         private void TickEventMethod(object sender, EventArgs e)
         {
+            // While a previous search is still running, the timer keeps ticking and retries.
+            if (this._search)
+            {
+                return;
+            }
             // Stopping and clearing the timer lets the next keystroke start a fresh one-second
             // wait.
             _timer.Stop();
@@ -71,7 +76,7 @@ namespace DataRecovery.View.DataDetailViews
             // The search runs off the UI thread so filtering does not freeze the view.
             Thread thread = new Thread(() =>
             {
-                // If a search is still running, this tick is dropped rather than queued.
+                // A tick waits while a search is still running, so this check rarely fires.
                 if (_search == true)
                     return;
 
@@ -132,7 +137,7 @@ namespace DataRecovery.View.DataDetailViews
         private void TextBox_LostFocus(object sender, RoutedEventArgs e)
         {
             TextBox tb = sender as TextBox;
-            if (string.IsNullOrEmpty(tb.Tag.ToString()))
+            if (string.IsNullOrEmpty(tb.Tag.ToString()) && string.IsNullOrEmpty(tb.Text))
             {
                 // The Tag is set before the placeholder text, so the TextChanged it raises is
                 // ignored.

@@ -288,10 +288,15 @@ namespace DataRecovery.View.DataDetailViews
 
         /// <summary>
         /// Clearing the timer lets the next keystroke start a new one. A tick that arrives while an
-        /// earlier search is still running is dropped.
+        /// earlier search is still running leaves the timer ticking until it ends.
         /// </summary>
         private void TickEventMethod(object sender, EventArgs e)
         {
+            // While a previous search is still running, the timer keeps ticking and retries.
+            if (_search)
+            {
+                return;
+            }
             _timer.Stop();
             _timer = null;
             WhatsAppDetailViewModel contactVM = this.DataContext as WhatsAppDetailViewModel;
@@ -360,7 +365,7 @@ namespace DataRecovery.View.DataDetailViews
         private void TextBox_LostFocus(object sender, RoutedEventArgs e)
         {
             var sendbox = sender as TextBox;
-            if (string.IsNullOrEmpty(sendbox.Tag.ToString()))
+            if (string.IsNullOrEmpty(sendbox.Tag.ToString()) && string.IsNullOrEmpty(sendbox.Text))
             {
                 sendbox.Tag = "search";
                 var searchText = LanguageResManager.GetResourceValue("MainView_id_1");

@@ -126,7 +126,7 @@ namespace DataRecovery.View.DataDetailViews
         #endregion
         #region 搜索按钮
         /// <summary>
-        /// Set while a search thread runs, so ticks that arrive during a search are dropped.
+        /// Set while a search thread runs, so ticks that arrive during a search wait for it.
         /// </summary>
         bool _search;
         /// <summary>
@@ -140,6 +140,11 @@ namespace DataRecovery.View.DataDetailViews
 
         private void TickEventMethod(object sender, EventArgs e)
         {
+            // While a previous search is still running, the timer keeps ticking and retries.
+            if (this._search)
+            {
+                return;
+            }
             _timer.Stop();
             _timer = null;
             iBookDetailViewModel ibookVM = this.DataContext as iBookDetailViewModel;
@@ -204,9 +209,8 @@ namespace DataRecovery.View.DataDetailViews
         private void TextBox_LostFocus(object sender, RoutedEventArgs e)
         {
             TextBox text = sender as TextBox;
-            // The placeholder is restored whenever GotFocus has cleared the Tag, whatever text the
-            // box holds.
-            if (String.IsNullOrEmpty(text.Tag.ToString()))
+            // The placeholder is restored when GotFocus has cleared the Tag and the box is empty.
+            if (String.IsNullOrEmpty(text.Tag.ToString()) && String.IsNullOrEmpty(text.Text))
             {
                 text.Tag = "search";
                 text.Text = Utilities.LanguageResManager.GetResourceValue("MainView_id_1");
