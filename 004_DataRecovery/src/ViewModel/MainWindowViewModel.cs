@@ -314,9 +314,10 @@ namespace DataRecovery.ViewModel
             {
                 return false;
             }
-            // Any version starting with 1, 2 or 3 counts as a match: "10.3.1" and "3.1" return
-            // true, "7.1.2" returns false. A match rejects the device as unsupported.
-            if (version.StartsWith("1") || version.StartsWith("2") || version.StartsWith("3"))
+            // A major version of 1, 2 or 3 counts as a match: "3.1" returns true, "10.3.1" and
+            // "7.1.2" return false. A match rejects the device as unsupported.
+            string major = version.Split('.')[0];
+            if (major == "1" || major == "2" || major == "3")
             {
                 return true;
             }
