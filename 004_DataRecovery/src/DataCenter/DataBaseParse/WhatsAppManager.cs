@@ -335,7 +335,14 @@ namespace DataRecovery.DataCenter.DataBaseParse
                                     //群简介 对应chatsession里的ZGROUPINFO:2
                                     groupinfo.ChatSession = dr["ZCHATSESSION"] != null ? Convert.ToInt32(dr["ZCHATSESSION"]) : 0;
                                     // Index 2 is ZCREATIONDATE by its position in the SELECT list.
-                                    groupinfo.CreateGroupDate = dr.GetDecimal(2);
+                                    try
+                                    {
+                                        groupinfo.CreateGroupDate = dr.GetDecimal(2);
+                                    }
+                                    catch
+                                    {
+                                        groupinfo.CreateGroupDate = 0;
+                                    }
                                     groupinfo.CreateGroupJid = dr["ZCREATORJID"] != DBNull.Value ? dr["ZCREATORJID"].ToString() : "";
                                     groupinfo.PictureId = dr["ZPICTUREID"] != DBNull.Value ? dr["ZPICTUREID"].ToString() : "";
                                     //群聊对应头像ZPICTUREPATH有值
@@ -424,7 +431,14 @@ namespace DataRecovery.DataCenter.DataBaseParse
                             messageItem.IsFromMe = dr["ZISFROMME"] != null ? Convert.ToInt32(dr["ZISFROMME"]) : 0;
                             messageItem.AttachmentItem = dr["ZISFROMME"] != null ? Convert.ToInt32(dr["ZISFROMME"]) : 0;
                             // Index 6 is ZMESSAGEDATE by its position in the SELECT list.
-                            messageItem.MsgDate = dr.GetDecimal(6);
+                            try
+                            {
+                                messageItem.MsgDate = dr.GetDecimal(6);
+                            }
+                            catch
+                            {
+                                messageItem.MsgDate = 0;
+                            }
                             //消息的发送消息JID  有可能  时间戳 + @whatsapp.net  或者 时间戳 +@g.us
                             messageItem.FromJID = dr["ZFROMJID"] != DBNull.Value ? dr["ZFROMJID"].ToString() : "";
                             //消息的接收消息JID
