@@ -1059,11 +1059,9 @@ namespace SqliteDAO.DeviceData
                     try
                     {
                         SHA1CryptoServiceProvider iobj = new SHA1CryptoServiceProvider();
-                        // The file is opened for ReadWrite although it is only read, so this fails
-                        // when another process holds it open read-only or it is marked read-only.
-                        // On any failure, hashStr stays empty and sizeLength keeps the file
-                        // length.
-                        FileStream fs = new FileStream(fileKeyPath, FileMode.Open, FileAccess.ReadWrite);
+                        // The file is opened for reading only. On any failure, hashStr stays empty
+                        // and sizeLength keeps the file length.
+                        FileStream fs = new FileStream(fileKeyPath, FileMode.Open, FileAccess.Read);
                         byte[] by = new byte[flength];
                         BinaryReader br = new BinaryReader(fs);
                         // One Read call with no check on the count it returns. Files of 2 GB or
@@ -1096,7 +1094,7 @@ namespace SqliteDAO.DeviceData
                     {
                         // Reads the raw file bytes for use as NS.data. On any failure an empty
                         // array is returned.
-                        FileStream fs = new FileStream(fileKeyPath, FileMode.Open, FileAccess.ReadWrite);
+                        FileStream fs = new FileStream(fileKeyPath, FileMode.Open, FileAccess.Read);
                         byte[] by = new byte[flength];
                         BinaryReader br = new BinaryReader(fs);
                         br.Read(by, 0, (int)flength);

@@ -816,7 +816,7 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
             {
                 try
                 {
-                    FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.ReadWrite);
+                    FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read);
                     // The whole file is read into memory before decoding, so the stream is closed
                     // before the bitmap is built.
                     byte[] data = new byte[fs.Length];

@@ -793,7 +793,7 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
                 try
                 {
                     //Load the picture from file
-                    FileStream fs_photodata = new FileStream(imagePath, FileMode.Open, FileAccess.ReadWrite);
+                    FileStream fs_photodata = new FileStream(imagePath, FileMode.Open, FileAccess.Read);
                     Byte[] imageData = new byte[fs_photodata.Length];
 
                     fs_photodata.Read(imageData, 0, imageData.Length);

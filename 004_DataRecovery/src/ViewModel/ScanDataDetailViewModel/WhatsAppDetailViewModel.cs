@@ -665,9 +665,9 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
             {
                 try
                 {
-                    // The file is opened for read and write access, so a read-only or locked file
-                    // throws and ends up returning null.
-                    FileStream stream = new FileStream(imagePath, FileMode.Open, FileAccess.ReadWrite);
+                    // The file is opened for reading only; a locked or unreadable file throws and
+                    // ends up returning null.
+                    FileStream stream = new FileStream(imagePath, FileMode.Open, FileAccess.Read);
                     byte[] imageData = new byte[stream.Length];
                     // A single Read call is assumed to fill the whole buffer.
                     stream.Read(imageData, 0, imageData.Length);

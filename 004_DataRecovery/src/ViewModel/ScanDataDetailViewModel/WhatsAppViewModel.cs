@@ -247,7 +247,7 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
                 {
                     // The whole file is read into memory and the stream closed before decoding, so
                     // the file is not held open while the picture is shown.
-                    FileStream fs = new FileStream(_chatSession.ChatImage, FileMode.Open, FileAccess.ReadWrite);
+                    FileStream fs = new FileStream(_chatSession.ChatImage, FileMode.Open, FileAccess.Read);
                     byte[] bytes = new byte[fs.Length];
                     fs.Read(bytes, 0, bytes.Length);
                     fs.Close();
