@@ -807,6 +807,8 @@ namespace DataRecovery.ViewModel.ContentViewModel
             vm.Company = contact.Company;
             vm.Department = contact.Department;
             vm.JobTitle = contact.JobTitle;
+            // A birthday of 0 is one the contact doesn't have.
+            vm.Birthdate = contact.BirthDay != 0 ? CommonTool.GetDateTimeFromTimeStamp2001(contact.BirthDay) : (DateTime?)null;
             vm.Image = contact.Image;
             vm.IsDeleteData = contact.IsDeleteData;
             vm.ValueList = new List<ContactValueViewModel>();
@@ -816,6 +818,10 @@ namespace DataRecovery.ViewModel.ContentViewModel
                 valueVM.ContentType = value.ContentType;
                 valueVM.Label = value.Label;
                 valueVM.Value = value.Value;
+                if (value.ContentType == SqliteDAO.Model.ContactContentType.Anniversary)
+                {
+                    valueVM.Date = CommonTool.GetDateTimeFromTimeStamp2001(value.Date);
+                }
                 valueVM.Service = value.Service;
                 valueVM.City = value.City;
                 valueVM.Street = value.Street;
