@@ -110,7 +110,7 @@ insert into chat values(1, 'SMS;-;+15550001', '+15550001', 'SMS');
 insert into handle values(1, '+15550001');
 insert into message values(1, 'Hello', 1, null, 400000000, 0, 1, 1, 0, 1, 0), (2, '￼', 1, null, 400000100, 0, 1, 1, 1, 0, 1);
 insert into chat_message_join values(1, 1), (1, 2);
-insert into attachment values(5, 'AT-1', 400000100, 400000100, '~/Library/SMS/Attachments/ab/12/AT-1/IMG_1.jpg', 'public.jpeg', 'image/jpeg', 5, 1);
+insert into attachment values(5, 'AT-1', 400000100, null, '~/Library/SMS/Attachments/ab/12/AT-1/IMG_1.jpg', 'public.jpeg', 'image/jpeg', 5, 1);
 insert into message_attachment_join values(2, 5);");
             backup.AddFile("MediaDomain", "Library/SMS/Attachments/ab/12/AT-1/IMG_1.jpg", new byte[] { 0xFF, 0xD8, 0xFF, 0xE0 });
             backup.AddDatabase("HomeDomain", "Library/CallHistoryDB/CallHistory.storedata", @"
@@ -124,22 +124,22 @@ insert into Location values(1, 'Office');
 insert into CalendarItem values(1, 'Review', 'Quarterly', 400000000, 400003600, null, 0, null, 2, 1);");
             backup.AddDatabase("HomeDomain", "Library/Safari/Bookmarks.db", @"
 create table bookmarks(id integer primary key, parent integer, type integer, title text, url text, order_index integer);
-insert into bookmarks values(0, null, 1, '', null, 0), (1, 0, 0, 'Example', 'http://example.org/', 0);");
+insert into bookmarks values(0, null, 1, '', null, 0), (1, 0, 0, 'Example', 'http://example.org/', 0), (2, 0, 1, 'Favourites', null, null);");
 
             var manifest = new ManifestManager(backup.Path).ReadManifestDataBase();
             var source = new ScanSource(manifest, null, TestEnvironment.NewFolder(), null, null);
 
             var contacts = new ContactManager(FileOf(manifest, "HomeDomain", AddressBook),
                 FileOf(manifest, "HomeDomain", "Library/AddressBook/AddressBookImages.sqlitedb"));
-            var contactList = contacts.QueryData();
             // the deleted-record reader (the SQLiteLibrary stand-in) finds none
-            contacts.QueryDeletedContact(contactList);
+            var contactList = contacts.QueryData();
             var ann = contactList.Single();
             Assert.Equal(("Ann", "Lee", "Acme"), (ann.FirstName, ann.LastName, ann.Company));
             Assert.Equal(new byte[] { 0xFF, 0xD8, 0xFF }, ann.Image);
             Assert.Equal("+15550001", ann.ContactDetailList.Single(v => v.ContentType == global::SqliteDAO.Model.ContactContentType.Phone).Value);
             Assert.Equal("ann@example.org", ann.ContactDetailList.Single(v => v.ContentType == global::SqliteDAO.Model.ContactContentType.Email).Value);
 
+            // the attachment has no start date
             var chats = new SmsManager(FileOf(manifest, "HomeDomain", "Library/SMS/sms.db"), false, FileOf(manifest, "HomeDomain", AddressBook),
                 source.GetFiles("MediaDomain", "Library/SMS/Attachments/"), null).QueryData();
             var chat = chats.Single();
@@ -167,6 +167,7 @@ insert into bookmarks values(0, null, 1, '', null, 0), (1, 0, 0, 'Example', 'htt
             var calendar = new CalendarManager(FileOf(manifest, "HomeDomain", "Library/Calendar/Calendar.sqlitedb"), true).QueryData().Single();
             Assert.Equal(("Review", "Quarterly", "Office", 400000000.0, false), (calendar.Summary, calendar.Description, calendar.Location, calendar.StartTime, calendar.AllDay));
 
+            // a folder without an order index doesn't end the read
             var bookmark = new BookmarkManager(FileOf(manifest, "HomeDomain", "Library/Safari/Bookmarks.db")).QueryData().Single(b => !b.IsFolder);
             Assert.Equal(("Example", "http://example.org/"), (bookmark.Title, bookmark.Url));
         }
@@ -197,7 +198,7 @@ create table ZGENERICASSET(Z_PK integer primary key, ZHEIGHT integer, ZWIDTH int
   ZDATECREATED real, ZMODIFICATIONDATE real, ZDIRECTORY text, ZFILENAME text);
 create table ZADDITIONALASSETATTRIBUTES(ZASSET integer, ZORIGINALFILESIZE integer);
 insert into ZGENERICASSET values(1, 480, 640, 0, 3, 400000000, 400000000, 'DCIM/100APPLE', 'IMG_0001.JPG'),
-  (2, 480, 640, 1, 2, 400000000, 400000000, 'DCIM/100Cloud', 'IMG_0002.MOV');
+  (2, 480, 640, 1, 2, 400000000, null, 'DCIM/100Cloud', 'IMG_0002.MOV');
 insert into ZADDITIONALASSETATTRIBUTES values(1, 4), (2, 8);");
             backup.AddFile("CameraRollDomain", "Media/DCIM/100APPLE/IMG_0001.JPG", new byte[] { 0xFF, 0xD8, 0xFF, 0xE0 });
             backup.AddDatabase("AppDomainGroup-group.net.whatsapp.WhatsApp.shared", "ChatStorage.sqlite", WhatsAppTables + @"
@@ -206,6 +207,7 @@ insert into ZWAMESSAGE values(1, 8, 0, 1, 0, null, 400000000, '15550001@s.whatsa
             var domains = new ManifestManager(backup.Path).ReadManifestDataBase();
             var source = new ScanSource(domains, null, TestEnvironment.NewFolder(), null, null);
 
+            // the second asset has no modification date
             var photos = new PhotoManager(FileOf(domains, "CameraRollDomain", "Media/PhotoData/Photos.sqlite")).QueryData();
             Assert.Equal(new[] { "DCIM/100APPLE/IMG_0001.JPG", "DCIM/100Cloud/IMG_0002.MOV" }, photos.Select(p => p.Path));
             Assert.Equal(new[] { global::SqliteDAO.Model.PhotoType.CameroRoll, global::SqliteDAO.Model.PhotoType.PhotoStream }, photos.Select(p => p.Type));

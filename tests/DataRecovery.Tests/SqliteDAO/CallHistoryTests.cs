@@ -30,6 +30,14 @@ insert into ZCALLRECORD values(1, 2, 1, 1, 1, null, 0, 0, 1, 600000000, 65, cast
             Assert.Equal(new[] { CallingFlags.IncomingCall, CallingFlags.OutgoingFaceTime }, calls.CallHistoryList.Select(c => c.CallingType));
             Assert.Equal((600000000d, 65), (calls.CallHistoryList[0].Date, calls.CallHistoryList[0].Duration));
 
+            // a call without a date is read with a date of 0, and the calls after it are still read
+            var undated = new BackupFolder();
+            undated.AddDatabase("HomeDomain", "Library/CallHistoryDB/CallHistory.storedata", CallHistoryStoredata.Replace("600000000, 65", "null, 65"));
+            var undatedCalls = new CallHistoryDataDAL(new Version(9, 0));
+            Assert.True(undatedCalls.InitNormalDataBase(undated.Path));
+            Assert.True(undatedCalls.QueryDataBaseData());
+            Assert.Equal(new[] { 0d, 600000100d }, undatedCalls.CallHistoryList.Select(c => c.Date));
+
             var oldBackup = new BackupFolder();
             oldBackup.AddDatabase("WirelessDomain", "Library/CallHistory/call_history.db", @"
 create table call(ROWID integer primary key, address text, date integer, duration integer, flags integer, id integer, country_code text,

@@ -41,15 +41,19 @@ create table ZWAMESSAGE(Z_PK integer primary key, ZMESSAGESTATUS integer, ZMESSA
   ZMEDIAITEM integer, ZMESSAGEDATE timestamp, ZFROMJID varchar, ZTOJID varchar, ZPUSHNAME varchar, ZSTANZAID varchar, ZTEXT varchar);
 create table ZWAMEDIAITEM(Z_PK integer primary key, ZFILESIZE integer, ZMESSAGE integer, ZMEDIALOCALPATH varchar, ZMEDIAURL varchar, ZTITLE varchar,
   ZVCARDNAME varchar, ZVCARDSTRING varchar, ZXMPPTHUMBPATH varchar);
-insert into ZWACHATSESSION values(1, 0, 0, 2, null, 500000100, '15550001@s.whatsapp.net', 'Ann'), (2, 1, 1, 3, 1, 500000200, '15550009-1400000000@g.us', 'Team');
+insert into ZWACHATSESSION values(1, 0, 0, 2, null, 500000100, '15550001@s.whatsapp.net', 'Ann'), (2, 1, 1, 3, 1, 500000200, '15550009-1400000000@g.us', 'Team'),
+  (3, 0, 0, 4, null, null, '15550003@s.whatsapp.net', 'Cy');
 insert into ZWAGROUPMEMBER values(1, 1, 2, 'Ann', '15550001@s.whatsapp.net'), (2, 0, 2, 'Bob', '15550002@s.whatsapp.net');
 insert into ZWAGROUPINFO values(1, 2, 400000000, '15550001@s.whatsapp.net', 'P1', 'Media/Profile/15550009-1400000000-777.thumb');
 insert into ZWAMESSAGE values(2, 1, 1, 1, 1, 1, 500000100, null, '15550001@s.whatsapp.net', null, 'S2', null),
   (1, 1, 0, 1, 0, null, 500000000, '15550001@s.whatsapp.net', null, 'Ann', 'S1', 'Hello'),
-  (3, 1, 0, 2, 0, null, 500000200, '15550002@s.whatsapp.net', null, 'Bob', 'S3', 'Hi team');
-insert into ZWAMEDIAITEM values(1, 2, 2, 'Media/15550001@s.whatsapp.net/a/b/IMG-1.jpg', null, null, null, null, 'Media/15550001@s.whatsapp.net/a/b/IMG-1.thumb');");
+  (3, 1, 0, 2, 0, null, 500000200, '15550002@s.whatsapp.net', null, 'Bob', 'S3', 'Hi team'),
+  (4, 1, 0, 3, 0, null, null, '15550003@s.whatsapp.net', null, 'Cy', 'S4', 'Undated');
+insert into ZWAMEDIAITEM values(1, 2, 2, 'Media/15550001@s.whatsapp.net/a/b/IMG-1.jpg', null, null, null, null, 'Media/15550001@s.whatsapp.net/a/b/IMG-1.thumb'),
+  (2, 1, 3, 'Media/15550009-1400000000@g.us/c/d/AUD-1.opus', null, null, null, null, null);");
             backup.AddFile(WhatsApp, "Message/Media/15550001@s.whatsapp.net/a/b/IMG-1.jpg", new byte[] { 1, 2 });
             backup.AddFile(WhatsApp, "Message/Media/15550001@s.whatsapp.net/a/b/IMG-1.thumb", new byte[] { 3 });
+            backup.AddFile(WhatsApp, "Message/Media/15550009-1400000000@g.us/c/d/AUD-1.opus", new byte[] { 6 });
             backup.AddFile(WhatsApp, "Media/Profile/15550001-1450000000.thumb", new byte[] { 4 });
             backup.AddFile(WhatsApp, "Media/Profile/15550009-1400000000-777.thumb", new byte[] { 5 });
             ManifestManager.CreateInstence().CleanData();
@@ -73,6 +77,10 @@ insert into ZWAMEDIAITEM values(1, 2, 2, 'Media/15550001@s.whatsapp.net/a/b/IMG-
             Assert.Equal(new[] { "Ann", "Bob" }, team.GroupmemberlList.Select(m => m.ContactName));
             Assert.Equal(new byte[] { 5 }, File.ReadAllBytes(team.ChatImage));
             Assert.Equal("Hi team", team.MsgModelList.Single().MsgText);
+            // a recording without a thumbnail, and a chat and message without dates
+            Assert.Equal(new byte[] { 6 }, File.ReadAllBytes(team.MsgModelList.Single().MsgAttachList.Single().RealAttachLocalPath));
+            var undated = whatsApp.WAChatItemList[2].MsgModelList.Single();
+            Assert.Equal(("Undated", 0m), (undated.MsgText, undated.MsgDate));
         }
 
         [Fact]

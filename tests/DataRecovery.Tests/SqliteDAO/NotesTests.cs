@@ -63,6 +63,12 @@ insert into ZICCLOUDSYNCINGOBJECT(Z_PK, Z_ENT, ZIDENTIFIER, ZSNIPPET, ZTITLE1, Z
             Assert.Equal("Shopping\nmilk", notes.NoteItemList[0].Content);
             Assert.Equal("milk", notes.NoteItemList[0].NoteSnippet);
             Assert.Equal(new[] { false, true, true }, notes.NoteItemList.Select(n => n.IsDeleteData));
+
+            // a note's text of 26 characters (a length byte of 0x1A) and of 28 (an inner length of 128)
+            foreach (string text in new[] { "Buy milk, eggs and butter!", "Pick up the kids at 5 today." })
+            {
+                Assert.Equal(text, NoteDataManager.AnalysisNoteData(NoteDataManager.WirteNoteDateToContent(text), false));
+            }
         }
     }
 }
