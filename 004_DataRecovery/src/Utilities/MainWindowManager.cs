@@ -33,7 +33,7 @@ namespace DataRecovery.Utilities
         /// <summary>
         /// 驱动检查通过为true，没有苹果驱动为false
         /// </summary>
-        public bool IsNoDrivers { get; set; }
+        public bool HasDrivers { get; set; }
 
         public bool ReInstaliTunes { get; set; }
 

@@ -165,17 +165,17 @@ namespace DataRecovery.ViewModel
             }
             this.InitConfigure();
 
-            // IsNoDrivers records the driver check result: false when verification fails, true
+            // HasDrivers records the driver check result: false when verification fails, true
             // when it passes.
             if (!this.VerifyIsiTunesDriverInstall())
             {
-                mgr.IsNoDrivers = false;
+                mgr.HasDrivers = false;
                 return;
             }
             else
             {
                 CommonTool.KillExeProgress("iTunes");
-                mgr.IsNoDrivers = true;
+                mgr.HasDrivers = true;
             }
 
             // Handlers are attached before ListenForEvents so events raised while listening starts

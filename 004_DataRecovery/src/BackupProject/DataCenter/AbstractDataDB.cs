@@ -290,7 +290,7 @@ namespace BackupProject.DataCenter
         /// Unlike TableIsReady, this parses the working copy again on every call, even when the
         /// library is already loaded.
         /// </summary>
-        protected bool sssswIsReady(string tableName)
+        protected bool TableIsReadyAfterParse(string tableName)
         {
             if (dllInvoke == null)
             {
@@ -671,7 +671,7 @@ namespace BackupProject.DataCenter
         }
 
         /// <summary>
-        /// Clearing dllInvoke makes the next TableIsReady or sssswIsReady load the library and
+        /// Clearing dllInvoke makes the next TableIsReady or TableIsReadyAfterParse load the library and
         /// parse again.
         /// </summary>
         protected void FreeLoadLibrary()

@@ -26,9 +26,9 @@ namespace DataRecovery.View.ContentViews
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             MainWindowManager windowMamager = MainWindowManager.getInstence();
-            // Without drivers, the scan controls stay and the download button is hidden; otherwise
+            // With drivers, the scan controls stay and the download button is hidden; without them
             // only the download button is shown.
-            if (windowMamager.IsNoDrivers)
+            if (windowMamager.HasDrivers)
             {
                 this.downLoadBtn.Visibility = Visibility.Collapsed;
             }
