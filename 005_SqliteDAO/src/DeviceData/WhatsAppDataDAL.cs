@@ -865,48 +865,48 @@ namespace SqliteDAO.DeviceData
                         }
                     }
                 }
-                        index++;
-                        // Each recovered row moves this value forward by one, so every session
-                        // created for orphaned deleted messages gets its own timestamp-based name.
-                        // Two sessions built from successive rows therefore never share a name.
-                        deleChatTimeSpan++;
+                index++;
+                // Each recovered row moves this value forward by one, so every session
+                // created for orphaned deleted messages gets its own timestamp-based name.
+                // Two sessions built from successive rows therefore never share a name.
+                deleChatTimeSpan++;
 
-                        int chatsess = smsDataModel.ChatSession;
+                int chatsess = smsDataModel.ChatSession;
 
-                        //查找chatSession是否与已有chatSession重合
-                        if (handleIdList != null && handleIdList.Count > 0)
+                //查找chatSession是否与已有chatSession重合
+                if (handleIdList != null && handleIdList.Count > 0)
+                {
+                    // A session counts as known only if it was read in QueryDataBaseData.
+                    // Deleted messages that belong to any other session go to
+                    // CreateNewDelChatModel.
+                    if (handleIdList.Contains(chatsess))
+                    {
+                        var chatModel = WAChatItemList.Find(w => w.ZPK == chatsess);
+                        if (chatModel != null)
                         {
-                            // A session counts as known only if it was read in QueryDataBaseData.
-                            // Deleted messages that belong to any other session go to
-                            // CreateNewDelChatModel.
-                            if (handleIdList.Contains(chatsess))
+                            chatModel.IsDeleted = true;
+                            if (!string.IsNullOrEmpty(smsDataModel.MsgText))
                             {
-                                var chatModel = WAChatItemList.Find(w => w.ZPK == chatsess);
-                                if (chatModel != null)
-                                {
-                                    chatModel.IsDeleted = true;
-                                    if (!string.IsNullOrEmpty(smsDataModel.MsgText))
-                                    {
-                                        // A deleted message with empty text is never attached,
-                                        // whether to a known session or to a new one. The session
-                                        // is still marked IsDeleted, even if nothing is added.
-                                        chatModel.MsgModelList.Add(smsDataModel);
-                                    }
-                                }
-                                else
-                                {
-                                    CreateNewDelChatModel(smsDataModel, chatsess);
-                                }
-                            }
-                            else
-                            {
-                                CreateNewDelChatModel(smsDataModel, chatsess);
+                                // A deleted message with empty text is never attached,
+                                // whether to a known session or to a new one. The session
+                                // is still marked IsDeleted, even if nothing is added.
+                                chatModel.MsgModelList.Add(smsDataModel);
                             }
                         }
                         else
                         {
                             CreateNewDelChatModel(smsDataModel, chatsess);
                         }
+                    }
+                    else
+                    {
+                        CreateNewDelChatModel(smsDataModel, chatsess);
+                    }
+                }
+                else
+                {
+                    CreateNewDelChatModel(smsDataModel, chatsess);
+                }
             }
         }
 
