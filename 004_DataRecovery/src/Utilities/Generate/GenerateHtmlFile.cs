@@ -1407,17 +1407,9 @@ namespace DataRecovery.Utilities.Generate
                 {
                     filename = Path.GetFileName(sourcePath);
                 }
-                savefilepath = Path.Combine(savedir, filename);
-                string baseName = Path.GetFileNameWithoutExtension(filename);
-                string extension = Path.GetExtension(filename);
-                int copyIndex = 1;
-                while (File.Exists(savefilepath))
-                {
-                    filename = string.Format("{0}_{1}{2}", baseName, copyIndex++, extension);
-                    savefilepath = Path.Combine(savedir, filename);
-                }
+                savefilepath = CommonTool.CreatFilePath(savedir, Path.GetFileNameWithoutExtension(filename), Path.GetExtension(filename));
                 File.Copy(sourcePath, savefilepath);
-                targetRelativePath = string.Format("img/{0}", filename);
+                targetRelativePath = string.Format("img/{0}", Path.GetFileName(savefilepath));
             }
             catch
             {
@@ -1888,14 +1880,7 @@ namespace DataRecovery.Utilities.Generate
                     return "";
                 }
                 string fileName = Path.GetFileName(sourcePath);
-                savePath = Path.Combine(dir, fileName);
-                string baseName = Path.GetFileNameWithoutExtension(fileName);
-                string extension = Path.GetExtension(fileName);
-                int copyIndex = 1;
-                while (File.Exists(savePath))
-                {
-                    savePath = Path.Combine(dir, string.Format("{0}_{1}{2}", baseName, copyIndex++, extension));
-                }
+                savePath = CommonTool.CreatFilePath(dir, Path.GetFileNameWithoutExtension(fileName), Path.GetExtension(fileName));
                 File.Copy(sourcePath, savePath);
             }
             catch
@@ -2100,14 +2085,7 @@ namespace DataRecovery.Utilities.Generate
                     return "";
                 }
                 string fileName = Path.GetFileName(sourcePath);
-                savePath = Path.Combine(dir, fileName);
-                string baseName = Path.GetFileNameWithoutExtension(fileName);
-                string extension = Path.GetExtension(fileName);
-                int copyIndex = 1;
-                while (File.Exists(savePath))
-                {
-                    savePath = Path.Combine(dir, string.Format("{0}_{1}{2}", baseName, copyIndex++, extension));
-                }
+                savePath = CommonTool.CreatFilePath(dir, Path.GetFileNameWithoutExtension(fileName), Path.GetExtension(fileName));
                 File.Copy(sourcePath, savePath);
             }
             catch
