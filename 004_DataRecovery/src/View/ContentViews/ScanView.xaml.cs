@@ -310,7 +310,6 @@ namespace DataRecovery.View.ContentViews
                    }
                });
            });
-            dele.Start();
             bool isback = true;
             // if not finished, there will be a confirm dialog,if confirm cancel,then 
             if (vm != null && vm.IsAnalysising)
@@ -330,6 +329,7 @@ namespace DataRecovery.View.ContentViews
             }
             if (isback)
             {
+                dele.Start();
                 // jump to select data type view
                 if (BackControl != null)
                 {
