@@ -178,7 +178,9 @@ create table ZWAMESSAGE(Z_PK integer primary key, ZMESSAGESTATUS integer, ZMESSA
   ZMEDIAITEM integer, ZMESSAGEDATE real, ZFROMJID text, ZTOJID text, ZPUSHNAME text, ZSTANZAID text, ZTEXT text);
 insert into ZWACHATSESSION values(1, 0, 0, 1, null, 400000000, '15550001@s.whatsapp.net', 'Ann');
 insert into ZWAMESSAGE values(1, 8, 0, 1, 0, null, 400000000, '15550001@s.whatsapp.net', null, 'Ann', 'S1', 'Hi there');");
-            TestEnvironment.AddFile(mobile, "Applications/628A52C8-4090-4925-9487-268F2AFF7607/Library/Media/Profile/15550001-1400000000.jpg", new byte[] { 0xFF, 0xD8, 0xFF, 0xE2 });
+            TestEnvironment.AddFile(mobile, "Applications/0B1E2D3C-4A5B-6C7D-8E9F-A0B1C2D3E4F5/Notes.app/Info.plist", new byte[] { 1 });
+            TestEnvironment.AddFile(mobile, "Applications/9F3C1A2B-7D4E-4F60-8A1B-2C3D4E5F6A7B/WhatsApp.app/Info.plist", new byte[] { 1 });
+            TestEnvironment.AddFile(mobile, "Applications/9F3C1A2B-7D4E-4F60-8A1B-2C3D4E5F6A7B/Library/Media/Profile/15550001-1400000000.jpg", new byte[] { 0xFF, 0xD8, 0xFF, 0xE2 });
             Environment.SetEnvironmentVariable("DATARECOVERY_RAMDISK_FOLDER", ramdisk);
             SFTPClient sftp = new SFTPClient();
             string local = TestEnvironment.NewFolder();
@@ -190,7 +192,7 @@ insert into ZWAMESSAGE values(1, 8, 0, 1, 0, null, 400000000, '15550001@s.whatsa
             var attachment = chat.MsgModelList[0].AttachmentList.Single().AttachDetailList.Single();
             Assert.Equal(new byte[] { 0xFF, 0xD8, 0xFF, 0xE1 }, File.ReadAllBytes(attachment.AttCachePath));
 
-            // the chat partner's picture comes off the ramdisk
+            // the chat partner's picture comes off the ramdisk, from the container that holds WhatsApp.app
             var whatsAppChat = Assert.Single(new WhatsAppManager(whatsApp, new List<ManifestDataModel>(), sftp).GetChatSession());
             Assert.Equal("Hi there", whatsAppChat.MsgModelList.Single().MsgText);
             Assert.Equal(new byte[] { 0xFF, 0xD8, 0xFF, 0xE2 }, File.ReadAllBytes(whatsAppChat.ChatImage));

@@ -137,10 +137,12 @@ namespace DataRecovery.DataCenter.DataBaseParse
             if (this._sftpClient != null)
             {
                 
-                // A fixed absolute profile folder on the device. In SFTP mode avatars are listed
-                // only from here, and the backup manifest is not used for them.
-                headpath = @"/mnt2/mobile/Applications/628A52C8-4090-4925-9487-268F2AFF7607/Library/Media/Profile/";
-                _sftpheadFiles = _sftpClient.ls(headpath);
+                // The profile folder of the app's container, the folder under Applications that
+                // holds WhatsApp.app. In SFTP mode avatars are listed only from here, and the
+                // backup manifest is not used for them.
+                SftpFile container = _sftpClient.ls("/mnt2/mobile/Applications/").Find(f => _sftpClient.Exsit(f.FullName + "/WhatsApp.app"));
+                headpath = container != null ? container.FullName + "/Library/Media/Profile/" : null;
+                _sftpheadFiles = headpath != null ? _sftpClient.ls(headpath) : new List<SftpFile>();
             }
             else
             {
