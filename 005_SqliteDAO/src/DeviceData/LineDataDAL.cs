@@ -559,8 +559,7 @@ namespace SqliteDAO.DeviceData
                     attachModel = new LineAttachModel();
                     // When there are several files, any path containing "thumb" becomes the
                     // thumbnail and the others become the main file. The last match of each kind
-                    // wins. AttachLocalPath always comes from the first match, not from the entry
-                    // whose path and size are set.
+                    // wins.
                     if (databaseModels.Count() > 1)
                     {
                         //处理图片缩略图
@@ -576,7 +575,7 @@ namespace SqliteDAO.DeviceData
                             {
                                 attachModel.AttachPath = relativePath;
                                 attachModel.AttachFileSize = manifestDbModel.FileSize;
-                                attachModel.AttachLocalPath = databaseModel.FileBackUpPath;
+                                attachModel.AttachLocalPath = manifestDbModel.FileBackUpPath;
                                 attachModel.AttachTitle = manifestDbModel.FileName;
                             }
                         }

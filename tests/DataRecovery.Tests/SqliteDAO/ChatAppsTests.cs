@@ -88,8 +88,8 @@ insert into ZWAMEDIAITEM values(1, 2, 2, 'Media/15550001@s.whatsapp.net/a/b/IMG-
         {
             var backup = new BackupFolder(manifestDb: true);
             backup.AddDatabase(Line, LineStore + "Messages/Line.sqlite", LineDb);
-            string photo = backup.AddFile(Line, LineStore + "Message Attachments/u2/103", new byte[] { 1, 2, 3 });
             string thumbnail = backup.AddFile(Line, LineStore + "Message Attachments/u2/103.thumb", new byte[] { 4 });
+            string photo = backup.AddFile(Line, LineStore + "Message Attachments/u2/103", new byte[] { 1, 2, 3 });
             ManifestManager.CreateInstence().CleanData();
 
             var line = new LineDataDAL(new Version(12, 0), backup.Path);
