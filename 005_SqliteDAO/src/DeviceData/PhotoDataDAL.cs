@@ -801,6 +801,7 @@ namespace SqliteDAO.DeviceData
                         {
                             PhotoModel item = new PhotoModel();
                             item.BackupPath = relativePath;
+                            medaiDll.OpenMediaFile(relativePath);
                             string type = medaiDll.GetImageProperty(StreamKind.General, "Format");
                             string title = medaiDll.GetImageProperty(StreamKind.General, "Title");
                             if (string.IsNullOrEmpty(title))

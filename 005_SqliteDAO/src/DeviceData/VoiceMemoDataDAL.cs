@@ -275,6 +275,7 @@ namespace SqliteDAO.DeviceData
                     {
                         VoiceMemoModel photoItem  = new VoiceMemoModel();
                         photoItem.RealPath = memoPath;
+                        itunesOpMgr.OpenMediaFile(memoPath);
                         string formatStr = itunesOpMgr.GetImageProperty(ToolsBag.MediaInfo.StreamKind.General, "Format"); //文件类型
 
                         string title = itunesOpMgr.GetImageProperty(ToolsBag.MediaInfo.StreamKind.General, "Title");
@@ -290,13 +291,14 @@ namespace SqliteDAO.DeviceData
                         {
                             photoItem.Name = title + ".m4a";
                         }
-                        string duration = itunesOpMgr.GetImageProperty(ToolsBag.MediaInfo.StreamKind.Image, "Duration"); //持续时间
+                        // MediaInfo gives the file's duration in milliseconds; the model holds seconds.
+                        string duration = itunesOpMgr.GetImageProperty(ToolsBag.MediaInfo.StreamKind.General, "Duration"); //持续时间
                         try
                         {
                             // A duration that cannot be converted skips the memo entirely, so it
                             // is neither reported nor listed and does not use up an index number.
                             if(!string.IsNullOrEmpty(duration))
-                                photoItem.Duration = Convert.ToDouble(duration);
+                                photoItem.Duration = Convert.ToDouble(duration) / 1000;
                         }
                         catch (Exception)
                         {

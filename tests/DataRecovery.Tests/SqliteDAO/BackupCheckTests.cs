@@ -29,6 +29,17 @@ namespace DataRecovery.Tests.SqliteDAO
                 .Concat(new byte[] { 0xFF, 0xC0, 0, 11, 8, 0, height, 0, width, 1, 1, 0x11, 0, 0xFF, 0xD9 }).ToArray();
         }
 
+        private static byte[] Box(string type, params byte[][] content)
+        {
+            byte[] body = content.SelectMany(b => b).ToArray();
+            return Int(8 + body.Length).Concat(Encoding.Latin1.GetBytes(type)).Concat(body).ToArray();
+        }
+
+        private static byte[] Int(params int[] values)
+        {
+            return values.SelectMany(v => BitConverter.GetBytes(v).Reverse()).ToArray();
+        }
+
         private static readonly byte[] Exif = new byte[] { 0xFF, 0xE1, 0, 16 }.Concat(Encoding.ASCII.GetBytes("Exif\0\0MM\0*")).Concat(new byte[] { 0, 0, 0, 8 }).ToArray();
 
         public static BackupFolder Make(out string[] photos, out string memo)
@@ -38,8 +49,12 @@ namespace DataRecovery.Tests.SqliteDAO
                 backup.AddFile("CameraRollDomain", "Media/DCIM/100APPLE/IMG_0003.JPG", Jpeg(Exif, 20, 10)) };
             backup.AddFile("CameraRollDomain", "Media/DCIM/100APPLE/IMG_0002.JPG",
                 Jpeg(new byte[] { 0xFF, 0xE0, 0, 16 }.Concat(Encoding.ASCII.GetBytes("JFIF\0")).Concat(new byte[] { 1, 1, 0, 0, 1, 0, 1, 0, 0 }).ToArray(), 20, 10));
-            memo = backup.AddFile("MediaDomain", "Media/Recordings/memo.m4a", new byte[] { 0, 0, 0, 32 }
-                .Concat(Encoding.ASCII.GetBytes("ftypM4A \0\0\0\0M4A mp42isom\0\0\0\0")).Concat(new byte[] { 0, 0, 0, 8 }).Concat(Encoding.ASCII.GetBytes("mdat")).ToArray());
+            // 5 s long, titled "Lecture"
+            memo = backup.AddFile("MediaDomain", "Media/Recordings/memo.m4a", Box("ftyp", Encoding.ASCII.GetBytes("M4A \0\0\0\0M4A mp42isom\0\0\0\0")).Concat(Box("moov",
+                Box("mvhd", Int(0, 0, 0, 1000, 5000)),
+                Box("trak", Box("tkhd", Int(7, 0, 0, 1, 0, 5000), new byte[60]), Box("mdia", Box("hdlr", Int(0, 0), Encoding.ASCII.GetBytes("soun"), new byte[13]))),
+                Box("udta", Box("meta", Int(0), Box("hdlr", Int(0, 0), Encoding.ASCII.GetBytes("mdirappl"), new byte[9]),
+                    Box("ilst", Box("\u00A9nam", Box("data", Int(1, 0), Encoding.ASCII.GetBytes("Lecture")))))))).Concat(Box("mdat")).ToArray());
             for (int i = 0; i < 9; i++)
             {
                 backup.AddFile("HomeDomain", "Library/f" + i, new byte[] { (byte)i });
@@ -136,6 +151,10 @@ namespace DataRecovery.Tests.SqliteDAO
             var reader = new PhotoDataDAL(new Version(10, 3), backup.Path, false);
             Assert.True(reader.QueryDataBaseData());
             Assert.Equal(new[] { (photos[0], 40, 30), (photos[1], 20, 10) }.OrderBy(p => p.Item1), reader.PhotoItemList.Select(p => (p.BackupPath, p.Width, p.Height)).OrderBy(p => p.BackupPath));
+            // and the memo reader each memo's own title and length
+            var memos = new VoiceMemoDataDAL(backup.Path, new Version(10, 3));
+            Assert.True(memos.QueryDataBaseData());
+            Assert.Equal(("Lecture.m4a", 5.0), memos.VoiceMemoItemList.Select(m => (m.Name, m.Duration)).Single());
             scan.DisposeData();
         }
     }
