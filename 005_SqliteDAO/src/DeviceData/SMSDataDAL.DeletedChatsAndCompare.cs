@@ -282,10 +282,7 @@ namespace SqliteDAO.DeviceData
                     newModel.MsgDate = (long)Tools.ConvertCurrentToHightTime();
                 }
 
-                // The read-date text is formatted before MsgReadDate is assigned below. It uses
-                // whatever value MsgReadDate holds at this point.
                 newModel.MsgDateText = FormatDate(newModel.MsgDate);
-                newModel.MsgReadDateText = FormatDate(newModel.MsgReadDate);
                 chatItem1.LastMsgDate = newModel.MsgDate;
 
                 newModel.IsDelivered = model.IsDelivered;
@@ -299,6 +296,7 @@ namespace SqliteDAO.DeviceData
                 {
                     newModel.MsgReadDate = (long)Tools.ConvertCurrentToHightTime();
                 }
+                newModel.MsgReadDateText = FormatDate(newModel.MsgReadDate);
                 newModel.AttributedBody = model.AttributedBody;
                 newModel.CacheRoomNames = model.CacheRoomNames;
                 newModel.IsFromMe = model.IsFromMe;
@@ -722,9 +720,9 @@ namespace SqliteDAO.DeviceData
             {
                 if (CheckTableExist("chat") && CheckTableExist("handle"))
                 {
-                    // The join pairs chat and handle by ROWID, so id holds whichever handle shares
-                    // the chat's row number.
-                    string str = "select a.ROWID,a.guid,b.id,a.service_name,a.chat_identifier from chat as a left join handle as b on a.ROWID=b.ROWID";
+                    // id is the address of the chat's handle, found through chat_handle_join (the first
+                    // one in a group chat).
+                    string str = "select a.ROWID,a.guid,b.id,a.service_name,a.chat_identifier from chat as a left join handle as b on b.ROWID=(select handle_id from chat_handle_join where chat_id=a.ROWID)";
 
                     using (SQLiteCommand sqlCommand1 = new SQLiteCommand(str, dbConnection))
                     {
@@ -817,7 +815,7 @@ namespace SqliteDAO.DeviceData
                                     // because empty texts were not stored there.
                                     if (!deviceChatTextList.Contains(text))
                                     {
-                                        string id = "select a.ROWID,a.guid,b.id,a.service_name,a.chat_identifier from chat as a left join handle as b on a.ROWID=b.ROWID where a.ROWID=@ROWID";
+                                        string id = "select a.ROWID,a.guid,b.id,a.service_name,a.chat_identifier from chat as a left join handle as b on b.ROWID=(select handle_id from chat_handle_join where chat_id=a.ROWID) where a.ROWID=@ROWID";
                                         using (SQLiteCommand sqlCommand = new SQLiteCommand(id, dbConnection))
                                         {
                                             sqlCommand.Parameters.AddWithValue("@ROWID", item);
