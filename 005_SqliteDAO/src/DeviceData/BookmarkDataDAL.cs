@@ -710,8 +710,8 @@ namespace SqliteDAO.DeviceData
                             {
                                 // Any other parent is looked up among folders already inserted in
                                 // this pass. This depends on the source returning a parent folder
-                                // before its children. When no folder has been inserted yet, the
-                                // parent falls back to 0.
+                                // before its children. When the parent is not among them, or no
+                                // folder has been inserted yet, the parent falls back to 0.
                                 if (specialIdDic.Count > 0)
                                 {
                                     foreach (var item in specialIdDic)
@@ -721,6 +721,10 @@ namespace SqliteDAO.DeviceData
                                             targetCmd.Parameters.AddWithValue("@parent", item.Value);
                                             break;
                                         }
+                                    }
+                                    if (!specialIdDic.ContainsKey(sourceParentID))
+                                    {
+                                        targetCmd.Parameters.AddWithValue("@parent", 0);
                                     }
                                 }
                                 else
@@ -742,7 +746,7 @@ namespace SqliteDAO.DeviceData
                             targetCmd.Parameters.AddWithValue("@external_uuid", reader["external_uuid"]);
                             targetCmd.Parameters.AddWithValue("@read", reader["read"]);
                             //support iOS10.2.Because insert timestamp not 0
-                            targetCmd.Parameters.AddWithValue("@last_modified", reader.GetValue(13) == DBNull.Value ? reader.GetValue(13) : reader.GetDouble(13));
+                            targetCmd.Parameters.AddWithValue("@last_modified", reader.GetValue(14) == DBNull.Value ? reader.GetValue(14) : reader.GetDouble(14));
                             targetCmd.Parameters.AddWithValue("@server_id", reader["server_id"]);
                             targetCmd.Parameters.AddWithValue("@sync_key", reader["sync_key"]);
                             targetCmd.Parameters.AddWithValue("@sync_data", reader["sync_data"]);
