@@ -528,9 +528,9 @@ namespace SqliteDAO.DeviceData
 
         /// <summary>
         /// iOS 5：源消息（查询语句用源命令上已有的参数）写入目标message表的groupId组；
-        /// 返回最新（ROWID最大）的源消息及其目标消息的ROWID
+        /// 返回最新（ROWID最大）的源消息及其目标消息的ROWID；messageIds记下每条源消息ROWID对应的目标ROWID
         /// </summary>
-        private void InsertLowMessage(string messageSelSql, int groupId, out int targetNewestId, out int sourceNewestId, SQLiteCommand sourceCmd, SQLiteCommand targetCmd)
+        private void InsertLowMessage(string messageSelSql, int groupId, out int targetNewestId, out int sourceNewestId, SQLiteCommand sourceCmd, SQLiteCommand targetCmd, Dictionary<int, int> messageIds)
         {
             targetNewestId = 0;
             sourceNewestId = 0;
@@ -541,6 +541,7 @@ namespace SqliteDAO.DeviceData
                 int targetId = InsertTargetRow(targetCmd, "message", row);
                 if (targetId > 0)
                 {
+                    messageIds[sourceId] = targetId;
                     SuccessCount += 1;
                     if (sourceId > sourceNewestId)
                     {

@@ -437,6 +437,8 @@ namespace SqliteDAO.DeviceData
                 int newestMessageId = 0; //记录群组中最大message_id
                 int messageIdForMsgGroup = 0; //记录最新的message_id最大值，为msg_group表最新messageId服务，
                 int InsertGroupId = 0;
+                // source message ROWID -> target message ROWID, for the attachments' message_id
+                Dictionary<int, int> messageIds = new Dictionary<int, int>();
                 //读取源groupChart中每条chart中的group_member中的address和 group_id
                 if (sourceChartModel.GroupId != 0)//group membrt
                 {
@@ -478,7 +480,7 @@ namespace SqliteDAO.DeviceData
 
                     // This writes the messages under the new group id and returns both the newest
                     // source id and the newest target id for the msg_group row that follows.
-                    this.InsertLowMessage(messageSelStr.ToString(), InsertGroupId + 1, out messageIdForMsgGroup, out newestMessageId, sourceCmd, targetCmd);
+                    this.InsertLowMessage(messageSelStr.ToString(), InsertGroupId + 1, out messageIdForMsgGroup, out newestMessageId, sourceCmd, targetCmd, messageIds);
 
                     sourceCmd.CommandText = msg_groupSelStr;
                     sourceCmd.Parameters.AddWithValue("@newest_message", newestMessageId);//降序第一个message_id 通过读取源备份 查到messageID为sourceChartModel.MsgModelList[0].RowId
@@ -515,7 +517,7 @@ namespace SqliteDAO.DeviceData
 
                     // InsertGroupId is still 0 on this path, so these messages are written with
                     // group id 1.
-                    this.InsertLowMessage(messageSelStr.ToString(), InsertGroupId + 1, out messageIdForMsgGroup, out newestMessageId, sourceCmd, targetCmd);
+                    this.InsertLowMessage(messageSelStr.ToString(), InsertGroupId + 1, out messageIdForMsgGroup, out newestMessageId, sourceCmd, targetCmd, messageIds);
                 }
 
                 //源设备附件IO
@@ -566,7 +568,7 @@ namespace SqliteDAO.DeviceData
                                             targetCmd.Parameters.AddWithValue("@mime_type", fileRd["mime_type"]);
                                             targetCmd.Parameters.AddWithValue("@transfer_state", fileRd["transfer_state"]);
                                             targetCmd.Parameters.AddWithValue("@is_incoming", fileRd["is_incoming"]);
-                                            targetCmd.Parameters.AddWithValue("@message_id", fileRd["message_id"]);
+                                            targetCmd.Parameters.AddWithValue("@message_id", messageIds[Convert.ToInt32(fileRd["message_id"])]);
                                             targetCmd.ExecuteNonQuery();
                                         }
                                         catch (Exception e)
@@ -627,6 +629,11 @@ namespace SqliteDAO.DeviceData
                 {
                     foreach (MessageModel msgModel in sourceChartModel.MsgModelList)
                     {
+                        // As on the main path, a null IsSelected counts as selected.
+                        if (msgModel.IsSelected == false)
+                        {
+                            continue;
+                        }
                         // InsertId ends up holding the target id of the last message inserted;
                         // that value becomes msg_group.newest_message.
                         InsertId = this.InsertHightToLowMessage(GroupId + 1, msgModel, sourceChartModel, targetCmd);
@@ -787,13 +794,16 @@ namespace SqliteDAO.DeviceData
 
                                     string filepath = attModel.FileName;
                                     string filenameStr = null;
-                                    // @filename is bound only when the path starts with /var. For
-                                    // any other path, no @filename is added in this iteration and
-                                    // the command falls back on whatever value it already holds.
+                                    // A path under /var is rewritten to the home-relative form;
+                                    // any other path is stored as it is.
                                     if (!string.IsNullOrEmpty(filepath) && filepath.StartsWith("/var"))
                                     {
                                         filenameStr = filepath.Replace("/var/mobile", "~");
                                         targetCmd.Parameters.AddWithValue("@filename", filenameStr);
+                                    }
+                                    else
+                                    {
+                                        targetCmd.Parameters.AddWithValue("@filename", filepath);
                                     }
 
                                     if (!string.IsNullOrEmpty(filenameStr))
