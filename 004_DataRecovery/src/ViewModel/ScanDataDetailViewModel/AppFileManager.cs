@@ -687,7 +687,7 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
                                     // The whole file is buffered in memory before decoding, so
                                     // large photos cost their full size in memory.
                                     byte[] buffer = new byte[sftpFileStream.Length];
-                                    var datapack = sftpFileStream.Read(buffer, 0, buffer.Length);
+                                    sftpFileStream.ReadExactly(buffer, 0, buffer.Length);
                                     using (MemoryStream mStream = new MemoryStream(buffer))
                                     {
                                         photographData = GetThumbnailDataFromStream(mStream);
@@ -751,7 +751,7 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
                                 if (fs != null && fs.Length > 0)
                                 {
                                     byte[] buffer = new byte[fs.Length];
-                                    fs.Read(buffer, 0, buffer.Length);
+                                    fs.ReadExactly(buffer, 0, buffer.Length);
                                     using (MemoryStream mStream = new MemoryStream(buffer))
                                     {
                                         photographData = GetThumbnailDataFromStream(mStream);
@@ -925,7 +925,7 @@ namespace DataRecovery.ViewModel.ScanDataDetailViewModel
                     break;
             }
             //photo type
-            if (suffix == ".bmp" || suffix == ".jpg" || suffix == ".tiff" || suffix == ".gif"
+            if (suffix == ".bmp" || suffix == ".jpg" || suffix == ".jpeg" || suffix == ".png" || suffix == ".tiff" || suffix == ".gif"
                   || suffix == ".pcx" || suffix == ".tga" || suffix == ".exif" || suffix == ".fpx" || suffix == ".svg" || suffix == ".psd"
                   || suffix == ".cdr" || suffix == ".pcd" || suffix == ".eps" || suffix == ".dxf" || suffix == ".ufo" || suffix == ".ai" || suffix == ".raw")
             {
