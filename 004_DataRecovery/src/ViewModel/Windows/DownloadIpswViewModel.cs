@@ -304,9 +304,8 @@ namespace DataRecovery.ViewModel.Windows
                                 this.clientConnection.Write(writeString);
                                 // 读取返回值
                                 string resultString = this.clientConnection.Read();
-                                // Any other reply starts no timer and calls nothing, so the
-                                // progress window stays at its last value until the user closes
-                                // it.
+                                // Any other reply ends the download through Competed, which
+                                // tells the helper to quit and shows the error.
                                 if (resultString.Contains("Downloding"))
                                 {
                                     // 开启定时器
@@ -318,6 +317,10 @@ namespace DataRecovery.ViewModel.Windows
                                     this.timer.Interval = 500;
                                     this.timer.Elapsed += Timer_Elapsed;
                                     this.timer.Start();
+                                }
+                                else
+                                {
+                                    Competed(resultString);
                                 }
                                 // 之后执行进度条轮询
                             }
