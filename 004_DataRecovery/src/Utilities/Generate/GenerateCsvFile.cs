@@ -704,14 +704,19 @@ namespace DataRecovery.Utilities.Generate
         }
 
         /// <summary>
-        /// Commas inside a value become "&amp;iac;" so they do not split the CSV column; null or
-        /// empty values become "".
+        /// Commas inside a value become "&amp;iac;" so they do not split the CSV column; a value
+        /// with a line break is quoted, its quotes doubled, so the record stays one CSV row; null
+        /// or empty values become "".
         /// </summary>
         private string CovertSpecialChar(string str)
         {
             if (!string.IsNullOrEmpty(str))
             {
                 string result = str.Replace(",", "&iac;");
+                if (result.Contains("\n") || result.Contains("\r"))
+                {
+                    result = "\"" + result.Replace("\"", "\"\"") + "\"";
+                }
                 return result;
             }
             return "";
