@@ -130,8 +130,8 @@ namespace DataRecovery.Utilities.Generate
                                 try
                                 {
                                     // UnicodeEncoding.Default is the inherited Encoding.Default,
-                                    // the system ANSI code page, so the text is written in that
-                                    // encoding.
+                                    // which on .NET is UTF-8 without a byte order mark, as the
+                                    // card's CHARSET=utf-8 says.
                                     File.WriteAllText(SavePath, contentMd.ToString(), UnicodeEncoding.Default);
                                     successitem++;
                                 }
