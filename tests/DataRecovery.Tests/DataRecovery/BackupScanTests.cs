@@ -201,8 +201,13 @@ insert into ZGENERICASSET values(1, 480, 640, 0, 3, 400000000, 400000000, 'DCIM/
   (2, 480, 640, 1, 2, 400000000, null, 'DCIM/100Cloud', 'IMG_0002.MOV');
 insert into ZADDITIONALASSETATTRIBUTES values(1, 4), (2, 8);");
             backup.AddFile("CameraRollDomain", "Media/DCIM/100APPLE/IMG_0001.JPG", new byte[] { 0xFF, 0xD8, 0xFF, 0xE0 });
+            // a message without a status, and a group whose information has neither a date nor a picture
             backup.AddDatabase("AppDomainGroup-group.net.whatsapp.WhatsApp.shared", "ChatStorage.sqlite", WhatsAppTables + @"
-insert into ZWAMESSAGE values(1, 8, 0, 1, 0, null, 400000000, '15550001@s.whatsapp.net', null, 'Ann', 'S1', 'Hi there');");
+create table ZWAGROUPINFO(Z_PK integer primary key, ZCHATSESSION integer, ZCREATIONDATE real, ZCREATORJID text, ZPICTUREID text, ZPICTUREPATH text);
+insert into ZWACHATSESSION values(2, 1, 0, 2, 1, 400000100, '15550009-1400000000@g.us', 'Team');
+insert into ZWAGROUPINFO values(1, 2, null, null, null, null);
+insert into ZWAMESSAGE values(1, null, 0, 1, 0, null, 400000000, '15550001@s.whatsapp.net', null, 'Ann', 'S1', 'Hi there');");
+            backup.AddFile("AppDomain-net.whatsapp.WhatsApp", "Library/Media/Profile/15550001-1450000000.thumb", new byte[] { 4 });
 
             var domains = new ManifestManager(backup.Path).ReadManifestDataBase();
             var source = new ScanSource(domains, null, TestEnvironment.NewFolder(), null, null);
@@ -215,10 +220,12 @@ insert into ZWAMESSAGE values(1, 8, 0, 1, 0, null, 400000000, '15550001@s.whatsa
             // the camera roll photo's file in the backup, as the scan finds it
             Assert.Equal(new byte[] { 0xFF, 0xD8, 0xFF, 0xE0 }, File.ReadAllBytes(FileOf(domains, "CameraRollDomain", "Media/" + photos[0].Path)));
 
-            var chat = new WhatsAppManager(FileOf(domains, "AppDomainGroup-group.net.whatsapp.WhatsApp.shared", "ChatStorage.sqlite"),
-                source.GetFiles("AppDomain-net.whatsapp.WhatsApp", ""), null).GetChatSession().Single();
-            Assert.Equal("Ann", chat.ChatName);
-            Assert.Equal("Hi there", chat.MsgModelList.Single().MsgText);
+            var chats = new WhatsAppManager(FileOf(domains, "AppDomainGroup-group.net.whatsapp.WhatsApp.shared", "ChatStorage.sqlite"),
+                source.GetFiles("AppDomain-net.whatsapp.WhatsApp", ""), null).GetChatSession();
+            Assert.Equal(new[] { "Ann", "Team" }, chats.Select(c => c.ChatName));
+            Assert.Equal("Hi there", chats[0].MsgModelList.Single().MsgText);
+            Assert.Equal(new byte[] { 4 }, File.ReadAllBytes(chats[0].ChatImage));
+            Assert.True(string.IsNullOrEmpty(chats[1].ChatImage));
         }
 
         [Fact]

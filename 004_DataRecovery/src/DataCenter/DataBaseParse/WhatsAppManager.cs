@@ -425,13 +425,13 @@ namespace DataRecovery.DataCenter.DataBaseParse
                         while (dr.Read())
                         {
                             WAMessageModel messageItem = new WAMessageModel();
-                            messageItem.ZPK = dr["Z_PK"] != null ? Convert.ToInt32(dr["Z_PK"]) : 0;
-                            messageItem.MsgStatus = dr["ZMESSAGESTATUS"] != null ? Convert.ToInt32(dr["ZMESSAGESTATUS"]) : 0;
+                            messageItem.ZPK = dr["Z_PK"] != DBNull.Value ? Convert.ToInt32(dr["Z_PK"]) : 0;
+                            messageItem.MsgStatus = dr["ZMESSAGESTATUS"] != DBNull.Value ? Convert.ToInt32(dr["ZMESSAGESTATUS"]) : 0;
                             //表示消息类型，在 MessageType 数组中对应数据    
-                            messageItem.MsgType = dr["ZMESSAGETYPE"] != null ? Convert.ToInt32(dr["ZMESSAGETYPE"]) : 0;
-                            messageItem.ChatSession = dr["ZCHATSESSION"] != null ? Convert.ToInt32(dr["ZCHATSESSION"]) : 0;
-                            messageItem.IsFromMe = dr["ZISFROMME"] != null ? Convert.ToInt32(dr["ZISFROMME"]) : 0;
-                            messageItem.AttachmentItem = dr["ZISFROMME"] != null ? Convert.ToInt32(dr["ZISFROMME"]) : 0;
+                            messageItem.MsgType = dr["ZMESSAGETYPE"] != DBNull.Value ? Convert.ToInt32(dr["ZMESSAGETYPE"]) : 0;
+                            messageItem.ChatSession = dr["ZCHATSESSION"] != DBNull.Value ? Convert.ToInt32(dr["ZCHATSESSION"]) : 0;
+                            messageItem.IsFromMe = dr["ZISFROMME"] != DBNull.Value ? Convert.ToInt32(dr["ZISFROMME"]) : 0;
+                            messageItem.AttachmentItem = dr["ZISFROMME"] != DBNull.Value ? Convert.ToInt32(dr["ZISFROMME"]) : 0;
                             // Index 6 is ZMESSAGEDATE by its position in the SELECT list.
                             try
                             {
@@ -576,6 +576,11 @@ namespace DataRecovery.DataCenter.DataBaseParse
         private string MathImageCommon(string fileName)
         {
             string directory = "";
+            // An empty name, such as a group's without a picture path, would match every file.
+            if (string.IsNullOrEmpty(fileName))
+            {
+                return directory;
+            }
             if (_sftpClient != null)
             {
                 // This is a prefix match on the file name, so "12345" also matches "123456.jpg". A
