@@ -791,7 +791,8 @@ ZMERGEABLEDATA,ZMETADATA,ZATTACHMENT)values(@Z_ENT,@Z_OPT,@ZMARKEDFORDELETION,@Z
                         {
                             // attachementImgs is keyed by the source attachment key. It is
                             // re-keyed to the target key so the preview step resolves directly to
-                            // the target row, replacing any entry already under that key.
+                            // the target row, replacing any entry already under that key. Previews
+                            // copied before this attachment are linked to it now.
                             if (attachementImgs.Keys.Contains(item))  //update
                             {
                                 List<int> tempValueList = attachementImgs[item];
@@ -801,7 +802,21 @@ ZMERGEABLEDATA,ZMETADATA,ZATTACHMENT)values(@Z_ENT,@Z_OPT,@ZMARKEDFORDELETION,@Z
                                     attachementImgs.Remove(tmpPk);
                                 }
                                 attachementImgs.Add(tmpPk, tempValueList);
-
+                                attachImgTargetKeys.Add(tmpPk);
+                                foreach (int preview in tempValueList)
+                                {
+                                    if (noteIDList.ContainsKey(preview))
+                                    {
+                                        if (_iosVersion.Major >= 10)
+                                        {
+                                            UpdateZATTACHMENT(tmpPk, noteIDList[preview], targetCmd);
+                                        }
+                                        else
+                                        {
+                                            Insert4PREVIEWIMAGESRecord(tmpPk, noteIDList[preview], targetCmd);
+                                        }
+                                    }
+                                }
                             }
                             // If the media row came first, mediaLists maps the source media key to
                             // the media's target key, and the attachment is pointed at it now.
@@ -850,12 +865,12 @@ ZMERGEABLEDATA,ZMETADATA,ZATTACHMENT)values(@Z_ENT,@Z_OPT,@ZMARKEDFORDELETION,@Z
                         {
 
                             // Find the attachment (target key) whose preview list holds this
-                            // source preview key. 0 means no attachment claims it, and the preview
-                            // stays unlinked.
+                            // source preview key. 0 means no copied attachment claims it yet; the
+                            // attachment's own step links the preview when it is copied.
                             int paperkey = 0;
                             foreach (KeyValuePair<int, List<int>> ele in attachementImgs)
                             {
-                                if (ele.Value.Contains(item))
+                                if (ele.Value.Contains(item) && attachImgTargetKeys.Contains(ele.Key))
                                 {
                                     paperkey = ele.Key;
                                     break;

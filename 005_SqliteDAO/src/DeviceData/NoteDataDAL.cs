@@ -50,6 +50,8 @@ namespace SqliteDAO.DeviceData
         private Dictionary<int, int> noteIDList = new Dictionary<int, int>();
         private Dictionary<int, int> mediaLists = new Dictionary<int, int>();
         private Dictionary<int, int> sourceAttachNoteIDList = new Dictionary<int, int>();
+        // Target attachment keys that attachementImgs has been re-keyed to.
+        private List<int> attachImgTargetKeys = new List<int>();
 
         public delegate void AnalysisProgressHanlder(NoteModel noteItem);
         /// <summary>
